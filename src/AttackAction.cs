@@ -31,7 +31,7 @@ public class AttackAction : SerializableNoMonoBehaviour
     public AttackAction()
     { }
 
-    public AttackAction(BattleShip attacker, BattleShip defender, bool drawArrow, int damageHull, int damageSails, int damageMoral)
+    public AttackAction(BattleShip attacker, BattleShip defender, bool drawArrow, int damageHull = 0, int damageSails = 0, int damageMoral = 0)
     {
         this.attacker = attacker;
         this.defender = defender;

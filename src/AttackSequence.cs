@@ -455,7 +455,7 @@ public class AttackSequence
                 // Only cannonball and chain ammo get a projectile; for any other ammo type the
                 // impact is played immediately on the defender.
                 GameObject cannonBallGO = null;
-                if(attackAction.attacker.Ammo == AmmoType.Cannonballs)
+                if(attackAction.attacker.Ammo == AmmoType.Cannonball)
                 {
                     cannonBallGO = MonoBehaviour.Instantiate(controller.cannonBallPrefab, controller.shipModels[attackAction.attacker].transform);
 

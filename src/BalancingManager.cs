@@ -863,6 +863,16 @@ public class ProductionChainDisplay
     }
 }
 
+/// <summary>
+/// One input or output of a production chain: a good id and its count per production run.
+/// </summary>
+[Serializable]
+public struct productionGoodIO
+{
+    public uint id;
+    public int count;
+}
+
 [Serializable]
 public struct productionGoodIODisplay
 {

@@ -127,7 +127,7 @@ public class BattleShip : SerializableNoMonoBehaviour
     {
         // A freighter counts as boarded once it has no sails and no morale but is still afloat and
         // has not fled.
-        get { return Type == BattleShipType.Freighter && Sails <= 0 && Moral <= 0 && !IsDestroyed && !IsFled; }
+        get { return Type == BattleShipType.transporter && Sails <= 0 && Moral <= 0 && !IsDestroyed && !IsFled; }
     }
 
     /// <summary>

@@ -147,11 +147,11 @@ public class BattleStateMachine : SerializableNoMonoBehaviour
     {
         if (combatants[0].allShips.Count + combatants[1].allShips.Count >= 7)
         {
-            BackgroundMusic.instance.FadeToSource(BackgroundMusic.Sources.KloppWithCrowdSource, 0.0f);
+            BackgroundMusic.instance.FadeToSource(1, 0.0f); // layer 1: with crowd
         }
         else
         {
-            BackgroundMusic.instance.FadeToSource(BackgroundMusic.Sources.KloppSource, 0.0f);
+            BackgroundMusic.instance.FadeToSource(0, 0.0f); // layer 0: without crowd
         }
     }
 
@@ -1573,14 +1573,14 @@ public class BattleStateMachine : SerializableNoMonoBehaviour
 		planedAttacks = newAttackQueue;
 	}
 
-	public bool IsStrategyAvailable(BattleStrategy strategy, int player)
+	public bool IsStrategyAvailable(BattleStrategy strategy, int player = 0)
 	{
 		Strategy strat = GetStrategyFrom(strategy, player);
 		if (strat == null)
 			return false;
 		return strat.IsAvailable();
 	}
-	public bool CanStrategyBeSelected(BattleStrategy strategy, int player)
+	public bool CanStrategyBeSelected(BattleStrategy strategy, int player = 0)
 	{
 		Strategy strat = GetStrategyFrom(strategy, player);
 		if (strat == null)

@@ -1,4 +1,3 @@
-using Rewired.UI.ControlMapper;
 using System;
 using System.Collections;
 using System.Collections.Generic;

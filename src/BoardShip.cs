@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using RiverTools;
 using UnityEngine.UI;
 
 /// <summary>

@@ -66,7 +66,7 @@ public class CarrotMissionMoney : ScenarioStep
 	{
 		base.FinishAfterLoad();
 		GameController.instance.nextDayHandler -= OnNextDay;
-		GameController.instance.ui.EnableMissionButton(enabled: true);
+		GameController.instance.ui.EnableMissionButton(enable: true);
 	}
 
 	/// <summary>

@@ -18,7 +18,7 @@ public class ClickOnParents : MonoBehaviour
 	{
 		if (!fatherShowed)
 		{
-			MissionManager.instance.OnMissionEvent(new MissionEventShowFather(isShow: true));
+			MissionManager.instance.OnMissionEvent(new MissionEventShowFather(showFather: true));
 			fatherShowed = true;
 			// The letter is shown only with the father, not the mother.
 			ShowLetter();
@@ -29,7 +29,7 @@ public class ClickOnParents : MonoBehaviour
 	{
 		if (!motherShowed)
 		{
-			MissionManager.instance.OnMissionEvent(new MissionEventShowMother(isShow: true));
+			MissionManager.instance.OnMissionEvent(new MissionEventShowMother(showMother: true));
 			motherShowed = true;
 		}
 	}

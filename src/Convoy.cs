@@ -1,4 +1,3 @@
-using Rewired;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -754,9 +753,9 @@ public class Convoy : SerializableMonoBehaviourWithLocation
         float greatestDistOurs = float.MaxValue;
         float greatestDistAny = float.MaxValue;
 
-        for (int i = 0; i < TownManager.instance.allTowns.Count; i++)
+        for (int i = 0; i < TownManager.instance.allTowns.childCount; i++)
         {
-            Town town = TownManager.instance.allTowns[i].GetComponent<Town>();
+            Town town = TownManager.instance.allTowns.GetChild(i).GetComponent<Town>();
             float distToTown = (transform.position - town.pierPosition).magnitude;
             if (knownTowns.Contains(town) && distToTown < greatestDistKnown)
             {
@@ -2309,7 +2308,7 @@ public class Convoy : SerializableMonoBehaviourWithLocation
             {
                 hasWarship = true;
             }
-            else if (battleShipType == BattleShipType.trade)
+            else if (battleShipType == BattleShipType.transporter)
             {
                 hasTrader = true;
             }

@@ -27,10 +27,10 @@ public class ConvoyFilterToggle : MonoBehaviour
 
 	private void Start ()
     {
-		// Pirates have no flag entry of their own, so they borrow the gangerIcelanders flag.
+		// Pirates have no flag entry of their own, so they use the fixed flag slot 6.
 		if (faction == factions.pirates)
         {
-			factionCrest.sprite = SpriteManager.instance.factionFlags[(int)factions.gangerIcelanders];
+			factionCrest.sprite = SpriteManager.instance.factionFlags[6];
 		}
         else
         {

@@ -166,7 +166,7 @@ public class ConvoyMenu : WindowController
   /// forceSplitButtonUpdate skips the "mode unchanged" early return in both UpdateSplitButtons and
   /// UpdateMergeButtons.
   /// </summary>
-  public void RefreshSupplyVisuals(bool forceSplitButtonUpdate)
+  public void RefreshSupplyVisuals(bool forceSplitButtonUpdate = false)
   {
     if (!(bool) ((UnityEngine.Object) this.currentConvoy))
       return;

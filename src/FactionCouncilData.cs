@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
-using WelraNex;
 
 /// <summary>
 /// Per-faction council state; one trade action per good, so a ban and a customs rule on the same

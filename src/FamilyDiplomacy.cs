@@ -53,7 +53,7 @@ public class FamilyDiplomacy : SerializableNoMonoBehaviour
 		return familiesStandings[_family].SubStanding;
 	}
 
-	public void ChangeStanding(Family _family, float amount_, List<Individual> standingChangeTriggers_)
+	public void ChangeStanding(Family _family, float amount_, List<Individual> standingChangeTriggers_ = null)
 	{
 		if (ScenarioManager.instance != null && ScenarioManager.instance.currentScenario != null && !ScenarioManager.instance.currentScenario.IsStandingUpdated())
 		{

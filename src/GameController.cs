@@ -1884,7 +1884,7 @@ public class GameController : SerializableMonoBehaviour
             }
             else
             {
-                catIndex = (int)goodCategory.other;
+                catIndex = (int)goodCategory.none;
             }
 
             int qualityIndex = -1;

@@ -67,7 +67,7 @@ public class GoodStatistics
     /// Sums up to numCycles_ entries walking backwards from the newest (or the one before it). With
     /// 2 entries, excluding current and numCycles_ 3, only index 0 is summed.
     /// </summary>
-    public GoodStatisticData GetCumulatedDataForLastTimePeriod(int numCycles_, bool excludeCurrentCycle_)
+    public GoodStatisticData GetCumulatedDataForLastTimePeriod(int numCycles_, bool excludeCurrentCycle_ = false)
     {
         GoodStatisticData result = new GoodStatisticData();
 

@@ -89,6 +89,10 @@ public class IOManager : MonoBehaviour
     /// Flag whether a game load prrocess is currently running
     /// </summary>
     public bool isLoadingGame;
+    /// <summary>
+    /// Name of the text asset the credits text is read from
+    /// </summary>
+    public string creditsDataName;
     #endregion
 
     #region Private Properties

@@ -269,7 +269,7 @@ public class IndividualDetailView : WindowController
 			individual = _individual;
 			GameController.instance.ui.currentSelectedIndividual = individual;
 			base.gameObject.SetActive(value: true);
-			MissionManager.instance.OnMissionEvent(new MissionEventOpenIndividualView(open: true));
+			MissionManager.instance.OnMissionEvent(new MissionEventOpenIndividualView(openIndividualView: true));
 			portrait.texture = GameController.GetPortraitForIndividual(individual);
 			nameText.text = individual.CompleteName;
 			helpObject.SetActive(value: true);

@@ -8,7 +8,7 @@ public class LocalizationDictionaryHelper
 {
     public Dictionary<string, string> KeyValues = new Dictionary<string, string>();
 
-    public void AddKeyForFaction(factions faction, int index)
+    public void AddKeyForFaction(factions faction, int index = 0)
     {
         // Index 0 gives "[FACTION]", index 2 gives "[FACTION2]"; the other Add methods build keys
         // the same way.
@@ -22,7 +22,7 @@ public class LocalizationDictionaryHelper
         KeyValues.Add(key, LocalizeFaction(faction));
     }
 
-    public void AddKeyForGood(string goodIdName, int index)
+    public void AddKeyForGood(string goodIdName, int index = 0)
     {
         string key = "[GOOD";
         if (index > 0)
@@ -33,7 +33,7 @@ public class LocalizationDictionaryHelper
         KeyValues.Add(key, LocalizeGood(goodIdName));
     }
 
-    public void AddKeyForValue(float value, int index)
+    public void AddKeyForValue(float value, int index = 0)
     {
         string key = "[VALUE";
         if (index > 0)
@@ -45,7 +45,7 @@ public class LocalizationDictionaryHelper
         KeyValues.Add(key, value.ToString());
     }
 
-    public void AddKeyForString(string value, int index)
+    public void AddKeyForString(string value, int index = 0)
     {
         string key = "[STRING";
         if (index > 0)

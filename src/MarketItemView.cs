@@ -148,7 +148,7 @@ public class MarketItemView : MonoBehaviour
     /// Rebuilds every row from scratch, destroying old rows. Capacity and money are read once for
     /// the whole list.
     /// </summary>
-    public void UpdateItemList(bool resetScrollbar)
+    public void UpdateItemList(bool resetScrollbar = false)
     {
         Clear();
 

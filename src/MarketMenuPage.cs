@@ -469,7 +469,7 @@ public class MarketMenuPage : TabPageController
                 interactable = true;
 
             }
-            else if (otherItemView.CurrentLocation == MarketItemView.StorageLocation.Kontor && townMenuController.CurrentTown.mayor.faction == Faction.Hanse)
+            else if (otherItemView.CurrentLocation == MarketItemView.StorageLocation.Kontor && townMenuController.CurrentTown.mayor.faction == factions.hanse)
             {
                 interactable = true;
             }
@@ -559,7 +559,7 @@ public class MarketMenuPage : TabPageController
         {
             interactable = currentPlayerShiplist.Count > 0;
         }
-        else if (targetMarketView.CurrentLocation == MarketItemView.StorageLocation.Kontor && townMenuController.CurrentTown.mayor.faction == Faction.Hanse)
+        else if (targetMarketView.CurrentLocation == MarketItemView.StorageLocation.Kontor && townMenuController.CurrentTown.mayor.faction == factions.hanse)
         {
             if (currentTown.commercialAgents[this.playerFamily] != null)
                 interactable = true;
@@ -610,7 +610,7 @@ public class MarketMenuPage : TabPageController
         bool interactable = false;
 
         // Outside a Hanse town the kontor rows stay read-only whatever the other panel shows.
-        if (townMenuController.CurrentTown.mayor.faction == Faction.Hanse)
+        if (townMenuController.CurrentTown.mayor.faction == factions.hanse)
         {
             if (targetMarketView.CurrentLocation == MarketItemView.StorageLocation.Ship)
             {
@@ -689,7 +689,7 @@ public class MarketMenuPage : TabPageController
         kontorNoHanseImage.SetActive(false);
         kontorWasHanseImage.SetActive(false);
         kontorIsHanseImage.SetActive(false);
-        if (townMenuController.CurrentTown.mayor.faction == Faction.Hanse)
+        if (townMenuController.CurrentTown.mayor.faction == factions.hanse)
         {
             kontorIsHanseImage.SetActive(true);
             if (townMenuController.CurrentTown.commercialAgents[GameController.instance.playerFamily] == null)

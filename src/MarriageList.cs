@@ -24,8 +24,8 @@ public class MarriageList : WindowController
 	{
 		List<Individual> list = new List<Individual>();
 		list.Add(individual);
-		// Standing changes for the marrying family before the marriage itself. Only a woman
-		// leading her family marries with protection; all others pass noProtection.
+		// Standing changes for the marrying family before the marriage itself. Both branches
+		// marry into the man's family (autoMarryToMaleFamily is true by default).
 		individual.family.council.CouncilFactionData.familyDiplomacy.ChangeStanding(individual.family, CouncilManager.instance.councilConfig.marryPersonTradeFaction, list);
 		if (!individual.male && individual.family.paterfamilias == individual)
 		{
@@ -33,7 +33,7 @@ public class MarriageList : WindowController
 		}
 		else
 		{
-			individual.Marry(chosenSpouse, noProtection: true);
+			individual.Marry(chosenSpouse, autoMarryToMaleFamily: true);
 		}
 		SoundManager.instance.PlayEffectSound("cheers", 1);
 		SoundManager.instance.PlayEffectSound("marry", 0);

@@ -1,4 +1,3 @@
-using Logic;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -239,7 +238,7 @@ public class MayorElectionGame : MonoBehaviour
         // Converts the world position to canvas units by subtracting the UI root offset and
         // dividing by the canvas scale. For example, with a scale of 2, a screen point of (800,
         // 400) becomes (400, 200).
-        Vector2 pos = CameraManager.CurrentCamera.WorldToScreenPoint(thoughtBubbleAIPos.position) -
+        Vector2 pos = (Vector2)CameraManager.CurrentCamera.WorldToScreenPoint(thoughtBubbleAIPos.position) -
             GameController.instance.ui.GetComponent<RectTransform>().anchoredPosition;
         pos/= GameController.instance.ui.GetComponent<Canvas>().scaleFactor;
         ((RectTransform)GameController.instance.ui.electionUI.thoughtBubble.transform).anchoredPosition = pos;

@@ -177,7 +177,7 @@ public class MayorElectionVotingWindow : WindowController
 	/// </summary>
 	public void Close()
 	{
-		SoundManager.instance.PlaySound(Sound.UI_close_element);
+		SoundManager.instance.PlaySound("UI_close_element");
 		CloseWindow();
 		GameController.instance.ui.individualView.CloseWindow();
 		if (!ced1.influences[currentSelectedID].lockedDiplomacy)
@@ -206,7 +206,7 @@ public class MayorElectionVotingWindow : WindowController
 	/// </summary>
 	public void ConfirmWindow()
 	{
-		SoundManager.instance.PlaySound(Sound.UI_close_element);
+		SoundManager.instance.PlaySound("UI_close_element");
 		CloseWindow();
 		GameController.instance.ui.individualView.CloseWindow();
 		// A hidden diplomacy section has no valid cost, so points are returned even if they exceed
@@ -256,7 +256,6 @@ public class MayorElectionVotingWindow : WindowController
 		if (id == 1 || id == 0)
 		{
 			GameController.UI.individualView.Init(game.allChairs[id].individual, false, false);
-			GameController.UI.individualView.ignoreLetterComponent = true;
 			return;
 		}
 		// Suppresses the confirm button inside LockInfluenceOptions while the panel is being
@@ -607,7 +606,7 @@ public class MayorElectionVotingWindow : WindowController
 
 	public void PortraitArrowChange(int change)
 	{
-		SoundManager.instance.PlaySound(Sound.UI_click_button);
+		SoundManager.instance.PlaySound("UI_click_button");
 
 		arrowId += change;
 		// Adding the count before the modulo keeps the index non-negative when stepping left from
@@ -633,7 +632,7 @@ public class MayorElectionVotingWindow : WindowController
 
 	public void ClickOnMarriagePortrait(int portraitId)
 	{
-		SoundManager.instance.PlaySound(Sound.UI_click_button);
+		SoundManager.instance.PlaySound("UI_click_button");
 
 		// Clicking the selected portrait again deselects it and clears the spouse promise on both
 		// sides.

@@ -1,4 +1,21 @@
 /// <summary>
+/// Category of a message. The value indexes the category icon arrays of the message system, so
+/// the values are contiguous from 0 in this order.
+/// </summary>
+public enum MessageDataType
+{
+    shipBattle,
+    playerFamily,
+    mayorElection,
+    factionCouncil,
+    townGrowth,
+    historicalEvents,
+    disasters,
+    pirates,
+    quest
+}
+
+/// <summary>
 /// Localisation keys for the category icon tooltips.
 /// </summary>
 internal static class MessageDataTypeMethods

@@ -35,7 +35,7 @@ public class MissionBecomeShipCaptain : Mission
             MissionEventIndividualGetsJob ev = (MissionEventIndividualGetsJob)missionEvent;
             // A job given for any other reason leaves the step open. Only a captain assignment
             // clears the highlight and completes the step.
-            if (ev.mode == MissionEventIndividualGetsJob.ReasonForJob.Captain)
+            if (ev.mode == Jobmode.captain)
             {
                 GameController.instance.ui.statusBar.SetHighlightFamilyList(false);
                 accomplished = true;

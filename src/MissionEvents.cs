@@ -287,7 +287,7 @@ public class MissionEventSearchSpouse : MissionEvent
 public class MissionEventMarrySpouse : MissionEvent
 {
 	public bool marrySpouse;
-	public MissionEventMarrySpouse(bool marrySpouse) : base(EventType.MarrySpouse)
+	public MissionEventMarrySpouse(bool marrySpouse = true) : base(EventType.MarrySpouse)
 	{
 		this.marrySpouse = marrySpouse;
 	}

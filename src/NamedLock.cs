@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using RiverTools;
 
 /// <summary>
 /// Play is locked while any key is held; a key counts once no matter how often it is locked.

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
-using Rewired;
 
 /// <summary>
 /// Runs its steps one after another; a null current step means the scenario is not running. The

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
-using Rewired;
 
 /// <summary>
 /// Holds the running scenario, with emptyScenario standing for "none". The static instance is

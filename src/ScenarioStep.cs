@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
-using Rewired;
 
 /// <summary>
 /// Base step whose hooks all do nothing. Its defaults (blue channel, zoom 0, standing updated, all

@@ -123,7 +123,7 @@ public class Selectable : MonoBehaviour
 			selectHandler(pointerData);
 	}
 
-	public void Deselect(PointerEventData pointerData)
+	public void Deselect(PointerEventData pointerData = null)
 	{
 		// Cleared before the layers are reset so that the deselect handler already sees no
 		// selection.

@@ -2,9 +2,6 @@ using UnityEngine;
 using System;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using AmphibiousAssault.GameLocalization;
-using RadialUI;
-using riverMagicTools;
 
 /// <summary>
 /// Logic used by the ship menu window; class contains the logic necessary to manage the various UI components of the ship menu.

@@ -10,7 +10,7 @@ public class ShipModelTextureDisplay : MonoBehaviour {
     /// Hides every model, then shows only the one whose array index is the ship type value; with a
     /// null ship nothing is visible.
     /// </summary>
-    public void DisplayShipTexture (Ship ship, bool showBattleShipModel) {
+    public void DisplayShipTexture (Ship ship, bool showBattleShipModel = false) {
 
         
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RiverTools;
 
 /// <summary>
 /// Slot on the board that lowers or raises the ship standing on it.

@@ -249,7 +249,7 @@ public class ShipyardMenuPage : TabPageController
                     {
                         foreach (var commercialKvp in town.commercialAgents)
                         {
-                            if (commercialKvp.Value != null && commercialKvp.Value.faction == factions.PLAYER)
+                            if (commercialKvp.Value != null && commercialKvp.Value.faction == factions.player)
                             {
                                 oursNearby = true;
                                 break;

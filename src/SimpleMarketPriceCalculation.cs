@@ -127,7 +127,7 @@ public class SimpleMarketPriceCalculation : IPriceCalculation
 			goodCategory category = GameController.instance.mBaseGoods[(goodId)good.mGoodID].category;
 			goodQuality quality = GameController.instance.mBaseGoods[(goodId)good.mGoodID].mQuality;
 			
-			if(category == goodCategory.None)
+			if(category == goodCategory.none)
 			{
 				longTimePriceModifier += GameController.instance.generalConfig.categoryNoneModifier;
 			}

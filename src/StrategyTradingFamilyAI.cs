@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RiverTools;
 
 /// <summary>
 /// Computer-run trading for one council family. Once a month it rebuilds the favourite goods and
@@ -682,7 +681,7 @@ public class StrategyTradingFamilyAI : SerializableMonoBehaviour
         }
 
         // Plague
-        if (goodData.GoodId == goodId.medicin && EventController.instance.IsEventRunning(town, EventController.EventType.ET_PLAGUE))
+        if (goodData.GoodId == goodId.medicine && EventController.instance.IsEventRunning(town, EventController.EventType.ET_PLAGUE))
         {
             // The 1000 is far above ordinary scores, so plague medicine wins any sort by
             // wantedFactor.
@@ -973,7 +972,7 @@ public class StrategyTradingFamilyAI : SerializableMonoBehaviour
         {
             // Indexes the stock list directly, so every reachable town must list medicine and
             // plague_herbs.
-            if (townMedicin.market.stocklist[goodId.medicin].count > 0)
+            if (townMedicin.market.stocklist[goodId.medicine].count > 0)
             {
                 townsMedicin.Add(townMedicin);
             }
@@ -983,7 +982,7 @@ public class StrategyTradingFamilyAI : SerializableMonoBehaviour
             }
             foreach (ProductionBuilding building in townMedicin.townSimulation.productionBuildings)
             {
-                if (building.CanCreateGood(goodId.medicin, true, true))
+                if (building.CanCreateGood(goodId.medicine, true, true))
                 {
                     townsProduction.Add(townMedicin);
                     break;
@@ -1039,13 +1038,13 @@ public class StrategyTradingFamilyAI : SerializableMonoBehaviour
         AITaskTrading taskBuyThere = new AITaskTrading();
         FavouriteGoodsData goodDataThere = new FavouriteGoodsData();
         goodDataThere.isBuying = true;
-        goodDataThere.GoodId = buyMedicin ? goodId.medicin : goodId.plague_herbs;
+        goodDataThere.GoodId = buyMedicin ? goodId.medicine : goodId.plague_herbs;
         taskBuyThere.AddGoodAndTown(goodDataThere, town);
         Owner.playerTrader.AddTask(taskBuyThere, convoy);
         AITaskTrading taskBuyHere = new AITaskTrading();
         FavouriteGoodsData goodDataHere = new FavouriteGoodsData();
         goodDataHere.isBuying = false;
-        goodDataHere.GoodId = buyMedicin ? goodId.medicin : goodId.plague_herbs;
+        goodDataHere.GoodId = buyMedicin ? goodId.medicine : goodId.plague_herbs;
         taskBuyHere.AddGoodAndTown(goodDataHere, townPlague);
         Owner.playerTrader.AddTask(taskBuyHere, convoy);
 
@@ -1345,7 +1344,7 @@ public class StrategyTradingFamilyAI : SerializableMonoBehaviour
         // Finishing a medicine or herb sale frees a slot in the shared plague cap.
         if (!goodData.isBuying)
         {
-            if (goodData.GoodId == goodId.medicin || goodData.GoodId == goodId.plague_herbs)
+            if (goodData.GoodId == goodId.medicine || goodData.GoodId == goodId.plague_herbs)
             {
                 convoysDealingWithPlague.value.Remove(convoy_);
             }
@@ -1592,7 +1591,7 @@ public class StrategyTradingFamilyAI : SerializableMonoBehaviour
                 {
                     numWarships++;
                 }
-                else if (battleShipType == BattleShipType.player)
+                else if (battleShipType == BattleShipType.transporter)
                 {
                     numPlayerShips++;
                 }

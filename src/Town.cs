@@ -1,8 +1,6 @@
 #pragma warning disable 0618
 using System;
 using System.Collections.Generic;
-using RiverTools;
-using Rewired;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
@@ -509,7 +507,7 @@ public class Town : SerializableMonoBehaviourWithLocation {
         return BuyGood(trader, id, amount, tradeInitiators);
     }
 
-    public TradeInformation BuyGood(PlayerTrader trader, goodId id, int amount, List<Individual> tradeInitiators) {
+    public TradeInformation BuyGood(PlayerTrader trader, goodId id, int amount, List<Individual> tradeInitiators = null) {
         if (trader == GameController.instance.ControlledPlayer) {
             HintManager.instance.TriggerHint(HintManager.HintTrigger.HintPerishable, HintWindow.HintWindowPosition.left);
         }
@@ -1011,7 +1009,7 @@ public class Town : SerializableMonoBehaviourWithLocation {
             return true;
         }
 		FactionCouncil tCouncil = CouncilManager.instance.GetCouncil (Council.GetFaction (), null) as FactionCouncil;
-        if (tCouncil.GetRelationShipTo(trader.Data.Faction) == RelationShipStatus.Alliance) {
+        if (tCouncil.GetRelationShipTo(trader.Data.Faction) == FactionRelationship.Diplomatic) {
             return true;
         }
 
@@ -1126,7 +1124,7 @@ public class Town : SerializableMonoBehaviourWithLocation {
     /// At most 3 quests. A mandatory quest evicts the oldest (index 0) until there is room. An
     /// optional one is refused with null.
     /// </summary>
-    public Quest AddQuest(Quest quest, bool isMandatory) {
+    public Quest AddQuest(Quest quest, bool isMandatory = false) {
         if (allQuests.Count >= 3) {
             if (isMandatory) {
                 while (allQuests.Count >= 3) {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
-using WelraNex;
 
 /// <summary>
 /// Drives one town's council: mayor pay, the election cycle, a player-involved election and its
@@ -633,12 +632,12 @@ public class TownCouncil : BaseCouncil
 
    IEnumerator LoadCouncilScene()
    {
-        ((UIPersistentSceneController)ApplicationManager.instance.GetSceneInfo(WelraNex.Scenes.UIPersistent).controller).ShowIngameLoadingScreen(true);
+        ((UIPersistentSceneController)ApplicationManager.instance.GetSceneInfo(Scenes.UIPersistent).controller).ShowIngameLoadingScreen(true);
 
         // Set before loading so a save taken during the minigame reloads into it.
         mayorGameRunning = true;
 
-        AsyncOperation aOP = ApplicationManager.instance.LoadScene(WelraNex.Scenes.CouncilScene);
+        AsyncOperation aOP = ApplicationManager.instance.LoadScene(Scenes.CouncilScene);
 
         if (aOP != null)
         {
@@ -658,7 +657,7 @@ public class TownCouncil : BaseCouncil
             IOManager.instance.Autosave(true);
         }
 
-        ((UIPersistentSceneController)ApplicationManager.instance.GetSceneInfo(WelraNex.Scenes.UIPersistent).controller).ShowIngameLoadingScreen(false);
+        ((UIPersistentSceneController)ApplicationManager.instance.GetSceneInfo(Scenes.UIPersistent).controller).ShowIngameLoadingScreen(false);
 
         isCouncilGameLoading = false;
 

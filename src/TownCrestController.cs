@@ -283,7 +283,7 @@ public class TownCrestController : MonoBehaviour, IPointerClickHandler
     /// Trend comes from comparing with the previous call's population. Passing initAfterSpawn makes
     /// them equal, so the first reading is Stable.
     /// </summary>
-    public void UpdatePopulationSlider(bool initAfterSpawn)
+    public void UpdatePopulationSlider(bool initAfterSpawn = false)
     {
         population = town.market.population;
         if(initAfterSpawn)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using ExtensionMethods;
 
 public class TownManager : MonoBehaviour {
 	public static TownManager instance;

@@ -379,7 +379,7 @@ public class TownMarketItem : ListItem
         tmpTrader = trader;
         tmpGoodQuality = quality;
         string text = string.Empty;
-        if (trader.Data.Faction == TownFaction.Hanse && storageLocation == MarketItemView.StorageLocation.Market)
+        if (trader.Data.Faction == factions.hanse && storageLocation == MarketItemView.StorageLocation.Market)
         {
             int minReputationToTradeGoodsOfQuality = townMenuController.CurrentTown.Council.CouncilTownData.CouncilDiplomacy.GetMinReputationToTradeGoodsOfQuality(quality, trader.Data.Faction);
             string empty = string.Empty;
@@ -440,7 +440,7 @@ public class TownMarketItem : ListItem
                     // A plague town at war with this town's faction, or one where this town's
                     // council has a standing above 30, re-enables the row. This plain assignment
                     // also undoes any disabling by the money, cargo and reputation checks above.
-                    if ((CouncilManager.instance.GetCouncil(townMenuController.CurrentTown.Council.GetFaction()) as FactionCouncil).GetRelationShipTo(component.Council.GetFaction()) == DiplomacyRelationshipStatus.War || townMenuController.CurrentTown.Council.CouncilTownData.CouncilDiplomacy.GetStanding(component.Council.GetFaction()) > 30)
+                    if ((CouncilManager.instance.GetCouncil(townMenuController.CurrentTown.Council.GetFaction()) as FactionCouncil).GetRelationShipTo(component.Council.GetFaction()) == FactionRelationship.War || townMenuController.CurrentTown.Council.CouncilTownData.CouncilDiplomacy.GetStanding(component.Council.GetFaction()) > 30)
                     {
                         base.interactable = true;
                     }
@@ -487,7 +487,7 @@ public class TownMarketItem : ListItem
     /// </summary>
     private void SetDefaultTooltipValues(goodId id)
     {
-        tooltipTrigger.tooltipText = LocalizationManager.instance.GetLocalizedValue("id_ui_category") + ": " + LocalizationDictionaryHelper.LocalizeGoodCategory(id) + "\n";
+        this.tooltipTrigger.tooltipText = LocalizationManager.instance.GetLocalizedValue("id_ui_category") + ": " + LocalizationDictionaryHelper.LocalizeGoodCategory(id) + "\n";
         TooltipTrigger tooltipTrigger = this.tooltipTrigger;
         tooltipTrigger.tooltipText = tooltipTrigger.tooltipText + LocalizationManager.instance.GetLocalizedValue("id_ui_quality") + ": " + LocalizationDictionaryHelper.LocalizeGoodQuality(id) + "\n";
         TooltipTrigger tooltipTrigger2 = this.tooltipTrigger;
@@ -520,7 +520,7 @@ public class TownMarketItem : ListItem
     public void BuyProduct()
     {
         // The sound plays on every click, even when there is nothing to trade.
-        SoundManager.instance.PlaySound("battle_drop_points", playMultiple: false);
+        SoundManager.instance.PlaySound("battle_drop_points");
         // A trade is started only when the market count is positive or when owned goods have trade
         // information.
         if ((currentGood != null && currentGood.count > 0) || (currentTradeInformations != null && currentTradeInformations.Count > 0))

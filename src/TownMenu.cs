@@ -104,8 +104,8 @@ public class TownMenu : MonoBehaviour
 		}
 		else
 		{
-			// show locking icons if faction == NoFaction or players ship is not in the town
-			if(currentTown.mayor.faction == Town.Faction.NoFaction || currentTown.playerShipInHabour() == false)
+			// show locking icons if faction == none or players ship is not in the town
+			if(currentTown.mayor.faction == factions.none || currentTown.playerShipInHabour() == false)
 			{
 				foreach(var tt in tooltipsToLock)
 					tt.enabled = false;
@@ -211,10 +211,10 @@ public class TownMenu : MonoBehaviour
 			tooltipsToLock[1].enabled = false;
 		}
 
-		// show lock icons for councile, population and production window if faction != NoFaction and player ship not in town
+		// show lock icons for councile, population and production window if faction != none and player ship not in town
 		if(currentTown != null)
         {
-			if (currentTown.mayor.faction != Town.Faction.NoFaction)
+			if (currentTown.mayor.faction != factions.none)
 			{
 				if (currentTown.playerShipInHabour() == false)
 				{

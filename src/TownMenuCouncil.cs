@@ -63,7 +63,7 @@ public class TownMenuCouncil : MonoBehaviour
 
         LocalizationDictionaryHelper parser = new LocalizationDictionaryHelper();
 
-        CouncilSession previousSession = townMenu.currentTown.Council.GetSessionHistoryEntry(ECouncilSessionTopic.CST_LEADER_ELECTION);
+        CouncilSessionHistory previousSession = townMenu.currentTown.Council.GetSessionHistoryEntry(ECouncilSessionTopic.CST_LEADER_ELECTION);
         // Months left until the next election = max(0, period − months since the last election).
         // For example, a period of 24 with 30 months elapsed shows 0.
         int monthsSinceElection = GameController.instance.gameMonths - previousSession.sessionMonth;

@@ -308,7 +308,7 @@ public class TownMenuMarket : MonoBehaviour
     private void RefreshKontorStockItems()
     {
         // setActive decides whether items can be traded. Office with market needs a docked ship,
-        // and only a commerce mayor allows it. With a commercial agent the mayor rule is the same.
+        // and only a Hanse mayor allows it. With a commercial agent the mayor rule is the same.
         bool setActive = false;
 
         if (notShownView != ScrollView.ship)
@@ -320,7 +320,7 @@ public class TownMenuMarket : MonoBehaviour
         }
         else
         {
-            if (townMenu.currentTown.mayor.faction == Faction.commerce)
+            if (townMenu.currentTown.mayor.faction == factions.hanse)
             {
                 if (currentPlayerShiplist.Count > 0 || townMenu.currentTown.commercialAgents[(Family)playerFamily] != null)
                 {
@@ -377,7 +377,7 @@ public class TownMenuMarket : MonoBehaviour
         }
         else
         {
-            if (townMenu.currentTown.mayor.faction == Faction.commerce)
+            if (townMenu.currentTown.mayor.faction == factions.hanse)
             {
                 if (currentPlayerShiplist.Count > 0 || townMenu.currentTown.commercialAgents[(Family)GameController.instance.playerFamily] != null)
                 {
@@ -415,7 +415,7 @@ public class TownMenuMarket : MonoBehaviour
 
     /// <summary>
     /// The ship list only needs a ship when the market is shown; trading against the market also
-    /// requires a commerce mayor.
+    /// requires a Hanse mayor.
     /// </summary>
     private void RefreshShipStockItems()
     {
@@ -430,7 +430,7 @@ public class TownMenuMarket : MonoBehaviour
         }
         else
         {
-            if (townMenu.currentTown.mayor.faction == Faction.commerce && currentPlayerShiplist.Count > 0)
+            if (townMenu.currentTown.mayor.faction == factions.hanse && currentPlayerShiplist.Count > 0)
             {
                 setActive = true;
             }
@@ -491,7 +491,7 @@ public class TownMenuMarket : MonoBehaviour
             {
                 // Buying into the office has no space check and passes no captain, unlike the ship
                 // purchase.
-                TradeInformation info = townMenu.currentTown.BuyGood(GameController.instance.ControlledPlayer, (goodId)item.currentGood.mGoodID, tradeAmount, null);
+                TradeInformation info = townMenu.currentTown.BuyGood(GameController.instance.ControlledPlayer, (goodId)item.currentGood.mGoodID, tradeAmount, (List<Individual>)null);
                 townMenu.currentTown.kontorStorages[(Family)playerFamily].Store(info);
                 MissionManager.instance.OnMissionEvent(new MissionEventTownStorageChanged(townMenu.currentTown, info));
                 RefreshKontorStockItems();
@@ -525,7 +525,7 @@ public class TownMenuMarket : MonoBehaviour
                     sellAmount = item.totalCount;
                 }
 
-                townMenu.currentTown.SellGood(GameController.instance.ControlledPlayer, sellAmount, item.currentTradeInformations, null);
+                townMenu.currentTown.SellGood(GameController.instance.ControlledPlayer, sellAmount, item.currentTradeInformations, (List<Individual>)null);
                 // Removal runs after the sale and uses the same trade infos, so the sold amount
                 // leaves the office.
                 townMenu.currentTown.kontorStorages[(Family)playerFamily].Remove(item.currentTradeInformations, ref sellAmount);

@@ -23,7 +23,7 @@ public class TownMenuQuests : MonoBehaviour
     /// A full refresh rebuilds the rows; otherwise only the completion state of each existing row
     /// is updated.
     /// </summary>
-    public void RefreshList(bool fullRefresh)
+    public void RefreshList(bool fullRefresh = false)
     {
         if(fullRefresh)
         {

@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
-using ww.enums;
 
 /// <summary>
 /// Shipyard screen of the town menu: groups ship offers by class then type, tracks the selected
@@ -203,7 +202,7 @@ public class TownMenuShipyard : MonoBehaviour
                     {
                         foreach (KeyValuePair<Family, Individual> entry in town.commercialAgents)
                         {
-                            if (entry.Value.faction == Faction.Players)
+                            if (entry.Value.faction == factions.player)
                             {
                                 active = true;
                                 break;

@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
-using RiverHunter;
 using UnityEngine;
-using RiverTools;
 using UnityEngine.UI;
 
 /// <summary>

@@ -108,11 +108,11 @@ public class TownQuestItem : MonoBehaviour
         // array are dropped.
         int index = 0;
         //Handle rewards
-        if (quest.town.mayor.faction == Faction.Hanse)
+        if (quest.town.mayor.faction == factions.hanse)
         {
-            if(quest.titleKeyForHanseTowns != string.Empty)
+            if(quest.titleKey != string.Empty)
             {
-                titleField.text = LocalizationManager.instance.GetLocalizedValue(quest.titleKeyForHanseTowns);
+                titleField.text = LocalizationManager.instance.GetLocalizedValue(quest.titleKey);
             }
             if(quest.overwriteKeyForHanseTowns != string.Empty)
             {
@@ -152,9 +152,9 @@ public class TownQuestItem : MonoBehaviour
         }
         else
         {
-            if (quest.titleKeyForNonHanseTowns != string.Empty)
+            if (quest.titleKey != string.Empty)
             {
-                titleField.text = LocalizationManager.instance.GetLocalizedValue(quest.titleKeyForNonHanseTowns);
+                titleField.text = LocalizationManager.instance.GetLocalizedValue(quest.titleKey);
             }
             if (quest.overwriteKeyForNonHanseTowns != string.Empty)
             {

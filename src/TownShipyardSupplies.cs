@@ -94,7 +94,7 @@ public class TownShipyardSupplies : MonoBehaviour
 
             currentAmount.color = color;
             LocalizationDictionaryHelper dict = new LocalizationDictionaryHelper ();
-            dict.AddKeyForString (System.Math.Round(currentConvoy.NumDaysSupplySufficient,1).ToString(), DictionaryValueIndex.First);
+            dict.AddKeyForString (currentConvoy.NumDaysSupplySufficient.ToString(), DictionaryValueIndex.First);
             lastingDuration.text = dict.Replace ("id_ui_provisionslast");
             // The slider maximum is the smaller of affordable units, rounded down, and free space,
             // rounded up: 55 money at 10 each with 3.5 free gives min(5, 4) = 4.

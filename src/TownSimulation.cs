@@ -269,7 +269,7 @@ public class TownSimulation : SerializableMonoBehaviour
             // not compared with the amount credited.
             int fee = UnityEngine.Mathf.RoundToInt(factionCouncil.factionGoods.GetFeePercentageForGood((goodId)good.mGoodID) * good.count);
             factionCouncil.factionGoods.AddGoods((goodId)good.mGoodID, fee);
-            int toRemove = town.BuyGood(GameController.instance.DemandAI, (goodId)good.mGoodID, fee, null).count;
+            int toRemove = town.BuyGood(GameController.instance.DemandAI, (goodId)good.mGoodID, fee, (List<Individual>)null).count;
         }
     }
 
@@ -1481,21 +1481,21 @@ public class TownSimulation : SerializableMonoBehaviour
         LocalizationDictionaryHelper dict = new LocalizationDictionaryHelper();
 
         dict.AddKeyForValue(startingActualPeriodNumber,
-            additionalAmountPlaceHolder: 0);
+            index: 0);
         dict.AddKeyForString(
             LocalizationManager.instance.GetLocalizedValue("id_month_abbrev_" + startingMonthID),
-            additionalAmountPlaceHolder: 0);
+            index: 0);
         dict.AddKeyForValue(endingActualPeriodNumber,
-            additionalAmountPlaceHolder: 1);
+            index: 1);
 
         dict.AddKeyForString(
             LocalizationManager.instance.GetLocalizedValue("id_month_abbrev_" + endingMonthID),
-            additionalAmountPlaceHolder: 1);
+            index: 1);
         dict.AddKeyForValue(currentPeriodNumber,
-            additionalAmountPlaceHolder: 2);
+            index: 2);
         dict.AddKeyForString(
             LocalizationManager.instance.GetLocalizedValue("id_month_abbrev_" + currentMonthID),
-            additionalAmountPlaceHolder: 2);
+            index: 2);
         return dict.Replace("id_tut_population_consumption_title");
     }
 
@@ -1515,10 +1515,10 @@ public class TownSimulation : SerializableMonoBehaviour
         LocalizationDictionaryHelper dict = new LocalizationDictionaryHelper();
 
         dict.AddKeyForValue(endingActualPeriodNumber,
-            additionalAmountPlaceHolder: 0);
+            index: 0);
         dict.AddKeyForString(
             LocalizationManager.instance.GetLocalizedValue("id_month_abbrev_" + endingMonthID),
-            additionalAmountPlaceHolder: 0);
+            index: 0);
         return dict.Replace("id_ui_population_covered_until");
     }
     #endregion

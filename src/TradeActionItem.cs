@@ -30,7 +30,7 @@ public class TradeActionItem : MonoBehaviour {
         bool kontor = false;
         // Buying and taking out of storage add goods and show as "+"; every other type shows as
         // "-".
-        if (action.actionType == TradeAction.ActionType.BuyFromMarket || action.actionType == TradeAction.ActionType.RetrieveFromKontor)
+        if (action.actionType == TradeAction.ActionType.Buy || action.actionType == TradeAction.ActionType.RetrieveFromKontor)
         {
             count = "+";
             actionText.color = UIStyleConfig.instance.positiveAlertColor;

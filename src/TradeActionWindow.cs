@@ -1,9 +1,7 @@
-using Rewired;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using EncompassingSettings;
 
 public class TradeActionWindow : WindowController
 {
@@ -350,7 +348,7 @@ public class TradeActionWindow : WindowController
     {
         // Tab 1 is the warehouse list, usable only when the town council belongs to the guild
         // faction.
-        if(town.Council.GetFaction() != playerFaction.Guild)
+        if(town.Council.GetFaction() != factions.hanse)
         {
             noKontorTooltip.enabled = true;
             tabController.DisableTab(1);

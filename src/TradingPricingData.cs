@@ -1,5 +1,4 @@
 using System;
-using NaughtyAttributes;
 
 [Serializable]
  public struct TradingPricingData {

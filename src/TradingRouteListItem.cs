@@ -1,4 +1,3 @@
-using EncompassingSettings;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

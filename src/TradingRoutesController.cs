@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Rewired;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -112,7 +111,7 @@ public class TradingRoutesController : WindowController
                 GameController.instance.ui.mapFilter.AddAlwaysVisibleTown(waypoint.Destination);
             }
         }
-        GameController.instance.ui.mapFilter.NotifyTownUpdateNeeded(shouldNameTownsChange: true);
+        GameController.instance.ui.mapFilter.NotifyTownUpdateNeeded(immediately: true);
 
         // Passing null is allowed here and is how the visualizer learns nothing is selected.
         TradeRouteVisualizer.instance.MarkTradeRouteAsSelected(route);
@@ -205,7 +204,7 @@ public class TradingRoutesController : WindowController
             foreach (TradeWaypoint waypoint in selectedTradingRoute.Waypoints) {
                 GameController.instance.ui.mapFilter.AddAlwaysVisibleTown(waypoint.Destination);
             }
-            GameController.instance.ui.mapFilter.NotifyTownUpdateNeeded(shouldNameTownsChange: true);
+            GameController.instance.ui.mapFilter.NotifyTownUpdateNeeded(immediately: true);
         }
         
         

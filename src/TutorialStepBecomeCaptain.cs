@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
-using Rewired;
 
 public class TutorialStepBecomeCaptain : TutorialStep {
     MissionBecomeShipCaptain _mission;

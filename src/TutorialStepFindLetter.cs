@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
-using Rewired;
 
 /// <summary>
 /// Tutorial steps map border values from the red channel: r 0.6 gives 1, r 0.4 gives 0. Zoom values

@@ -29,7 +29,7 @@ public class TutorialStepShowGoodInfo : TutorialStep
 
 
 
-				Mission mission = new MissionGoodInfo ();
+				MissionGoodInfo mission = new MissionGoodInfo ();
 				mission.Init ();
 				_mission = mission;
 				MissionManager.instance.TriggerMission (mission, true);

@@ -217,7 +217,7 @@ public class UIPersistentSceneController : SceneController
         infoController.OnOK = closeCallback;
     }
 
-    public void ShowPopup(string text, PopupController.PopupResult confirmCallback, PopupController.PopupResult cancelCallback)
+    public void ShowPopup(string text, PopupController.PopupResult confirmCallback, PopupController.PopupResult cancelCallback = null)
     {
         popupController.Init(text);
         popupController.OnConfirm = confirmCallback;
@@ -267,7 +267,7 @@ public class UIPersistentSceneController : SceneController
         escapeMenuController.EnableSaveButton(enable);
     }
 
-    public void ShowTransitionScreen(SingleSplashScreen.OnFadedIn fadeIn, SingleSplashScreenBase.OnFinished finished)
+    public void ShowTransitionScreen(SingleSplashScreen.OnFadedIn fadeIn, SingleSplashScreenBase.OnFinished finished = null)
     {
         transitionScreen.onFadedIn = fadeIn;
         transitionScreen.Show(finished);

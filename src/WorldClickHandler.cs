@@ -13,7 +13,7 @@ public class WorldClickHandler : MonoBehaviour
 		PointerEventData pointerData = (PointerEventData)data;
 
 		//If nothing is selected, this does not apply
-		if (Selectable.currentlySelected[SelectableType.Convoy] == null)
+		if (Selectable.currentlySelected[(int)SelectionType.Convoy] == null)
 			return;
 
 		if (pointerData.button == PointerEventData.InputButton.Left)
@@ -55,14 +55,14 @@ public class WorldClickHandler : MonoBehaviour
 			return;
 
 		// Only convoys owned by the player in control can be sent.
-		if (Selectable.currentlySelected[SelectableType.Convoy] == null || Selectable.currentlySelected[SelectableType.Convoy].GetComponent<Convoy>().owner != GameController.instance.ControlledPlayer)
+		if (Selectable.currentlySelected[(int)SelectionType.Convoy] == null || Selectable.currentlySelected[(int)SelectionType.Convoy].GetComponent<Convoy>().owner != GameController.instance.ControlledPlayer)
 			return;
 
-		if (Selectable.currentlySelected[SelectableType.Convoy].GetComponent<Convoy>().isMutinying)
+		if (Selectable.currentlySelected[(int)SelectionType.Convoy].GetComponent<Convoy>().isMutinying)
 			return;
 
 		
-		Convoy c = Selectable.currentlySelected[SelectableType.Convoy].GetComponent<Convoy>();
+		Convoy c = Selectable.currentlySelected[(int)SelectionType.Convoy].GetComponent<Convoy>();
 		// The start name is set to open sea before a possible undock.
 		c.StartPosName = LocalizationManager.instance.GetLocalizedValue("id_ui_open_sea");
 		

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Rewired;
 
 /// <summary>
 /// Abstract class used for entities that have distinct behavior during drawer zooming.

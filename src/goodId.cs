@@ -7,6 +7,18 @@ public struct goodId {
     this.value = value;
   }
 
+  /// <summary>
+  /// Goods the code names directly. Each value must equal the mID of that good in goodList.json.
+  /// none is 0, which no good gets: ids are handed out from 1.
+  /// </summary>
+  public static readonly goodId none = new goodId(0);
+  public static readonly goodId grain = new goodId(1);
+  public static readonly goodId plague_herbs = new goodId(2);
+  public static readonly goodId medicine = new goodId(3);
+  public static readonly goodId PelzeLuxus = new goodId(4);
+  public static readonly goodId quinine = new goodId(6);
+  public static readonly goodId Serum = new goodId(7);
+
   public uint GetId() {
     return value;
   }

@@ -3,6 +3,39 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 
+/// <summary>
+/// Type of a production building (the class ProductionBuilding below is one building in a town).
+/// The names are the ones in productionChains.json, fertilities.json, the prefab name table and the
+/// localisation keys "id_tooltip_production_" + name. TownHexes picks the generic workshops at
+/// random from the values 9 to 17, so those nine must stay there; the resource buildings of the
+/// fertilities are the others.
+/// </summary>
+public enum productionBuilding
+{
+    none = 0,
+    fishery = 1,
+    lumberjack = 2,
+    farm = 3,
+    hunter = 4,
+    mine = 5,
+    quarry = 6,
+    cattlefarm = 7,
+    sheepfarm = 8,
+    brewery = 9,
+    bakery = 10,
+    weaving = 11,
+    tailor = 12,
+    smithy = 13,
+    carpentry = 14,
+    pottery = 15,
+    ropery = 16,
+    apothecary = 17,
+    flaxfarm = 18,
+    winery = 19,
+    plantation = 20,
+    tradingpost = 21
+}
+
 public class ProductionBuilding : SerializableNoMonoBehaviour
 {
     public int hexID;
@@ -540,7 +573,7 @@ public class ProductionBuilding : SerializableNoMonoBehaviour
                     foreach (productionGoodIO input in CurrentProductionData.chain.input)
                     {
                         // transport clases(we buy good,only this function is for transportation) It is not BUYING the product, but it is transpurt the goods.
-                        TradeInformation trade = town.BuyGood(GameController.instance.SupplyAI, (goodId)input.id, input.count, null);
+                        TradeInformation trade = town.BuyGood(GameController.instance.SupplyAI, (goodId)input.id, input.count, (List<Individual>)null);
 
                         // When the market delivers too little, the rest is taken from
                         // secretGoodStorage, but never below zero.
@@ -665,7 +698,7 @@ public class ProductionBuilding : SerializableNoMonoBehaviour
                 data.produced += count;
                 currentProductionAmount += count;
                 // Output goes to the market at once as it is made.
-                town.SellGood(GameController.instance.SupplyAI, (goodId)output.id, count);
+                town.SellGood(GameController.instance.SupplyAI, (goodId)output.id, count, (List<Individual>)null, 0f);
 
                 // Starts the quest only when no request time is stored yet for this good.
                 if (GameController.instance.IsAmericanGood((goodId)output.id))

@@ -1,11 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using HanseCityImprovements;
 
 
-namespace CouncilDescisions
-{
     /// <summary>
     /// One row of a status-bar drop-down list; the Set* method last called decides the mode, and
     /// that mode picks what Select, FocusOnObject, Refresh and the other actions act on.
@@ -375,7 +372,7 @@ namespace CouncilDescisions
             FactionCouncil fc = CouncilManager.instance.GetCouncil(town.mayor.faction, null) as FactionCouncil;
             // Each matching action overwrites slot 1, so when several bans or customs exist the
             // last one enumerated is the one shown.
-            foreach (CouncilDescisions.CCouncilAction a in fc.CouncilFactionData.tradeEvents.Values)
+            foreach (CCouncilAction a in fc.CouncilFactionData.tradeEvents.Values)
             {
                 if (a is TradeBanBuy || a is TradeBanSell)
                 {
@@ -490,4 +487,3 @@ namespace CouncilDescisions
         }
 
     }
-}

@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// What the engine's scene files hold for the game's components: each serialized reference is
+/// given an object of its type, as the scene's author would have wired it in the editor. A
+/// reference to a manager that keeps a static instance points at the one already in the game;
+/// a field named *prefab* gets a prefab asset; arrays and lists stay as the loader leaves them.
+/// </summary>
+public static class SceneWiring
+{
+	const int MaxDepth = 6;
+	const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+	static readonly Dictionary<Type, Component> managers = new Dictionary<Type, Component>();
+	static int prefabCount;
+
+	public static void Reset()
+	{
+		managers.Clear();
+	}
+
+	/// <summary>Adds a new object with component T under parent (or at the root) and wires it.</summary>
+	public static T Create<T>(string name, Transform parent = null, bool wire = true) where T : Component
+	{
+		return (T)Create(typeof(T), name, parent, wire ? 0 : MaxDepth + 1);
+	}
+
+	/// <summary>Adds a new object with a component of the type; a depth past MaxDepth leaves it unwired.</summary>
+	public static Component Create(Type type, string name, Transform parent, int depth)
+	{
+		GameObject go = NewObject(name, parent);
+		Component c = typeof(Transform).IsAssignableFrom(type) ? go.transform : go.AddComponent(type);
+		if (IsManager(type))
+		{
+			managers[type] = c;
+		}
+		Wire(c, depth);
+		return c;
+	}
+
+	public static GameObject NewObject(string name, Transform parent)
+	{
+		GameObject go = new GameObject(name, typeof(RectTransform));
+		if (parent != null)
+		{
+			go.transform.SetParent(parent, false);
+		}
+		return go;
+	}
+
+	/// <summary>Fills every empty serialized reference of c, and of what it creates, down to a depth.</summary>
+	public static void Wire(Component c, int depth = 0)
+	{
+		if (depth > MaxDepth)
+		{
+			return;
+		}
+		for (Type t = c.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+		{
+			if (t.Assembly == typeof(GameObject).Assembly)
+			{
+				break;
+			}
+			foreach (FieldInfo f in t.GetFields(Declared))
+			{
+				if (!IsSerialized(f) || !IsEmpty(f.GetValue(c)))
+				{
+					continue;
+				}
+				object value = MakeFor(f, c, depth);
+				if (value != null)
+				{
+					f.SetValue(c, value);
+				}
+			}
+		}
+	}
+
+	static object MakeFor(FieldInfo f, Component owner, int depth)
+	{
+		Type ft = f.FieldType;
+		if (f.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)))
+		{
+			return MakePrefab(ft, owner.GetType().Name + "/" + f.Name + "_" + prefabCount++, depth);
+		}
+		if (ft == typeof(GameObject))
+		{
+			return NewObject(f.Name, owner.transform);
+		}
+		if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
+		{
+			Component found;
+			if (managers.TryGetValue(ft, out found) && found != null)
+			{
+				return found;
+			}
+			return Create(ft, f.Name, owner.transform, depth + 1);
+		}
+		if (typeof(UnityEngine.Object).IsAssignableFrom(ft) && !ft.IsAbstract && ft.GetConstructor(Type.EmptyTypes) != null)
+		{
+			UnityEngine.Object asset = (UnityEngine.Object)Activator.CreateInstance(ft);
+			asset.name = f.Name;
+			return asset;
+		}
+		return null;
+	}
+
+	/// <summary>A prefab asset with a wired component of the field's type on its root.</summary>
+	public static object MakePrefab(Type type, string path, int depth)
+	{
+		GameObject root = EngineHost.RegisterPrefab("Host/" + path, () =>
+		{
+			GameObject go = NewObject(path, null);
+			if (type != typeof(GameObject) && type != typeof(Transform) && type != typeof(RectTransform))
+			{
+				Wire(go.AddComponent(type), depth + 1);
+			}
+			return go;
+		});
+		if (type == typeof(GameObject))
+		{
+			return root;
+		}
+		return typeof(Transform).IsAssignableFrom(type) ? (object)root.transform : root.GetComponent(type);
+	}
+
+	static bool IsSerialized(FieldInfo f)
+	{
+		if (f.IsStatic || f.IsInitOnly || f.IsNotSerialized || f.IsDefined(typeof(HideInInspector), false))
+		{
+			return false;
+		}
+		return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
+	}
+
+	static bool IsEmpty(object value)
+	{
+		if (value is UnityEngine.Object o)
+		{
+			return o == null;
+		}
+		return value == null;
+	}
+
+	static bool IsManager(Type t)
+	{
+		FieldInfo f = t.GetField("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+		if (f != null && f.FieldType.IsAssignableFrom(t))
+		{
+			return true;
+		}
+		PropertyInfo p = t.GetProperty("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+		return p != null && p.PropertyType.IsAssignableFrom(t);
+	}
+
+	/// <summary>Sets a field by name, private ones and those of base classes included.</summary>
+	public static void Set(object target, string field, object value)
+	{
+		for (Type t = target.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(field, Declared);
+			if (f != null)
+			{
+				f.SetValue(target, value);
+				return;
+			}
+		}
+		throw new MissingFieldException(target.GetType().Name, field);
+	}
+
+	public static T Get<T>(object target, string field)
+	{
+		for (Type t = target.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(field, Declared);
+			if (f != null)
+			{
+				return (T)f.GetValue(target);
+			}
+		}
+		throw new MissingFieldException(target.GetType().Name, field);
+	}
+}

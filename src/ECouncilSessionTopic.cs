@@ -1,0 +1,7 @@
+/// <summary>
+/// Topic of a council session, saved in the session history.
+/// </summary>
+public enum ECouncilSessionTopic
+{
+    CST_LEADER_ELECTION
+}

@@ -1,0 +1,139 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The plague in a town. It lasts plagueDurationTownMin to plagueDurationTownMax months and takes
+/// plagueLossPopulationFactor of the population every month. The town asks for medicine with a
+/// plague quest; delivering it ends the plague at once. Docking convoys may catch it (Town.Dock).
+/// </summary>
+public class PlagueEvent : EventBase
+{
+    /// <summary>
+    /// Set when a docking convoy brought the plague into the town.
+    /// </summary>
+    public bool causedByShip;
+
+    public Quest medicineQuest;
+
+    /// <summary>
+    /// Used when a save game recreates the event; the members are restored afterwards.
+    /// </summary>
+    public PlagueEvent()
+        : base(null)
+    {
+    }
+
+    public PlagueEvent(SerializableMonoBehaviour owner_, bool causedByShip_)
+        : base(owner_)
+    {
+        causedByShip = causedByShip_;
+        currentPrefabName = TownManager.instance.plaguePrefabName;
+        TimeData.MinDuration = GameController.instance.generalConfig.plagueDurationTownMin;
+        TimeData.MaxDuration = GameController.instance.generalConfig.plagueDurationTownMax;
+    }
+
+    public override EventController.EventType GetEventType()
+    {
+        return EventController.EventType.ET_PLAGUE;
+    }
+
+    public override void StartEvent()
+    {
+        base.StartEvent();
+
+        Town town = Owner.GetComponent<Town>();
+        town.townSimulation.ambience.PlayPlaqueSound();
+
+        // The quest comes from the Plague prototypes of the quest list. It is mandatory, so it
+        // pushes out the oldest quest of a full town, and it stays as long as the plague does.
+        medicineQuest = GameController.instance.questManager.CreateQuest(QuestPrototype.QuestType.Plague, town);
+        if (medicineQuest != null)
+        {
+            medicineQuest.durationInMonths = -1;
+            medicineQuest.completedCallback = OnMedicineDelivered;
+            town.AddQuest(medicineQuest, true);
+        }
+
+        MessageData data = new MessageData();
+        data.titleKey = "id_message_event_plague_title";
+        data.locationName = LocalizationManager.instance.GetLocalizedValue(town.name);
+        data.descriptionKey = causedByShip ? "id_message_event_plague_ship" : "id_message_event_plague";
+        data.location = new MessageLocation(town);
+        data.messageType = MessageDataType.disasters;
+
+        LocalizationDictionaryHelper dictionaryHelper = new LocalizationDictionaryHelper();
+        dictionaryHelper.AddKeyForString(data.locationName, 0);
+        data.replacedValues = dictionaryHelper.KeyValues;
+
+        MessageSystem.instance.AddMessage(data);
+    }
+
+    public override void EndEvent()
+    {
+        base.EndEvent();
+
+        Town town = Owner.GetComponent<Town>();
+        town.RemoveAllQuestsOfType(QuestPrototype.QuestType.Plague);
+        GameController.instance.ui.CheckTownMenuForTownDataChange(town);
+
+        // The controller has already dropped this event, so only another running event keeps its
+        // sound.
+        if (!EventController.instance.IsEventRunning(Owner))
+        {
+            town.townSimulation.ambience.PlayDefaultSound();
+        }
+    }
+
+    /// <summary>
+    /// The loss is taken before the duration counts down, so the last month counts too. Example:
+    /// factor 0.05 and 4000 people cost 200 a month.
+    /// </summary>
+    public override void OnNextMonth()
+    {
+        if (isRunning)
+        {
+            Town town = Owner.GetComponent<Town>();
+            town.townSimulation.ChangePopulation(-Mathf.RoundToInt(town.market.population * GameController.instance.generalConfig.plagueLossPopulationFactor));
+        }
+        base.OnNextMonth();
+    }
+
+    /// <summary>
+    /// The plague spreads to one more hex every SecondsToSpreadOneUnit game seconds.
+    /// </summary>
+    public override IEnumerator UpdateEventVisuals()
+    {
+        // Copied, because the town may gain or lose hexes while the plague spreads.
+        List<HexZoom> hexZooms = new List<HexZoom>(Owner.GetComponent<TownHexes>().instantiatedHexdata.Values);
+        foreach (HexZoom hexZoom in hexZooms)
+        {
+            if (!isRunning)
+            {
+                yield break;
+            }
+            if (hexZoom != null)
+            {
+                hexZoom.SetEventVisual(currentPrefabName);
+            }
+            yield return new WaitForSeconds(TimeData.SecondsToSpreadOneUnit);
+        }
+    }
+
+    /// <summary>
+    /// Delegates and coroutines are not saved: after loading the quest is tied to the plague again
+    /// and the visuals spread again.
+    /// </summary>
+    public override void FinalizeSerializationFromSerializer(Serializer serializer)
+    {
+        base.FinalizeSerializationFromSerializer(serializer);
+        if (!serializer.IsWriting() && isRunning)
+        {
+            if (medicineQuest != null)
+            {
+                medicineQuest.completedCallback = OnMedicineDelivered;
+            }
+            EventController.instance.StartCoroutine(UpdateEventVisuals());
+        }
+    }
+}

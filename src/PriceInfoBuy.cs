@@ -1,0 +1,13 @@
+/// <summary>
+/// Buy price of one good at one town for one trader, filled in by Town.GetBuyPriceFor.
+/// custom is a fraction, so finalPrice = basicPrice * (1 + custom).
+/// </summary>
+[System.Serializable]
+public class PriceInfoBuy
+{
+    public float basicPrice;
+    public float custom;
+    public float finalPrice;
+    public bool banned;
+    public float councilCosts;
+}

@@ -1,0 +1,13 @@
+/// <summary>
+/// Sell price of one good at one town for one trader, filled in by Town.GetSellPriceFor.
+/// custom is a fraction, so finalPrice = basicPrice * (1 - custom).
+/// </summary>
+[System.Serializable]
+public class PriceInfoSell
+{
+    public float basicPrice;
+    public float custom;
+    public float finalPrice;
+    public bool banned;
+    public float councilCosts;
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Rotationsmodus der Icons (IconController).
+/// </summary>
+public enum RotateMode
+{
+	LeftRightRotate,
+	NoRotate
+}

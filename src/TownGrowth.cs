@@ -1,0 +1,9 @@
+/// <summary>
+/// Population trend of a town, shown by the town crest and menu icons.
+/// </summary>
+public enum TownGrowth
+{
+    Growing,
+    Shrinking,
+    Stable
+}

@@ -1,0 +1,66 @@
+// Stand-in of the Unity engine for headless runs: the host API. Not part of Unity: it replaces what the editor's
+// scenes and prefabs hold and the player loop, so a headless host (example/, tests) can build scenes and run frames.
+using System;
+using System.IO;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public static class EngineHost
+    {
+        // Set by Application.Quit.
+        public static bool QuitRequested;
+
+        public static string PersistentDataPath { get; set; } = DefaultPersistentDataPath();
+
+        private static string DefaultPersistentDataPath()
+            => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GameHeadless");
+
+        // SceneManager.LoadSceneAsync(name) runs the builder; the objects it creates belong to that scene.
+        public static void RegisterScene(string name, Action builder) => SceneManager.builders[name] = builder;
+
+        // Creates and loads a scene now (the first one becomes the active scene); Awake/OnEnable run after the builder.
+        public static void CreateScene(string name, Action builder)
+            => SceneManager.Load(name, builder, SceneManager.active == null ? LoadSceneMode.Single : LoadSceneMode.Additive);
+
+        // Objects created inside build are a prefab asset: no messages, not found by Find/FindObjectOfType, not updated.
+        // Resources.Load(resourcesPath) returns the root (named after the file, as the engine does); Instantiate gives live copies.
+        public static GameObject RegisterPrefab(string resourcesPath, Func<GameObject> build)
+        {
+            GameObject root;
+            Engine.prefabDepth++;
+            try { root = build(); }
+            finally { Engine.prefabDepth--; }
+            root.name = resourcesPath.Substring(resourcesPath.LastIndexOf('/') + 1);
+            Resources.prefabs[resourcesPath] = root;
+            return root;
+        }
+
+        // One engine frame.
+        public static void Frame(float deltaTime = 1f / 60f)
+        {
+            Time.Advance(deltaTime);
+            SceneManager.RunPending();      // scene loads and unloads asked for last frame
+            Engine.RunStarts();             // Start before the first Update
+            Engine.RunFixedUpdate();
+            Engine.RunUpdate();
+            Engine.StepCoroutines(false);   // yield null, WaitForSeconds, WaitUntil, nested...
+            Engine.RunLateUpdate();
+            Engine.ProcessDestroys();
+            Engine.StepCoroutines(true);    // WaitForEndOfFrame
+            Engine.ProcessDestroys();
+            Engine.EndFrame();
+        }
+
+        // Destroys everything and forgets scenes, prefabs, registrations and time (for tests).
+        public static void Reset()
+        {
+            Engine.Reset();
+            SceneManager.Reset();
+            Resources.Clear();
+            Time.Reset();
+            QuitRequested = false;
+            Application.runInBackground = false;
+        }
+    }
+}
