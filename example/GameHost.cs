@@ -18,6 +18,11 @@ public static class GameHost
 		EngineHost.RegisterScene(Scenes.SplashScreen.ToString(), BuildSplashScreen);
 		EngineHost.RegisterScene(Scenes.UIPersistent.ToString(), BuildUIPersistent);
 		EngineHost.RegisterScene(Scenes.MainMenu.ToString(), BuildMainMenu);
+		EngineHost.RegisterScene(Scenes.LoadingScreen.ToString(), BuildLoadingScreen);
+		EngineHost.RegisterScene(Scenes.WorldmapLoader.ToString(), BuildWorldmap);
+		EngineHost.RegisterScene(Scenes.UI.ToString(), BuildUI);
+		EngineHost.RegisterScene(Scenes.FamilyTree.ToString(), BuildFamilyTree);
+		BuildPrefabs();
 		EngineHost.CreateScene("Persistent 2", BuildPersistent);
 	}
 
@@ -47,6 +52,53 @@ public static class GameHost
 			return null;
 		}
 		return ApplicationManager.instance.GetSceneInfo(scene).controller as T;
+	}
+
+	/// <summary>A left click on a button, delivered as the engine's event system does.</summary>
+	public static void Click(StyledButton button)
+	{
+		button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+	}
+
+	/// <summary>
+	/// New Game in the main menu, then the character creation with this name, the first pair of
+	/// traits and the other choices as the window offers them, then normal speed.
+	/// </summary>
+	public static bool StartNewGame(string firstName)
+	{
+		Click(Get<StyledButton>(Controller<MainMenuSceneController>(Scenes.MainMenu).Content.GetComponentInChildren<MainMenuController>(), "newGameButton"));
+		if (!RunUntil(() => GameController.instance != null && Get<bool>(GameController.instance, "gameIsReady") && GameController.instance.ui.characterCreationMenu.gameObject.activeInHierarchy, 3000))
+		{
+			return false;
+		}
+		CharacterCreationMenu creation = GameController.instance.ui.characterCreationMenu;
+		Get<UnityEngine.UI.InputField>(creation, "firstName").text = firstName;
+		creation.SelectTrait((Trait)0);
+		creation.SelectTrait((Trait)1);
+		Click(creation.startGameButton);
+		Click(Get<StyledButtonGroup>(GameController.instance.ui.statusBar, "speedGroup").buttons[1]);
+		return Time.timeScale > 0;
+	}
+
+	/// <summary>The date, the player's money and ships, the towns and their populations.</summary>
+	public static string StateLine()
+	{
+		GameController game = GameController.instance;
+		int ships = 0;
+		foreach (Convoy convoy in UnityEngine.Object.FindObjectsOfType<Convoy>())
+		{
+			if (convoy.owner == game.ControlledPlayer)
+			{
+				ships += convoy.shipList.Count;
+			}
+		}
+		var towns = new System.Text.StringBuilder();
+		foreach (Town town in UnityEngine.Object.FindObjectsOfType<Town>())
+		{
+			towns.Append(" " + town.name + "=" + town.market.population);
+		}
+		return game.GetRealIngameDate().ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)
+			+ " money=" + game.ControlledPlayer.Data.Money + " ships=" + ships + " towns:" + towns;
 	}
 
 	public static bool MainMenuShown
@@ -100,6 +152,106 @@ public static class GameHost
 		MainMenuController window = Create<MainMenuController>("MainMenuWindow", controller.Content.transform);
 		Set(controller, "mainMenuWindow", window);
 		Set(window, "localizedLogos", new[] { new Sprite(), new Sprite() });
+		Wire(controller);
+		Get<StyledButton>(window, "newGameButton").leftClick.AddListener(window.OnButtonNewGameClick);
+	}
+
+	static void BuildLoadingScreen()
+	{
+		Wire(SceneRoot<LoadingScreenSceneController>(Scenes.LoadingScreen));
+	}
+
+	/// <summary>Prefabs the game loads from Resources.</summary>
+	static void BuildPrefabs()
+	{
+		Prefab("Loadable/ConvoyPrefab", ConvoyComponents);
+	}
+
+	static readonly Type[] ConvoyComponents =
+	{
+		typeof(Convoy), typeof(Selectable), typeof(UnityEngine.AI.NavMeshAgent), typeof(LineRenderer), typeof(ShipAmbient)
+	};
+
+	static GameObject ShipPrefab(string path)
+	{
+		GameObject ship = Prefab(path, typeof(Ship), typeof(Animator));
+		ship.GetComponent<Ship>().sailsForward = Create<Cloth>("sailsForward", ship.transform);
+		ship.GetComponent<Ship>().sailsForward.gameObject.AddComponent<SkinnedMeshRenderer>();
+		return ship;
+	}
+
+	static void BuildWorldmap()
+	{
+		WorldmapSceneController controller = SceneRoot<WorldmapSceneController>(Scenes.WorldmapLoader);
+		Transform content = controller.Content.transform;
+
+		GameController game = Create<GameController>("GameController", content, false);
+		game.sceneContent = controller.Content;
+		Create<TownManager>("TownManager", content, false).townPrefab = EngineHost.RegisterPrefab("Host/Town", () =>
+			Build("Town", null, typeof(Town), typeof(TownHexes), typeof(TownSimulation), typeof(TownZoomObject),
+				typeof(Selectable), typeof(PlayerTrader), typeof(TownAmbience), typeof(AudioSource), typeof(TownspeopleController)));
+		Create<CouncilManager>("CouncilManager", content, false);
+		Create<EventController>("EventController", content);
+		Create<BattleManager>("BattleManager", content);
+		Create<ScenarioManager>("ScenarioManager", content, false);
+		Create<MissionManager>("MissionManager", content);
+		Create<HintManager>("HintManager", content);
+		Create<Achievements>("Achievements", content);
+		CameraController cameraController = Build("CameraController", content, typeof(CameraController), typeof(FenleVio.HorizontalPivot)).GetComponent<CameraController>();
+		GameObject cameraZoom = Build("CameraZoom", cameraController.transform, typeof(Camera), typeof(AudioSource), typeof(VerticalPivot));
+		Set(cameraController, "cameraZoom", cameraZoom.transform);
+		Set(controller, "worldmapCamera", cameraZoom.GetComponent<Camera>());
+		cameraController.zoomSummands = new[] { 0.4f, 0.3f, 0.2f, 0.1f };
+		cameraController.curve.startPoint = new Vector3(0, 300, -150);
+		cameraController.curve.endPoint = new Vector3(0, 5, 0);
+
+		GameObject human = Build("HumanPlayer", content, typeof(PlayerTrader), typeof(PlayerFamily));
+		human.GetComponent<PlayerFamily>().homeTownName = "id_name_luebeck";
+		Build("DemandAI", content, typeof(PlayerTrader));
+		Build("SupplyAI", content, typeof(PlayerTrader));
+		NewObject("ShipContainer", content);
+
+		GameObject convoy = Build("PlayerConvoy", content, ConvoyComponents);
+		Convoy playerConvoy = convoy.GetComponent<Convoy>();
+		playerConvoy.owner = human.GetComponent<PlayerTrader>();
+		playerConvoy.cogPrefab = ShipPrefab("Host/Cog");
+		playerConvoy.carrackPrefab = ShipPrefab("Host/Carrack");
+		playerConvoy.navigatorFormationPoints = new Transform[5];
+		for (int i = 0; i < 5; i++)
+		{
+			playerConvoy.navigatorFormationPoints[i] = NewObject("formationPoint" + i, convoy.transform).transform;
+		}
+
+		Build("PirateManager", content, typeof(PirateManager));
+		Wire(game);
+		Wire(TownManager.instance ?? UnityEngine.Object.FindObjectOfType<TownManager>());
+		Wire(controller);
+	}
+
+	static void BuildUI()
+	{
+		UISceneController controller = SceneRoot<UISceneController>(Scenes.UI);
+		UiMain ui = Build("UiMain", controller.Content.transform, typeof(UiMain), typeof(Canvas)).GetComponent<UiMain>();
+		Build("EventSystem", controller.Content.transform, typeof(UnityEngine.EventSystems.EventSystem));
+		// The speed buttons: pause, normal, fast, fastest.
+		StyledButtonGroup speedGroup = Get<StyledButtonGroup>(ui.statusBar, "speedGroup");
+		speedGroup.buttons = new StyledButton[4];
+		for (int i = 0; i < 4; i++)
+		{
+			int speed = i;
+			speedGroup.buttons[i] = Create<StyledButton>("speed" + i, speedGroup.transform);
+			speedGroup.buttons[i].lockable = true;
+			speedGroup.buttons[i].leftClick.AddListener(() => ui.statusBar.SetSpeedInternal(speed));
+		}
+		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
+		Wire(controller);
+	}
+
+	static void BuildFamilyTree()
+	{
+		FamilyTreeSceneController controller = SceneRoot<FamilyTreeSceneController>(Scenes.FamilyTree);
+		NewObject("Directional Light", controller.Content.transform);
+		Build("BetterFamilyTree", controller.Content.transform, typeof(BetterFamilyTree));
 		Wire(controller);
 	}
 }

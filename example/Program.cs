@@ -35,6 +35,18 @@ public static class Program
 			return 1;
 		}
 		Console.WriteLine("Main menu shown.");
+		if (name == null)
+		{
+			return 0;
+		}
+		if (!GameHost.StartNewGame(name))
+		{
+			Console.Error.WriteLine("The new game did not start.");
+			return 1;
+		}
+		int endMonth = GameController.instance.gameMonths + months;
+		GameHost.RunUntil(() => GameController.instance.gameMonths >= endMonth, months * 100000);
+		Console.WriteLine(GameHost.StateLine());
 		return 0;
 	}
 }

@@ -14,6 +14,18 @@ public static class SceneWiring
 	const int MaxDepth = 6;
 	const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 	static readonly Dictionary<Type, Component> managers = new Dictionary<Type, Component>();
+	/// <summary>
+	/// What a scene holds once, made by the builders themselves, and the world's entities, which
+	/// the game assigns at run time: a reference to one of these is never given a new object.
+	/// </summary>
+	static readonly Type[] notWired =
+	{
+		typeof(Town), typeof(Convoy), typeof(Ship), typeof(Family), typeof(PlayerTrader), typeof(BaseCouncil),
+		typeof(StrategyTrading), typeof(SceneController), typeof(Scenario), typeof(GameController), typeof(TownManager),
+		typeof(CouncilManager), typeof(ApplicationManager), typeof(IOManager), typeof(SoundManager), typeof(CameraManager),
+		typeof(EventController), typeof(BattleManager), typeof(ScenarioManager), typeof(MissionManager), typeof(CameraController),
+		typeof(UiMain), typeof(BackgroundMusic), typeof(PirateManager), typeof(HintManager), typeof(Achievements)
+	};
 	static int prefabCount;
 
 	public static void Reset()
@@ -38,6 +50,31 @@ public static class SceneWiring
 		}
 		Wire(c, depth);
 		return c;
+	}
+
+	/// <summary>An object carrying all these components (added before any is wired), wired.</summary>
+	public static GameObject Build(string name, Transform parent, params Type[] components)
+	{
+		GameObject go = NewObject(name, parent);
+		foreach (Type type in components)
+		{
+			Component c = go.AddComponent(type);
+			if (IsManager(type))
+			{
+				managers[type] = c;
+			}
+		}
+		foreach (Type type in components)
+		{
+			Wire(go.GetComponent(type));
+		}
+		return go;
+	}
+
+	/// <summary>A prefab asset under this Resources path, built as Build does.</summary>
+	public static GameObject Prefab(string path, params Type[] components)
+	{
+		return EngineHost.RegisterPrefab(path, () => Build(path, null, components));
 	}
 
 	public static GameObject NewObject(string name, Transform parent)
@@ -95,6 +132,10 @@ public static class SceneWiring
 			if (managers.TryGetValue(ft, out found) && found != null)
 			{
 				return found;
+			}
+			if (Array.Exists(notWired, t => t.IsAssignableFrom(ft)))
+			{
+				return null;
 			}
 			return Create(ft, f.Name, owner.transform, depth + 1);
 		}

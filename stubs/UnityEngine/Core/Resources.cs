@@ -26,7 +26,6 @@ namespace UnityEngine
             foreach (KeyValuePair<string, GameObject> p in prefabs)
                 if ((p.Key == path || p.Key.StartsWith(path + "/", StringComparison.Ordinal)) && Match(p.Value, typeof(T)) is T found)
                     result.Add(found);
-            if (result.Count == 0 && Placeholder(path, typeof(T)) is T blank) result.Add(blank);
             return result.ToArray();
         }
 
