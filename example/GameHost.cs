@@ -164,7 +164,31 @@ public static class GameHost
 	/// <summary>Prefabs the game loads from Resources.</summary>
 	static void BuildPrefabs()
 	{
-		Prefab("Loadable/ConvoyPrefab", ConvoyComponents);
+		ShipPrefab("Host/Ship");
+		ShipPrefab("Host/Cog");
+		ShipPrefab("Host/Carrack");
+		Prefab("Host/Navigator", typeof(UnityEngine.AI.NavMeshAgent));
+		EngineHost.RegisterPrefab("Loadable/ConvoyPrefab", () => ConvoyObject("ConvoyPrefab", null));
+	}
+
+	/// <summary>A convoy as its prefab holds it: ship models, navigators and formation points.</summary>
+	static GameObject ConvoyObject(string name, Transform parent)
+	{
+		GameObject go = Build(name, parent, ConvoyComponents);
+		Convoy convoy = go.GetComponent<Convoy>();
+		convoy.shipPrefab = (GameObject)Resources.Load("Host/Ship");
+		convoy.cogPrefab = (GameObject)Resources.Load("Host/Cog");
+		convoy.carrackPrefab = (GameObject)Resources.Load("Host/Carrack");
+		convoy.linerPrefab = convoy.flutePrefab = convoy.galeonPrefab = convoy.shipPrefab;
+		convoy.navigatorPrefab = (GameObject)Resources.Load("Host/Navigator");
+		convoy.formationPoints = new Transform[Convoy.MAX_SHIPS_IN_CONVOY];
+		convoy.navigatorFormationPoints = new Transform[Convoy.MAX_SHIPS_IN_CONVOY];
+		for (int i = 0; i < Convoy.MAX_SHIPS_IN_CONVOY; i++)
+		{
+			convoy.formationPoints[i] = NewObject("formationPoint" + i, go.transform).transform;
+			convoy.navigatorFormationPoints[i] = NewObject("navigatorFormationPoint" + i, go.transform).transform;
+		}
+		return go;
 	}
 
 	static readonly Type[] ConvoyComponents =
@@ -211,18 +235,10 @@ public static class GameHost
 		Build("SupplyAI", content, typeof(PlayerTrader));
 		NewObject("ShipContainer", content);
 
-		GameObject convoy = Build("PlayerConvoy", content, ConvoyComponents);
-		Convoy playerConvoy = convoy.GetComponent<Convoy>();
-		playerConvoy.owner = human.GetComponent<PlayerTrader>();
-		playerConvoy.cogPrefab = ShipPrefab("Host/Cog");
-		playerConvoy.carrackPrefab = ShipPrefab("Host/Carrack");
-		playerConvoy.navigatorFormationPoints = new Transform[5];
-		for (int i = 0; i < 5; i++)
-		{
-			playerConvoy.navigatorFormationPoints[i] = NewObject("formationPoint" + i, convoy.transform).transform;
-		}
+		ConvoyObject("PlayerConvoy", content).GetComponent<Convoy>().owner = human.GetComponent<PlayerTrader>();
 
 		Build("PirateManager", content, typeof(PirateManager));
+		game.convoyPrefab = (GameObject)Resources.Load("Loadable/ConvoyPrefab");
 		Wire(game);
 		Wire(TownManager.instance ?? UnityEngine.Object.FindObjectOfType<TownManager>());
 		Wire(controller);
@@ -233,6 +249,7 @@ public static class GameHost
 		UISceneController controller = SceneRoot<UISceneController>(Scenes.UI);
 		UiMain ui = Build("UiMain", controller.Content.transform, typeof(UiMain), typeof(Canvas)).GetComponent<UiMain>();
 		Build("EventSystem", controller.Content.transform, typeof(UnityEngine.EventSystems.EventSystem));
+		Wire(ui.compass.AddComponent<StyledButton>());
 		// The speed buttons: pause, normal, fast, fastest.
 		StyledButtonGroup speedGroup = Get<StyledButtonGroup>(ui.statusBar, "speedGroup");
 		speedGroup.buttons = new StyledButton[4];

@@ -102,7 +102,16 @@ public static class SceneWiring
 			}
 			foreach (FieldInfo f in t.GetFields(Declared))
 			{
-				if (!IsSerialized(f) || !IsEmpty(f.GetValue(c)))
+				if (!IsSerialized(f))
+				{
+					continue;
+				}
+				if (IsArtArray(f.FieldType) && ((Array)f.GetValue(c)).Length == 0)
+				{
+					f.SetValue(c, ArtArray(f.FieldType.GetElementType(), f.Name));
+					continue;
+				}
+				if (!IsEmpty(f.GetValue(c)))
 				{
 					continue;
 				}
@@ -128,8 +137,8 @@ public static class SceneWiring
 		}
 		if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
 		{
-			Component found;
-			if (managers.TryGetValue(ft, out found) && found != null)
+			Component found = owner.gameObject.GetComponent(ft);
+			if (found != null || (managers.TryGetValue(ft, out found) && found != null))
 			{
 				return found;
 			}
@@ -165,6 +174,27 @@ public static class SceneWiring
 			return root;
 		}
 		return typeof(Transform).IsAssignableFrom(type) ? (object)root.transform : root.GetComponent(type);
+	}
+
+	/// <summary>Art the code indexes by faction, ship type, level and so on: a blank for each slot.</summary>
+	const int ArtSlots = 16;
+
+	static bool IsArtArray(Type t)
+	{
+		return t.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(t.GetElementType()) && !typeof(Component).IsAssignableFrom(t.GetElementType())
+			&& t.GetElementType() != typeof(GameObject) && t.GetElementType().GetConstructor(Type.EmptyTypes) != null;
+	}
+
+	static Array ArtArray(Type element, string name)
+	{
+		Array art = Array.CreateInstance(element, ArtSlots);
+		for (int i = 0; i < ArtSlots; i++)
+		{
+			UnityEngine.Object blank = (UnityEngine.Object)Activator.CreateInstance(element);
+			blank.name = name + i;
+			art.SetValue(blank, i);
+		}
+		return art;
 	}
 
 	static bool IsSerialized(FieldInfo f)
