@@ -125,7 +125,8 @@ public static class GameHost
 		Create<IOManager>("IOManager");
 		Create<CameraManager>("CameraManager");
 		Create<BackgroundMusic>("BackgroundMusic");
-		Create<UIStyleConfig>("UIStyleConfig");
+		// One colour for each faction, in the factions enum's order.
+		Create<UIStyleConfig>("UIStyleConfig").factionColors = new[] { Color.red, Color.white, Color.white, Color.yellow, Color.red, Color.yellow, Color.white, Color.black, Color.white, Color.white, Color.white, Color.white };
 		Create<ScreenShotHelper>("ScreenShotHelper");
 	}
 
@@ -181,6 +182,7 @@ public static class GameHost
 		convoy.carrackPrefab = (GameObject)Resources.Load("Host/Carrack");
 		convoy.linerPrefab = convoy.flutePrefab = convoy.galeonPrefab = convoy.shipPrefab;
 		convoy.navigatorPrefab = (GameObject)Resources.Load("Host/Navigator");
+		Wire(convoy.singleShip.AddComponent<ShipSimple>());
 		convoy.formationPoints = new Transform[Convoy.MAX_SHIPS_IN_CONVOY];
 		convoy.navigatorFormationPoints = new Transform[Convoy.MAX_SHIPS_IN_CONVOY];
 		for (int i = 0; i < Convoy.MAX_SHIPS_IN_CONVOY; i++)
@@ -200,7 +202,6 @@ public static class GameHost
 	{
 		GameObject ship = Prefab(path, typeof(Ship), typeof(Animator));
 		ship.GetComponent<Ship>().sailsForward = Create<Cloth>("sailsForward", ship.transform);
-		ship.GetComponent<Ship>().sailsForward.gameObject.AddComponent<SkinnedMeshRenderer>();
 		return ship;
 	}
 
@@ -237,7 +238,18 @@ public static class GameHost
 
 		ConvoyObject("PlayerConvoy", content).GetComponent<Convoy>().owner = human.GetComponent<PlayerTrader>();
 
-		Build("PirateManager", content, typeof(PirateManager));
+		// The pirates: their trader, a convoy prefab, where they spawn and where they lie in wait.
+		PirateManager pirates = Build("PirateManager", content, typeof(PirateManager), typeof(PlayerTrader)).GetComponent<PirateManager>();
+		pirates.owner = pirates.GetComponent<PlayerTrader>();
+		pirates.owner.Data.Faction = factions.pirates;
+		pirates.convoyPrefab = (GameObject)Resources.Load("Loadable/ConvoyPrefab");
+		pirates.spawnpointsEurope = new[] { NewObject("PirateSpawn", pirates.transform).transform };
+		pirates.spawnpointsEurope[0].position = new Vector3(200, 0, 0);
+		pirates.ambushpointsEuropa = new[] { NewObject("Ambush0", pirates.transform).transform, NewObject("Ambush1", pirates.transform).transform };
+		pirates.ambushpointsEuropa[0].position = new Vector3(250, 0, 200);
+		pirates.ambushpointsEuropa[1].position = new Vector3(0, 0, 100);
+		pirates.shipGoods = new[] { "spices", "amber", "wine", "clothes" };
+		game.pirateController = pirates;
 		game.convoyPrefab = (GameObject)Resources.Load("Loadable/ConvoyPrefab");
 		Wire(game);
 		Wire(TownManager.instance ?? UnityEngine.Object.FindObjectOfType<TownManager>());
@@ -250,6 +262,9 @@ public static class GameHost
 		UiMain ui = Build("UiMain", controller.Content.transform, typeof(UiMain), typeof(Canvas)).GetComponent<UiMain>();
 		Build("EventSystem", controller.Content.transform, typeof(UnityEngine.EventSystems.EventSystem));
 		Wire(ui.compass.AddComponent<StyledButton>());
+		ui.convoyIconPrefab = Prefab("Host/ConvoyIcon", typeof(TransformIconController), typeof(StyledButton), typeof(MutinyIconController));
+		ui.townCrestPrefab = Prefab("Host/TownCrest", typeof(TownCrestController));
+		Wire(ui.statusBar.editTradeRoutesButton.gameObject.AddComponent<TooltipTrigger>());
 		// The speed buttons: pause, normal, fast, fastest.
 		StyledButtonGroup speedGroup = Get<StyledButtonGroup>(ui.statusBar, "speedGroup");
 		speedGroup.buttons = new StyledButton[4];

@@ -43,6 +43,11 @@ public static class SceneWiring
 	public static Component Create(Type type, string name, Transform parent, int depth)
 	{
 		GameObject go = NewObject(name, parent);
+		if (type == typeof(Cloth))
+		{
+			// The engine's cloth requires a skinned mesh renderer beside it.
+			go.AddComponent<SkinnedMeshRenderer>();
+		}
 		Component c = typeof(Transform).IsAssignableFrom(type) ? go.transform : go.AddComponent(type);
 		if (IsManager(type))
 		{
@@ -177,7 +182,7 @@ public static class SceneWiring
 	}
 
 	/// <summary>Art the code indexes by faction, ship type, level and so on: a blank for each slot.</summary>
-	const int ArtSlots = 16;
+	const int ArtSlots = 24;
 
 	static bool IsArtArray(Type t)
 	{
