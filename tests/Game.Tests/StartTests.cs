@@ -17,3 +17,20 @@ public class StartTests
 		Assert.False(ApplicationManager.instance.GetSceneInfo(Scenes.SplashScreen).isLoaded);
 	}
 }
+
+public class LocalizationTests
+{
+	[Fact]
+	public void PlaceholdersAreFilledInTheChosenLanguage()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		LocalizationManager.instance.CurrentLanguage = 2;
+
+		LocalizationDictionaryHelper dict = new LocalizationDictionaryHelper();
+		dict.AddKeyForString("cog", DictionaryValueIndex.First);
+		dict.AddKeyForValue(250, DictionaryValueIndex.First);
+
+		Assert.Equal("Buy a cog for 250 silver?", dict.Replace("id_ui_confirm_buy_ship").TrimEnd('\r'));
+	}
+}
