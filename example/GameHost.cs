@@ -265,6 +265,7 @@ public static class GameHost
 		ui.convoyIconPrefab = Prefab("Host/ConvoyIcon", typeof(TransformIconController), typeof(StyledButton), typeof(MutinyIconController));
 		ui.townCrestPrefab = Prefab("Host/TownCrest", typeof(TownCrestController));
 		Wire(ui.statusBar.editTradeRoutesButton.gameObject.AddComponent<TooltipTrigger>());
+		Wire(ui.statusBar.missionButton.gameObject.AddComponent<StyledButton>());
 		// The speed buttons: pause, normal, fast, fastest.
 		StyledButtonGroup speedGroup = Get<StyledButtonGroup>(ui.statusBar, "speedGroup");
 		speedGroup.buttons = new StyledButton[4];

@@ -116,6 +116,17 @@ public static class SceneWiring
 					f.SetValue(c, ArtArray(f.FieldType.GetElementType(), f.Name));
 					continue;
 				}
+				if (f.FieldType == typeof(GameObject[]) && ((Array)f.GetValue(c)).Length == 0)
+				{
+					// Objects the code switches by faction, tab or level: one for each slot.
+					GameObject[] slots = new GameObject[ArtSlots];
+					for (int i = 0; i < ArtSlots; i++)
+					{
+						slots[i] = NewObject(f.Name + i, c.transform);
+					}
+					f.SetValue(c, slots);
+					continue;
+				}
 				if (!IsEmpty(f.GetValue(c)))
 				{
 					continue;
