@@ -7,7 +7,7 @@ using UnityEngine;
 /// when the month ends. While it burns the town menu locks market and council, the townspeople
 /// stay inside and no other fire is rolled there.
 /// </summary>
-public class FireEvent : EventBase
+public class FireEvent : TownEvent
 {
     private const int FIRE_DURATION_MONTHS = 1;
 
@@ -65,50 +65,8 @@ public class FireEvent : EventBase
         }
     }
 
-    /// <summary>
-    /// The loss is taken before the duration counts down, so the last month burns too. Example:
-    /// factor 0.1 and 4000 people cost 400.
-    /// </summary>
-    public override void OnNextMonth()
+    protected override float LossPopulationFactor
     {
-        if (isRunning)
-        {
-            Town town = Owner.GetComponent<Town>();
-            town.townSimulation.ChangePopulation(-Mathf.RoundToInt(town.market.population * GameController.instance.generalConfig.fireLossPopulationFactor));
-        }
-        base.OnNextMonth();
-    }
-
-    /// <summary>
-    /// The fire spreads to one more hex every SecondsToSpreadOneUnit game seconds.
-    /// </summary>
-    public override IEnumerator UpdateEventVisuals()
-    {
-        // Copied, because the town may gain or lose hexes while the fire spreads.
-        List<HexZoom> hexZooms = new List<HexZoom>(Owner.GetComponent<TownHexes>().instantiatedHexdata.Values);
-        foreach (HexZoom hexZoom in hexZooms)
-        {
-            if (!isRunning)
-            {
-                yield break;
-            }
-            if (hexZoom != null)
-            {
-                hexZoom.SetEventVisual(currentPrefabName);
-            }
-            yield return new WaitForSeconds(TimeData.SecondsToSpreadOneUnit);
-        }
-    }
-
-    /// <summary>
-    /// The visuals are spread again after loading, since coroutines are not saved.
-    /// </summary>
-    public override void FinalizeSerializationFromSerializer(Serializer serializer)
-    {
-        base.FinalizeSerializationFromSerializer(serializer);
-        if (!serializer.IsWriting() && isRunning)
-        {
-            EventController.instance.StartCoroutine(UpdateEventVisuals());
-        }
+        get { return GameController.instance.generalConfig.fireLossPopulationFactor; }
     }
 }

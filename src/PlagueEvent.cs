@@ -7,7 +7,7 @@ using UnityEngine;
 /// plagueLossPopulationFactor of the population every month. The town asks for medicine with a
 /// plague quest; delivering it ends the plague at once. Docking convoys may catch it (Town.Dock).
 /// </summary>
-public class PlagueEvent : EventBase
+public class PlagueEvent : TownEvent
 {
     /// <summary>
     /// Set when a docking convoy brought the plague into the town.
@@ -86,43 +86,7 @@ public class PlagueEvent : EventBase
     }
 
     /// <summary>
-    /// The loss is taken before the duration counts down, so the last month counts too. Example:
-    /// factor 0.05 and 4000 people cost 200 a month.
-    /// </summary>
-    public override void OnNextMonth()
-    {
-        if (isRunning)
-        {
-            Town town = Owner.GetComponent<Town>();
-            town.townSimulation.ChangePopulation(-Mathf.RoundToInt(town.market.population * GameController.instance.generalConfig.plagueLossPopulationFactor));
-        }
-        base.OnNextMonth();
-    }
-
-    /// <summary>
-    /// The plague spreads to one more hex every SecondsToSpreadOneUnit game seconds.
-    /// </summary>
-    public override IEnumerator UpdateEventVisuals()
-    {
-        // Copied, because the town may gain or lose hexes while the plague spreads.
-        List<HexZoom> hexZooms = new List<HexZoom>(Owner.GetComponent<TownHexes>().instantiatedHexdata.Values);
-        foreach (HexZoom hexZoom in hexZooms)
-        {
-            if (!isRunning)
-            {
-                yield break;
-            }
-            if (hexZoom != null)
-            {
-                hexZoom.SetEventVisual(currentPrefabName);
-            }
-            yield return new WaitForSeconds(TimeData.SecondsToSpreadOneUnit);
-        }
-    }
-
-    /// <summary>
-    /// Delegates and coroutines are not saved: after loading the quest is tied to the plague again
-    /// and the visuals spread again.
+    /// Delegates are not saved: after loading the quest is tied to the plague again.
     /// </summary>
     public override void FinalizeSerializationFromSerializer(Serializer serializer)
     {
@@ -133,7 +97,11 @@ public class PlagueEvent : EventBase
             {
                 medicineQuest.completedCallback = OnMedicineDelivered;
             }
-            EventController.instance.StartCoroutine(UpdateEventVisuals());
         }
+    }
+
+    protected override float LossPopulationFactor
+    {
+        get { return GameController.instance.generalConfig.plagueLossPopulationFactor; }
     }
 }
