@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 using static SceneWiring;
 
 /// <summary>
@@ -57,7 +58,15 @@ public static class GameHost
 	/// <summary>A left click on a button, delivered as the engine's event system does.</summary>
 	public static void Click(StyledButton button)
 	{
-		button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+		// As the engine's event system does, a handler's exception is logged and the frame goes on.
+		try
+		{
+			button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+		}
+		catch (Exception e)
+		{
+			Debug.LogException(e);
+		}
 	}
 
 	/// <summary>
@@ -73,14 +82,14 @@ public static class GameHost
 		}
 		CharacterCreationMenu creation = GameController.instance.ui.characterCreationMenu;
 		Get<UnityEngine.UI.InputField>(creation, "firstName").text = firstName;
-		creation.SelectTrait((Trait)0);
-		creation.SelectTrait((Trait)1);
+		creation.SelectTrait(Trait.Inventive);
+		creation.SelectTrait(Trait.Sluggish);
 		Click(creation.startGameButton);
 		Click(Get<StyledButtonGroup>(GameController.instance.ui.statusBar, "speedGroup").buttons[1]);
 		return Time.timeScale > 0;
 	}
 
-	/// <summary>The date, the player's money and ships, the towns and their populations.</summary>
+	/// <summary>The date, the player's money and ships, the towns with their populations and the goods in their markets.</summary>
 	public static string StateLine()
 	{
 		GameController game = GameController.instance;
@@ -95,7 +104,12 @@ public static class GameHost
 		var towns = new System.Text.StringBuilder();
 		foreach (Town town in UnityEngine.Object.FindObjectsOfType<Town>())
 		{
-			towns.Append(" " + town.name + "=" + town.market.population);
+			int stock = 0;
+			foreach (MarketGood good in town.market.stocklist.Values)
+			{
+				stock += good.count;
+			}
+			towns.Append(" " + town.name + "=" + town.market.population + "/" + stock);
 		}
 		return game.GetRealIngameDate().ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)
 			+ " money=" + game.ControlledPlayer.Data.Money + " ships=" + ships + " towns:" + towns;
@@ -170,6 +184,23 @@ public static class GameHost
 		ShipPrefab("Host/Carrack");
 		Prefab("Host/Navigator", typeof(UnityEngine.AI.NavMeshAgent));
 		EngineHost.RegisterPrefab("Loadable/ConvoyPrefab", () => ConvoyObject("ConvoyPrefab", null));
+		// Production buildings under their type's name; an icon for each building, good and fertility.
+		var icons = new System.Collections.Generic.List<string> { "fish", "forestry", "crops", "furs", "mineraldeposits", "longdistancetrade",
+			"stonesand", "cattle", "flaxfield", "sheepflocks", "vine", "plantanions" };
+		foreach (productionBuilding building in Enum.GetValues(typeof(productionBuilding)))
+		{
+			Prefab("TownAssets/" + building);
+			icons.Add(building.ToString());
+		}
+		string goods = System.IO.File.ReadAllText(System.IO.Path.Combine(Application.streamingAssetsPath, "goodList.json"));
+		foreach (Newtonsoft.Json.Linq.JToken good in Newtonsoft.Json.Linq.JObject.Parse(goods.Split('|')[1])["items"])
+		{
+			icons.Add((string)good["mGoodNameID"]);
+		}
+		foreach (string icon in icons)
+		{
+			EngineHost.RegisterAsset("goodIcons/" + icon, new Sprite());
+		}
 	}
 
 	/// <summary>A convoy as its prefab holds it: ship models, navigators and formation points.</summary>
@@ -213,12 +244,22 @@ public static class GameHost
 		GameController game = Create<GameController>("GameController", content, false);
 		game.sceneContent = controller.Content;
 		Create<TownManager>("TownManager", content, false).townPrefab = EngineHost.RegisterPrefab("Host/Town", () =>
-			Build("Town", null, typeof(Town), typeof(TownHexes), typeof(TownSimulation), typeof(TownZoomObject),
-				typeof(Selectable), typeof(PlayerTrader), typeof(TownAmbience), typeof(AudioSource), typeof(TownspeopleController)));
-		Create<CouncilManager>("CouncilManager", content, false);
+		{
+			GameObject town = Build("Town", null, typeof(Town), typeof(TownHexes), typeof(TownSimulation), typeof(TownZoomObject),
+				typeof(Selectable), typeof(PlayerTrader), typeof(TownAmbience), typeof(AudioSource), typeof(TownspeopleController));
+			town.GetComponent<TownHexes>().selectablePrefab = Prefab("Host/Hex", typeof(UnityEngine.EventSystems.EventTrigger));
+			town.GetComponent<TownspeopleController>().townPersonPrefab = Prefab("Host/Townsperson", typeof(Townsperson), typeof(UnityEngine.AI.NavMeshAgent));
+			return town;
+		});
+		Create<CouncilManager>("CouncilManager", content, false).AIPlayers = NewObject("AIPlayers", content).transform;
 		Create<EventController>("EventController", content);
 		Create<BattleManager>("BattleManager", content);
-		Create<ScenarioManager>("ScenarioManager", content, false);
+		ScenarioManager scenarios = Create<ScenarioManager>("ScenarioManager", content, false);
+		Set(scenarios, "emptyScenario", ScenarioObject("EmptyScenario", scenarios.transform));
+		scenarios.container = Create<ScenarioContainer>("ScenarioContainer", content, false);
+		scenarios.container.carrotScenario = EngineHost.RegisterPrefab("Host/CarrotScenario", () => ScenarioObject("CarrotScenario", null,
+			typeof(CarrotMissionMoney), typeof(CarrotMissionGetKontor), typeof(CarrotMissionUnlockGoodCategory),
+			typeof(CarrotMissionReputationForHanse), typeof(CarrotMissionReachAmerica)).gameObject);
 		Create<MissionManager>("MissionManager", content);
 		Create<HintManager>("HintManager", content);
 		Create<Achievements>("Achievements", content);
@@ -232,6 +273,12 @@ public static class GameHost
 
 		GameObject human = Build("HumanPlayer", content, typeof(PlayerTrader), typeof(PlayerFamily));
 		human.GetComponent<PlayerFamily>().homeTownName = "id_name_luebeck";
+		human.GetComponent<PlayerTrader>().Data = new TraderData { ID = "HumanPlayer", Faction = factions.hanse, Money = 5000 };
+		game.startOffset = 17388; // January 1450
+		game.prefabNames = Array.ConvertAll((productionBuilding[])Enum.GetValues(typeof(productionBuilding)),
+			building => new GameController.stringBuilding { type = building, prefabName = building.ToString() });
+		cameraController.borderSprite = Create<SpriteRenderer>("Border", content);
+		cameraController.borderSprite.sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
 		Build("DemandAI", content, typeof(PlayerTrader));
 		Build("SupplyAI", content, typeof(PlayerTrader));
 		NewObject("ShipContainer", content);
@@ -251,9 +298,25 @@ public static class GameHost
 		pirates.shipGoods = new[] { "spices", "amber", "wine", "clothes" };
 		game.pirateController = pirates;
 		game.convoyPrefab = (GameObject)Resources.Load("Loadable/ConvoyPrefab");
+		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator)) };
+		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator)) };
 		Wire(game);
 		Wire(TownManager.instance ?? UnityEngine.Object.FindObjectOfType<TownManager>());
 		Wire(controller);
+	}
+
+	/// <summary>A scenario running these steps in order, with the discovery of America in the background.</summary>
+	static Scenario ScenarioObject(string name, Transform parent, params Type[] steps)
+	{
+		Type[] components = new Type[steps.Length + 2];
+		components[0] = typeof(Scenario);
+		components[1] = typeof(PermanentScenarioStep);
+		steps.CopyTo(components, 2);
+		GameObject go = Build(name, parent, components);
+		Scenario scenario = go.GetComponent<Scenario>();
+		scenario.scenarioStepSequence = Array.ConvertAll(steps, step => (ScenarioStep)go.GetComponent(step));
+		Set(scenario, "_permanentBackgroundStep", go.GetComponent<PermanentScenarioStep>());
+		return scenario;
 	}
 
 	static void BuildUI()
@@ -265,7 +328,11 @@ public static class GameHost
 		ui.convoyIconPrefab = Prefab("Host/ConvoyIcon", typeof(TransformIconController), typeof(StyledButton), typeof(MutinyIconController));
 		ui.townCrestPrefab = Prefab("Host/TownCrest", typeof(TownCrestController));
 		Wire(ui.statusBar.editTradeRoutesButton.gameObject.AddComponent<TooltipTrigger>());
-		Wire(ui.statusBar.missionButton.gameObject.AddComponent<StyledButton>());
+		Wire(ui.statusBar.missionButton.AddComponent<StyledButton>());
+		MissionButton missionButton = ui.statusBar.missionButton.AddComponent<MissionButton>();
+		Wire(missionButton);
+		MissionManager.instance.missionButton = missionButton;
+		ui.messageSystem.messageBoxPrefab = Prefab("Host/MessageBox", typeof(MessageBox), typeof(TooltipTrigger));
 		// The speed buttons: pause, normal, fast, fastest.
 		StyledButtonGroup speedGroup = Get<StyledButtonGroup>(ui.statusBar, "speedGroup");
 		speedGroup.buttons = new StyledButton[4];
@@ -277,7 +344,34 @@ public static class GameHost
 			speedGroup.buttons[i].leftClick.AddListener(() => ui.statusBar.SetSpeedInternal(speed));
 		}
 		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
+		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
 		Wire(controller);
+	}
+
+	/// <summary>The population page's rows: clothing, nutrition, utility, each with a slider, an icon grid and hints per quality.</summary>
+	static void PopulationRows(PopulationMenuPage page)
+	{
+		var rows = new PopulationMenuPage.lsWrapper[3];
+		goodCategory[] categories = { goodCategory.clothing, goodCategory.nutrition, goodCategory.utility };
+		for (int i = 0; i < 3; i++)
+		{
+			rows[i] = new PopulationMenuPage.lsWrapper
+			{
+				category = categories[i], transforms = new RectTransform[4], sliders = new Slider[4],
+				positiveIcon = new Image[4], negativeIcon = new Image[4], satisfiedIcon = new Image[4], notSatisfiedIcon = new Image[4]
+			};
+			for (int j = 0; j < 4; j++)
+			{
+				rows[i].transforms[j] = (RectTransform)NewObject("Row" + i + j, page.transform).transform;
+				Build("Grid", rows[i].transforms[j], typeof(GridLayoutGroup));
+				rows[i].sliders[j] = Build("Slider", rows[i].transforms[j], typeof(Slider), typeof(Image), typeof(Text)).GetComponent<Slider>();
+				rows[i].positiveIcon[j] = Create<Image>("Positive", rows[i].transforms[j]);
+				rows[i].negativeIcon[j] = Create<Image>("Negative", rows[i].transforms[j]);
+				rows[i].satisfiedIcon[j] = Create<Image>("Satisfied", rows[i].transforms[j]);
+				rows[i].notSatisfiedIcon[j] = Create<Image>("NotSatisfied", rows[i].transforms[j]);
+			}
+		}
+		Set(page, "elementsAndSliders", rows);
 	}
 
 	static void BuildFamilyTree()

@@ -44,9 +44,17 @@ public static class Program
 			Console.Error.WriteLine("The new game did not start.");
 			return 1;
 		}
-		int endMonth = GameController.instance.gameMonths + months;
-		GameHost.RunUntil(() => GameController.instance.gameMonths >= endMonth, months * 100000);
 		Console.WriteLine(GameHost.StateLine());
+		for (int i = 0; i < months; i++)
+		{
+			int nextMonth = GameController.instance.gameMonths + 1;
+			if (!GameHost.RunUntil(() => GameController.instance.gameMonths >= nextMonth, 100000))
+			{
+				Console.Error.WriteLine("The month did not pass.");
+				return 1;
+			}
+			Console.WriteLine(GameHost.StateLine());
+		}
 		return 0;
 	}
 }

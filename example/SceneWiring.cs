@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// What the engine's scene files hold for the game's components: each serialized reference is
@@ -27,6 +28,22 @@ public static class SceneWiring
 		typeof(UiMain), typeof(BackgroundMusic), typeof(PirateManager), typeof(HintManager), typeof(Achievements)
 	};
 	static int prefabCount;
+	/// <summary>What the scene's objects carry beside them, which the code fetches with GetComponent.</summary>
+	static readonly Dictionary<Type, Action<Component>> beside = new Dictionary<Type, Action<Component>>
+	{
+		{ typeof(MissionButton), c => { Add<Outline>(Get<RawImage>(c, "bgButton").gameObject); Add<StyledButton>(c.gameObject); } },
+		{ typeof(HintButton), c => Add<StyledButton>(c.gameObject) },
+		{ typeof(Portrait), c => Add<BoxCollider>(c.gameObject) },
+		{ typeof(BattleUI), c => Add<ScrollRect>(Get<GameObject>(c, "scrollView")) },
+	};
+
+	static void Add<T>(GameObject go) where T : Component
+	{
+		if (go.GetComponent<T>() == null)
+		{
+			Wire(go.AddComponent<T>(), MaxDepth);
+		}
+	}
 
 	public static void Reset()
 	{
@@ -116,13 +133,14 @@ public static class SceneWiring
 					f.SetValue(c, ArtArray(f.FieldType.GetElementType(), f.Name));
 					continue;
 				}
-				if (f.FieldType == typeof(GameObject[]) && ((Array)f.GetValue(c)).Length == 0)
+				if (IsSlotArray(f.FieldType) && ((Array)f.GetValue(c)).Length == 0)
 				{
-					// Objects the code switches by faction, tab or level: one for each slot.
-					GameObject[] slots = new GameObject[ArtSlots];
+					// Objects and toggles the code switches by faction, tab or level: one for each slot.
+					Type element = f.FieldType.GetElementType();
+					Array slots = Array.CreateInstance(element, ArtSlots);
 					for (int i = 0; i < ArtSlots; i++)
 					{
-						slots[i] = NewObject(f.Name + i, c.transform);
+						slots.SetValue(element == typeof(GameObject) ? NewObject(f.Name + i, c.transform) : (object)Create(element, f.Name + i, c.transform, MaxDepth), i);
 					}
 					f.SetValue(c, slots);
 					continue;
@@ -137,6 +155,10 @@ public static class SceneWiring
 					f.SetValue(c, value);
 				}
 			}
+		}
+		if (beside.TryGetValue(c.GetType(), out Action<Component> add))
+		{
+			add(c);
 		}
 	}
 
@@ -153,14 +175,14 @@ public static class SceneWiring
 		}
 		if (typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
 		{
-			Component found = owner.gameObject.GetComponent(ft);
-			if (found != null || (managers.TryGetValue(ft, out found) && found != null))
-			{
-				return found;
-			}
 			if (Array.Exists(notWired, t => t.IsAssignableFrom(ft)))
 			{
 				return null;
+			}
+			Component found = typeof(Transform).IsAssignableFrom(ft) ? null : owner.gameObject.GetComponent(ft);
+			if (found != null || (managers.TryGetValue(ft, out found) && found != null))
+			{
+				return found;
 			}
 			return Create(ft, f.Name, owner.transform, depth + 1);
 		}
@@ -199,6 +221,13 @@ public static class SceneWiring
 	{
 		return t.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(t.GetElementType()) && !typeof(Component).IsAssignableFrom(t.GetElementType())
 			&& t.GetElementType() != typeof(GameObject) && t.GetElementType().GetConstructor(Type.EmptyTypes) != null;
+	}
+
+	static bool IsSlotArray(Type t)
+	{
+		Type element = t.IsArray ? t.GetElementType() : null;
+		return element == typeof(GameObject) || (element != null && typeof(Component).IsAssignableFrom(element) && !element.IsAbstract
+			&& element.Assembly == typeof(GameObject).Assembly);
 	}
 
 	static Array ArtArray(Type element, string name)

@@ -16,6 +16,23 @@ public class StartTests
 		GameHost.Frame();
 		Assert.False(ApplicationManager.instance.GetSceneInfo(Scenes.SplashScreen).isLoaded);
 	}
+
+	[Fact]
+	public void ANewGameRunsMonthsWithTownsThatProduceAndTrade()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+
+		Assert.True(GameHost.StartNewGame("Anna"));
+		Assert.Equal("Anna", GameController.instance.playerFamily.paterfamilias.name);
+		string start = GameHost.StateLine();
+		int endMonth = GameController.instance.gameMonths + 3;
+		Assert.True(GameHost.RunUntil(() => GameController.instance.gameMonths >= endMonth, 3 * 700));
+
+		Assert.StartsWith("1450-01-01 money=5000 ships=2", start);
+		Assert.StartsWith("1450-04-01", GameHost.StateLine());
+		Assert.NotEqual(start.Substring(start.IndexOf("towns:")), GameHost.StateLine().Substring(GameHost.StateLine().IndexOf("towns:")));
+	}
 }
 
 public class LocalizationTests

@@ -36,6 +36,13 @@ namespace UnityEngine
             return root;
         }
 
+        // Art the scene's Resources folders hold (icons, textures): Resources.Load and LoadAll find it under the path.
+        public static void RegisterAsset(string resourcesPath, Object asset)
+        {
+            asset.name = resourcesPath.Substring(resourcesPath.LastIndexOf('/') + 1);
+            Resources.assets[resourcesPath] = asset;
+        }
+
         // One engine frame.
         public static void Frame(float deltaTime = 1f / 60f)
         {

@@ -84,20 +84,20 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        // Depth first from this object; without includeInactive only objects active in the hierarchy.
+        // Depth first from this object, which is always searched; without includeInactive only active children.
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var result = new List<T>();
-            CollectInChildren(this, includeInactive, result);
+            CollectInChildren(this, true, includeInactive, result);
             return result.ToArray();
         }
 
-        private static void CollectInChildren<T>(GameObject g, bool includeInactive, List<T> result)
+        private static void CollectInChildren<T>(GameObject g, bool root, bool includeInactive, List<T> result)
         {
-            if (!includeInactive && !g.activeInHierarchy) return;
+            if (!includeInactive && !root && !g.activeSelf) return;
             foreach (Component c in g.components)
                 if (c is T t) result.Add(t);
-            foreach (Transform child in g.tf.children.ToArray()) CollectInChildren(child.go, includeInactive, result);
+            foreach (Transform child in g.tf.children.ToArray()) CollectInChildren(child.go, false, includeInactive, result);
         }
 
         public T GetComponentInChildren<T>()

@@ -7,6 +7,7 @@ namespace UnityEngine
     public static class Resources
     {
         internal static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+        internal static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
         private static readonly Dictionary<string, Object> placeholders = new Dictionary<string, Object>();
 
         // Without a type only a registered prefab can be found.
@@ -16,17 +17,27 @@ namespace UnityEngine
         {
             if (prefabs.TryGetValue(path, out GameObject prefab))
                 return Match(prefab, systemTypeInstance);
+            if (assets.TryGetValue(path, out Object asset) && systemTypeInstance.IsInstanceOfType(asset))
+                return asset;
             return Placeholder(path, systemTypeInstance);
         }
 
-        // Prefabs registered at the path or in the folder below it; for an art type one placeholder.
+        // Prefabs and art registered at the path or in the folder below it.
         public static T[] LoadAll<T>(string path) where T : Object
         {
             var result = new List<T>();
             foreach (KeyValuePair<string, GameObject> p in prefabs)
-                if ((p.Key == path || p.Key.StartsWith(path + "/", StringComparison.Ordinal)) && Match(p.Value, typeof(T)) is T found)
+                if (InFolder(p.Key, path) && Match(p.Value, typeof(T)) is T found)
+                    result.Add(found);
+            foreach (KeyValuePair<string, Object> a in assets)
+                if (InFolder(a.Key, path) && a.Value is T found)
                     result.Add(found);
             return result.ToArray();
+        }
+
+        private static bool InFolder(string key, string path)
+        {
+            return key == path || key.StartsWith(path + "/", StringComparison.Ordinal);
         }
 
         // Every GameObject or component, active or not, prefab assets included; the array's element type is `type`.
@@ -64,6 +75,7 @@ namespace UnityEngine
         internal static void Clear()
         {
             prefabs.Clear();
+            assets.Clear();
             placeholders.Clear();
         }
     }
