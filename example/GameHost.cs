@@ -7,7 +7,7 @@ using static SceneWiring;
 /// The engine's part of the game: the scenes the game loads, built as their scene files would
 /// hold them, the persistent scene it starts from, and the frame loop.
 /// </summary>
-public static class GameHost
+public static partial class GameHost
 {
 	public const float FrameTime = 1f / 60f;
 
@@ -23,6 +23,8 @@ public static class GameHost
 		EngineHost.RegisterScene(Scenes.WorldmapLoader.ToString(), BuildWorldmap);
 		EngineHost.RegisterScene(Scenes.UI.ToString(), BuildUI);
 		EngineHost.RegisterScene(Scenes.FamilyTree.ToString(), BuildFamilyTree);
+		EngineHost.RegisterScene(Scenes.BattleScene.ToString(), BuildBattleScene);
+		EngineHost.RegisterScene(Scenes.CouncilScene.ToString(), BuildCouncilScene);
 		BuildPrefabs();
 		EngineHost.CreateScene("Persistent 2", BuildPersistent);
 	}
