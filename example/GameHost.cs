@@ -245,7 +245,8 @@ public static partial class GameHost
 
 		GameController game = Create<GameController>("GameController", content, false);
 		game.sceneContent = controller.Content;
-		Create<TownManager>("TownManager", content, false).townPrefab = EngineHost.RegisterPrefab("Host/Town", () =>
+		TownManager towns = Create<TownManager>("TownManager", content, false);
+		towns.townPrefab = EngineHost.RegisterPrefab("Host/Town", () =>
 		{
 			GameObject town = Build("Town", null, typeof(Town), typeof(TownHexes), typeof(TownSimulation), typeof(TownZoomObject),
 				typeof(Selectable), typeof(PlayerTrader), typeof(TownAmbience), typeof(AudioSource), typeof(TownspeopleController));
@@ -303,7 +304,7 @@ public static partial class GameHost
 		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator)) };
 		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator)) };
 		Wire(game);
-		Wire(TownManager.instance ?? UnityEngine.Object.FindObjectOfType<TownManager>());
+		Wire(towns);
 		Wire(controller);
 	}
 

@@ -43,6 +43,9 @@ namespace UnityEngine
             Resources.assets[resourcesPath] = asset;
         }
 
+        // The key is down during the next frame.
+        public static void PressKey(KeyCode key) => Input.pressed.Add(key);
+
         // One engine frame.
         public static void Frame(float deltaTime = 1f / 60f)
         {
@@ -57,6 +60,7 @@ namespace UnityEngine
             Engine.StepCoroutines(true);    // WaitForEndOfFrame
             Engine.ProcessDestroys();
             Engine.EndFrame();
+            Input.pressed.Clear();
         }
 
         // Destroys everything and forgets scenes, prefabs, registrations and time (for tests).
