@@ -140,7 +140,17 @@ public static partial class GameHost
 		Create<SoundManager>("SoundManager");
 		Create<IOManager>("IOManager");
 		Create<CameraManager>("CameraManager");
-		Create<BackgroundMusic>("BackgroundMusic");
+		// Each location's music in two layers that play in sync, the second for the tense moments.
+		BackgroundMusic backgroundMusic = Create<BackgroundMusic>("BackgroundMusic");
+		foreach (AudioSource source in backgroundMusic.sources)
+		{
+			source.loop = true;
+		}
+		backgroundMusic.music = Array.ConvertAll((GameLocation[])Enum.GetValues(typeof(GameLocation)), location => new MusicData
+		{
+			location = location,
+			clips = new[] { new ParallelClip { randomClips = new[] { new AudioClip { name = location + "0" } } }, new ParallelClip { randomClips = new[] { new AudioClip { name = location + "1" } } } }
+		});
 		// One colour for each faction, in the factions enum's order.
 		Create<UIStyleConfig>("UIStyleConfig").factionColors = new[] { Color.red, Color.white, Color.white, Color.yellow, Color.red, Color.yellow, Color.white, Color.black, Color.white, Color.white, Color.white, Color.white };
 		Create<ScreenShotHelper>("ScreenShotHelper");

@@ -49,4 +49,21 @@ public class MenuTests
 		Assert.True(GameController.instance.ui.gameOverScreen.IsOpen);
 		Assert.Contains(GameController.instance.playerFamily.familyName, GameController.instance.ui.gameOverScreen.gameOverText.text);
 	}
+
+	[Fact]
+	public void TheMusicFollowsTheScreen()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		AudioSource music = BackgroundMusic.instance.sources[0];
+		Assert.Equal("MainMenu0", music.clip.name);
+		Assert.True(music.isPlaying);
+
+		Assert.True(GameHost.StartNewGame("Anna"));
+		string opened = music.clip.name;
+		GameController.instance.ui.ToggleFamilyTree();
+
+		Assert.Equal("Worldmap0", opened);
+		Assert.Equal("FamilyTree0", music.clip.name);
+	}
 }
