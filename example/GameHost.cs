@@ -347,6 +347,7 @@ public static partial class GameHost
 		}
 		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
+		BuildFamilyWindows(ui);
 		Wire(controller);
 	}
 
@@ -380,7 +381,7 @@ public static partial class GameHost
 	{
 		FamilyTreeSceneController controller = SceneRoot<FamilyTreeSceneController>(Scenes.FamilyTree);
 		NewObject("Directional Light", controller.Content.transform);
-		Build("BetterFamilyTree", controller.Content.transform, typeof(BetterFamilyTree));
+		BuildFamilyTreeFrames(Build("BetterFamilyTree", controller.Content.transform, typeof(BetterFamilyTree)).GetComponent<BetterFamilyTree>());
 		Wire(controller);
 	}
 }

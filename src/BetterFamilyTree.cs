@@ -379,7 +379,7 @@ public class BetterFamilyTree : MonoBehaviour
         {
             Relationship r = focusPerson.GetRelationshipOf(indiv);
             // Relationships outside the four groups below fall through every branch and are
-            // dropped. Relationship.None goes into the second generation row, not here.
+            // dropped. Sons go into the second generation row, not here.
             if(r == Relationship.Related || r == Relationship.Grandmother || r == Relationship.Grandfather || r == Relationship.Mother || r == Relationship.Father)
             {
                 //don't display. Shouldn't be here, since these guys are either not direct relatives, or part of 'focusPerson's branch'
@@ -390,7 +390,7 @@ public class BetterFamilyTree : MonoBehaviour
                     relatedSet1.Add(indiv);
                     superloop.Add(indiv);
                 }
-            }else if (r == Relationship.Daughter || r == Relationship.DaughterInLaw || r == Relationship.Nephew || r == Relationship.Niece || r == Relationship.None || r == Relationship.SonInLaw)
+            }else if (r == Relationship.Daughter || r == Relationship.DaughterInLaw || r == Relationship.Nephew || r == Relationship.Niece || r == Relationship.Son || r == Relationship.SonInLaw)
             {
                 if (!superloop.Contains(indiv))
                 {
@@ -706,9 +706,8 @@ public class BetterFamilyTree : MonoBehaviour
             return 1;
         }
 
-        // The ranking here is None, then Daughter, then Nephew, then Niece, then SonInLaw, then
-        // DaughterInLaw. Relationship.None counts as the focus person's own children in this
-        // bucket.
+        // The ranking here is Son, then Daughter, then Nephew, then Niece, then SonInLaw, then
+        // DaughterInLaw.
         Relationship indiv1Rel = currentFocusPerson.GetRelationshipOf(indiv1);
         Relationship indiv2Rel = currentFocusPerson.GetRelationshipOf(indiv2);
 
@@ -717,14 +716,14 @@ public class BetterFamilyTree : MonoBehaviour
             return 0;
         }
 
-        if (indiv1Rel == Relationship.None)
+        if (indiv1Rel == Relationship.Son)
         {
             return -1;
         }
 
         if (indiv1Rel == Relationship.Daughter)
         {
-            if (indiv2Rel == Relationship.None)
+            if (indiv2Rel == Relationship.Son)
             {
                 return 1;
             }
@@ -734,7 +733,7 @@ public class BetterFamilyTree : MonoBehaviour
 
         if (indiv1Rel == Relationship.Nephew)
         {
-            if (indiv2Rel == Relationship.None || indiv2Rel == Relationship.Daughter)
+            if (indiv2Rel == Relationship.Son || indiv2Rel == Relationship.Daughter)
             {
                 return 1;
             }

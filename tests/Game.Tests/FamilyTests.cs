@@ -1,0 +1,305 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+/// <summary>Family life, the player's family choices, family jobs and the family tree, run from a new game.</summary>
+public class FamilyTests
+{
+	static PlayerFamily Family => GameController.instance.playerFamily;
+	static UiMain Ui => GameController.instance.ui;
+	static IndividualDetailView View => GameController.instance.ui.individualView;
+	static FamilyConfig Config => GameController.instance.familyConfig;
+
+	static void NewGame()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		Assert.True(GameHost.StartNewGame("Anna"));
+	}
+
+	static void RunMonth()
+	{
+		int month = GameController.instance.gameMonths;
+		Assert.True(GameHost.RunUntil(() => GameController.instance.gameMonths > month, 700));
+	}
+
+	/// <summary>The AI families whose only member is their head.</summary>
+	static List<Family> LoneAIFamilies()
+	{
+		return GameController.instance.allFamilies.Where(f => f is FamilyAI && f.FamilyMembers.Count == 1).ToList();
+	}
+
+	/// <summary>The developer menu's "5 daughters of 20" for this family's head; returns the daughters.</summary>
+	static List<Individual> GiveDaughters(Family family)
+	{
+		View.Init(family.paterfamilias);
+		DeveloperUI.instance.Get5Daughters20YearsOld();
+		return family.paterfamilias.children.ToList();
+	}
+
+	/// <summary>The developer menu's "marry random" for this person; returns the new spouse.</summary>
+	static Individual MarryRandom(Individual person)
+	{
+		View.Init(person);
+		DeveloperUI.instance.MarryRandom();
+		return person.spouse;
+	}
+
+	static bool Inactive(StyledButton button)
+	{
+		return SceneWiring.Get<bool>(button, "inactive");
+	}
+
+	[Fact]
+	public void AMonthAgesMarriesBearsAndBuriesAsTheFamilyConfigSays()
+	{
+		NewGame();
+		List<Family> ai = LoneAIFamilies();
+		List<Individual> daughters = GiveDaughters(ai[0]);
+		Individual groom = ai[1].paterfamilias;
+		groom.durationUntilMarriageSearch = 1;
+		Individual anna = Family.paterfamilias;
+		Individual wife = MarryRandom(anna);
+		wife.durationUntilPregnancyCheck = 1;
+		wife.firstTrait = wife.secondTrait = anna.firstTrait = anna.secondTrait = Trait.None;
+		Config.probabilitiesToGetPregant[0].probabilityToGetPregant = 100;
+		Individual old = ai[2].paterfamilias;
+		old.age = 700;
+		old.durationUntilIllnessCheck = 1;
+		old.illnessProtectionTime = 0;
+		old.firstTrait = old.secondTrait = Trait.None;
+		Config.probabilitiesToDie[0].probabilityToDie = 100;
+		Config.illnessDuration = new minMaxInt { minimum = 1, maximum = 1 };
+		int age = anna.age;
+
+		RunMonth();
+
+		Assert.Equal(age + 1, anna.age);
+		Assert.Contains(groom.spouse, daughters);
+		Assert.Contains(groom.spouse, ai[1].FamilyMembers);
+		Assert.DoesNotContain(groom.spouse, ai[0].FamilyMembers);
+		Assert.Equal(9, wife.pregnant);
+		Assert.True(old.dead);
+		Assert.NotSame(old, ai[2].paterfamilias);
+		Assert.False(ai[2].paterfamilias.dead);
+	}
+
+	[Fact]
+	public void PregnancyAndIllnessChancesFollowTheConfigRowsForChildrenAndAge()
+	{
+		NewGame();
+		Config.probabilitiesToGetPregant = new[]
+		{
+			new ProbabilityToGetPregant { childNumber = 0, probabilityToGetPregant = 100 },
+			new ProbabilityToGetPregant { childNumber = 2, probabilityToGetPregant = 0 },
+		};
+		Config.probabilitiesToDie = new[] { new ProbabilityToDie { age = 600, probabilityToDie = 0 }, new ProbabilityToDie { age = 720, probabilityToDie = 100 } };
+		Config.illnessDuration = new minMaxInt { minimum = 1, maximum = 1 };
+		List<Family> ai = LoneAIFamilies();
+		// A mother of two in the player's family, a new wife in an AI family.
+		Individual mother = MarryRandom(Family.paterfamilias);
+		mother.HaveAChild();
+		mother.HaveAChild();
+		Individual bride = MarryRandom(ai[0].paterfamilias);
+		Individual fifty = ai[1].paterfamilias, sixty = ai[2].paterfamilias;
+		fifty.age = 700;
+		sixty.age = 730;
+		foreach (Individual person in new[] { mother, bride, Family.paterfamilias, ai[0].paterfamilias, fifty, sixty })
+		{
+			person.firstTrait = person.secondTrait = Trait.None;
+			person.durationUntilPregnancyCheck = person.durationUntilIllnessCheck = 1;
+			person.illnessProtectionTime = 0;
+		}
+
+		RunMonth();
+
+		Assert.Equal(0, mother.pregnant);
+		Assert.Equal(9, bride.pregnant);
+		Assert.False(fifty.dead);
+		Assert.True(sixty.dead);
+	}
+
+	[Fact]
+	public void WithoutAnHeirTheHeadsDeathEndsTheGame()
+	{
+		NewGame();
+		Family.paterfamilias.illnessDuration = 1;
+
+		RunMonth();
+
+		Assert.True(Family.paterfamilias.dead);
+		MessageDetailBox box = MessageSystem.instance.detailBox;
+		Assert.IsType<MessageCallbackGameOver>(box.currentData.option3);
+		Assert.True(box.button3.activeSelf);
+		box.Option3();
+		Assert.True(Ui.gameOverScreen.IsOpen);
+	}
+
+	[Fact]
+	public void TheHeadSearchesASpouseMarriesHerAndSetsAnHeir()
+	{
+		NewGame();
+		Family bridesFamily = LoneAIFamilies()[0];
+		GiveDaughters(bridesFamily);
+		Individual anna = Family.paterfamilias;
+		View.Init(anna);
+
+		GameHost.Click(View.searchForSpouse);
+		MarriageListItem[] offers = View.marriageScreen.content.GetComponentsInChildren<MarriageListItem>();
+		Assert.NotEmpty(offers);
+		offers[0].Select();
+		Individual bride = Ui.currentSelectedIndividual;
+		GameHost.Click(View.decideForSpouse.GetComponent<StyledButton>());
+
+		Assert.Same(bride, anna.spouse);
+		Assert.Same(anna, bride.spouse);
+		Assert.Same(Family, bride.family);
+		Assert.Contains(bride, Family.FamilyMembers);
+		Assert.DoesNotContain(bride, bridesFamily.FamilyMembers);
+
+		Individual child = bride.HaveAChild();
+		View.Init(child);
+		GameHost.Click(View.setAsHeir);
+		Assert.Same(child, Family.heir);
+		Assert.Same(child, Family.GetCurrentHeir());
+	}
+
+	[Fact]
+	public void TheMarriageListOffersFreeAdultsOfOtherFamiliesAndAMinorIsRefused()
+	{
+		NewGame();
+		Family other = LoneAIFamilies()[0];
+		List<Individual> daughters = GiveDaughters(other);
+		daughters[1].age = Config.majorityAge - 1;
+		daughters[2].jobMode = Jobmode.commercialAgent;
+		daughters[3].promisedSpouse = Family.paterfamilias;
+		View.Init(Family.paterfamilias);
+
+		GameHost.Click(View.searchForSpouse);
+		List<Individual> offered = View.marriageScreen.content.GetComponentsInChildren<MarriageListItem>()
+			.Select(item => SceneWiring.Get<Individual>(item, "individual")).ToList();
+		Assert.Equal(daughters.Where(d => d != daughters[1] && d != daughters[2] && d != daughters[3] && d != other.defaultHeir).OrderBy(d => d.name), offered.OrderBy(d => d.name));
+
+		View.marriageScreen.CloseWindow();
+		Individual wife = MarryRandom(Family.paterfamilias);
+		Individual baby = wife.HaveAChild();
+		View.Init(baby);
+		Assert.True(Inactive(View.searchForSpouse));
+		GameHost.Click(View.searchForSpouse);
+		Assert.False(View.marriageScreen.IsOpen);
+		Assert.True(Family.CanBeMarriedByPlayer(baby));
+		Assert.False(Family.CanBeMarriedBy(baby, Family.paterfamilias));
+	}
+
+	[Fact]
+	public void TheChosenHeirOrElseTheOldestSonThenDaughterSucceedsTheHead()
+	{
+		NewGame();
+		Individual anna = Family.paterfamilias;
+		Individual wife = MarryRandom(anna);
+		Individual daughter = wife.HaveAChildNonRandom(false);
+		Individual son = wife.HaveAChildNonRandom(true);
+		daughter.age = 30;
+		son.age = 10;
+		Assert.Same(son, Family.FindDefaultHeir());
+
+		View.Init(daughter);
+		GameHost.Click(View.setAsHeir);
+		Assert.Same(daughter, Family.GetCurrentHeir());
+		DeveloperUI.instance.Die();
+		Assert.Null(Family.heir);
+		Assert.Same(son, Family.GetCurrentHeir());
+
+		View.Init(anna);
+		DeveloperUI.instance.Die();
+		Assert.Same(son, Family.paterfamilias);
+		Assert.Same(wife, Family.GetCurrentHeir());
+	}
+
+	[Fact]
+	public void AMemberIsMadeCaptainAgentAndMayorCandidateAndRecalled()
+	{
+		NewGame();
+		Individual anna = Family.paterfamilias;
+		View.Init(anna);
+
+		GameHost.Click(View.setAsCaptian);
+		JobListItem[] ships = View.jobScreen.listParent.GetComponentsInChildren<JobListItem>();
+		Assert.Equal(GameController.instance.playerFleet.Count, ships.Length);
+		ships[0].OnClick();
+		Ship flagship = GameController.instance.playerFleet[0].FlagShip;
+		Assert.Equal(Jobmode.captain, anna.jobMode);
+		Assert.Same(anna, flagship.Captain);
+		GameHost.Click(View.recallFromJob);
+		Assert.Equal(Jobmode.none, anna.jobMode);
+		Assert.Same(flagship.defaultCaptain, flagship.Captain);
+
+		GameHost.Click(View.setAsAgent);
+		GameHost.Frame();
+		JobListItem[] towns = View.jobScreen.listParent.GetComponentsInChildren<JobListItem>();
+		Assert.Equal(TownManager.instance.townIDs.Values.Count(t => t.mayor.faction == factions.hanse), towns.Length);
+		towns[0].OnClick();
+		Town town = anna.currentLocation.GetTown();
+		Assert.Equal(Jobmode.commercialAgent, anna.jobMode);
+		Assert.Same(anna, town.commercialAgents[Family]);
+		GameHost.Click(View.recallFromJob);
+		Assert.Null(town.commercialAgents[Family]);
+
+		// The council side opens the election: the town waits for the player's candidate.
+		Family.hometown.Council.waitForPlayerAction = 1;
+		View.Init(anna);
+		GameHost.Click(View.setAsMayorCandidate);
+		GameHost.Frame();
+		View.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single().OnClick();
+		Assert.Equal(Jobmode.mayorCandidate, anna.jobMode);
+		Assert.Same(anna, Family.hometown.mayorCandidate);
+		GameHost.Click(View.recallFromJob);
+		Assert.Null(Family.hometown.mayorCandidate);
+		Assert.Same(Family.hometown, anna.currentLocation.GetTown());
+	}
+
+	[Fact]
+	public void AnAgentWaitsTheConfiguredMonthsBeforeTheSameJobAgain()
+	{
+		NewGame();
+		Individual anna = Family.paterfamilias;
+		View.Init(anna);
+		GameHost.Click(View.setAsAgent);
+		View.jobScreen.listParent.GetComponentsInChildren<JobListItem>()[0].OnClick();
+		GameHost.Click(View.recallFromJob);
+
+		Assert.Equal(1, (int)System.Math.Round(anna.GetNumMonthsBeforeCanTakeJob(Jobmode.commercialAgent)));
+		Assert.True(Inactive(View.setAsAgent));
+		GameHost.Click(View.setAsAgent);
+		Assert.False(View.jobScreen.IsOpen);
+
+		RunMonth();
+		View.Init(anna);
+		Assert.Equal(0, anna.GetNumMonthsBeforeCanTakeJob(Jobmode.commercialAgent));
+		Assert.False(Inactive(View.setAsAgent));
+	}
+
+	[Fact]
+	public void TheStatusBarButtonShowsTheFamilyTreeAsTheFamilyStands()
+	{
+		NewGame();
+		Individual anna = Family.paterfamilias;
+		Individual wife = MarryRandom(anna);
+		Individual son = wife.HaveAChildNonRandom(true);
+		Individual daughter = wife.HaveAChildNonRandom(false);
+		BetterFamilyTree tree = Ui.familyTree;
+
+		GameHost.Click(Ui.statusBar.familyTreeButton);
+
+		Assert.Equal(GameLocation.FamilyTree, GameController.instance.CurrentLocation);
+		Assert.Same(tree.familycam, CameraManager.CurrentCamera);
+		Assert.Equal(Family.familyName, tree.familyName[0].text);
+		Assert.Same(anna, tree.paterFamiliasFrame.portrait.individual);
+		Assert.Same(wife, tree.paterFamiliasFrame.spousePortrait.individual);
+		Assert.Equal(new[] { son, daughter }, tree.secondGenPortraits.Where(p => p.gameObject.activeSelf).Select(p => p.portrait.individual));
+		Assert.Equal(anna.name, tree.paterFamiliasFrame.portrait.individualName.text);
+
+		GameHost.Click(Ui.statusBar.familyTreeButton);
+		Assert.Equal(GameLocation.Worldmap, GameController.instance.CurrentLocation);
+	}
+}
