@@ -23,10 +23,10 @@ public class FamilyTests
 		Assert.True(GameHost.RunUntil(() => GameController.instance.gameMonths > month, 700));
 	}
 
-	/// <summary>The AI families whose only member is their head.</summary>
+	/// <summary>The AI families whose only member is their head, who holds no office.</summary>
 	static List<Family> LoneAIFamilies()
 	{
-		return GameController.instance.allFamilies.Where(f => f is FamilyAI && f.FamilyMembers.Count == 1).ToList();
+		return GameController.instance.allFamilies.Where(f => f is FamilyAI && f.FamilyMembers.Count == 1 && f.paterfamilias.jobMode == Jobmode.none).ToList();
 	}
 
 	/// <summary>The developer menu's "5 daughters of 20" for this family's head; returns the daughters.</summary>
@@ -101,6 +101,7 @@ public class FamilyTests
 		mother.HaveAChild();
 		mother.HaveAChild();
 		Individual bride = MarryRandom(ai[0].paterfamilias);
+		bride.age = 240;
 		Individual fifty = ai[1].paterfamilias, sixty = ai[2].paterfamilias;
 		fifty.age = 700;
 		sixty.age = 730;
@@ -250,7 +251,7 @@ public class FamilyTests
 		View.Init(anna);
 		GameHost.Click(View.setAsMayorCandidate);
 		GameHost.Frame();
-		View.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single().OnClick();
+		View.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single(row => row.GetTownName() == Family.hometown.name).OnClick();
 		Assert.Equal(Jobmode.mayorCandidate, anna.jobMode);
 		Assert.Same(anna, Family.hometown.mayorCandidate);
 		GameHost.Click(View.recallFromJob);
@@ -273,9 +274,10 @@ public class FamilyTests
 		GameHost.Click(View.setAsAgent);
 		Assert.False(View.jobScreen.IsOpen);
 
-		RunMonth();
+		// A month is 600 frames at normal speed.
+		Assert.False(GameHost.RunUntil(() => anna.GetNumMonthsBeforeCanTakeJob(Jobmode.commercialAgent) == 0, 500));
+		Assert.True(GameHost.RunUntil(() => anna.GetNumMonthsBeforeCanTakeJob(Jobmode.commercialAgent) == 0, 200));
 		View.Init(anna);
-		Assert.Equal(0, anna.GetNumMonthsBeforeCanTakeJob(Jobmode.commercialAgent));
 		Assert.False(Inactive(View.setAsAgent));
 	}
 
