@@ -303,7 +303,7 @@ public static partial class GameHost
 		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator)) };
 		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator)) };
 		Wire(game);
-		Wire(TownManager.instance ?? UnityEngine.Object.FindObjectOfType<TownManager>());
+		Wire(UnityEngine.Object.FindObjectOfType<TownManager>());
 		Wire(controller);
 	}
 
@@ -347,6 +347,7 @@ public static partial class GameHost
 		}
 		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
+		BattleUIParts(ui.battleUI);
 		Wire(controller);
 	}
 
