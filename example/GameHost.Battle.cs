@@ -7,6 +7,30 @@ public static partial class GameHost
 	/// <summary>The battle scene: what the sea battle's scene file holds.</summary>
 	static void BuildBattleScene()
 	{
+		Transform content = NewObject("BattleScene", null).transform;
+		GameObject board = NewObject("BoardController", content);
+		// The board's twenty cubes in its numbering: rows of five, the player's two rows first.
+		GameObject[] fields = new GameObject[20];
+		for (int i = 0; i < 20; i++)
+		{
+			fields[i] = Build("Field" + i, content, typeof(ShipPosition));
+			fields[i].transform.position = new Vector3(i % 5, 0, i / 5);
+		}
+		BoardController controller = board.AddComponent<BoardController>();
+		controller.fields = fields;
+		Build("CameraShaker", content, typeof(Camera), typeof(CameraShaker));
+		controller.battleCamera = Object.FindObjectOfType<CameraShaker>().GetComponent<Camera>();
+		GameObject ship = Prefab("Host/BoardShip", typeof(BoardShip), typeof(AudioSource), typeof(AudioSource));
+		controller.cogPrefab = controller.carrackPrefab = controller.flutePrefab = ship;
+		controller.frigatePrefab = controller.galleonPrefab = controller.linerPrefab = ship;
+		controller.cannonPrefab = Prefab("Host/Cannon", typeof(Cannon), typeof(UnityEngine.EventSystems.EventTrigger), typeof(TooltipTrigger), typeof(AudioSource));
+		controller.shieldPrefab = Prefab("Host/Shield", typeof(Shield), typeof(UnityEngine.EventSystems.EventTrigger), typeof(TooltipTrigger), typeof(AudioSource));
+		controller.cannonBallPrefab = Prefab("Host/CannonBall", typeof(Ammo));
+		controller.chainsPrefab = Prefab("Host/Chains", typeof(Ammo));
+		controller.arrowMovePrefab = Prefab("Host/ArrowMove", typeof(RiverArrow), typeof(MeshFilter));
+		controller.arrowAttackPrefab = Prefab("Host/ArrowAttack", typeof(RiverArrow), typeof(MeshFilter));
+		controller.confirmKnife = Build("ConfirmKnife", content, typeof(ConfirmKnife), typeof(TooltipTrigger), typeof(AudioSource));
+		Wire(controller);
 	}
 
 	/// <summary>
@@ -14,8 +38,11 @@ public static partial class GameHost
 	/// order, each in a slot with its tooltip), their texts' keys, the result window (closed) and
 	/// the prefabs of its rows and of the fight log.
 	/// </summary>
-	static void BattleUIParts(BattleUI battleUI)
+	static void BattleUIParts(UiMain ui)
 	{
+		// The family member's window is the one the individual view shows.
+		ui.menuFamilyMember = ui.individualView.gameObject;
+		BattleUI battleUI = ui.battleUI;
 		GameObject strategyButtons = Get<GameObject>(battleUI, "strategyButtons");
 		StyledButtonGroup group = strategyButtons.AddComponent<StyledButtonGroup>();
 		group.buttons = new StyledButton[5];

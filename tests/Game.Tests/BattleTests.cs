@@ -14,11 +14,6 @@ public class BattleTests
 		player = GameHost.PlayerConvoy();
 		pirate = GameHost.PirateRaidAt(player.transform.position + new Vector3(3, 0, 0));
 		player.BattleTarget = pirate;
-		for (int i = 0; i < 5 && !(MessageSystem.instance.detailBox.currentData is DecisionMessageData); i++)
-		{
-			GameHost.RunUntil(() => false, 100);
-			System.Console.WriteLine("DBG " + player.transform.position + " " + player.docked + " " + pirate.transform.position + " " + pirate.BattleTarget + " " + pirate.Aggressive + " " + pirate.owner.Data.Faction + " " + player.BattleTarget + " " + Time.timeScale);
-		}
 	}
 
 	[Fact]
@@ -70,5 +65,23 @@ public class BattleTests
 		Assert.Equal(3, player.shipList.Count);
 		Assert.False(pirate.shipList[0].battleShip.IsFled);
 		Assert.False(player.inBattle || pirate.inBattle);
+	}
+
+	[Fact]
+	public void AManualBattleIsSetUpOnTheBoard()
+	{
+		AttackPirates();
+		GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData is DecisionMessageData, 600);
+
+		MessageSystem.instance.detailBox.Option1();
+		GameHost.RunUntil(() => ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded, 60);
+
+		BoardController board = Object.FindObjectOfType<BoardController>();
+		BattleStateMachine battle = board.StateMachine;
+		Assert.Same(battle, GameController.instance.ui.battleUI.stateMachine);
+		Assert.True(GameController.instance.ui.battleUI.gameObject.activeSelf);
+		Assert.Equal(BattleStateMachine.States.StrategyChoice, battle.CurrentState);
+		Assert.True(battle.CurrentCombatant.IsPlayer);
+		Assert.Equal(player.shipList.Count + pirate.shipList.Count, board.shipModels.Count);
 	}
 }
