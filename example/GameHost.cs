@@ -359,6 +359,7 @@ public static partial class GameHost
 		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
 		BuildFamilyWindows(ui);
+		BattleUIParts(ui);
 		Wire(controller);
 	}
 
