@@ -253,6 +253,7 @@ public static partial class GameHost
 			town.GetComponent<TownspeopleController>().townPersonPrefab = Prefab("Host/Townsperson", typeof(Townsperson), typeof(UnityEngine.AI.NavMeshAgent));
 			return town;
 		});
+		Create<MayorElection>("MayorElection", content);
 		Create<CouncilManager>("CouncilManager", content, false).AIPlayers = NewObject("AIPlayers", content).transform;
 		Create<EventController>("EventController", content);
 		Create<BattleManager>("BattleManager", content);
@@ -303,7 +304,7 @@ public static partial class GameHost
 		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator)) };
 		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator)) };
 		Wire(game);
-		Wire(TownManager.instance ?? UnityEngine.Object.FindObjectOfType<TownManager>());
+		Wire(content.GetComponentInChildren<TownManager>());
 		Wire(controller);
 	}
 
@@ -347,6 +348,8 @@ public static partial class GameHost
 		}
 		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
+		ElectionWindows(ui.electionUI);
+		HanseCouncilSlots(ui.hanseCouncilController);
 		Wire(controller);
 	}
 

@@ -35,6 +35,8 @@ public static class SceneWiring
 		{ typeof(HintButton), c => Add<StyledButton>(c.gameObject) },
 		{ typeof(Portrait), c => Add<BoxCollider>(c.gameObject) },
 		{ typeof(BattleUI), c => Add<ScrollRect>(Get<GameObject>(c, "scrollView")) },
+		{ typeof(StatusBar), c => { Add<StandingAnimation>(Get<Image>(c, "standingImage").gameObject);
+			Set(c, "moneyAnimationPrefab", Prefab("Host/MoneyAnimation", typeof(LerpHelper), typeof(Text))); } },
 	};
 
 	static void Add<T>(GameObject go) where T : Component

@@ -1,0 +1,141 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static SceneWiring;
+
+public class CouncilTests
+{
+	static GameController Game { get { return GameController.instance; } }
+	static CouncilManager Councils { get { return CouncilManager.instance; } }
+	static Town TownOf(string id) { return TownManager.instance.townIDs[id]; }
+	static FactionCouncil Council(factions faction) { return Councils.FactionCouncils[faction]; }
+
+	static void NewGame()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		Assert.True(GameHost.StartNewGame("Anna"));
+	}
+
+	static void NextMonth()
+	{
+		int month = Game.gameMonths + 1;
+		Assert.True(GameHost.RunUntil(() => Game.gameMonths >= month, 700));
+	}
+
+	/// <summary>The town's last election lies further back than the period between elections, so one is due.</summary>
+	static void ElectionDue(Town town)
+	{
+		town.Council.WriteSessionHistory(ECouncilSessionTopic.CST_LEADER_ELECTION, Game.gameMonths - Councils.councilConfig.periodBetweenElections - 1);
+	}
+
+	/// <summary>The player's family leads the Hanse, so Lübeck's Hanse candidate is theirs: the election waits for the player's candidate.</summary>
+	static Town PlayerElectionInLuebeck()
+	{
+		Council(factions.hanse).CouncilFactionData.familyDiplomacy.ChangeStanding(Game.playerFamily, 9000);
+		Town luebeck = TownOf("id_name_luebeck");
+		ElectionDue(luebeck);
+		NextMonth();
+		Assert.Equal(11, luebeck.Council.waitForPlayerAction);
+		// The founder is sent as the candidate from the individual's job list.
+		JobList jobs = Game.ui.GetComponentsInChildren<JobList>(true)[0];
+		jobs.ShowList(Game.playerFamily.paterfamilias, Jobmode.mayorCandidate, Game.ui.individualView);
+		jobs.SelectLocation(luebeck, null);
+		Assert.Same(Game.playerFamily.paterfamilias, luebeck.mayorCandidate);
+		Game.ui.townMenuController.SetTown(luebeck);
+		return luebeck;
+	}
+
+	static CouncilMenuPage CouncilPage { get { return Get<CouncilMenuPage>(Game.ui.townMenuController, "councilMenu"); } }
+
+	[Fact]
+	public void CouncilsAndFamiliesAreCreatedFromTheCouncilData()
+	{
+		NewGame();
+
+		Assert.Equal(48, Councils.councilConfig.periodBetweenElections);
+		Assert.Equal(new[] { factions.hanse, factions.england, factions.france, factions.netherland, factions.danmark, factions.spain }, Councils.FactionCouncils.Keys.ToArray());
+		Assert.Equal(TownManager.instance.townIDs.Keys.OrderBy(k => k), Councils.TownCouncils.Keys.OrderBy(k => k));
+		Assert.False(Councils.TownCouncils.ContainsKey("id_name_jamestown"));
+		foreach (FactionCouncil council in Councils.FactionCouncils.Values)
+		{
+			List<KeyValuePair<Family, StandingData>> families = council.CouncilFactionData.familyDiplomacy.GetSortedStandings();
+			Assert.Equal(3, families.Count);
+			Assert.All(families, f => Assert.Same(council, f.Key.council));
+			Assert.Equal(100, families.Sum(f => f.Value.Standing));
+		}
+		Assert.Contains(Game.playerFamily, Council(factions.hanse).CouncilFactionData.familyDiplomacy.GetSortedStandings().Select(f => f.Key));
+		Assert.Equal(17, Councils.CouncilFamilies.Count);
+		Assert.All(Councils.CouncilFamilies, f => Assert.Same(Councils.AIPlayers, f.transform.parent));
+		Assert.All(Councils.CouncilFamilies, f => Assert.NotNull(f.GetComponent<StrategyTradingFamilyAI>()));
+		Assert.All(TownManager.instance.townIDs.Values, t => Assert.Equal(Jobmode.mayor, t.mayor.jobMode));
+	}
+
+	[Fact]
+	public void ATownCouncilPaysItsMayorAndElectsANewOneWhenDue()
+	{
+		NewGame();
+		Town hamburg = TownOf("id_name_hamburg");
+		Town bordeaux = TownOf("id_name_bordeaux");
+		hamburg.Council.WriteSessionHistory(ECouncilSessionTopic.CST_LEADER_ELECTION, Game.gameMonths);
+		hamburg.mayor = Game.playerFamily.paterfamilias;
+		ElectionDue(bordeaux);
+		Individual oldMayor = bordeaux.mayor;
+		float money = Game.ControlledPlayer.Data.Money;
+
+		NextMonth();
+
+		Assert.Equal(money + Game.generalConfig.monthyMayorPayment[(int)hamburg.market.level], Game.ControlledPlayer.Data.Money);
+		Assert.Equal(Game.gameMonths, bordeaux.Council.GetSessionHistoryEntry(ECouncilSessionTopic.CST_LEADER_ELECTION).sessionMonth);
+		Assert.Equal(Jobmode.mayor, bordeaux.mayor.jobMode);
+		Assert.Equal(bordeaux.mayor.faction, bordeaux.Council.GetFaction());
+		Assert.True(bordeaux.mayor == oldMayor || oldMayor.jobMode != Jobmode.mayor);
+		Assert.Equal(0, bordeaux.Council.waitForPlayerAction);
+	}
+
+	[Fact]
+	public void ThePlayersCandidateStandsInAnAutomaticElectionFromTheCouncilPage()
+	{
+		NewGame();
+		Town luebeck = PlayerElectionInLuebeck();
+
+		CouncilPage.StartElection(true);
+
+		MayorElectionResultWindow result = Game.ui.electionUI.resultWindow;
+		Assert.True(result.IsOpen);
+		Assert.Null(luebeck.mayorCandidate);
+		Assert.Equal(0, luebeck.Council.waitForPlayerAction);
+		// Candidate 1, the player's, takes ties.
+		bool playerWon = result.playerRow.childCount >= result.aiRow.childCount;
+		Assert.Equal(playerWon, luebeck.mayor == Game.playerFamily.paterfamilias);
+		Assert.Equal(5, result.playerRow.childCount + result.aiRow.childCount);
+	}
+
+	[Fact]
+	public void AManualElectionInTheCouncilSceneTakesThePlayersBribe()
+	{
+		NewGame();
+		Town luebeck = PlayerElectionInLuebeck();
+
+		CouncilPage.StartElection(false);
+		Assert.True(GameHost.RunUntil(() => Object.FindObjectOfType<MayorElectionGame>() != null && Get<bool>(Object.FindObjectOfType<MayorElectionGame>(), "playerTurn"), 3000));
+		MayorElectionGame game = Object.FindObjectOfType<MayorElectionGame>();
+		MayorElectionVotingWindow voting = Game.ui.electionUI.votingWindow;
+		Assert.Equal(5000, voting.TotalMoney);
+
+		game.SelectPortrait(4);
+		voting.briberyInputField.text = "2000";
+		voting.SetBribery();
+		voting.ConfirmWindow();
+		Assert.Equal(3000, voting.TotalMoney);
+		game.EndPlayerRound();
+		Assert.True(GameHost.RunUntil(() => Game.ui.electionUI.resultWindow.IsOpen, 3000));
+
+		Assert.False(ApplicationManager.instance.GetSceneInfo(Scenes.CouncilScene).isLoaded);
+		Assert.Equal(3000, Game.ControlledPlayer.Data.Money);
+		Assert.Equal(Game.gameMonths, luebeck.Council.GetSessionHistoryEntry(ECouncilSessionTopic.CST_LEADER_ELECTION).sessionMonth);
+		MayorElectionResultWindow result = Game.ui.electionUI.resultWindow;
+		Assert.Equal(result.playerRow.childCount >= result.aiRow.childCount, luebeck.mayor == Game.playerFamily.paterfamilias);
+	}
+}
