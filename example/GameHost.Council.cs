@@ -65,4 +65,12 @@ public static partial class GameHost
 		}
 		council.setBanAndCustomsWindowWindow.goodItemPrefab = Prefab("Host/GoodSelectionItem", typeof(GoodSelectionItem), typeof(StyledButton));
 	}
+
+	/// <summary>The job list's rows: a scroll view two levels above the list, a row prefab with its button.</summary>
+	static void JobListRows(JobList jobs)
+	{
+		Transform viewport = Build("ScrollView", jobs.transform, typeof(UnityEngine.UI.ScrollRect)).transform;
+		jobs.listParent.SetParent(NewObject("Viewport", viewport).transform, false);
+		jobs.listItemPrefab = Prefab("Host/JobListItem", typeof(JobListItem), typeof(StyledButton));
+	}
 }

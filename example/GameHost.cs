@@ -350,6 +350,7 @@ public static partial class GameHost
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
 		ElectionWindows(ui.electionUI);
 		HanseCouncilSlots(ui.hanseCouncilController);
+		JobListRows(ui.individualView.jobScreen);
 		Wire(controller);
 	}
 

@@ -35,6 +35,8 @@ public static class SceneWiring
 		{ typeof(HintButton), c => Add<StyledButton>(c.gameObject) },
 		{ typeof(Portrait), c => Add<BoxCollider>(c.gameObject) },
 		{ typeof(BattleUI), c => Add<ScrollRect>(Get<GameObject>(c, "scrollView")) },
+		{ typeof(IndividualDetailView), c => { foreach (string b in new[] { "openFamilyTreeButton", "setAsCaptian", "setAsAgent", "setAsMayorCandidate", "recallFromJob", "searchForSpouse", "setAsHeir" })
+			Add<TooltipTrigger>(Get<Component>(c, b).gameObject); } },
 		{ typeof(StatusBar), c => { Add<StandingAnimation>(Get<Image>(c, "standingImage").gameObject);
 			Set(c, "moneyAnimationPrefab", Prefab("Host/MoneyAnimation", typeof(LerpHelper), typeof(Text))); } },
 	};

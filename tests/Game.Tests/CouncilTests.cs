@@ -39,9 +39,12 @@ public class CouncilTests
 		NextMonth();
 		Assert.Equal(11, luebeck.Council.waitForPlayerAction);
 		// The founder is sent as the candidate from the individual's job list.
-		JobList jobs = Game.ui.GetComponentsInChildren<JobList>(true)[0];
+		JobList jobs = Game.ui.individualView.jobScreen;
 		jobs.ShowList(Game.playerFamily.paterfamilias, Jobmode.mayorCandidate, Game.ui.individualView);
-		jobs.SelectLocation(luebeck, null);
+		JobListItem row = jobs.listParent.GetComponentsInChildren<JobListItem>().Single(r => r.GetTownName() == "id_name_luebeck");
+		// The row's button calls OnClick, as its prefab wires it; the detail view it returns to is not part of this area.
+		row.GetComponent<StyledButton>().leftClick.AddListener(row.OnClick);
+		GameHost.Click(row.GetComponent<StyledButton>());
 		Assert.Same(Game.playerFamily.paterfamilias, luebeck.mayorCandidate);
 		Game.ui.townMenuController.SetTown(luebeck);
 		return luebeck;
