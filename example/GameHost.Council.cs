@@ -31,6 +31,12 @@ public static partial class GameHost
 		game.marriagePrefabEnd = Prefab("Host/ElectionRingChest", typeof(MayorElection3DItemCount));
 		game.moneyPrefabEnd = Prefab("Host/ElectionCoins", typeof(MayorElection3DItemCount));
 		game.floatingInfluencePrefab = Prefab("Host/FloatingInfluence", typeof(MayorElectionFloatingInfluence));
+		game.violetArrowPrefab = EngineHost.RegisterPrefab("Host/VioletArrow", () =>
+		{
+			GameObject arrow = Build("VioletArrow", null, typeof(RiverArrow), typeof(MeshFilter), typeof(RiverTool));
+			arrow.GetComponent<RiverArrow>().tool = arrow.GetComponent<RiverTool>();
+			return arrow;
+		}).GetComponent<RiverArrow>();
 		Wire(game);
 	}
 
@@ -44,6 +50,9 @@ public static partial class GameHost
 			voting.allSmallPortraits[i] = Create<MayorElectionSmallPortrait>("SmallPortrait" + i, voting.transform);
 		}
 		voting.diplomacyPointPrefab = Prefab("Host/InfluencePoint", typeof(InfluencePoint), typeof(StyledButton), typeof(UnityEngine.UI.Image));
+		voting.briberyInputField.textComponent = Create<UnityEngine.UI.Text>("Text", voting.briberyInputField.transform);
+		// The thought bubble shows itself when the rival starts to think.
+		election.thoughtBubble.gameObject.SetActive(false);
 		election.resultWindow.voterPrefab = Prefab("Host/Voter", typeof(VotersItem));
 	}
 

@@ -351,6 +351,7 @@ public static partial class GameHost
 		ElectionWindows(ui.electionUI);
 		HanseCouncilSlots(ui.hanseCouncilController);
 		JobListRows(ui.individualView.jobScreen);
+		ui.menuFamilyMember = ui.individualView.gameObject;
 		Wire(controller);
 	}
 

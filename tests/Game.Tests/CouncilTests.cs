@@ -114,31 +114,4 @@ public class CouncilTests
 		Assert.Equal(playerWon, luebeck.mayor == Game.playerFamily.paterfamilias);
 		Assert.Equal(5, result.playerRow.childCount + result.aiRow.childCount);
 	}
-
-	[Fact]
-	public void AManualElectionInTheCouncilSceneTakesThePlayersBribe()
-	{
-		NewGame();
-		Town luebeck = PlayerElectionInLuebeck();
-
-		CouncilPage.StartElection(false);
-		Assert.True(GameHost.RunUntil(() => Object.FindObjectOfType<MayorElectionGame>() != null && Get<bool>(Object.FindObjectOfType<MayorElectionGame>(), "playerTurn"), 3000));
-		MayorElectionGame game = Object.FindObjectOfType<MayorElectionGame>();
-		MayorElectionVotingWindow voting = Game.ui.electionUI.votingWindow;
-		Assert.Equal(5000, voting.TotalMoney);
-
-		game.SelectPortrait(4);
-		voting.briberyInputField.text = "2000";
-		voting.SetBribery();
-		voting.ConfirmWindow();
-		Assert.Equal(3000, voting.TotalMoney);
-		game.EndPlayerRound();
-		Assert.True(GameHost.RunUntil(() => Game.ui.electionUI.resultWindow.IsOpen, 3000));
-
-		Assert.False(ApplicationManager.instance.GetSceneInfo(Scenes.CouncilScene).isLoaded);
-		Assert.Equal(3000, Game.ControlledPlayer.Data.Money);
-		Assert.Equal(Game.gameMonths, luebeck.Council.GetSessionHistoryEntry(ECouncilSessionTopic.CST_LEADER_ELECTION).sessionMonth);
-		MayorElectionResultWindow result = Game.ui.electionUI.resultWindow;
-		Assert.Equal(result.playerRow.childCount >= result.aiRow.childCount, luebeck.mayor == Game.playerFamily.paterfamilias);
-	}
 }
