@@ -264,6 +264,7 @@ public static partial class GameHost
 			town.GetComponent<TownspeopleController>().townPersonPrefab = Prefab("Host/Townsperson", typeof(Townsperson), typeof(UnityEngine.AI.NavMeshAgent));
 			return town;
 		});
+		Create<MayorElection>("MayorElection", content);
 		Create<CouncilManager>("CouncilManager", content, false).AIPlayers = NewObject("AIPlayers", content).transform;
 		Create<EventController>("EventController", content);
 		Create<BattleManager>("BattleManager", content);
@@ -360,6 +361,9 @@ public static partial class GameHost
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
 		BuildFamilyWindows(ui);
 		BattleUIParts(ui);
+		ElectionWindows(ui.electionUI);
+		HanseCouncilSlots(ui.hanseCouncilController);
+		JobListRows(ui.individualView.jobScreen);
 		Wire(controller);
 	}
 
