@@ -347,6 +347,7 @@ public static partial class GameHost
 		}
 		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
+		BuildMarketPage(ui);
 		Wire(controller);
 	}
 

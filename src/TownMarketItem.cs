@@ -334,8 +334,8 @@ public class TownMarketItem : ListItem
             text = localizationDictionaryHelper.Replace("id_tooltip_max_for_money");
             text += "\n";
         }
-        // Cargo limits apply only when the goods move into the market or onto a ship.
-        if (oppositeLocation == MarketItemView.StorageLocation.Market || oppositeLocation == MarketItemView.StorageLocation.Ship)
+        // Cargo limits apply only when the goods move into the kontor or onto a ship.
+        if (oppositeLocation == MarketItemView.StorageLocation.Kontor || oppositeLocation == MarketItemView.StorageLocation.Ship)
         {
             if ((float)amount * GameController.instance.mBaseGoods[currentGoodId].volume > volumeLeft)
             {

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using static SceneWiring;
+
+public static partial class GameHost
+{
+	/// <summary>
+	/// The town menu's market page as its scene holds it: the filter toggles (all qualities and
+	/// categories on, packages of 10) wired to the filter's handlers, a scroll view and the row
+	/// prefab in each panel.
+	/// </summary>
+	static void BuildMarketPage(UiMain ui)
+	{
+		MarketMenuPage page = ui.townMenuController.marketMenu;
+		MarketFilters filters = page.marketFilters;
+		foreach (string field in new[] { "qualityToggles", "categoryToggles" })
+		{
+			UnityEngine.UI.Toggle[] toggles = Get<UnityEngine.UI.Toggle[]>(filters, field);
+			Array.Resize(ref toggles, 4);
+			Set(filters, field, toggles);
+			foreach (UnityEngine.UI.Toggle toggle in toggles)
+			{
+				toggle.isOn = true;
+				toggle.onValueChanged.AddListener(on => filters.OnToggleValueChanged());
+			}
+		}
+		Get<UnityEngine.UI.Toggle>(filters, "amount10Toggle").isOn = true;
+		foreach (string field in new[] { "amount1Toggle", "amount10Toggle", "amount100Toggle" })
+		{
+			Get<UnityEngine.UI.Toggle>(filters, field).onValueChanged.AddListener(on => filters.OnAmountTogglesValueChanged());
+		}
+		GameObject row = EngineHost.RegisterPrefab("Host/TownMarketItem", () =>
+		{
+			GameObject go = Build("TownMarketItem", null, typeof(TownMarketItem));
+			go.GetComponent<TownMarketItem>().knownAveragePrice.gameObject.AddComponent<TooltipTrigger>();
+			return go;
+		});
+		// The status bar's floating label for money and standing changes, and the standing icon's pulse.
+		ui.statusBar.moneyAnimationPrefab = Prefab("Host/MoneyAnimation", typeof(LerpHelper), typeof(UnityEngine.UI.Text));
+		Wire(ui.statusBar.standingImage.gameObject.AddComponent<StandingAnimation>());
+		foreach (MarketItemView view in new[] { page.LeftMarketView, page.RightMarketView })
+		{
+			Set(view, "itemPrefab", row);
+			Get<RectTransform>(view, "scrollView").gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+		}
+	}
+
+	public static Town FindTown(string id)
+	{
+		foreach (Town town in UnityEngine.Object.FindObjectsOfType<Town>())
+		{
+			if (town.name == id)
+			{
+				return town;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>A left click on a town on the map, as the engine's event trigger on it delivers it.</summary>
+	public static void ClickTown(Town town)
+	{
+		town.selectable.OnClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+	}
+
+	/// <summary>The row of this good in the market page's panel that shows this location.</summary>
+	public static TownMarketItem MarketRow(MarketItemView.StorageLocation location, goodId id)
+	{
+		MarketMenuPage page = GameController.instance.ui.townMenuController.marketMenu;
+		MarketItemView view = page.LeftMarketView.CurrentLocation == location ? page.LeftMarketView : page.RightMarketView;
+		foreach (TownMarketItem row in Get<List<TownMarketItem>>(view, "itemList"))
+		{
+			if (row.currentGoodId == id && row)
+			{
+				return row;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>A click on a row's trade button, which the row's prefab hands to the row.</summary>
+	public static void ClickRow(TownMarketItem row)
+	{
+		row.button.leftClick.RemoveListener(row.BuyProduct);
+		row.button.leftClick.AddListener(row.BuyProduct);
+		Click(row.button);
+	}
+}
