@@ -27,8 +27,11 @@ public static partial class GameHost
 			}
 		}
 		Get<UnityEngine.UI.Toggle>(filters, "amount10Toggle").isOn = true;
+		// The package toggles are one group: switching one on switches the others off.
+		UnityEngine.UI.ToggleGroup packages = filters.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
 		foreach (string field in new[] { "amount1Toggle", "amount10Toggle", "amount100Toggle" })
 		{
+			Get<UnityEngine.UI.Toggle>(filters, field).group = packages;
 			Get<UnityEngine.UI.Toggle>(filters, field).onValueChanged.AddListener(on => filters.OnAmountTogglesValueChanged());
 		}
 		GameObject row = EngineHost.RegisterPrefab("Host/TownMarketItem", () =>

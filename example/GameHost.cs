@@ -281,8 +281,9 @@ public static partial class GameHost
 			building => new GameController.stringBuilding { type = building, prefabName = building.ToString() });
 		cameraController.borderSprite = Create<SpriteRenderer>("Border", content);
 		cameraController.borderSprite.sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
-		Build("DemandAI", content, typeof(PlayerTrader));
-		Build("SupplyAI", content, typeof(PlayerTrader));
+		// The town population's and the producers' traders, under their own factions.
+		Build("DemandAI", content, typeof(PlayerTrader)).GetComponent<PlayerTrader>().Data = new TraderData { ID = "DemandAI", Faction = factions.demandAI };
+		Build("SupplyAI", content, typeof(PlayerTrader)).GetComponent<PlayerTrader>().Data = new TraderData { ID = "SupplyAI", Faction = factions.supplyAI };
 		NewObject("ShipContainer", content);
 
 		ConvoyObject("PlayerConvoy", content).GetComponent<Convoy>().owner = human.GetComponent<PlayerTrader>();
@@ -303,7 +304,8 @@ public static partial class GameHost
 		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator)) };
 		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator)) };
 		Wire(game);
-		Wire(TownManager.instance ?? UnityEngine.Object.FindObjectOfType<TownManager>());
+		// The static instance may still be the previous game's destroyed manager.
+		Wire(UnityEngine.Object.FindObjectOfType<TownManager>());
 		Wire(controller);
 	}
 

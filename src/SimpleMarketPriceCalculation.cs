@@ -20,7 +20,7 @@ public class SimpleMarketPriceCalculation : IPriceCalculation
 	{
         buyPrice_ = CalculateMarketOfferDemandPrice(town, good);
 
-        sellPrice_ = buyPrice_ * Random.Range(GameController.instance.generalConfig.randomSellPriceModifierLowBorder, GameController.instance.generalConfig.randomSellPriceModifierLowBorder);
+        sellPrice_ = buyPrice_ * Random.Range(GameController.instance.generalConfig.randomSellPriceModifierLowBorder, GameController.instance.generalConfig.randomSellPriceModifierHighBorder);
 	}
 	
 	private float CalculateMarketOfferDemandPrice(Town town, MarketGood good)

@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 using Xunit;
 using Place = MarketItemView.StorageLocation;
 
@@ -17,6 +18,8 @@ public class TradeTests
 		GameHost.Boot();
 		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
 		Assert.True(GameHost.StartNewGame("Anna"));
+		// The game's councils start on the engine's next frame.
+		GameHost.Frame();
 		return GameHost.FindTown("id_name_luebeck");
 	}
 
@@ -39,31 +42,196 @@ public class TradeTests
 		MarketMenuPage page = GameController.instance.ui.townMenuController.marketMenu;
 		Assert.Equal(Place.Market, page.LeftMarketView.CurrentLocation);
 		Assert.Equal(Place.Ship, page.RightMarketView.CurrentLocation);
-		int stock = luebeck.market.stocklist[Beer].count;
-		float buyPrice = luebeck.GetBuyPriceFor(Player, Beer).finalPrice;
+		int stock = luebeck.market.stocklist[Wood].count;
+		float buyPrice = luebeck.GetBuyPriceFor(Player, Wood).finalPrice;
 		float standing = Standing(luebeck);
 
 		// Packages of 10: the market row buys onto the ship, the ship row sells back.
-		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Beer));
-		Assert.Equal(stock - 10, luebeck.market.stocklist[Beer].count);
-		Assert.Equal(10, Count(page.CurrentShip.storage, Beer));
+		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Wood));
+		Assert.Equal(stock - 10, luebeck.market.stocklist[Wood].count);
+		Assert.Equal(10, Count(page.CurrentShip.storage, Wood));
 		Assert.Equal(5000 - 10 * buyPrice, Player.Money, 1);
 		Assert.True(Standing(luebeck) > standing);
 
 		float money = Player.Money;
-		float sellPrice = luebeck.GetSellPriceFor(Player, Beer).finalPrice;
-		GameHost.ClickRow(GameHost.MarketRow(Place.Ship, Beer));
-		Assert.Equal(0, Count(page.CurrentShip.storage, Beer));
-		Assert.Equal(stock, luebeck.market.stocklist[Beer].count);
+		float sellPrice = luebeck.GetSellPriceFor(Player, Wood).finalPrice;
+		GameHost.ClickRow(GameHost.MarketRow(Place.Ship, Wood));
+		Assert.Equal(0, Count(page.CurrentShip.storage, Wood));
+		Assert.Equal(stock, luebeck.market.stocklist[Wood].count);
 		Assert.Equal(money + 10 * sellPrice, Player.Money, 1);
 
 		// A kontor for 2500, shown in the right panel; the market row then buys into it.
 		page.OnBuyKontorButtonClick();
 		page.OnSwitchRightViewButtonClick();
 		Assert.Equal(Place.Kontor, page.RightMarketView.CurrentLocation);
-		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Beer));
+		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Wood));
 		Assert.Contains(luebeck, GameController.instance.playerFamily.townsWithKontor);
-		Assert.Equal(10, Count(luebeck.kontorStorages[GameController.instance.playerFamily], Beer));
+		Assert.Equal(10, Count(luebeck.kontorStorages[GameController.instance.playerFamily], Wood));
 		Assert.Equal(money + 10 * sellPrice - 2500 - 10 * buyPrice, Player.Money, 1);
+	}
+
+	[Fact]
+	public void MoneyAndTheHoldLimitWhatIsBought()
+	{
+		Town luebeck = StartInLuebeck();
+		GameHost.ClickTown(luebeck);
+		MarketMenuPage page = GameController.instance.ui.townMenuController.marketMenu;
+		float price = luebeck.GetBuyPriceFor(Player, Wood).finalPrice;
+
+		// Money for three and a half loads of wood: a package of 10 buys 3; then not even one, and the row refuses the click.
+		Player.Money = 3.5f * price;
+		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Wood));
+		Assert.Equal(3, Count(page.CurrentShip.storage, Wood));
+		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Wood));
+		Assert.Equal(3, Count(page.CurrentShip.storage, Wood));
+		Assert.Equal(0.5f * price, Player.Money, 1);
+
+		// Packages of 100 wood (volume 2 each): only what the hold's free volume takes is bought and paid.
+		Player.Money = 5000;
+		SceneWiring.Get<UnityEngine.UI.Toggle>(page.marketFilters, "amount100Toggle").isOn = true;
+		int fits = (int)(page.CurrentShip.storage.FreeVolume / 2);
+		int stock = luebeck.market.stocklist[Wood].count;
+		Assert.True(fits < 100 && fits < stock);
+		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Wood));
+		Assert.Equal(3 + fits, Count(page.CurrentShip.storage, Wood));
+		Assert.Equal(stock - fits, luebeck.market.stocklist[Wood].count);
+		Assert.Equal(0, page.CurrentShip.storage.GetMaximumStoreAmount(Wood));
+	}
+
+	[Fact]
+	public void ACouncilsCustomsAddTheirCostAndItsBanRefusesTheTrade()
+	{
+		StartInLuebeck();
+		Town kopenhagen = GameHost.FindTown("id_name_kopenhagen");
+		FactionCouncil danes = (FactionCouncil)CouncilManager.instance.GetCouncil(factions.danmark);
+		goodId good = goodId.none;
+		foreach (MarketGood offered in kopenhagen.market.stocklist.Values)
+		{
+			if (good == goodId.none || offered.count > kopenhagen.market.stocklist[good].count)
+			{
+				good = (goodId)offered.mGoodID;
+			}
+		}
+		Individual captain = GameController.instance.playerFamily.paterfamilias;
+
+		danes.AddCouncilAction(new CustomBuy(good, factions.hanse, factions.danmark, 0.15f));
+		PriceInfoBuy customs = kopenhagen.GetBuyPriceFor(Player, good);
+		Assert.Equal((float)Math.Round(customs.basicPrice * 1.15f, 2), customs.finalPrice);
+		float townMoney = kopenhagen.Trader.Money;
+		TradeInformation bought = kopenhagen.BuyGood(Player, good, 10, captain);
+		Assert.Equal(10, bought.count);
+		Assert.Equal(5000 - 10 * customs.finalPrice, Player.Money, 1);
+		Assert.Equal(townMoney + 10 * customs.basicPrice, kopenhagen.Trader.Money, 1);
+
+		danes.AddCouncilAction(new TradeBanBuy(good, factions.hanse, factions.danmark));
+		int stock = kopenhagen.market.stocklist[good].count;
+		float money = Player.Money;
+		Assert.True(kopenhagen.GetBuyPriceFor(Player, good).banned);
+		Assert.False(kopenhagen.CanBuy(Player, good));
+		Assert.Equal(0, kopenhagen.BuyGood(Player, good, 10, captain).count);
+		Assert.Equal(stock, kopenhagen.market.stocklist[good].count);
+		Assert.Equal(money, Player.Money);
+		// The ban is aimed at the Hanse: the town's own traders still buy.
+		Assert.True(kopenhagen.CanBuy(kopenhagen.Trader, good));
+
+		danes.AddCouncilAction(new TradeBanSell(good, factions.hanse, factions.danmark));
+		Assert.True(kopenhagen.GetSellPriceFor(Player, good).banned);
+		Assert.False(kopenhagen.CanSell(Player, good, GameHost.FindTown("id_name_luebeck")));
+	}
+
+	[Fact]
+	public void BuyPricesFallWithStockAndSellPricesLieBelowThem()
+	{
+		Town luebeck = StartInLuebeck();
+		MarketGood wood = luebeck.market.stocklist[Wood];
+		int stock = wood.count;
+		var calculation = new SimpleMarketPriceCalculation();
+
+		wood.count = 0;
+		UnityEngine.Random.InitState(7);
+		calculation.CalculatePrice(luebeck, wood, out float scarceBuy, out float scarceSell);
+		wood.count = stock + 1000;
+		UnityEngine.Random.InitState(7);
+		calculation.CalculatePrice(luebeck, wood, out float plentyBuy, out float plentySell);
+
+		Assert.True(scarceBuy > plentyBuy, scarceBuy + " <= " + plentyBuy);
+		foreach (var (buy, sell) in new[] { (scarceBuy, scarceSell), (plentyBuy, plentySell) })
+		{
+			Assert.InRange(sell / buy, GameController.instance.generalConfig.randomSellPriceModifierLowBorder - 1e-4f, GameController.instance.generalConfig.randomSellPriceModifierHighBorder + 1e-4f);
+		}
+	}
+
+	[Fact]
+	public void PricesOfAVisitedTownAreRememberedForHalfAYear()
+	{
+		StartInLuebeck();
+		Town kopenhagen = GameHost.FindTown("id_name_kopenhagen");
+		KnownGoodHistoricStatistics known = GameController.instance.knownGoodHistoricStatistics;
+		DateTime now = GameController.instance.currentDate;
+		float live = 0;
+		var councilTowns = GameController.instance.playerFamily.council.GetTownsWithCouncilMayor();
+		Assert.DoesNotContain(kopenhagen, councilTowns);
+		foreach (Town town in councilTowns)
+		{
+			live += town.market.stocklist[Beer].localBuyPrice;
+		}
+
+		known.UpdateGoodData(kopenhagen, now, kopenhagen.market.stocklist);
+
+		float remembered = kopenhagen.market.stocklist[Beer].localBuyPrice;
+		Assert.Equal((live + remembered) / (councilTowns.Count + 1), known.GetAverageKnownPrice(Beer, now), 2);
+		float later = councilTowns.Count > 0 ? live / councilTowns.Count : GameController.instance.mBaseGoods[Beer].mBasePrice;
+		Assert.Equal(later, known.GetAverageKnownPrice(Beer, now.AddDays(181)), 2);
+	}
+
+	[Fact]
+	public void OnlyPerishableGoodsSpoilOnceTheirDaysArePast()
+	{
+		StartInLuebeck();
+		StorageRoom hold = GameController.instance.allConvoys.Find(c => c.owner == Player).shipList[0].storage;
+		DateTime now = GameController.instance.currentDate;
+		// Herring: perishable, 30 days; bread: perishable, 20 days; grain: perishable and wettish; beer: breakable.
+		hold.Store(new TradeInformation(Herring, 100, 25, now.AddDays(-60)));
+		hold.Store(new TradeInformation((goodId)12u, 20, 40, now.AddDays(-10)));
+		hold.Store(new TradeInformation(goodId.grain, 20, 20, now.AddDays(-60)));
+		hold.Store(new TradeInformation(Beer, 20, 45, now.AddDays(-60)));
+
+		hold.UpdateSpoiledGoods(now);
+
+		int spoiled = hold.storageRoomSpoiled[Herring].count;
+		Assert.InRange(spoiled, 1, 99);
+		Assert.Equal(100 - spoiled, Count(hold, Herring));
+		Assert.Equal(20, Count(hold, (goodId)12u));
+		Assert.Equal(20, Count(hold, goodId.grain));
+		Assert.Equal(20, Count(hold, Beer));
+		Assert.Single(hold.storageRoomSpoiled);
+		// Spoiled goods still take room in the hold until they are thrown overboard.
+		Assert.Equal(160, hold.TotalWeight);
+		hold.ThrowSpoiledGoodsOverBoard();
+		Assert.Equal(160 - spoiled, hold.TotalWeight);
+	}
+
+	[Fact]
+	public void AMonthInTownProducesConsumesTakesFeesAndSpoilsKontorGoods()
+	{
+		Town luebeck = StartInLuebeck();
+		FactionCouncil hanse = (FactionCouncil)CouncilManager.instance.GetCouncil(factions.hanse);
+		StorageRoom kontor = luebeck.kontorStorages[GameController.instance.playerFamily];
+		kontor.Store(new TradeInformation(Herring, 100, 25, GameController.instance.currentDate.AddDays(-60)));
+		int month = GameController.instance.gameMonths;
+
+		Assert.True(GameHost.RunUntil(() => GameController.instance.gameMonths > month, 700));
+
+		int produced = 0, consumed = 0, fees = 0;
+		foreach (var statistics in luebeck.townSimulation.statistics)
+		{
+			GoodStatisticData data = statistics.Value.GetDataForPreviousCyle();
+			produced += data.produced;
+			consumed += data.consumed;
+			fees += hanse.factionGoods.GetNumGoods(statistics.Key);
+		}
+		Assert.True(produced > 0 && consumed > 0 && fees > 0, produced + " " + consumed + " " + fees);
+		Assert.True(kontor.storageRoomSpoiled[Herring].count > 0);
+		Assert.Equal(100, kontor.storageRoomSpoiled[Herring].count + Count(kontor, Herring));
 	}
 }
