@@ -30,9 +30,6 @@ public static partial class GameHost
 		Wire(decide);
 		decide.leftClick.AddListener(view.ChooseSpouse);
 		ui.statusBar.familyTreeButton.leftClick.AddListener(ui.ToggleFamilyTree);
-		// The status bar's standing icon pulses and a floating text rises when the standing changes.
-		Wire(ui.statusBar.standingImage.gameObject.AddComponent<StandingAnimation>());
-		ui.statusBar.moneyAnimationPrefab = Prefab("Host/MoneyAnimation", typeof(LerpHelper), typeof(Text));
 
 		// The lists find their scroll view two levels above their content.
 		view.marriageScreen.content = ScrollContent(view.marriageScreen.transform);
