@@ -69,24 +69,18 @@ namespace UnityEngine
             this.routine = routine;
         }
 
-        // Runs to the next yield; a wait that is already over (finished nested routine, WaitUntil true) continues at once.
+        // Runs to the next yield. As in the engine, every yield waits at least until the next frame, even one that is already over.
         internal void Step()
         {
-            for (int guard = 0; guard < 10000 && !done; guard++)
-            {
-                bool more;
-                try { more = routine.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); more = false; }
-                if (!more || done) { done = true; return; }
-                wait = routine.Current;
-                waitFrame = Time.frameCount;
-                waitInEndOfFrame = Engine.inEndOfFrame;
-                if (wait is WaitForSeconds w) waitUntil = Time.time + w.seconds;
-                else if (wait is IEnumerator nested && !(wait is CustomYieldInstruction)) wait = owner.StartCoroutine(nested);
-                if (wait is Coroutine c && !c.done) return;
-                if (wait is CustomYieldInstruction y && y.keepWaiting) return;
-                if (!(wait is Coroutine) && !(wait is CustomYieldInstruction)) return;
-            }
+            bool more;
+            try { more = routine.MoveNext(); }
+            catch (Exception e) { Debug.LogException(e); more = false; }
+            if (!more || done) { done = true; return; }
+            wait = routine.Current;
+            waitFrame = Time.frameCount;
+            waitInEndOfFrame = Engine.inEndOfFrame;
+            if (wait is WaitForSeconds w) waitUntil = Time.time + w.seconds;
+            else if (wait is IEnumerator nested && !(wait is CustomYieldInstruction)) wait = owner.StartCoroutine(nested);
         }
 
         internal bool Ready(bool endOfFrame)
@@ -94,8 +88,8 @@ namespace UnityEngine
             switch (wait)
             {
                 case WaitForEndOfFrame _: return endOfFrame && (waitFrame < Time.frameCount || !waitInEndOfFrame);
-                case Coroutine c: return c.done;
-                case CustomYieldInstruction y: return !endOfFrame && !y.keepWaiting;
+                case Coroutine c: return c.done && waitFrame < Time.frameCount;
+                case CustomYieldInstruction y: return !endOfFrame && waitFrame < Time.frameCount && !y.keepWaiting;
                 case AsyncOperation op: return !endOfFrame && op.isDone;
                 case WaitForSeconds _: return !endOfFrame && waitFrame < Time.frameCount && Time.time >= waitUntil;
                 default: return !endOfFrame && waitFrame < Time.frameCount; // null, 0 and anything else: next frame
