@@ -73,9 +73,9 @@ public static partial class GameHost
 
 	/// <summary>
 	/// New Game in the main menu, then the character creation with this name, the first pair of
-	/// traits and the other choices as the window offers them, then normal speed.
+	/// traits and the other choices as the window offers them (or as choices sets them), then normal speed.
 	/// </summary>
-	public static bool StartNewGame(string firstName)
+	public static bool StartNewGame(string firstName, Action<CharacterCreationMenu> choices = null)
 	{
 		Click(Get<StyledButton>(Controller<MainMenuSceneController>(Scenes.MainMenu).Content.GetComponentInChildren<MainMenuController>(), "newGameButton"));
 		if (!RunUntil(() => GameController.instance != null && Get<bool>(GameController.instance, "gameIsReady") && GameController.instance.ui.characterCreationMenu.gameObject.activeInHierarchy, 3000))
@@ -86,6 +86,7 @@ public static partial class GameHost
 		Get<UnityEngine.UI.InputField>(creation, "firstName").text = firstName;
 		creation.SelectTrait(Trait.Inventive);
 		creation.SelectTrait(Trait.Sluggish);
+		choices?.Invoke(creation);
 		Click(creation.startGameButton);
 		Click(Get<StyledButtonGroup>(GameController.instance.ui.statusBar, "speedGroup").buttons[1]);
 		return Time.timeScale > 0;
@@ -245,7 +246,8 @@ public static partial class GameHost
 
 		GameController game = Create<GameController>("GameController", content, false);
 		game.sceneContent = controller.Content;
-		Create<TownManager>("TownManager", content, false).townPrefab = EngineHost.RegisterPrefab("Host/Town", () =>
+		TownManager townManager = Create<TownManager>("TownManager", content, false);
+		townManager.townPrefab = EngineHost.RegisterPrefab("Host/Town", () =>
 		{
 			GameObject town = Build("Town", null, typeof(Town), typeof(TownHexes), typeof(TownSimulation), typeof(TownZoomObject),
 				typeof(Selectable), typeof(PlayerTrader), typeof(TownAmbience), typeof(AudioSource), typeof(TownspeopleController));
@@ -299,11 +301,12 @@ public static partial class GameHost
 		pirates.ambushpointsEuropa[1].position = new Vector3(0, 0, 100);
 		pirates.shipGoods = new[] { "spices", "amber", "wine", "clothes" };
 		game.pirateController = pirates;
+		BuildTutorialScenarioAndHints(scenarios.container, pirates);
 		game.convoyPrefab = (GameObject)Resources.Load("Loadable/ConvoyPrefab");
 		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator)) };
 		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator)) };
 		Wire(game);
-		Wire(TownManager.instance ?? UnityEngine.Object.FindObjectOfType<TownManager>());
+		Wire(townManager);
 		Wire(controller);
 	}
 

@@ -1,0 +1,38 @@
+using System;
+using UnityEngine;
+using static SceneWiring;
+
+public static partial class GameHost
+{
+	/// <summary>
+	/// The tutorial scenario's prefab: its steps in the order their missions run (the family tree,
+	/// the parents and the letter, the mission window, the agent in Luebeck, the goods, earning
+	/// money, a transporter, the ship menu and a captain, the salt for Nowgorod, Nowgorod's council
+	/// and election, the pirates met on leaving it, a marriage, the end that starts the carrot
+	/// scenario). The staged pirates are the pirates' own convoys, from their spawn point.
+	/// </summary>
+	static void BuildTutorialScenarioAndHints(ScenarioContainer container, PirateManager pirates)
+	{
+		// The hint list the hint manager's scene object holds: one hint for each trigger.
+		HintManager hints = UnityEngine.Object.FindObjectOfType<HintManager>();
+		hints.hints = Array.ConvertAll((HintManager.HintTrigger[])Enum.GetValues(typeof(HintManager.HintTrigger)),
+			trigger => new Hint { trigger = trigger, baseTextID = "id_" + trigger.ToString().ToLowerInvariant() });
+
+		container.tutorialScenario = EngineHost.RegisterPrefab("Host/TutorialScenario", () =>
+		{
+			Scenario tutorial = ScenarioObject("TutorialScenario", null,
+				typeof(TutorialStepGoToFamilyGalleryAndShowHint), typeof(TutorialStepShowParents), typeof(TutoralStepFindLetter),
+				typeof(TutorialStepMissonButton), typeof(TutorialStepBecomeCommercialAgent), typeof(TutorialStepShowGoodInfo),
+				typeof(TutorialStepPlayerEarnMoney), typeof(TutorialStepByTransporter), typeof(TutorialStepShipMenu),
+				typeof(TutorialStepShipInfo), typeof(TutorialStepLoadShip), typeof(TutorialStepFindNowgorod),
+				typeof(TutorialStepExploreNowgorod), typeof(TutorialStepShipBattle), typeof(TutorialStepMarriage),
+				typeof(TutorialStepTutorialEnded));
+			TutorialStepShipBattle battle = tutorial.GetComponent<TutorialStepShipBattle>();
+			battle.convoyPrefab = pirates.convoyPrefab;
+			battle.owner = pirates.owner;
+			battle.spawnPoint = pirates.spawnpointsEurope[0].gameObject;
+			battle.ambushPoint = pirates.ambushpointsEuropa[0].gameObject;
+			return tutorial.gameObject;
+		});
+	}
+}

@@ -1,0 +1,217 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static SceneWiring;
+
+/// <summary>Quests, scenarios and missions, the tutorial, plague and fire, America, messages and hints.</summary>
+public class QuestTests
+{
+	static GameController Game => GameController.instance;
+
+	static void NewGame(System.Action<CharacterCreationMenu> choices = null)
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		Assert.True(GameHost.StartNewGame("Anna", choices));
+	}
+
+	static Town Town(string name) => TownManager.instance.townIDs.Values.First(t => t.name == name);
+
+	static ScenarioStep CurrentStep => Get<ScenarioStep>(ScenarioManager.instance.currentScenario, "_currentStep");
+
+	static void RunMonths(int months)
+	{
+		int end = Game.gameMonths + months;
+		Assert.True(GameHost.RunUntil(() => Game.gameMonths >= end, months * 700));
+	}
+
+	/// <summary>Stores goods in the player's office in the town, as a trade there would.</summary>
+	static void StoreInOffice(Town town, goodId good, int count)
+	{
+		town.kontorStorages[Game.playerFamily].Store(new TradeInformation(good, count, 10f, Game.currentDate, null));
+	}
+
+	/// <summary>Opens the town's task page as the tab's click does and completes its first task as its button does.</summary>
+	static void CompleteTaskInTown(Town town)
+	{
+		Game.ui.townMenuController.SetTown(town);
+		Game.ui.townMenuController.ShowWindow(false);
+		Game.ui.townMenuController.questMenu.ShowPage();
+		TownQuestItem item = Game.ui.townMenuController.questMenu.GetComponentsInChildren<TownQuestItem>(true).Last();
+		Assert.True(item.button.gameObject.activeSelf);
+		item.CompleteQuest();
+	}
+
+	[Fact]
+	public void ATownQuestIsCompletedByDeliveringItsGoodsAndPaysItsReward()
+	{
+		NewGame();
+		Town luebeck = Town("id_name_luebeck");
+		Quest quest = luebeck.AddQuest(Game.questManager.CreateQuest(QuestPrototype.QuestType.RandomDelivery, luebeck));
+		Assert.False(quest.CanBeCompleted());
+		StoreInOffice(luebeck, quest.requestedGoods, quest.count);
+		Assert.True(quest.CanBeCompleted());
+		float money = Game.ControlledPlayer.Money;
+
+		CompleteTaskInTown(luebeck);
+
+		Assert.DoesNotContain(quest, luebeck.allQuests);
+		Assert.Equal(0, luebeck.kontorStorages[Game.playerFamily].TotalWeight);
+		Assert.True(Game.ControlledPlayer.Money > money);
+	}
+
+	[Fact]
+	public void TheCarrotScenarioAsksForMoneyThenGivesACog()
+	{
+		NewGame();
+		Assert.IsType<CarrotMissionMoney>(CurrentStep);
+		RunMonths(1);
+		MissionGetMoney mission = MissionManager.instance.triggeredMissions.OfType<MissionGetMoney>().Single();
+		int ships = Game.playerFleet.Count;
+
+		Game.ControlledPlayer.Money += 1000;
+
+		Assert.True(mission.accomplished);
+		Assert.Equal(ships + 1, Game.playerFleet.Count);
+		Assert.IsType<CarrotMissionGetKontor>(CurrentStep);
+	}
+
+	[Fact]
+	public void TheTutorialStartsInTheFamilyTreeAndGoesOnStepByStep()
+	{
+		NewGame(creation => creation.tutorialToggle.isOn = true);
+		Assert.IsType<TutorialStepGoToFamilyGalleryAndShowHint>(CurrentStep);
+		Assert.Equal(0, Game.ControlledPlayer.Money);
+		Assert.Empty(Game.playerFleet);
+		Assert.True(Game.preventEvents);
+
+		// The family camera reports each kind of move the player makes with it.
+		for (int i = 0; i < (int)MissionCameraEvent.CameraMoveType._Count; i++)
+		{
+			MissionManager.instance.OnMissionEvent(new MissionCameraEvent((MissionCameraEvent.CameraMoveType)i));
+		}
+		Assert.IsType<TutorialStepShowParents>(CurrentStep);
+		Object.FindObjectOfType<ClickOnParents>().ShowFather();
+		Assert.IsType<TutoralStepFindLetter>(CurrentStep);
+	}
+
+	[Fact]
+	public void APlagueRunsItsMonthsAndEnds()
+	{
+		NewGame();
+		Town hamburg = Town("id_name_hamburg");
+		int population = hamburg.market.population;
+		EventController.instance.StartEvent(hamburg, EventController.EventType.ET_PLAGUE);
+		Assert.True(EventController.instance.IsEventRunning(hamburg, EventController.EventType.ET_PLAGUE));
+		Assert.Contains(hamburg.allQuests, q => q.type == QuestPrototype.QuestType.Plague);
+
+		RunMonths(Game.generalConfig.plagueDurationTownMax);
+
+		Assert.False(EventController.instance.IsEventRunning(hamburg));
+		Assert.DoesNotContain(hamburg.allQuests, q => q.type == QuestPrototype.QuestType.Plague);
+		Assert.True(hamburg.market.population < population);
+	}
+
+	[Fact]
+	public void APlagueEndsWhenItsMedicineIsDelivered()
+	{
+		NewGame();
+		Town luebeck = Town("id_name_luebeck");
+		EventController.instance.StartEvent(luebeck, EventController.EventType.ET_PLAGUE);
+		Quest medicine = luebeck.allQuests.Single(q => q.type == QuestPrototype.QuestType.Plague);
+		StoreInOffice(luebeck, medicine.requestedGoods, medicine.count);
+
+		CompleteTaskInTown(luebeck);
+
+		Assert.False(EventController.instance.IsEventRunning(luebeck));
+		Assert.DoesNotContain(luebeck.allQuests, q => q.type == QuestPrototype.QuestType.Plague);
+	}
+
+	[Fact]
+	public void AFireBreaksOutWhenItsCountdownEndsAndBurnsOut()
+	{
+		NewGame();
+		Town hamburg = Town("id_name_hamburg");
+		Game.generalConfig.fireProbability = 1000f;
+		EventController.instance.helper.monthsUntilFire[hamburg.townID] = 1;
+
+		RunMonths(1);
+		Assert.True(EventController.instance.IsEventRunning(hamburg, EventController.EventType.ET_FIRE));
+		Assert.Contains(HintManager.HintTrigger.HintFire, HintManager.instance.TriggeredHints);
+		Assert.True(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.disasters));
+		RunMonths(1);
+
+		Assert.False(EventController.instance.IsEventRunning(hamburg));
+		Assert.True(EventController.instance.GetMonthsUntilFire(hamburg) >= Game.generalConfig.fireMonthsMin - 1);
+	}
+
+	[Fact]
+	public void NoEventStartsWhileTheGamePreventsEvents()
+	{
+		NewGame();
+		Game.preventEvents = true;
+		EventController.instance.StartEvent(Town("id_name_hamburg"), EventController.EventType.ET_PLAGUE);
+		Assert.False(EventController.instance.IsEventRunning(EventController.EventType.ET_PLAGUE));
+	}
+
+	[Fact]
+	public void StartingIn1500PlacesTheAmericanTownsWithMayorsAndSimulatesThem()
+	{
+		NewGame(creation => Get<UnityEngine.UI.Toggle>(creation, "startYear1450Toggle").isOn = false);
+		Assert.True(Game.americaDiscovered);
+		Town[] oversea = TownManager.instance.townIDs.Values.Where(t => t.market.aerea == economicAera.oversea).ToArray();
+		Assert.NotEmpty(oversea);
+		Assert.All(oversea, t => Assert.NotNull(t.mayor));
+		Assert.Equal(1500, Game.GetRealIngameDate().Year);
+		int[] populations = oversea.Select(t => t.market.population).ToArray();
+
+		RunMonths(1);
+
+		Assert.NotEqual(populations, oversea.Select(t => t.market.population).ToArray());
+	}
+
+	[Fact]
+	public void AMessageExpiresAfterItsMonths()
+	{
+		NewGame();
+		MessageSystem.instance.AddMessage(new MessageData { titleKey = "id_message_event_plague_title", messageType = MessageDataType.disasters });
+		Assert.True(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.disasters));
+
+		RunMonths(3);
+
+		Assert.False(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.disasters));
+	}
+
+	class Answer : MessageCallback
+	{
+		public int calls;
+		public override void Call() { calls++; }
+	}
+
+	[Fact]
+	public void ADecisionWaitsForTheAnswerAndCallsItsCallback()
+	{
+		NewGame();
+		Answer answer = new Answer();
+		MessageSystem.instance.AddDecisionMessage(new DecisionMessageData { titleKey = "id_message_battle_title", messageType = MessageDataType.disasters, option1 = answer, option2 = new Answer() });
+		RunMonths(4);
+		Assert.True(MessageSystem.instance.detailBox.gameObject.activeSelf);
+
+		MessageSystem.instance.detailBox.Option1();
+
+		Assert.Equal(1, answer.calls);
+		Assert.False(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.disasters));
+	}
+
+	[Fact]
+	public void AHintShowsOnce()
+	{
+		NewGame();
+		HintManager.instance.TriggerHint(HintManager.HintTrigger.HintTasks, HintWindow.HintWindowPosition.left);
+		HintManager.instance.TriggerHint(HintManager.HintTrigger.HintTasks, HintWindow.HintWindowPosition.left);
+
+		Assert.Single(HintManager.instance.TriggeredHints, HintManager.HintTrigger.HintTasks);
+		Assert.True(HintManager.instance.hintWindow.gameObject.activeSelf);
+		Assert.Equal(0, HintManager.instance.GetNumUnreadHints());
+	}
+}
