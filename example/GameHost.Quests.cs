@@ -13,6 +13,11 @@ public static partial class GameHost
 	/// </summary>
 	static void BuildTutorialScenarioAndHints(ScenarioContainer container, PirateManager pirates)
 	{
+		// The world's mayor election, which the town councils find in the scene.
+		if (UnityEngine.Object.FindObjectOfType<MayorElection>() == null)
+		{
+			Create<MayorElection>("MayorElection", container.transform.parent);
+		}
 		// The hint list the hint manager's scene object holds: one hint for each trigger.
 		HintManager hints = UnityEngine.Object.FindObjectOfType<HintManager>();
 		hints.hints = Array.ConvertAll((HintManager.HintTrigger[])Enum.GetValues(typeof(HintManager.HintTrigger)),
@@ -34,5 +39,11 @@ public static partial class GameHost
 			battle.ambushPoint = pirates.ambushpointsEuropa[0].gameObject;
 			return tutorial.gameObject;
 		});
+	}
+
+	/// <summary>The status bar's money change label: a text that rises over the coin.</summary>
+	static void BuildStatusBarAnimations(StatusBar statusBar)
+	{
+		statusBar.moneyAnimationPrefab = Prefab("Host/MoneyAnimation", typeof(LerpHelper), typeof(UnityEngine.UI.Text));
 	}
 }

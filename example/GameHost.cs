@@ -349,6 +349,7 @@ public static partial class GameHost
 			speedGroup.buttons[i].leftClick.AddListener(() => ui.statusBar.SetSpeedInternal(speed));
 		}
 		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
+		BuildStatusBarAnimations(ui.statusBar);
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
 		Wire(controller);
 	}

@@ -33,7 +33,9 @@ public static class SceneWiring
 	{
 		{ typeof(MissionButton), c => { Add<Outline>(Get<RawImage>(c, "bgButton").gameObject); Add<StyledButton>(c.gameObject); } },
 		{ typeof(HintButton), c => Add<StyledButton>(c.gameObject) },
-		{ typeof(HintWindow), c => Add<TutorialHelpText>(c.gameObject) },
+		{ typeof(HintWindow), c => Wire(c.gameObject.AddComponent<TutorialHelpText>()) },
+		{ typeof(BetterFamilyTree), c => Wire(Get<Camera>(c, "familycam").gameObject.AddComponent<familycamera>()) },
+		{ typeof(PortraitParents), c => Add<ClickOnParents>(c.gameObject) },
 		{ typeof(Portrait), c => Add<BoxCollider>(c.gameObject) },
 		{ typeof(BattleUI), c => Add<ScrollRect>(Get<GameObject>(c, "scrollView")) },
 	};

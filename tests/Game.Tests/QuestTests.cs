@@ -35,7 +35,6 @@ public class QuestTests
 	static void CompleteTaskInTown(Town town)
 	{
 		Game.ui.townMenuController.SetTown(town);
-		Game.ui.townMenuController.ShowWindow(false);
 		Game.ui.townMenuController.questMenu.ShowPage();
 		TownQuestItem item = Game.ui.townMenuController.questMenu.GetComponentsInChildren<TownQuestItem>(true).Last();
 		Assert.True(item.button.gameObject.activeSelf);
@@ -174,7 +173,7 @@ public class QuestTests
 	public void AMessageExpiresAfterItsMonths()
 	{
 		NewGame();
-		MessageSystem.instance.AddMessage(new MessageData { titleKey = "id_message_event_plague_title", messageType = MessageDataType.disasters });
+		MessageSystem.instance.AddMessage(new MessageData { titleKey = "id_message_event_plague_title", descriptionKey = "id_message_event_plague", messageType = MessageDataType.disasters });
 		Assert.True(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.disasters));
 
 		RunMonths(3);
@@ -193,7 +192,7 @@ public class QuestTests
 	{
 		NewGame();
 		Answer answer = new Answer();
-		MessageSystem.instance.AddDecisionMessage(new DecisionMessageData { titleKey = "id_message_battle_title", messageType = MessageDataType.disasters, option1 = answer, option2 = new Answer() });
+		MessageSystem.instance.AddDecisionMessage(new DecisionMessageData { titleKey = "id_message_event_pirates_appear", descriptionKey = "id_message_event_pirates_appear", messageType = MessageDataType.disasters, option1 = answer, option2 = new Answer() });
 		RunMonths(4);
 		Assert.True(MessageSystem.instance.detailBox.gameObject.activeSelf);
 
