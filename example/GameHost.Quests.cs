@@ -46,4 +46,18 @@ public static partial class GameHost
 	{
 		statusBar.moneyAnimationPrefab = Prefab("Host/MoneyAnimation", typeof(LerpHelper), typeof(UnityEngine.UI.Text));
 	}
+
+	/// <summary>The family tree's camera with its positions, the eighth being where it starts.</summary>
+	internal static void FamilyCamera(Camera familycam)
+	{
+		familycamera camera = familycam.gameObject.AddComponent<familycamera>();
+		Wire(camera);
+		Set(camera, "cameraPositions", Array.ConvertAll(new int[8], i => Create<FamilySceneCameraPosition>("CameraPosition", familycam.transform.parent)));
+	}
+
+	/// <summary>The town menu's task row, as the task page's prefab holds it.</summary>
+	static void BuildTaskPage(QuestMenuPage page)
+	{
+		Set(page, "questPrefab", Prefab("Host/TownQuestItem", typeof(TownQuestItem)));
+	}
 }

@@ -350,6 +350,7 @@ public static partial class GameHost
 		}
 		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
 		BuildStatusBarAnimations(ui.statusBar);
+		BuildTaskPage(ui.GetComponentsInChildren<QuestMenuPage>(true)[0]);
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
 		Wire(controller);
 	}

@@ -188,18 +188,20 @@ public class QuestTests
 	}
 
 	[Fact]
-	public void ADecisionWaitsForTheAnswerAndCallsItsCallback()
+	public void ADecisionPausesTheGameUntilItsAnswerCallsItsCallback()
 	{
 		NewGame();
 		Answer answer = new Answer();
-		MessageSystem.instance.AddDecisionMessage(new DecisionMessageData { titleKey = "id_message_event_pirates_appear", descriptionKey = "id_message_event_pirates_appear", messageType = MessageDataType.disasters, option1 = answer, option2 = new Answer() });
-		RunMonths(4);
+		MessageSystem.instance.AddDecisionMessage(new DecisionMessageData { titleKey = "id_message_event_pirates_appear", descriptionKey = "id_message_event_pirates_appear",
+			messageType = MessageDataType.pirates, option1 = answer, option2 = new Answer() });
 		Assert.True(MessageSystem.instance.detailBox.gameObject.activeSelf);
+		Assert.Equal(0, Time.timeScale);
 
 		MessageSystem.instance.detailBox.Option1();
 
 		Assert.Equal(1, answer.calls);
-		Assert.False(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.disasters));
+		Assert.True(Time.timeScale > 0);
+		Assert.False(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.pirates));
 	}
 
 	[Fact]
