@@ -55,9 +55,15 @@ public static partial class GameHost
 		Set(camera, "cameraPositions", Array.ConvertAll(new int[8], i => Create<FamilySceneCameraPosition>("CameraPosition", familycam.transform.parent)));
 	}
 
-	/// <summary>The town menu's task row, as the task page's prefab holds it.</summary>
+	/// <summary>The town menu's task row, as the task page's prefab holds it, with its reward slots.</summary>
 	static void BuildTaskPage(QuestMenuPage page)
 	{
-		Set(page, "questPrefab", Prefab("Host/TownQuestItem", typeof(TownQuestItem)));
+		Set(page, "questPrefab", EngineHost.RegisterPrefab("Host/TownQuestItem", () =>
+		{
+			GameObject row = Build("TownQuestItem", null, typeof(TownQuestItem));
+			// Slots for the rewards and penalties of a task.
+			row.GetComponent<TownQuestItem>().rewards = Array.ConvertAll(new int[4], i => Create<QuestBonusAndMalus>("Reward" + i, row.transform));
+			return row;
+		}));
 	}
 }

@@ -104,7 +104,7 @@ public class HintWindow : WindowController
         LocalizationDictionaryHelper dict = new LocalizationDictionaryHelper();
         // The index is shown 1-based, e.g. index 0 of 3 hints reads as 1 of 3.
         dict.AddKeyForValue(currentHintIndex + 1);
-        dict.AddKeyForValue(HintManager.instance.TriggeredHints.Count);
+        dict.AddKeyForValue(HintManager.instance.TriggeredHints.Count, 1);
         numTriggeredHints.text = dict.Replace("id_value_of_total");
         numTriggeredHints.text = "\n" + numTriggeredHints.text;
 

@@ -78,7 +78,10 @@ public class QuestTests
 	[Fact]
 	public void TheTutorialStartsInTheFamilyTreeAndGoesOnStepByStep()
 	{
-		NewGame(creation => creation.tutorialToggle.isOn = true);
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		// The tutorial holds the game paused while the player learns the family tree.
+		Assert.False(GameHost.StartNewGame("Anna", creation => creation.tutorialToggle.isOn = true));
 		Assert.IsType<TutorialStepGoToFamilyGalleryAndShowHint>(CurrentStep);
 		Assert.Equal(0, Game.ControlledPlayer.Money);
 		Assert.Empty(Game.playerFleet);
