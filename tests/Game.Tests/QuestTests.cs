@@ -82,6 +82,7 @@ public class QuestTests
 		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
 		// The tutorial holds the game paused while the player learns the family tree.
 		Assert.False(GameHost.StartNewGame("Anna", creation => creation.tutorialToggle.isOn = true));
+		GameHost.Frame();
 		Assert.IsType<TutorialStepGoToFamilyGalleryAndShowHint>(CurrentStep);
 		Assert.Equal(0, Game.ControlledPlayer.Money);
 		Assert.Empty(Game.playerFleet);
@@ -164,7 +165,7 @@ public class QuestTests
 		Town[] oversea = TownManager.instance.townIDs.Values.Where(t => t.market.aerea == economicAera.oversea).ToArray();
 		Assert.NotEmpty(oversea);
 		Assert.All(oversea, t => Assert.NotNull(t.mayor));
-		Assert.Equal(1500, Game.GetRealIngameDate().Year);
+		Assert.Equal(1500, Game.currentDate.Year);
 		int[] populations = oversea.Select(t => t.market.population).ToArray();
 
 		RunMonths(1);
