@@ -17,6 +17,8 @@ public class QuestTests
 
 	static Town Town(string name) => TownManager.instance.townIDs.Values.First(t => t.name == name);
 
+	static int Stock(Town town) => town.market.stocklist.Values.Sum(good => good.count);
+
 	static ScenarioStep CurrentStep => Get<ScenarioStep>(ScenarioManager.instance.currentScenario, "_currentStep");
 
 	static void RunMonths(int months)
@@ -166,11 +168,11 @@ public class QuestTests
 		Assert.NotEmpty(oversea);
 		Assert.All(oversea, t => Assert.NotNull(t.mayor));
 		Assert.Equal(1500, Game.currentDate.Year);
-		int[] populations = oversea.Select(t => t.market.population).ToArray();
+		int[] stocks = oversea.Select(Stock).ToArray();
 
 		RunMonths(1);
 
-		Assert.NotEqual(populations, oversea.Select(t => t.market.population).ToArray());
+		Assert.NotEqual(stocks, oversea.Select(Stock).ToArray());
 	}
 
 	[Fact]
