@@ -41,9 +41,10 @@ public static partial class GameHost
 		});
 	}
 
-	/// <summary>The status bar's money change label: a text that rises over the coin.</summary>
+	/// <summary>The status bar's money change label (a text that rises over the coin) and its standing image's animation.</summary>
 	static void BuildStatusBarAnimations(StatusBar statusBar)
 	{
+		Wire(statusBar.standingImage.gameObject.AddComponent<StandingAnimation>());
 		statusBar.moneyAnimationPrefab = Prefab("Host/MoneyAnimation", typeof(LerpHelper), typeof(UnityEngine.UI.Text));
 	}
 

@@ -33,12 +33,12 @@ public class QuestTests
 		town.kontorStorages[Game.playerFamily].Store(new TradeInformation(good, count, 10f, Game.currentDate, null));
 	}
 
-	/// <summary>Opens the town's task page as the tab's click does and completes its first task as its button does.</summary>
-	static void CompleteTaskInTown(Town town)
+	/// <summary>Opens the town's task page as the tab's click does and completes the task as its row's button does.</summary>
+	static void CompleteTaskInTown(Town town, Quest quest)
 	{
 		Game.ui.townMenuController.SetTown(town);
 		Game.ui.townMenuController.questMenu.ShowPage();
-		TownQuestItem item = Game.ui.townMenuController.questMenu.GetComponentsInChildren<TownQuestItem>(true).Last();
+		TownQuestItem item = Game.ui.townMenuController.questMenu.GetComponentsInChildren<TownQuestItem>(true).Single(row => Get<Quest>(row, "quest") == quest);
 		Assert.True(item.button.gameObject.activeSelf);
 		item.CompleteQuest();
 	}
@@ -54,11 +54,46 @@ public class QuestTests
 		Assert.True(quest.CanBeCompleted());
 		float money = Game.ControlledPlayer.Money;
 
-		CompleteTaskInTown(luebeck);
+		CompleteTaskInTown(luebeck, quest);
 
 		Assert.DoesNotContain(quest, luebeck.allQuests);
 		Assert.Equal(0, luebeck.kontorStorages[Game.playerFamily].TotalWeight);
 		Assert.True(Game.ControlledPlayer.Money > money);
+	}
+
+	[Fact]
+	public void AFullTownRefusesAnOptionalQuestButAMandatoryOnePushesOutTheOldest()
+	{
+		NewGame();
+		Town luebeck = Town("id_name_luebeck");
+		luebeck.allQuests.Clear();
+		Quest[] quests = Enumerable.Range(0, 3).Select(i => luebeck.AddQuest(Game.questManager.CreateQuest(QuestPrototype.QuestType.RandomDelivery, luebeck))).ToArray();
+		Assert.Equal(3, luebeck.allQuests.Count);
+
+		Assert.Null(luebeck.AddQuest(Game.questManager.CreateQuest(QuestPrototype.QuestType.RandomDelivery, luebeck)));
+		Quest plague = luebeck.AddQuest(Game.questManager.CreateQuest(QuestPrototype.QuestType.Plague, luebeck), true);
+
+		Assert.Equal(new[] { quests[1], quests[2], plague }, luebeck.allQuests);
+	}
+
+	[Fact]
+	public void DeliveriesOfAnAmericanGoodMakeItKnownInEurope()
+	{
+		NewGame(creation => Get<UnityEngine.UI.Toggle>(creation, "startYear1450Toggle").isOn = false);
+		goodId quinine = Game.mBaseGoods.Values.Where(g => g.mGoodNameID == "quinine").Select(g => (goodId)g.mID).Single();
+		Assert.False(Game.IsKnownInEurope(quinine));
+
+		for (int i = 0; i < Game.maxQuestsToUnlockGood && !Game.IsKnownInEurope(quinine); i++)
+		{
+			Game.TriggerQuestForAmericanGood(quinine);
+			Town town = TownManager.instance.townIDs.Values.First(t => t.allQuests.Any(q => q.requestedGoods == quinine));
+			Quest quest = town.allQuests.Last(q => q.requestedGoods == quinine);
+			StoreInOffice(town, quinine, quest.count);
+			CompleteTaskInTown(town, quest);
+		}
+
+		Assert.InRange(Game.numQuestsFinishedToUnlockGood[(uint)quinine], Game.minQuestsToUnlockGood, Game.maxQuestsToUnlockGood);
+		Assert.True(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.historicalEvents));
 	}
 
 	[Fact]
@@ -70,6 +105,7 @@ public class QuestTests
 		MissionGetMoney mission = MissionManager.instance.triggeredMissions.OfType<MissionGetMoney>().Single();
 		int ships = Game.playerFleet.Count;
 
+		Assert.True(Game.ui.MissionWindow.activeSelf);
 		Game.ControlledPlayer.Money += 1000;
 
 		Assert.True(mission.accomplished);
@@ -126,7 +162,7 @@ public class QuestTests
 		Quest medicine = luebeck.allQuests.Single(q => q.type == QuestPrototype.QuestType.Plague);
 		StoreInOffice(luebeck, medicine.requestedGoods, medicine.count);
 
-		CompleteTaskInTown(luebeck);
+		CompleteTaskInTown(luebeck, medicine);
 
 		Assert.False(EventController.instance.IsEventRunning(luebeck));
 		Assert.DoesNotContain(luebeck.allQuests, q => q.type == QuestPrototype.QuestType.Plague);
