@@ -58,7 +58,9 @@ public class QuestTests
 
 		Assert.DoesNotContain(quest, luebeck.allQuests);
 		Assert.Equal(0, luebeck.kontorStorages[Game.playerFamily].TotalWeight);
-		Assert.True(Game.ControlledPlayer.Money > money);
+		// The rewards drawn for the town's faction: a payment for the goods, standing or points.
+		var rewards = luebeck.mayor.faction == factions.hanse ? quest.rewardsForHanseTowns : quest.rewardsForNonHanseTowns;
+		Assert.Equal(rewards.OfType<RewardMoney>().Any(), Game.ControlledPlayer.Money > money);
 	}
 
 	[Fact]
