@@ -73,9 +73,9 @@ public static partial class GameHost
 
 	/// <summary>
 	/// New Game in the main menu, then the character creation with this name, the first pair of
-	/// traits and the other choices as the window offers them, then normal speed.
+	/// traits and the other choices as the window offers them (or as choices sets them), then normal speed.
 	/// </summary>
-	public static bool StartNewGame(string firstName)
+	public static bool StartNewGame(string firstName, Action<CharacterCreationMenu> choices = null)
 	{
 		Click(Get<StyledButton>(Controller<MainMenuSceneController>(Scenes.MainMenu).Content.GetComponentInChildren<MainMenuController>(), "newGameButton"));
 		if (!RunUntil(() => GameController.instance != null && Get<bool>(GameController.instance, "gameIsReady") && GameController.instance.ui.characterCreationMenu.gameObject.activeInHierarchy, 3000))
@@ -86,6 +86,7 @@ public static partial class GameHost
 		Get<UnityEngine.UI.InputField>(creation, "firstName").text = firstName;
 		creation.SelectTrait(Trait.Inventive);
 		creation.SelectTrait(Trait.Sluggish);
+		choices?.Invoke(creation);
 		Click(creation.startGameButton);
 		Click(Get<StyledButtonGroup>(GameController.instance.ui.statusBar, "speedGroup").buttons[1]);
 		return Time.timeScale > 0;
@@ -312,6 +313,7 @@ public static partial class GameHost
 		pirates.ambushpointsEuropa[1].position = new Vector3(0, 0, 100);
 		pirates.shipGoods = new[] { "spices", "amber", "wine", "clothes" };
 		game.pirateController = pirates;
+		BuildTutorialScenarioAndHints(scenarios.container, pirates);
 		game.convoyPrefab = (GameObject)Resources.Load("Loadable/ConvoyPrefab");
 		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator)) };
 		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator)) };
@@ -359,6 +361,7 @@ public static partial class GameHost
 			speedGroup.buttons[i].leftClick.AddListener(() => ui.statusBar.SetSpeedInternal(speed));
 		}
 		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
+		BuildTaskPage(ui.GetComponentsInChildren<QuestMenuPage>(true)[0]);
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
 		BuildFamilyWindows(ui);
 		BattleUIParts(ui);

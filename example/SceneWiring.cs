@@ -33,6 +33,9 @@ public static class SceneWiring
 	{
 		{ typeof(MissionButton), c => { Add<Outline>(Get<RawImage>(c, "bgButton").gameObject); Add<StyledButton>(c.gameObject); } },
 		{ typeof(HintButton), c => Add<StyledButton>(c.gameObject) },
+		{ typeof(HintWindow), c => Wire(c.gameObject.AddComponent<TutorialHelpText>()) },
+		{ typeof(LocalizedText), c => Add<Text>(c.gameObject) },
+		{ typeof(PortraitParents), c => Add<ClickOnParents>(c.gameObject) },
 		{ typeof(Portrait), c => Add<BoxCollider>(c.gameObject) },
 		{ typeof(BattleUI), c => Add<ScrollRect>(Get<GameObject>(c, "scrollView")) },
 		{ typeof(IndividualDetailView), c => { foreach (string b in new[] { "openFamilyTreeButton", "setAsCaptian", "setAsAgent", "setAsMayorCandidate", "recallFromJob", "searchForSpouse", "setAsHeir" })
