@@ -210,6 +210,8 @@ public static partial class GameHost
 	{
 		GameObject go = Build(name, parent, ConvoyComponents);
 		Convoy convoy = go.GetComponent<Convoy>();
+		go.GetComponent<Selectable>().selectionType = SelectionType.Convoy;
+		convoy.dockingDistance = 5;
 		convoy.shipPrefab = (GameObject)Resources.Load("Host/Ship");
 		convoy.cogPrefab = (GameObject)Resources.Load("Host/Cog");
 		convoy.carrackPrefab = (GameObject)Resources.Load("Host/Carrack");
@@ -347,6 +349,7 @@ public static partial class GameHost
 		}
 		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
+		BuildShipsUI(ui);
 		Wire(controller);
 	}
 
