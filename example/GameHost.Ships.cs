@@ -29,6 +29,7 @@ public static partial class GameHost
 			slot.id = i;
 			slot.convoyMenu = ui.convoyMenu;
 			Wire(slot.shipIcon.gameObject.AddComponent<StyledButton>());
+			ui.convoyMenu.convoyMenuShips[i] = slot;
 		}
 		Tooltip(ui.convoyMenu.startRouteButton);
 		Tooltip(ui.convoyMenu.pauseRouteButton);
@@ -38,6 +39,11 @@ public static partial class GameHost
 			Wire(button.AddComponent<StyledButton>());
 			Tooltip(button.transform);
 		}
+		// The job list's rows sit in a scroll view's viewport.
+		JobList jobs = ui.individualView.jobScreen;
+		jobs.listItemPrefab = Prefab("Host/JobListItem", typeof(JobListItem), typeof(StyledButton));
+		Transform viewport = Build("Viewport", Build("ScrollView", jobs.transform, typeof(UnityEngine.UI.ScrollRect)).transform).transform;
+		jobs.listParent.SetParent(viewport, false);
 		foreach (ShipModelTextureDisplay display in new[] { ui.shipModelTextureDisplayMenu, ui.shipModelTextureDisplayHarbor })
 		{
 			foreach (GameObject model in display.normalShips.Concat(display.boardShips))
@@ -59,6 +65,30 @@ public static partial class GameHost
 		{
 			Wire(c.gameObject.AddComponent<TooltipTrigger>());
 		}
+	}
+
+	/// <summary>The worldmap's click panel over the sea, which takes move orders.</summary>
+	static void BuildShipsWorld(Transform content)
+	{
+		Create<WorldClickHandler>("WorldClickPanel", content);
+		// The click effects, five for the sea and five for the map.
+		WorldController world = Create<WorldController>("WorldController", content);
+		for (int i = 0; i < world.fxWaterClicks.Length; i++)
+		{
+			world.fxWaterClicks[i] = NewObject("FxWaterClick" + i, world.transform);
+			world.fxWaterClicks[i].SetActive(false);
+			world.fxMapClicks[i] = NewObject("FxMapClick" + i, world.transform);
+			world.fxMapClicks[i].SetActive(false);
+		}
+		content.GetComponentInChildren<GameController>().worldController = world;
+	}
+
+	/// <summary>A click on the sea at this point, as the click panel's event trigger delivers it.</summary>
+	public static void ClickSea(Vector3 point, bool right = true)
+	{
+		var data = new PointerEventData(EventSystem.current) { button = right ? PointerEventData.InputButton.Right : PointerEventData.InputButton.Left };
+		data.pointerPressRaycast = new RaycastResult { worldPosition = point };
+		Object.FindObjectOfType<WorldClickHandler>().OnWorldClick(data);
 	}
 
 	/// <summary>The player's first convoy.</summary>

@@ -304,6 +304,7 @@ public static partial class GameHost
 		game.convoyPrefab = (GameObject)Resources.Load("Loadable/ConvoyPrefab");
 		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator)) };
 		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator)) };
+		BuildShipsWorld(content);
 		Wire(game);
 		Wire(TownManager.instance ?? UnityEngine.Object.FindObjectOfType<TownManager>());
 		Wire(controller);

@@ -8,55 +8,139 @@ public class ShipTests
 	readonly ITestOutputHelper output;
 	public ShipTests(ITestOutputHelper output) { this.output = output; }
 
-	static void NewGame()
+	static Convoy NewGame()
 	{
 		GameHost.Boot();
 		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
 		Assert.True(GameHost.StartNewGame("Anna"));
+		return GameHost.PlayerConvoy();
 	}
 
 	[Fact]
-	public void Explore()
+	public void TheShipyardSellsRepairsEquipsBuysBackAndSupplies()
 	{
-		NewGame();
-		Convoy convoy = GameHost.PlayerConvoy();
-		output.WriteLine("convoy " + convoy.name + " docked=" + convoy.docked + " ships=" + convoy.shipList.Count + " money=" + convoy.owner.Money + " pos=" + convoy.transform.position + " supplies=" + convoy.SuppliesTotal + "/" + convoy.TotalSupplySpace);
+		Convoy convoy = NewGame();
+		PlayerTrader player = convoy.owner;
 		Town luebeck = GameHost.FindTown("id_name_luebeck");
 		ShipyardMenuPage page = GameHost.OpenShipyard(luebeck);
-		output.WriteLine("offers " + luebeck.offerList.Count + " items=" + page.contentShipyard1.GetComponentsInChildren<TownShipyardBuyItem>().Length);
-		TownShipyardBuyItem item = page.contentShipyard1.GetComponentsInChildren<TownShipyardBuyItem>().First();
-		item.ConfirmBuy();
+
+		TownShipyardBuyItem offer = page.contentShipyard1.GetComponentsInChildren<TownShipyardBuyItem>().First();
+		offer.ConfirmBuy();
 		GameHost.ConfirmPopup();
-		output.WriteLine("after buy ships=" + convoy.shipList.Count + " money=" + convoy.owner.Money);
-		Ship ship = convoy.shipList[0];
-		ship.shipData.hull -= 10; ship.shipData.sails -= 10;
-		page.shipRepairItem.SetData(ship);
-		output.WriteLine("repair price " + luebeck.GetTownSpecificRepairPrice(ship));
-		page.shipRepairItem.RepairShip();
-		output.WriteLine("after repair money=" + convoy.owner.Money + " hull " + ship.shipData.hull + "/" + ship.shipData.maxHull);
-		page.shipRepairItem.EquipShip();
-		output.WriteLine("after equip money=" + convoy.owner.Money + " cannons " + ship.shipData.cannons + "/" + ship.shipData.maxCannons);
-		Ship last = convoy.shipList[convoy.shipList.Count - 1];
-		page.shipRepairItem.SetData(last);
-		output.WriteLine("sell price " + luebeck.GetTownSpecificSellPriceForShip(last));
-		page.shipRepairItem.ConfirmSellShip();
-		GameHost.ConfirmPopup();
-		output.WriteLine("after sell ships=" + convoy.shipList.Count + " money=" + convoy.owner.Money);
-		convoy.UpdateSupplies(10);
-		output.WriteLine("supplies " + convoy.SuppliesTotal);
-		page.suppliesSettings.UpdateValues();
+		Assert.Equal(3, convoy.shipList.Count);
+		Assert.Equal(offer.offer.type, convoy.shipList[2].shipData.type);
+		Assert.Equal(5000 - offer.offer.price, player.Money);
+
+		// The new ship brought hold space for supplies: buy as many as fit.
+		float money = player.Money;
+		int free = convoy.TotalSupplySpace - (int)convoy.SuppliesTotal;
 		page.suppliesSettings.slider.value = page.suppliesSettings.slider.maxValue;
 		page.suppliesSettings.OnSupplyBought();
-		output.WriteLine("after supplies money=" + convoy.owner.Money + " supplies " + convoy.SuppliesTotal);
-		GameController.instance.ui.townMenuController.CloseWindow();
+		Assert.Equal(convoy.TotalSupplySpace, convoy.SuppliesTotal);
+		Assert.Equal(money - free * GameController.instance.generalConfig.pricePerSupply, player.Money);
+
+		Ship ship = convoy.shipList[0];
+		ship.shipData.hull -= 10;
+		ship.shipData.sails -= 10;
+		page.shipRepairItem.SetData(ship);
+		money = player.Money;
+		int repair = luebeck.GetTownSpecificRepairPrice(ship);
+		page.shipRepairItem.RepairShip();
+		Assert.Equal(ship.shipData.maxHull, ship.shipData.hull);
+		Assert.Equal(ship.shipData.maxSails, ship.shipData.sails);
+		Assert.Equal(money - repair, player.Money);
+
+		int cannons = ship.shipData.cannons;
+		money = player.Money;
+		page.shipRepairItem.EquipShip();
+		Assert.Equal(Mathf.Min(cannons + 6, ship.shipData.maxCannons), ship.shipData.cannons);
+		Assert.Equal(money - luebeck.GetTownSpecificPriceForCannonPackage(ship), player.Money);
+
+		Ship sold = convoy.shipList[2];
+		page.shipRepairItem.SetData(sold);
+		money = player.Money;
+		int price = luebeck.GetTownSpecificSellPriceForShip(sold);
+		page.shipRepairItem.ConfirmSellShip();
+		GameHost.ConfirmPopup();
+		Assert.Equal(2, convoy.shipList.Count);
+		Assert.DoesNotContain(sold, convoy.shipList);
+		Assert.Equal(money + price, player.Money);
+	}
+
+	[Fact]
+	public void WithoutTheMoneyBuyingAndRepairingAreRefused()
+	{
+		Convoy convoy = NewGame();
+		PlayerTrader player = convoy.owner;
+		Town luebeck = GameHost.FindTown("id_name_luebeck");
+		player.Money = 100;
+
+		Assert.Null(luebeck.BuyShip(player, luebeck.offerList[0], convoy));
+		Assert.Equal(2, convoy.shipList.Count);
+
+		Ship ship = convoy.shipList[0];
+		ship.shipData.hull = 1;
+		luebeck.RepairShipHull(player, ship);
+		luebeck.EquipShip(player, ship);
+		Assert.Equal(1, ship.shipData.hull);
+		Assert.Equal(100, player.Money);
+	}
+
+	[Fact]
+	public void AConvoySailsToATownDocksAndUndocksToTheSea()
+	{
+		Convoy convoy = NewGame();
 		Town hamburg = GameHost.FindTown("id_name_hamburg");
 		GameHost.ClickWorld(convoy);
-		GameHost.ClickWorld(hamburg, true);
-		output.WriteLine("target " + convoy.DockingTarget + " docked=" + convoy.docked + " dist " + Vector3.Distance(convoy.transform.position, hamburg.pierPosition));
+		GameHost.ClickWorld(hamburg, right: true);
+		Assert.False(convoy.docked);
+		Assert.Equal(hamburg, convoy.DockingTarget);
+
+		Assert.True(GameHost.RunUntil(() => convoy.docked, 600));
+		Assert.True(Vector3.Distance(convoy.transform.position, hamburg.pierPosition) < convoy.dockingDistance);
+		Assert.All(convoy.shipList, ship => Assert.Contains(ship, hamburg.market.shipsInHarborList));
+
+		Vector3 sea = hamburg.pierPosition + new Vector3(0, 0, -40);
+		GameHost.ClickSea(sea);
+		Assert.False(convoy.docked);
+		Assert.Empty(convoy.shipList.Where(ship => hamburg.market.shipsInHarborList.Contains(ship)));
+		Assert.Equal(sea, convoy.Destination);
+		Assert.False(convoy.docked);
+	}
+
+	[Fact]
+	public void ConvoysSplitAndMergeInTheConvoyWindow()
+	{
+		Convoy convoy = NewGame();
+		ConvoyMenu menu = GameController.instance.ui.convoyMenu;
+		GameHost.ClickWorld(convoy);
+		Ship second = convoy.shipList[1];
+		menu.ToggleSplitMode();
+		menu.SelectShip(1);
+		menu.ApplySplit();
+		Assert.Equal(2, GameController.instance.playerFleet.Count);
+		Convoy child = GameController.instance.playerFleet.Single(c => c != convoy);
+		Assert.Equal(new[] { second }, child.shipList);
+		Assert.Single(convoy.shipList);
+
+		menu.ToggleMergeMode();
+		GameHost.ClickWorld(child);
 		GameHost.Frame();
-		var a = convoy.navAgent;
-		output.WriteLine("agent en=" + a.enabled + " act=" + a.isActiveAndEnabled + " speed=" + a.speed + " stopped=" + a.isStopped + " path=" + a.hasPath + " dest=" + a.destination + " timescale=" + Time.timeScale + " dt=" + Time.deltaTime + " pos " + convoy.transform.position + " sel " + Selectable.currentlySelected[1]);
-		bool arrived = GameHost.RunUntil(() => convoy.docked, 6000);
-		output.WriteLine("arrived " + arrived + " day " + GameController.instance.GetRealIngameDate() + " pos " + convoy.transform.position + " supplies " + convoy.SuppliesTotal);
+		Assert.Single(GameController.instance.playerFleet);
+		Assert.Equal(2, convoy.shipList.Count);
+		Assert.Contains(second, convoy.shipList);
+
+	}
+
+	[Fact]
+	public void SuppliesAreUsedEveryTenDaysAtSea()
+	{
+		Convoy convoy = NewGame();
+		GameHost.ClickWorld(convoy);
+		GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -300));
+		float before = convoy.SuppliesTotal;
+		float perDay = convoy.TotalSupplyConsumptionPerDay;
+		Assert.True(GameHost.RunUntil(() => convoy.SuppliesTotal < before, 400));
+		Assert.Equal(before - 10 * perDay, convoy.SuppliesTotal, 3);
 	}
 }
