@@ -221,6 +221,8 @@ public static partial class GameHost
 	{
 		GameObject go = Build(name, parent, ConvoyComponents);
 		Convoy convoy = go.GetComponent<Convoy>();
+		go.GetComponent<Selectable>().selectionType = SelectionType.Convoy;
+		convoy.dockingDistance = 5;
 		convoy.shipPrefab = (GameObject)Resources.Load("Host/Ship");
 		convoy.cogPrefab = (GameObject)Resources.Load("Host/Cog");
 		convoy.carrackPrefab = (GameObject)Resources.Load("Host/Carrack");
@@ -317,6 +319,7 @@ public static partial class GameHost
 		game.convoyPrefab = (GameObject)Resources.Load("Loadable/ConvoyPrefab");
 		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator)) };
 		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator)) };
+		BuildShipsWorld(content);
 		Wire(game);
 		Wire(towns);
 		Wire(controller);
@@ -367,8 +370,8 @@ public static partial class GameHost
 		BattleUIParts(ui);
 		ElectionWindows(ui.electionUI);
 		HanseCouncilSlots(ui.hanseCouncilController);
-		JobListRows(ui.individualView.jobScreen);
 		BuildMarketPage(ui);
+		BuildShipsUI(ui);
 		Wire(controller);
 	}
 
