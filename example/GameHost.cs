@@ -215,6 +215,8 @@ public static partial class GameHost
 		convoy.carrackPrefab = (GameObject)Resources.Load("Host/Carrack");
 		convoy.linerPrefab = convoy.flutePrefab = convoy.galeonPrefab = convoy.shipPrefab;
 		convoy.navigatorPrefab = (GameObject)Resources.Load("Host/Navigator");
+		// Docks (or arrives on open water) within this distance; more than battleDistance, which a chase leaves as the agent's stopping distance.
+		convoy.dockingDistance = 10;
 		Wire(convoy.singleShip.AddComponent<ShipSimple>());
 		convoy.formationPoints = new Transform[Convoy.MAX_SHIPS_IN_CONVOY];
 		convoy.navigatorFormationPoints = new Transform[Convoy.MAX_SHIPS_IN_CONVOY];
@@ -253,6 +255,7 @@ public static partial class GameHost
 			town.GetComponent<TownspeopleController>().townPersonPrefab = Prefab("Host/Townsperson", typeof(Townsperson), typeof(UnityEngine.AI.NavMeshAgent));
 			return town;
 		});
+		Create<MayorElection>("MayorElection", content);
 		Create<CouncilManager>("CouncilManager", content, false).AIPlayers = NewObject("AIPlayers", content).transform;
 		Create<EventController>("EventController", content);
 		Create<BattleManager>("BattleManager", content);
