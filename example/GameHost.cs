@@ -210,13 +210,13 @@ public static partial class GameHost
 	{
 		GameObject go = Build(name, parent, ConvoyComponents);
 		Convoy convoy = go.GetComponent<Convoy>();
+		go.GetComponent<Selectable>().selectionType = SelectionType.Convoy;
+		convoy.dockingDistance = 5;
 		convoy.shipPrefab = (GameObject)Resources.Load("Host/Ship");
 		convoy.cogPrefab = (GameObject)Resources.Load("Host/Cog");
 		convoy.carrackPrefab = (GameObject)Resources.Load("Host/Carrack");
 		convoy.linerPrefab = convoy.flutePrefab = convoy.galeonPrefab = convoy.shipPrefab;
 		convoy.navigatorPrefab = (GameObject)Resources.Load("Host/Navigator");
-		// Docks (or arrives on open water) within this distance; more than battleDistance, which a chase leaves as the agent's stopping distance.
-		convoy.dockingDistance = 10;
 		Wire(convoy.singleShip.AddComponent<ShipSimple>());
 		convoy.formationPoints = new Transform[Convoy.MAX_SHIPS_IN_CONVOY];
 		convoy.navigatorFormationPoints = new Transform[Convoy.MAX_SHIPS_IN_CONVOY];
@@ -284,8 +284,9 @@ public static partial class GameHost
 			building => new GameController.stringBuilding { type = building, prefabName = building.ToString() });
 		cameraController.borderSprite = Create<SpriteRenderer>("Border", content);
 		cameraController.borderSprite.sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
-		Build("DemandAI", content, typeof(PlayerTrader));
-		Build("SupplyAI", content, typeof(PlayerTrader));
+		// The towns' consumers and producers trade through these two; the producers' budget bounds the losses production may make.
+		Build("DemandAI", content, typeof(PlayerTrader)).GetComponent<PlayerTrader>().Data = new TraderData { ID = "DemandAI", Faction = factions.demandAI };
+		Build("SupplyAI", content, typeof(PlayerTrader)).GetComponent<PlayerTrader>().Data = new TraderData { ID = "SupplyAI", Faction = factions.supplyAI, Money = 100000 };
 		NewObject("ShipContainer", content);
 
 		ConvoyObject("PlayerConvoy", content).GetComponent<Convoy>().owner = human.GetComponent<PlayerTrader>();
@@ -306,7 +307,7 @@ public static partial class GameHost
 		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator)) };
 		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator)) };
 		Wire(game);
-		Wire(TownManager.instance ?? UnityEngine.Object.FindObjectOfType<TownManager>());
+		Wire(UnityEngine.Object.FindObjectOfType<TownManager>());
 		Wire(controller);
 	}
 
