@@ -161,6 +161,7 @@ public static partial class GameHost
 		Wire(optionsMenu);
 		Set(controller, "optionsMenuController", optionsMenu);
 		Wire(controller);
+		BuildSaveWindows(controller);
 	}
 
 	static void BuildMainMenu()
@@ -303,7 +304,7 @@ public static partial class GameHost
 		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator)) };
 		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator)) };
 		Wire(game);
-		Wire(TownManager.instance ?? UnityEngine.Object.FindObjectOfType<TownManager>());
+		Wire(UnityEngine.Object.FindObjectOfType<TownManager>());
 		Wire(controller);
 	}
 
@@ -333,6 +334,7 @@ public static partial class GameHost
 		Wire(ui.statusBar.missionButton.AddComponent<StyledButton>());
 		MissionButton missionButton = ui.statusBar.missionButton.AddComponent<MissionButton>();
 		Wire(missionButton);
+		Get<MissionWindow>(missionButton, "missionWindow").button = missionButton;
 		MissionManager.instance.missionButton = missionButton;
 		ui.messageSystem.messageBoxPrefab = Prefab("Host/MessageBox", typeof(MessageBox), typeof(TooltipTrigger));
 		// The speed buttons: pause, normal, fast, fastest.

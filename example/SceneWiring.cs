@@ -25,7 +25,7 @@ public static class SceneWiring
 		typeof(StrategyTrading), typeof(SceneController), typeof(Scenario), typeof(GameController), typeof(TownManager),
 		typeof(CouncilManager), typeof(ApplicationManager), typeof(IOManager), typeof(SoundManager), typeof(CameraManager),
 		typeof(EventController), typeof(BattleManager), typeof(ScenarioManager), typeof(MissionManager), typeof(CameraController),
-		typeof(UiMain), typeof(BackgroundMusic), typeof(PirateManager), typeof(HintManager), typeof(Achievements)
+		typeof(UiMain), typeof(BackgroundMusic), typeof(PirateManager), typeof(HintManager), typeof(Achievements), typeof(MissionButton)
 	};
 	static int prefabCount;
 	/// <summary>What the scene's objects carry beside them, which the code fetches with GetComponent.</summary>

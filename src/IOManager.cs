@@ -104,6 +104,11 @@ public class IOManager : MonoBehaviour
     /// </summary>
     public bool loadingFromMainMenu;
 
+    /// <summary>
+    /// The user's documents folder, which holds the game's folder
+    /// </summary>
+    public static string documentsFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+
     private string currentFilename = string.Empty;
     private string saveGameName;
     private string saveGameFileName;
@@ -302,7 +307,7 @@ public class IOManager : MonoBehaviour
     {
         // Called for every path lookup, and creates the folder on demand so writes never fail on a
         // missing directory.
-        string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Hanse");
+        string path = Path.Combine(documentsFolder, "Hanse");
         Directory.CreateDirectory(path);
 
         return path;

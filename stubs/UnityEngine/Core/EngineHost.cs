@@ -43,6 +43,13 @@ namespace UnityEngine
             Resources.assets[resourcesPath] = asset;
         }
 
+        // A listener that a scene or prefab file holds (set in the editor): copies of the event call the copy of the target.
+        public static void AddPersistentListener(Events.UnityEventBase unityEvent, Object target, string methodName)
+            => unityEvent.AddPersistentCall(target, methodName);
+
+        // A key the user presses: down during the next frame, released after it.
+        public static void PressKey(KeyCode key) => Input.pressed.Add(key);
+
         // One engine frame.
         public static void Frame(float deltaTime = 1f / 60f)
         {
@@ -57,6 +64,7 @@ namespace UnityEngine
             Engine.StepCoroutines(true);    // WaitForEndOfFrame
             Engine.ProcessDestroys();
             Engine.EndFrame();
+            Input.pressed.Clear();
         }
 
         // Destroys everything and forgets scenes, prefabs, registrations and time (for tests).
@@ -66,6 +74,7 @@ namespace UnityEngine
             SceneManager.Reset();
             Resources.Clear();
             Time.Reset();
+            Input.pressed.Clear();
             QuitRequested = false;
             Application.runInBackground = false;
         }

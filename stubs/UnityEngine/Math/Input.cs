@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine for headless runs: Input and KeyCode. Nothing is pressed; the mouse stays where it is put.
+// Stand-in of the Unity engine for headless runs: Input and KeyCode. Nothing is pressed but the keys the host presses (EngineHost.PressKey, down for one frame); the mouse stays where it is put.
 namespace UnityEngine
 {
     public static class Input
@@ -8,10 +8,13 @@ namespace UnityEngine
 
         public static Vector2 mouseScrollDelta => Vector2.zero;
 
-        public static bool anyKeyDown => false;
+        // Keys pressed for the next frame; released when it ends.
+        internal static readonly System.Collections.Generic.HashSet<KeyCode> pressed = new System.Collections.Generic.HashSet<KeyCode>();
 
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool anyKeyDown => pressed.Count > 0;
+
+        public static bool GetKey(KeyCode key) => pressed.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
 
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;

@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine for headless runs: UnityEngine.Events (UnityEvent and its listeners).
+// Stand-in of the Unity engine for headless runs: UnityEngine.Events (UnityEvent and its listeners, those set in a prefab included).
 using System;
 using System.Collections.Generic;
 
@@ -8,10 +8,39 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    /// <summary>Base of the events; holds the listeners added at run time.</summary>
+    /// <summary>Base of the events; holds the listeners added at run time and those a scene or prefab holds.</summary>
     [Serializable]
     public abstract class UnityEventBase
     {
+        // Listeners set in the editor (an object and its method's name) are serialized data: a copy of the object
+        // keeps them, aimed at the copies of the objects inside it.
+        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        [Serializable]
+        private class PersistentCall
+        {
+            public Object target;
+            public string methodName;
+        }
+
+        // The editor's part (EngineHost.AddPersistentListener): a listener the scene or prefab file holds.
+        internal void AddPersistentCall(Object target, string methodName)
+        {
+            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
+        }
+
+        // Listeners from the file run first, each with the event's argument if its method takes one.
+        internal void InvokePersistent(params object[] args)
+        {
+            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+            {
+                if (!Object.IsAlive(call.target)) continue;
+                System.Reflection.MethodInfo method = call.target.GetType().GetMethod(call.methodName,
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+                method.Invoke(call.target, method.GetParameters().Length == 0 ? null : args);
+            }
+        }
+
         // Listeners added at run time are not serialized data, so a copied event starts without them.
         [NonSerialized] private List<Delegate> m_RuntimeCalls;
 
@@ -49,6 +78,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistent();
             foreach (Delegate call in CallsSnapshot())
                 ((UnityAction)call)();
         }
@@ -71,6 +101,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(arg0);
             foreach (Delegate call in CallsSnapshot())
                 ((UnityAction<T0>)call)(arg0);
         }
