@@ -29,6 +29,22 @@ public static partial class GameHost
 		Listen(Get<StyledButton>(load, "loadButton"), load, "OnLoadClick");
 	}
 
+	/// <summary>
+	/// The prefabs a save names for its objects, which loading recreates from Resources/Loadable
+	/// (the convoy and the carrot scenario are registered there with the world's objects).
+	/// </summary>
+	static void LoadablePrefabs()
+	{
+		ShipPrefab("Loadable/Ship");
+		ShipPrefab("Loadable/Cog");
+		ShipPrefab("Loadable/Carrack");
+		Prefab("Loadable/Townsperson", typeof(Townsperson), typeof(UnityEngine.AI.NavMeshAgent));
+		EngineHost.RegisterPrefab("Loadable/PlayerConvoy", () => ConvoyObject("PlayerConvoy", null));
+		// A town as the world holds it once its council is set up.
+		EngineHost.RegisterPrefab("Loadable/EmptyScenario", () => ScenarioObject("EmptyScenario", null).gameObject);
+		EngineHost.RegisterPrefab("Loadable/Town", () => TownObject(typeof(TownCouncil), typeof(StrategyTrading)));
+	}
+
 	static void Listen(StyledButton button, Component target, string method)
 	{
 		EngineHost.AddPersistentListener(button.leftClick, target, method);

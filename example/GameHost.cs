@@ -187,6 +187,7 @@ public static partial class GameHost
 		ShipPrefab("Host/Carrack");
 		Prefab("Host/Navigator", typeof(UnityEngine.AI.NavMeshAgent));
 		EngineHost.RegisterPrefab("Loadable/ConvoyPrefab", () => ConvoyObject("ConvoyPrefab", null));
+		LoadablePrefabs();
 		// Production buildings under their type's name; an icon for each building, good and fertility.
 		var icons = new System.Collections.Generic.List<string> { "fish", "forestry", "crops", "furs", "mineraldeposits", "longdistancetrade",
 			"stonesand", "cattle", "flaxfield", "sheepflocks", "vine", "plantanions" };
@@ -246,21 +247,14 @@ public static partial class GameHost
 
 		GameController game = Create<GameController>("GameController", content, false);
 		game.sceneContent = controller.Content;
-		Create<TownManager>("TownManager", content, false).townPrefab = EngineHost.RegisterPrefab("Host/Town", () =>
-		{
-			GameObject town = Build("Town", null, typeof(Town), typeof(TownHexes), typeof(TownSimulation), typeof(TownZoomObject),
-				typeof(Selectable), typeof(PlayerTrader), typeof(TownAmbience), typeof(AudioSource), typeof(TownspeopleController));
-			town.GetComponent<TownHexes>().selectablePrefab = Prefab("Host/Hex", typeof(UnityEngine.EventSystems.EventTrigger));
-			town.GetComponent<TownspeopleController>().townPersonPrefab = Prefab("Host/Townsperson", typeof(Townsperson), typeof(UnityEngine.AI.NavMeshAgent));
-			return town;
-		});
+		Create<TownManager>("TownManager", content, false).townPrefab = EngineHost.RegisterPrefab("Host/Town", () => TownObject());
 		Create<CouncilManager>("CouncilManager", content, false).AIPlayers = NewObject("AIPlayers", content).transform;
 		Create<EventController>("EventController", content);
 		Create<BattleManager>("BattleManager", content);
 		ScenarioManager scenarios = Create<ScenarioManager>("ScenarioManager", content, false);
 		Set(scenarios, "emptyScenario", ScenarioObject("EmptyScenario", scenarios.transform));
 		scenarios.container = Create<ScenarioContainer>("ScenarioContainer", content, false);
-		scenarios.container.carrotScenario = EngineHost.RegisterPrefab("Host/CarrotScenario", () => ScenarioObject("CarrotScenario", null,
+		scenarios.container.carrotScenario = EngineHost.RegisterPrefab("Loadable/CarrotScenario", () => ScenarioObject("CarrotScenario", null,
 			typeof(CarrotMissionMoney), typeof(CarrotMissionGetKontor), typeof(CarrotMissionUnlockGoodCategory),
 			typeof(CarrotMissionReputationForHanse), typeof(CarrotMissionReachAmerica)).gameObject);
 		Create<MissionManager>("MissionManager", content);
@@ -306,6 +300,20 @@ public static partial class GameHost
 		Wire(game);
 		Wire(UnityEngine.Object.FindObjectOfType<TownManager>());
 		Wire(controller);
+	}
+
+	/// <summary>A town as its prefab holds it, with these components besides.</summary>
+	static GameObject TownObject(params Type[] besides)
+	{
+		GameObject town = Build("Town", null, typeof(Town), typeof(TownHexes), typeof(TownSimulation), typeof(TownZoomObject),
+			typeof(Selectable), typeof(PlayerTrader), typeof(TownAmbience), typeof(AudioSource), typeof(TownspeopleController));
+		foreach (Type type in besides)
+		{
+			Wire(town.AddComponent(type));
+		}
+		town.GetComponent<TownHexes>().selectablePrefab = Prefab("Host/Hex", typeof(UnityEngine.EventSystems.EventTrigger));
+		town.GetComponent<TownspeopleController>().townPersonPrefab = Prefab("Host/Townsperson", typeof(Townsperson), typeof(UnityEngine.AI.NavMeshAgent));
+		return town;
 	}
 
 	/// <summary>A scenario running these steps in order, with the discovery of America in the background.</summary>

@@ -36,7 +36,8 @@ public class SaveTests : IDisposable
 		GameController game = GameController.instance;
 		string families = string.Join(" ", CouncilManager.instance.CouncilFamilies.Select(f => f.playerTrader.Data.ID + ":" + f.FamilyMembers.Count + ":" + f.playerTrader.Data.Money));
 		string councils = string.Join(" ", CouncilManager.instance.FactionCouncils.Select(c => c.Key + ":" + c.Value.GetMoney()));
-		return GameHost.StateLine() + " player:" + game.playerFamily.paterfamilias.name + ":" + game.playerFamily.FamilyMembers.Count
+		string[] state = GameHost.StateLine().Split(new[] { " towns:" }, StringSplitOptions.None);
+		return state[0] + " towns:" + string.Join(" ", state[1].Split(' ').OrderBy(t => t)) + " player:" + game.playerFamily.paterfamilias.name + ":" + game.playerFamily.FamilyMembers.Count
 			+ " families: " + families + " councils: " + councils;
 	}
 
