@@ -27,6 +27,15 @@ public static partial class GameHost
 		LoadController load = Get<LoadController>(controller, "loadWindowController");
 		Set(load, "saveGamePrefab", slot);
 		Listen(Get<StyledButton>(load, "loadButton"), load, "OnLoadClick");
+		OptionsMenuController options = Get<OptionsMenuController>(controller, "optionsMenuController");
+		Set(options, "screenResolutionItemPrefab", Prefab("Host/ResolutionItem", typeof(GraphicsListElement), typeof(StyledButton)));
+		Wire(options.GetComponent<TabController>());
+		// The volume sliders give the mixer's decibels.
+		foreach (string slider in new[] { "masterVolumeSlider", "uiVolumeSlider", "ambientVolumeSlider", "musicVolumeSlider" })
+		{
+			Get<Slider>(options, slider).minValue = -80;
+			Get<Slider>(options, slider).maxValue = 0;
+		}
 	}
 
 	/// <summary>

@@ -344,6 +344,7 @@ public static partial class GameHost
 		Wire(missionButton);
 		Get<MissionWindow>(missionButton, "missionWindow").button = missionButton;
 		MissionManager.instance.missionButton = missionButton;
+		Set(ui.statusBar, "moneyAnimationPrefab", Prefab("Host/MoneyAnimation", typeof(LerpHelper), typeof(Text)));
 		ui.messageSystem.messageBoxPrefab = Prefab("Host/MessageBox", typeof(MessageBox), typeof(TooltipTrigger));
 		// The speed buttons: pause, normal, fast, fastest.
 		StyledButtonGroup speedGroup = Get<StyledButtonGroup>(ui.statusBar, "speedGroup");

@@ -33,6 +33,7 @@ public static class SceneWiring
 	{
 		{ typeof(MissionButton), c => { Add<Outline>(Get<RawImage>(c, "bgButton").gameObject); Add<StyledButton>(c.gameObject); } },
 		{ typeof(HintButton), c => Add<StyledButton>(c.gameObject) },
+		{ typeof(LocalizedText), c => Add<Text>(c.gameObject) },
 		{ typeof(Portrait), c => Add<BoxCollider>(c.gameObject) },
 		{ typeof(BattleUI), c => Add<ScrollRect>(Get<GameObject>(c, "scrollView")) },
 	};

@@ -72,4 +72,125 @@ public class SaveTests : IDisposable
 
 		Assert.Equal(saved, World());
 	}
+
+	[Fact]
+	public void QuicksaveComesBackByContinueInTheMainMenuAndByQuickload()
+	{
+		NewGame();
+		string saved = World();
+		EngineHost.PressKey(KeyCode.F5);
+		GameHost.RunUntil(() => false, 5);
+		Assert.True(File.Exists(Path.Combine(SaveFolder, "quicksave.sav")));
+
+		IOManager.instance.BackToMainMenu();
+		Assert.True(GameHost.RunUntil(() => GameHost.MainMenuShown, 600));
+		UnityEngine.Object.FindObjectOfType<MainMenuController>().OnButtonContinueClick();
+		Assert.True(GameHost.RunUntil(() => GameController.instance != null && !IOManager.instance.isLoadingGame, 3000));
+		Assert.Equal(saved, World());
+
+		int month = GameController.instance.gameMonths;
+		GameHost.Click(Get<StyledButtonGroup>(GameController.instance.ui.statusBar, "speedGroup").buttons[1]);
+		GameHost.RunUntil(() => GameController.instance.gameMonths > month, 700);
+		EngineHost.PressKey(KeyCode.F9);
+		GameHost.Frame();
+		Assert.True(GameHost.RunUntil(() => !IOManager.instance.isLoadingGame, 3000));
+		Assert.Equal(saved, World());
+	}
+
+	[Fact]
+	public void ALockForbidsSavingAndASaveOfAnotherVersionIsRefused()
+	{
+		NewGame();
+		string quicksave = Path.Combine(SaveFolder, "quicksave.sav");
+		IOManager.instance.ForbidSave("battle");
+		EngineHost.PressKey(KeyCode.F5);
+		GameHost.RunUntil(() => false, 5);
+		Assert.False(File.Exists(quicksave));
+		GameHost.EscapeMenu();
+		Assert.True(Get<bool>(Get<StyledButton>(Get<EscapeMenuController>(GameHost.PersistentUI, "escapeMenuController"), "saveButton"), "inactive"));
+		GameHost.EscapeMenu();
+
+		IOManager.instance.AllowSave("battle");
+		IOManager.currentSaveGameVersion = 14;
+		try
+		{
+			EngineHost.PressKey(KeyCode.F5);
+			GameHost.RunUntil(() => false, 5);
+		}
+		finally
+		{
+			IOManager.currentSaveGameVersion = 13;
+		}
+		Assert.True(File.Exists(quicksave));
+		Assert.Empty(IOManager.instance.GetAllSaveGames());
+		IOManager.instance.LoadGame(quicksave);
+		GameHost.RunUntil(() => Get<InfoController>(GameHost.PersistentUI, "infoController").IsOpen, 3000);
+		Assert.Contains("File has wrong version", Get<UnityEngine.UI.Text>(Get<InfoController>(GameHost.PersistentUI, "infoController"), "popupText").text);
+	}
+
+	[Fact]
+	public void AppliedOptionsAreWrittenAndReadBackAtTheNextStart()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		UnityEngine.Object.FindObjectOfType<MainMenuController>().OnButtonOptionsClick();
+		OptionsMenuController options = Get<OptionsMenuController>(GameHost.PersistentUI, "optionsMenuController");
+		TabController tabs = options.GetComponent<TabController>();
+
+		GraphicsListElement hd = Get<Transform>(options, "screenResolutionItemContainer").GetComponentsInChildren<GraphicsListElement>().First(e => e.res.width == 1280);
+		options.SetScreenResolution(hd);
+		options.OnApplyButtonClick();
+
+		tabs.ShowTab(1);
+		Get<UnityEngine.UI.Slider>(options, "masterVolumeSlider").value = -20;
+		options.OnAudioSettingsValueChanged();
+		options.OnApplyButtonClick();
+		Get<UnityEngine.UI.Slider>(options, "masterVolumeSlider").value = -40;
+		options.OnAudioSettingsValueChanged();
+		options.OnDiscardButtonClick();
+		Assert.Equal(-20f, SoundManager.instance.GetCurrentSettings().masterVolume);
+
+		tabs.ShowTab(2);
+		Get<UnityEngine.UI.Slider>(options, "zoomSensitivity").value = 2.5f;
+		Get<UnityEngine.UI.Toggle>(options, "unpauseWhenShipMovedAlwaysToggle").isOn = false;
+		Get<UnityEngine.UI.Toggle>(options, "unpauseWhenShipMovedNoUserPauseToggle").isOn = true;
+		options.OnPauseToggleChange();
+		options.OnLanguageSelected(2);
+		options.OnApplyButtonClick();
+
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		Assert.Equal(1280, IOManager.instance.resolutionWidth);
+		Assert.Equal(-20f, SoundManager.instance.GetCurrentSettings().masterVolume);
+		Assert.Equal(2.5f, CameraManager.instance.zoomSensitivity);
+		Assert.Equal(IOManager.UnpauseShipMovement.NotAfterUserPaused, IOManager.instance.unpauseShipMovement);
+		Assert.Equal(2, LocalizationManager.instance.CurrentLanguage);
+	}
+
+	[Fact]
+	public void AnotherLanguageReloadsTheTextsThatAreShown()
+	{
+		NewGame();
+		LocalizedText season = GameController.instance.ui.statusBar.seasonText;
+		string german = season.GetComponent<UnityEngine.UI.Text>().text;
+
+		GameHost.PersistentUI.ShowOptionsMenu();
+		OptionsMenuController options = Get<OptionsMenuController>(GameHost.PersistentUI, "optionsMenuController");
+		options.GetComponent<TabController>().ShowTab(2);
+		options.OnLanguageSelected(2);
+		options.OnApplyButtonClick();
+
+		Assert.Equal(2, LocalizationManager.instance.CurrentLanguage);
+		Assert.NotEqual(german, season.GetComponent<UnityEngine.UI.Text>().text);
+		Assert.Equal(LocalizationManager.instance.GetLocalizedValue(season.key).Split('[')[0], season.GetComponent<UnityEngine.UI.Text>().text.Substring(0, LocalizationManager.instance.GetLocalizedValue(season.key).Split('[')[0].Length));
+	}
+
+	[Fact]
+	public void TheSilverAchievementReachesThePlatformOnceItHasAnsweredTheStats()
+	{
+		NewGame();
+		GameController.instance.ControlledPlayer.Money = GameController.instance.generalConfig.minMoneyForSmallMoneyAchievement;
+
+		Assert.Contains("ACHIEVEMENT_OWN_MORE_THAN_X_SILVER", Steamworks.SteamUserStats.Achieved);
+	}
 }
