@@ -17,6 +17,7 @@ public class SaveTests : IDisposable
 
 	public void Dispose()
 	{
+		GameHost.UseDocumentsFolder(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
 		Directory.Delete(documents, true);
 	}
 
