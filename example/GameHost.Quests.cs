@@ -18,7 +18,7 @@ public static partial class GameHost
 		hints.hints = Array.ConvertAll((HintManager.HintTrigger[])Enum.GetValues(typeof(HintManager.HintTrigger)),
 			trigger => new Hint { trigger = trigger, baseTextID = "id_" + trigger.ToString().ToLowerInvariant() });
 
-		container.tutorialScenario = EngineHost.RegisterPrefab("Host/TutorialScenario", () =>
+		container.tutorialScenario = EngineHost.RegisterPrefab("Loadable/TutorialScenario", () =>
 		{
 			Scenario tutorial = ScenarioObject("TutorialScenario", null,
 				typeof(TutorialStepGoToFamilyGalleryAndShowHint), typeof(TutorialStepShowParents), typeof(TutoralStepFindLetter),

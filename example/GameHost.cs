@@ -172,6 +172,7 @@ public static partial class GameHost
 		Wire(optionsMenu);
 		Set(controller, "optionsMenuController", optionsMenu);
 		Wire(controller);
+		BuildSaveWindows(controller);
 	}
 
 	static void BuildMainMenu()
@@ -197,6 +198,7 @@ public static partial class GameHost
 		ShipPrefab("Host/Carrack");
 		Prefab("Host/Navigator", typeof(UnityEngine.AI.NavMeshAgent));
 		EngineHost.RegisterPrefab("Loadable/ConvoyPrefab", () => ConvoyObject("ConvoyPrefab", null));
+		LoadablePrefabs();
 		// Production buildings under their type's name; an icon for each building, good and fertility.
 		var icons = new System.Collections.Generic.List<string> { "fish", "forestry", "crops", "furs", "mineraldeposits", "longdistancetrade",
 			"stonesand", "cattle", "flaxfield", "sheepflocks", "vine", "plantanions" };
@@ -259,14 +261,7 @@ public static partial class GameHost
 		GameController game = Create<GameController>("GameController", content, false);
 		game.sceneContent = controller.Content;
 		TownManager towns = Create<TownManager>("TownManager", content, false);
-		towns.townPrefab = EngineHost.RegisterPrefab("Host/Town", () =>
-		{
-			GameObject town = Build("Town", null, typeof(Town), typeof(TownHexes), typeof(TownSimulation), typeof(TownZoomObject),
-				typeof(Selectable), typeof(PlayerTrader), typeof(TownAmbience), typeof(AudioSource), typeof(TownspeopleController));
-			town.GetComponent<TownHexes>().selectablePrefab = Prefab("Host/Hex", typeof(UnityEngine.EventSystems.EventTrigger));
-			town.GetComponent<TownspeopleController>().townPersonPrefab = Prefab("Host/Townsperson", typeof(Townsperson), typeof(UnityEngine.AI.NavMeshAgent));
-			return town;
-		});
+		towns.townPrefab = EngineHost.RegisterPrefab("Host/Town", () => TownObject());
 		Create<MayorElection>("MayorElection", content);
 		Create<CouncilManager>("CouncilManager", content, false).AIPlayers = NewObject("AIPlayers", content).transform;
 		Create<EventController>("EventController", content);
@@ -274,7 +269,7 @@ public static partial class GameHost
 		ScenarioManager scenarios = Create<ScenarioManager>("ScenarioManager", content, false);
 		Set(scenarios, "emptyScenario", ScenarioObject("EmptyScenario", scenarios.transform));
 		scenarios.container = Create<ScenarioContainer>("ScenarioContainer", content, false);
-		scenarios.container.carrotScenario = EngineHost.RegisterPrefab("Host/CarrotScenario", () => ScenarioObject("CarrotScenario", null,
+		scenarios.container.carrotScenario = EngineHost.RegisterPrefab("Loadable/CarrotScenario", () => ScenarioObject("CarrotScenario", null,
 			typeof(CarrotMissionMoney), typeof(CarrotMissionGetKontor), typeof(CarrotMissionUnlockGoodCategory),
 			typeof(CarrotMissionReputationForHanse), typeof(CarrotMissionReachAmerica)).gameObject);
 		Create<MissionManager>("MissionManager", content);
@@ -325,6 +320,20 @@ public static partial class GameHost
 		Wire(controller);
 	}
 
+	/// <summary>A town as its prefab holds it, with these components besides.</summary>
+	static GameObject TownObject(params Type[] besides)
+	{
+		GameObject town = Build("Town", null, typeof(Town), typeof(TownHexes), typeof(TownSimulation), typeof(TownZoomObject),
+			typeof(Selectable), typeof(PlayerTrader), typeof(TownAmbience), typeof(AudioSource), typeof(TownspeopleController));
+		foreach (Type type in besides)
+		{
+			Wire(town.AddComponent(type));
+		}
+		town.GetComponent<TownHexes>().selectablePrefab = Prefab("Host/Hex", typeof(UnityEngine.EventSystems.EventTrigger));
+		town.GetComponent<TownspeopleController>().townPersonPrefab = Prefab("Host/Townsperson", typeof(Townsperson), typeof(UnityEngine.AI.NavMeshAgent));
+		return town;
+	}
+
 	/// <summary>A scenario running these steps in order, with the discovery of America in the background.</summary>
 	static Scenario ScenarioObject(string name, Transform parent, params Type[] steps)
 	{
@@ -351,6 +360,7 @@ public static partial class GameHost
 		Wire(ui.statusBar.missionButton.AddComponent<StyledButton>());
 		MissionButton missionButton = ui.statusBar.missionButton.AddComponent<MissionButton>();
 		Wire(missionButton);
+		Get<MissionWindow>(missionButton, "missionWindow").button = missionButton;
 		MissionManager.instance.missionButton = missionButton;
 		ui.messageSystem.messageBoxPrefab = Prefab("Host/MessageBox", typeof(MessageBox), typeof(TooltipTrigger));
 		// The speed buttons: pause, normal, fast, fastest.

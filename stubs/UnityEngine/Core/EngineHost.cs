@@ -43,7 +43,11 @@ namespace UnityEngine
             Resources.assets[resourcesPath] = asset;
         }
 
-        // The key is down during the next frame.
+        // A listener that a scene or prefab file holds (set in the editor): copies of the event call the copy of the target.
+        public static void AddPersistentListener(Events.UnityEventBase unityEvent, Object target, string methodName)
+            => unityEvent.AddPersistentCall(target, methodName);
+
+        // A key the user presses: down during the next frame, released after it.
         public static void PressKey(KeyCode key) => Input.pressed.Add(key);
 
         // One engine frame.
@@ -70,6 +74,7 @@ namespace UnityEngine
             SceneManager.Reset();
             Resources.Clear();
             Time.Reset();
+            Input.pressed.Clear();
             QuitRequested = false;
             Application.runInBackground = false;
         }
