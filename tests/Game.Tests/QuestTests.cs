@@ -198,6 +198,70 @@ public class QuestTests
 	}
 
 	[Fact]
+	public void AmericaIsDiscoveredInTheMonthOf1492ByTheScenariosBackgroundStep()
+	{
+		NewGame();
+		Assert.False(Game.americaDiscovered);
+		Assert.DoesNotContain(TownManager.instance.townIDs.Values, t => t.market.aerea == economicAera.oversea);
+		// The game's clock in the last days of September 1491 (month 17892), as a game running since 1450 reaches it.
+		Set(Game, "_gameMonths", 17892);
+		Set(Game, "totalTime", (17893 - 0.05) * Game.generalConfig.secondsMonth);
+
+		Assert.True(GameHost.RunUntil(() => Game.gameMonths == 17893, 60));
+
+		Assert.True(Game.americaDiscovered);
+		Assert.Equal(1492, Game.currentDate.Year);
+		Assert.All(TownManager.instance.townIDs.Values.Where(t => t.market.aerea == economicAera.oversea), t => Assert.NotNull(t.mayor));
+		Assert.NotEmpty(TownManager.instance.townIDs.Values.Where(t => t.market.aerea == economicAera.oversea));
+		Assert.True(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.historicalEvents));
+	}
+
+	[Fact]
+	public void APlagueDrawnByTheMonthlyRollSpreadsWithAShipThatDockedInTheTown()
+	{
+		NewGame();
+		Game.generalConfig.plagueProbability = 100;
+		Game.generalConfig.chanceToInfectShip = 100;
+		Set(Game, "monthsUntilPlague", 1);
+		RunMonths(1);
+		Town[] plagueTowns = TownManager.instance.townIDs.Values.Where(t => EventController.instance.IsEventRunning(t, EventController.EventType.ET_PLAGUE)).ToArray();
+		Town source = Assert.Single(plagueTowns);
+		Assert.Contains(HintManager.HintTrigger.HintPlagueCity, HintManager.instance.TriggeredHints);
+
+		// A crew in good spirits that the plague does not demoralise, so the ship stays sick for its months.
+		Game.generalConfig.plagueLossShipMoraleFactor = 1f;
+		Convoy convoy = Game.playerFleet[0];
+		convoy.shipList.ForEach(ship => ship.shipData.moral = 100);
+		SailTo(convoy, source);
+		Assert.True(convoy.HasPlague);
+		// The nearest town, without medicine in its market, where the sick ship finds no cure.
+		Town target = TownManager.instance.townIDs.Values.Where(t => t != source).OrderBy(t => Vector3.Distance(t.pierPosition, source.pierPosition)).First();
+		if (target.market.stocklist.ContainsKey((goodId)Game.generalConfig.medicineGoodId))
+		{
+			target.market.stocklist[(goodId)Game.generalConfig.medicineGoodId].count = 0;
+		}
+
+		SailTo(convoy, target);
+
+		Assert.True(EventController.instance.IsEventRunning(target, EventController.EventType.ET_PLAGUE));
+		Assert.Contains(target.allQuests, q => q.type == QuestPrototype.QuestType.Plague);
+	}
+
+	/// <summary>Selects the convoy and right-clicks the town, as the player orders it there, and waits until it docks.</summary>
+	static void SailTo(Convoy convoy, Town town)
+	{
+		if (convoy.docked)
+		{
+			GameHost.ClickWorld(convoy);
+			GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -20));
+			Assert.True(GameHost.RunUntil(() => !convoy.docked, 60));
+		}
+		GameHost.ClickWorld(convoy);
+		GameHost.ClickWorld(town, right: true);
+		Assert.True(GameHost.RunUntil(() => convoy.docked && convoy.shipList.All(s => town.market.shipsInHarborList.Contains(s)), 3000));
+	}
+
+	[Fact]
 	public void StartingIn1500PlacesTheAmericanTownsWithMayorsAndSimulatesThem()
 	{
 		NewGame(creation => Get<UnityEngine.UI.Toggle>(creation, "startYear1450Toggle").isOn = false);
