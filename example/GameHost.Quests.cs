@@ -36,6 +36,24 @@ public static partial class GameHost
 		});
 	}
 
+	/// <summary>The letter window the UI holds, whose button closes the letter.</summary>
+	static void BuildLetterWindow(UiMain ui)
+	{
+		LetterWindow window = ui.letterWindow.AddComponent<LetterWindow>();
+		Wire(window);
+		window.confirmButton.leftClick.AddListener(window.CloseLetter);
+	}
+
+	/// <summary>The father's letter on the scroll beside the parents' portraits in the family tree, which the player clicks to read.</summary>
+	static void BuildFathersLetter(BetterFamilyTree tree)
+	{
+		TutorialFathersLetter letter = tree.playerParentsFrame.letterScroll.AddComponent<TutorialFathersLetter>();
+		letter.parents = tree.playerParentsFrame;
+		letter.textID = "id_tut_fathers_letter";
+		letter.dateID = "id_tut_fathers_letter_date";
+		letter.lateDateID = "id_tut_fathers_letter_date_late";
+	}
+
 	/// <summary>The town menu's task row, as the task page's prefab holds it, with its reward slots.</summary>
 	static void BuildTaskPage(QuestMenuPage page)
 	{

@@ -375,6 +375,7 @@ public static partial class GameHost
 		}
 		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
 		BuildTaskPage(ui.GetComponentsInChildren<QuestMenuPage>(true)[0]);
+		BuildLetterWindow(ui);
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);
 		BuildFamilyWindows(ui);
 		BattleUIParts(ui);
@@ -417,5 +418,6 @@ public static partial class GameHost
 		NewObject("Directional Light", controller.Content.transform);
 		BuildFamilyTreeFrames(Build("BetterFamilyTree", controller.Content.transform, typeof(BetterFamilyTree)).GetComponent<BetterFamilyTree>());
 		Wire(controller);
+		BuildFathersLetter(controller.Content.GetComponentInChildren<BetterFamilyTree>());
 	}
 }

@@ -136,6 +136,29 @@ public class QuestTests
 		Assert.IsType<TutorialStepShowParents>(CurrentStep);
 		Object.FindObjectOfType<ClickOnParents>().ShowFather();
 		Assert.IsType<TutoralStepFindLetter>(CurrentStep);
+
+		// The father's letter is opened on the scroll and closed with the letter window's button.
+		Object.FindObjectOfType<TutorialFathersLetter>().Clicked();
+		Assert.True(Game.ui.letterWindow.activeSelf);
+		GameHost.Click(Game.ui.letterWindow.GetComponent<LetterWindow>().confirmButton);
+		Assert.IsType<TutorialStepMissonButton>(CurrentStep);
+		MissionButton missionButton = Game.ui.statusBar.missionButton.GetComponent<MissionButton>();
+		missionButton.OnPointerClick();
+		missionButton.OnPointerClick();
+		Assert.IsType<TutorialStepBecomeCommercialAgent>(CurrentStep);
+
+		// The mission window opened again lets the player be made agent in Luebeck; then back to the world map.
+		missionButton.OnPointerClick();
+		missionButton.OnPointerClick();
+		Town luebeck = Town("id_name_luebeck");
+		Game.ui.individualView.Init(Game.playerFamily.paterfamilias);
+		GameHost.Click(Game.ui.individualView.setAsAgent);
+		GameHost.Frame();
+		Game.ui.individualView.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single(row => row.GetTownName() == luebeck.name).OnClick();
+		Assert.IsType<TutorialStepBecomeCommercialAgent>(CurrentStep);
+		Game.ui.ToggleFamilyTree();
+		Assert.False(Game.ui.familyMenuOpen);
+		Assert.IsType<TutorialStepShowGoodInfo>(CurrentStep);
 	}
 
 	[Fact]
