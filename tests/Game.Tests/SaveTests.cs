@@ -187,6 +187,37 @@ public class SaveTests : IDisposable
 	}
 
 	[Fact]
+	public void TheAutosaveTimerOfTheOptionsWritesTheAutosave()
+	{
+		NewGame();
+		GameHost.PersistentUI.ShowOptionsMenu();
+		OptionsMenuController options = Get<OptionsMenuController>(GameHost.PersistentUI, "optionsMenuController");
+		options.GetComponent<TabController>().ShowTab(2);
+		Get<UnityEngine.UI.Toggle>(options, "uiAutosaveToggle").isOn = true;
+		Get<UnityEngine.UI.InputField>(options, "autosaveInput").text = "1";
+		options.OnApplyButtonClick();
+		// The game paused: the timer runs on the real time.
+		GameHost.Click(Get<StyledButtonGroup>(GameController.instance.ui.statusBar, "speedGroup").buttons[0]);
+		string autosave = Path.Combine(SaveFolder, "autosave.sav");
+
+		Assert.False(GameHost.RunUntil(() => File.Exists(autosave), 50 * 60));
+		Assert.True(GameHost.RunUntil(() => File.Exists(autosave), 11 * 60));
+
+		Assert.Equal("Autosave", IOManager.instance.GetAllSaveGames().Single().header.name);
+	}
+
+	[Fact]
+	public void BuyingTheFirstShipAtTheShipyardReachesThePlatformAsAnAchievement()
+	{
+		NewGame();
+		ShipyardMenuPage page = GameHost.OpenShipyard(GameHost.FindTown("id_name_luebeck"));
+		page.contentShipyard1.GetComponentsInChildren<TownShipyardBuyItem>().First().ConfirmBuy();
+		GameHost.ConfirmPopup();
+
+		Assert.Contains("ACHIEVEMENT_BUY_FIRST_SHIP", Steamworks.SteamUserStats.Achieved);
+	}
+
+	[Fact]
 	public void TheSilverAchievementReachesThePlatformOnceItHasAnsweredTheStats()
 	{
 		NewGame();
