@@ -235,7 +235,7 @@ public class QuestTests
 		Assert.True(Game.americaDiscovered);
 		Assert.Equal(1492, Game.currentDate.Year);
 		Assert.All(TownManager.instance.townIDs.Values.Where(t => t.market.aerea == economicAera.oversea), t => Assert.NotNull(t.mayor));
-		Assert.NotEmpty(TownManager.instance.townIDs.Values.Where(t => t.market.aerea == economicAera.oversea));
+		Assert.Contains(TownManager.instance.townIDs.Values, t => t.market.aerea == economicAera.oversea);
 		Assert.True(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.historicalEvents));
 	}
 
