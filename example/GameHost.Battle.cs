@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using static SceneWiring;
 
 public static partial class GameHost
@@ -20,17 +21,86 @@ public static partial class GameHost
 		controller.fields = fields;
 		Build("CameraShaker", content, typeof(Camera), typeof(CameraShaker));
 		controller.battleCamera = Object.FindObjectOfType<CameraShaker>().GetComponent<Camera>();
-		GameObject ship = Prefab("Host/BoardShip", typeof(BoardShip), typeof(AudioSource), typeof(AudioSource));
+		// The battle runs paused: the camera shakes in unscaled time.
+		controller.battleCamera.GetComponent<CameraShaker>().useUnscaledTime = true;
+		// The board ship's attack and impact particle emitters, one per side of the board.
+		GameObject ship = EngineHost.RegisterPrefab("Host/BoardShip", () =>
+		{
+			GameObject model = Build("Host/BoardShip", null, typeof(BoardShip), typeof(AudioSource), typeof(AudioSource));
+			BoardShip boardShip = model.GetComponent<BoardShip>();
+			boardShip.particleEmitterAttack = new[] { Build("Attack0", model.transform), Build("Attack1", model.transform) };
+			boardShip.particleEmitterImpact = new[] { Build("Impact0", model.transform), Build("Impact1", model.transform) };
+			return model;
+		});
 		controller.cogPrefab = controller.carrackPrefab = controller.flutePrefab = ship;
 		controller.frigatePrefab = controller.galleonPrefab = controller.linerPrefab = ship;
 		controller.cannonPrefab = Prefab("Host/Cannon", typeof(Cannon), typeof(UnityEngine.EventSystems.EventTrigger), typeof(TooltipTrigger), typeof(AudioSource));
 		controller.shieldPrefab = Prefab("Host/Shield", typeof(Shield), typeof(UnityEngine.EventSystems.EventTrigger), typeof(TooltipTrigger), typeof(AudioSource));
 		controller.cannonBallPrefab = Prefab("Host/CannonBall", typeof(Ammo));
 		controller.chainsPrefab = Prefab("Host/Chains", typeof(Ammo));
-		controller.arrowMovePrefab = Prefab("Host/ArrowMove", typeof(RiverArrow), typeof(MeshFilter));
-		controller.arrowAttackPrefab = Prefab("Host/ArrowAttack", typeof(RiverArrow), typeof(MeshFilter));
-		controller.confirmKnife = Build("ConfirmKnife", content, typeof(ConfirmKnife), typeof(TooltipTrigger), typeof(AudioSource));
+		controller.arrowMovePrefab = ArrowPrefab("Host/ArrowMove");
+		controller.arrowAttackPrefab = ArrowPrefab("Host/ArrowAttack");
+		// The knife is clicked on the board (its event trigger calls the board), beside the player's or the enemy's side.
+		controller.confirmKnife = Build("ConfirmKnife", content, typeof(ConfirmKnife), typeof(TooltipTrigger), typeof(AudioSource), typeof(EventTrigger));
+		EventTrigger.Entry click = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
+		click.callback.AddListener(data => controller.OnConfirmKnifeClick());
+		controller.confirmKnife.GetComponent<EventTrigger>().triggers.Add(click);
+		controller.confirmPosPlayer = NewObject("ConfirmPosPlayer", content).transform;
+		controller.confirmPosPlayer.position = new Vector3(5.5f, 0, 0.5f);
+		controller.confirmPosEnemy = NewObject("ConfirmPosEnemy", content).transform;
+		controller.confirmPosEnemy.position = new Vector3(5.5f, 0, 3.5f);
+		// Fleeing ships leave past the back rows.
+		controller.flightPositionsPlayer = new Transform[5];
+		controller.flightPositionsAI = new Transform[5];
+		for (int i = 0; i < 5; i++)
+		{
+			controller.flightPositionsPlayer[i] = NewObject("FlightPlayer" + i, content).transform;
+			controller.flightPositionsPlayer[i].position = new Vector3(i, 0, -2);
+			controller.flightPositionsAI[i] = NewObject("FlightAI" + i, content).transform;
+			controller.flightPositionsAI[i].position = new Vector3(i, 0, 6);
+		}
+		controller.diceThrow = BuildDice(content);
 		Wire(controller);
+	}
+
+	/// <summary>An arrow of the board: its mesh shaped by the river tool beside it.</summary>
+	static GameObject ArrowPrefab(string path)
+	{
+		return EngineHost.RegisterPrefab(path, () =>
+		{
+			GameObject arrow = Build(path, null, typeof(RiverArrow), typeof(MeshFilter), typeof(RiverTool));
+			arrow.GetComponent<RiverArrow>().tool = arrow.GetComponent<RiverTool>();
+			return arrow;
+		});
+	}
+
+	/// <summary>
+	/// The two dice with their six faces each, and their animator (in unscaled time, as the battle runs paused): idle,
+	/// thrown on ThrowDice, FinishedThrow when the throw's clip has played, idle again on ResetDice.
+	/// </summary>
+	static DiceThrow BuildDice(Transform content)
+	{
+		GameObject dice = Build("Dice", content, typeof(DiceThrow), typeof(Animator));
+		DiceThrow diceThrow = dice.GetComponent<DiceThrow>();
+		diceThrow.dice1Variations = new GameObject[6];
+		diceThrow.dice2Variations = new GameObject[6];
+		for (int i = 0; i < 6; i++)
+		{
+			diceThrow.dice1Variations[i] = NewObject("Die1_" + (i + 1), dice.transform);
+			diceThrow.dice2Variations[i] = NewObject("Die2_" + (i + 1), dice.transform);
+		}
+		RuntimeAnimatorController states = new RuntimeAnimatorController();
+		states.AddState("idle", 1f);
+		states.AddState("throw", 1.5f);
+		states.AddState("FinishedThrow", 1f);
+		states.AddTransition("idle", "throw", "ThrowDice");
+		states.AddTransition("throw", "FinishedThrow");
+		states.AddTransition("FinishedThrow", "idle", "ResetDice");
+		Animator animator = dice.GetComponent<Animator>();
+		animator.updateMode = AnimatorUpdateMode.UnscaledTime;
+		animator.runtimeAnimatorController = states;
+		Set(diceThrow, "diceAnimator", animator);
+		return diceThrow;
 	}
 
 	/// <summary>

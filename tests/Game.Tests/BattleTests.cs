@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class BattleTests
@@ -67,21 +68,68 @@ public class BattleTests
 		Assert.False(player.inBattle || pirate.inBattle);
 	}
 
-	[Fact]
-	public void AManualBattleIsSetUpOnTheBoard()
+	/// <summary>The manual battle chosen in the decision message, on its board at the player's strategy choice.</summary>
+	static BoardController ManualBattle()
 	{
-		AttackPirates();
 		GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData is DecisionMessageData, 600);
-
 		MessageSystem.instance.detailBox.Option1();
 		GameHost.RunUntil(() => ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded, 60);
-
 		BoardController board = Object.FindObjectOfType<BoardController>();
+		// The battle UI takes the board's knife when it shows the first turn.
+		GameHost.RunUntil(() => board.ui != null && board.ui.confirmKnife == board.confirmKnife, 60);
+		return board;
+	}
+
+	/// <summary>The player picks a strategy with its button and confirms it with the knife once the knife is there.</summary>
+	static void PlayStrategy(BoardController board, int strategy)
+	{
+		StyledButtonGroup group = SceneWiring.Get<GameObject>(board.ui, "strategyButtons").GetComponent<StyledButtonGroup>();
+		GameHost.Click(group.buttons[strategy - 1]);
+		// The board previews the strategy's moves and attacks, then the knife is clicked.
+		Assert.True(GameHost.RunUntil(() => board.StateMachine.HasPlannedAttacks() && GameController.instance.currentlySelectedKnife != null, 120));
+		board.confirmKnife.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current));
+	}
+
+	[Fact]
+	public void AManualBattleIsPlayedOnTheBoardAndFinishedAutomatically()
+	{
+		AttackPirates();
+		Random.InitState(3);
+		BoardController board = ManualBattle();
 		BattleStateMachine battle = board.StateMachine;
 		Assert.Same(battle, GameController.instance.ui.battleUI.stateMachine);
 		Assert.True(GameController.instance.ui.battleUI.gameObject.activeSelf);
-		Assert.Equal(BattleStateMachine.States.StrategyChoice, battle.CurrentState);
 		Assert.True(battle.CurrentCombatant.IsPlayer);
 		Assert.Equal(player.shipList.Count + pirate.shipList.Count, board.shipModels.Count);
+
+		// Maximum damage, confirmed with the knife: the dice are thrown and the state machine waits for them.
+		PlayStrategy(board, 1);
+		Assert.Equal(BattleStrategy.MaximumDamage, battle.CurrentCombatant.strategy);
+		Assert.NotEqual(BattleStateMachine.States.StrategyChoice, battle.CurrentState);
+		Animator dice = SceneWiring.Get<Animator>(board.diceThrow, "diceAnimator");
+		Assert.True(GameHost.RunUntil(() => dice.GetCurrentAnimatorStateInfo(0).IsName("throw"), 600), battle.CurrentState.ToString());
+		Assert.Equal(BattleStateMachine.States.PerformActions, battle.CurrentState);
+		Assert.True(GameHost.RunUntil(() => battle.CurrentState == BattleStateMachine.States.VisualizeActions, 300), battle.CurrentState.ToString());
+		Assert.True(board.diceThrow.Finished);
+		foreach (Ship sh in pirate.shipList) System.Console.WriteLine("DBG P " + sh.shipData.hull + "/" + sh.shipData.maxHull + " " + sh.shipData.sails + " " + sh.shipData.moral + " " + sh.battleShip.pos + " " + sh.shipData.ammoType);
+		foreach (Ship sh in player.shipList) System.Console.WriteLine("DBG M " + sh.shipData.hull + "/" + sh.shipData.maxHull + " " + sh.shipData.sails + " " + sh.shipData.moral + " " + sh.battleShip.pos + " " + sh.shipData.ammoType + " " + sh.battleShip.Damage);
+		Assert.Contains(pirate.shipList, ship => ship.shipData.hull < ship.shipData.maxHull || ship.shipData.sails < ship.shipData.maxSails);
+
+		// The pirates' turn, then the player's again.
+		Assert.True(GameHost.RunUntil(() => !battle.CurrentCombatant.IsPlayer, 3000), battle.CurrentState.ToString());
+		Assert.True(GameHost.RunUntil(() => battle.CurrentCombatant.IsPlayer && battle.CurrentState == BattleStateMachine.States.StrategyChoice, 3000), battle.CurrentState.ToString());
+
+		// Calculated to the end, after the confirmation popup.
+		GameController.instance.ui.battleUI.OnAutoCalcBattleClicked();
+		SceneWiring.Get<PopupController>(GameHost.PersistentUI, "popupController").OnConfirmClick();
+		BattleResultWindow window = SceneWiring.Get<BattleResultWindow>(board.ui, "battleResultWindow");
+		Assert.True(GameHost.RunUntil(() => window.gameObject.activeSelf, 600));
+		Assert.Equal(BattleStateMachine.States.AfterEndBattle, battle.CurrentState);
+		Assert.True(battle.battleInfo.wasManualBattleSimulatedToEnd);
+
+		board.ui.OnResultWindowConfirm();
+		GameHost.RunUntil(() => !ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded, 60);
+		Assert.False(ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded);
+		Assert.False(player.inBattle);
 	}
 }

@@ -3,22 +3,85 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>An animator without a controller: parameters are stored, the current state is the one last played.</summary>
+    public enum AnimatorUpdateMode
+    {
+        Normal = 0,
+        AnimatePhysics = 1,
+        UnscaledTime = 2,
+    }
+
+    /// <summary>
+    /// An animator controller asset as plain data: its states with their clips' lengths (the first is the default
+    /// state) and its transitions, each taken on a trigger or, without one, when the state's clip has played.
+    /// </summary>
+    public class RuntimeAnimatorController : Object
+    {
+        internal readonly List<string> states = new List<string>();
+        internal readonly Dictionary<string, float> lengths = new Dictionary<string, float>();
+        internal readonly List<(string from, string to, string trigger)> transitions = new List<(string, string, string)>();
+
+        public void AddState(string name, float length)
+        {
+            states.Add(name);
+            lengths[name] = length;
+        }
+
+        public void AddTransition(string from, string to, string trigger = null) => transitions.Add((from, to, trigger));
+    }
+
+    /// <summary>
+    /// An animator: parameters are stored; with a controller it starts in the default state and each frame takes the
+    /// transition a set trigger (consumed) or the played clip asks for; Play moves to a state at once.
+    /// </summary>
     public class Animator : Behaviour
     {
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         readonly Dictionary<string, bool> triggers = new Dictionary<string, bool>();
         [System.NonSerialized] string state = "";
+        [System.NonSerialized] float stateTime;
+        RuntimeAnimatorController controller;
 
         public float speed { get; set; } = 1f;
+        public AnimatorUpdateMode updateMode { get; set; }
+
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get => controller;
+            set
+            {
+                controller = value;
+                Play(value != null && value.states.Count > 0 ? value.states[0] : "");
+            }
+        }
 
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
         public void SetTrigger(string name) => triggers[name] = true;
 
-        public void Play(string stateName) => state = stateName;
+        public void Play(string stateName)
+        {
+            state = stateName;
+            stateTime = 0f;
+        }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(state);
+
+        void Update()
+        {
+            if (controller == null) return;
+            stateTime += (updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * speed;
+            foreach (var t in controller.transitions)
+            {
+                if (t.from != state) continue;
+                if (t.trigger != null ? triggers.TryGetValue(t.trigger, out var set) && set
+                    : controller.lengths.TryGetValue(state, out var length) && stateTime >= length)
+                {
+                    if (t.trigger != null) triggers[t.trigger] = false;
+                    Play(t.to);
+                    return;
+                }
+            }
+        }
     }
 
     public struct AnimatorStateInfo
