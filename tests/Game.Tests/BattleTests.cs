@@ -111,8 +111,6 @@ public class BattleTests
 		Assert.Equal(BattleStateMachine.States.PerformActions, battle.CurrentState);
 		Assert.True(GameHost.RunUntil(() => battle.CurrentState == BattleStateMachine.States.VisualizeActions, 300), battle.CurrentState.ToString());
 		Assert.True(board.diceThrow.Finished);
-		foreach (Ship sh in pirate.shipList) System.Console.WriteLine("DBG P " + sh.shipData.hull + "/" + sh.shipData.maxHull + " " + sh.shipData.sails + " " + sh.shipData.moral + " " + sh.battleShip.pos + " " + sh.shipData.ammoType);
-		foreach (Ship sh in player.shipList) System.Console.WriteLine("DBG M " + sh.shipData.hull + "/" + sh.shipData.maxHull + " " + sh.shipData.sails + " " + sh.shipData.moral + " " + sh.battleShip.pos + " " + sh.shipData.ammoType + " " + sh.battleShip.Damage);
 		Assert.Contains(pirate.shipList, ship => ship.shipData.hull < ship.shipData.maxHull || ship.shipData.sails < ship.shipData.maxSails);
 
 		// The pirates' turn, then the player's again.
@@ -130,6 +128,43 @@ public class BattleTests
 		board.ui.OnResultWindowConfirm();
 		GameHost.RunUntil(() => !ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded, 60);
 		Assert.False(ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded);
+		Assert.False(player.inBattle);
+	}
+
+	[Fact]
+	public void APirateTransporterBoardedOnTheBoardJoinsTheWinnersConvoy()
+	{
+		AttackPirates();
+		// The pirates: one cog, its crew gone and its sails almost.
+		while (pirate.shipList.Count > 1)
+		{
+			Ship extra = pirate.shipList[1];
+			pirate.RemoveShip(extra);
+			Object.Destroy(extra.gameObject);
+		}
+		Ship cog = pirate.shipList[0];
+		cog.shipData.sails = 1;
+		cog.shipData.moral = 0;
+		int playerShips = player.shipList.Count;
+		BoardController board = ManualBattle();
+		BattleStateMachine battle = board.StateMachine;
+
+		// Boarding the freighters, confirmed with the knife, until the battle is over.
+		BattleResultWindow window = SceneWiring.Get<BattleResultWindow>(board.ui, "battleResultWindow");
+		PlayStrategy(board, 2);
+		Assert.True(GameHost.RunUntil(() => window.gameObject.activeSelf, 3000), battle.CurrentState.ToString());
+		Assert.Same(battle.winner, window.PlayerCombatant);
+		Assert.Single(window.OpponentCombatant.enteredShips);
+		Assert.Equal(LocalizationManager.instance.GetLocalizedValue("id_battle_result_win"), window.battleResultText.text);
+
+		board.ui.OnResultWindowConfirm();
+
+		// The cog sails with the player now, its goods free; the pirates' captain died; the first won battle is an achievement.
+		Assert.Equal(playerShips + 1, player.shipList.Count);
+		Assert.Contains(cog, player.shipList);
+		Assert.Empty(pirate.shipList);
+		Assert.Equal(GameController.instance.ControlledPlayer.Data.Faction, cog.Captain.faction);
+		Assert.Contains("ACHIEVEMENT_FIRST_BATTLE_WON", Steamworks.SteamUserStats.Achieved);
 		Assert.False(player.inBattle);
 	}
 }
