@@ -154,7 +154,8 @@ public class BattleTests
 		PlayStrategy(board, 2);
 		Assert.True(GameHost.RunUntil(() => window.gameObject.activeSelf, 3000), battle.CurrentState.ToString());
 		Assert.Same(battle.winner, window.PlayerCombatant);
-		Assert.Single(window.OpponentCombatant.enteredShips);
+		// The boarded cog is the loot shown on the player's side.
+		Assert.Same(cog.battleShip, Assert.Single(window.GetComponentInChildren<LootItem>().Loot));
 		Assert.Equal(LocalizationManager.instance.GetLocalizedValue("id_battle_result_win"), window.battleResultText.text);
 
 		board.ui.OnResultWindowConfirm();
@@ -166,5 +167,46 @@ public class BattleTests
 		Assert.Equal(GameController.instance.ControlledPlayer.Data.Faction, cog.Captain.faction);
 		Assert.Contains("ACHIEVEMENT_FIRST_BATTLE_WON", Steamworks.SteamUserStats.Achieved);
 		Assert.False(player.inBattle);
+	}
+
+	[Fact]
+	public void DamageFollowsTheAttackersAmmoAndShieldsHalveIt()
+	{
+		AttackPirates();
+		BattleShip attacker = player.shipList[0].battleShip, defender = pirate.shipList[0].battleShip;
+		Individual captain = player.FlagShip.Captain;
+		captain.firstTrait = captain.secondTrait = Trait.None;
+		player.shipList[0].shipData.cannons = 5;
+		player.shipList[0].shipData.attack = 1.5f;
+		Assert.Equal(7, attacker.Damage);
+
+		(AmmoType ammo, BattleStrategy strategy, int hull, int sails, int moral)[] cases =
+		{
+			(AmmoType.Cannonball, BattleStrategy.MaximumDamage, 7 + 4, 0, 0),
+			(AmmoType.Chains, BattleStrategy.MaximumDamage, 3 + 4, 3 + 4, 0),
+			(AmmoType.Shrapnel, BattleStrategy.MaximumDamage, 3 + 4, 0, 3 + 4),
+			// Boarding spares the hull.
+			(AmmoType.Chains, BattleStrategy.EnterFreighters, 0, 3 + 4, 0),
+		};
+		foreach (var c in cases)
+		{
+			player.shipList[0].shipData.ammoType = c.ammo;
+			AttackAction attack = new AttackAction(attacker, defender, true) { usedStrategy = c.strategy };
+			attack.CalculateDamage(4);
+			Assert.Equal((c.hull, c.sails, c.moral), (attack.damageHull, attack.damageSails, attack.damageMoral));
+		}
+
+		// A shield halves each part (truncated); values stop at zero; a ship attacking itself sinks.
+		int hullBefore = defender.Hull, sailsBefore = defender.Sails;
+		AttackAction shielded = new AttackAction(attacker, defender, true, 11, 7, 0) { damageMultiplier = 0.5f };
+		shielded.ApplyAction();
+		Assert.Equal((hullBefore - 5, sailsBefore - 3), (defender.Hull, defender.Sails));
+		new AttackAction(attacker, defender, true, 0, 1000, 0).ApplyAction();
+		Assert.Equal(0, defender.Sails);
+		Assert.False(defender.CanMove);
+		AttackAction sink = new AttackAction(defender, defender, false);
+		sink.CalculateDamage(2);
+		sink.ApplyAction();
+		Assert.True(defender.IsDestroyed);
 	}
 }

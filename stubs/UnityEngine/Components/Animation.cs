@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine for headless runs: Animator, Animation and particle systems as plain state (nothing is animated or drawn).
+// Stand-in of the Unity engine for headless runs: Animator (parameters, its controller's states and transitions), Animation and particle systems as plain state (nothing is animated or drawn).
 using System.Collections.Generic;
 
 namespace UnityEngine
