@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class BattleTests
@@ -67,21 +68,145 @@ public class BattleTests
 		Assert.False(player.inBattle || pirate.inBattle);
 	}
 
-	[Fact]
-	public void AManualBattleIsSetUpOnTheBoard()
+	/// <summary>The manual battle chosen in the decision message, on its board at the player's strategy choice.</summary>
+	static BoardController ManualBattle()
 	{
-		AttackPirates();
 		GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData is DecisionMessageData, 600);
-
 		MessageSystem.instance.detailBox.Option1();
 		GameHost.RunUntil(() => ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded, 60);
-
 		BoardController board = Object.FindObjectOfType<BoardController>();
+		// The battle UI takes the board's knife when it shows the first turn.
+		GameHost.RunUntil(() => board.ui != null && board.ui.confirmKnife == board.confirmKnife, 60);
+		return board;
+	}
+
+	/// <summary>The player picks a strategy with its button and confirms it with the knife once the knife is there.</summary>
+	static void PlayStrategy(BoardController board, int strategy)
+	{
+		StyledButtonGroup group = SceneWiring.Get<GameObject>(board.ui, "strategyButtons").GetComponent<StyledButtonGroup>();
+		GameHost.Click(group.buttons[strategy - 1]);
+		// The board previews the strategy's moves and attacks, then the knife is clicked.
+		Assert.True(GameHost.RunUntil(() => board.StateMachine.HasPlannedAttacks() && GameController.instance.currentlySelectedKnife != null, 120));
+		board.confirmKnife.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current));
+	}
+
+	[Fact]
+	public void AManualBattleIsPlayedOnTheBoardAndFinishedAutomatically()
+	{
+		AttackPirates();
+		Random.InitState(3);
+		BoardController board = ManualBattle();
 		BattleStateMachine battle = board.StateMachine;
 		Assert.Same(battle, GameController.instance.ui.battleUI.stateMachine);
 		Assert.True(GameController.instance.ui.battleUI.gameObject.activeSelf);
-		Assert.Equal(BattleStateMachine.States.StrategyChoice, battle.CurrentState);
 		Assert.True(battle.CurrentCombatant.IsPlayer);
 		Assert.Equal(player.shipList.Count + pirate.shipList.Count, board.shipModels.Count);
+
+		// Maximum damage, confirmed with the knife: the dice are thrown and the state machine waits for them.
+		PlayStrategy(board, 1);
+		Assert.Equal(BattleStrategy.MaximumDamage, battle.CurrentCombatant.strategy);
+		Assert.NotEqual(BattleStateMachine.States.StrategyChoice, battle.CurrentState);
+		Animator dice = SceneWiring.Get<Animator>(board.diceThrow, "diceAnimator");
+		Assert.True(GameHost.RunUntil(() => dice.GetCurrentAnimatorStateInfo(0).IsName("throw"), 600), battle.CurrentState.ToString());
+		Assert.Equal(BattleStateMachine.States.PerformActions, battle.CurrentState);
+		Assert.True(GameHost.RunUntil(() => battle.CurrentState == BattleStateMachine.States.VisualizeActions, 300), battle.CurrentState.ToString());
+		Assert.True(board.diceThrow.Finished);
+		Assert.Contains(pirate.shipList, ship => ship.shipData.hull < ship.shipData.maxHull || ship.shipData.sails < ship.shipData.maxSails);
+
+		// The pirates' turn, then the player's again.
+		Assert.True(GameHost.RunUntil(() => !battle.CurrentCombatant.IsPlayer, 3000), battle.CurrentState.ToString());
+		Assert.True(GameHost.RunUntil(() => battle.CurrentCombatant.IsPlayer && battle.CurrentState == BattleStateMachine.States.StrategyChoice, 3000), battle.CurrentState.ToString());
+
+		// Calculated to the end, after the confirmation popup.
+		GameController.instance.ui.battleUI.OnAutoCalcBattleClicked();
+		SceneWiring.Get<PopupController>(GameHost.PersistentUI, "popupController").OnConfirmClick();
+		BattleResultWindow window = SceneWiring.Get<BattleResultWindow>(board.ui, "battleResultWindow");
+		Assert.True(GameHost.RunUntil(() => window.gameObject.activeSelf, 600));
+		Assert.Equal(BattleStateMachine.States.AfterEndBattle, battle.CurrentState);
+		Assert.True(battle.battleInfo.wasManualBattleSimulatedToEnd);
+
+		board.ui.OnResultWindowConfirm();
+		GameHost.RunUntil(() => !ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded, 60);
+		Assert.False(ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded);
+		Assert.False(player.inBattle);
+	}
+
+	[Fact]
+	public void APirateTransporterBoardedOnTheBoardJoinsTheWinnersConvoy()
+	{
+		AttackPirates();
+		// The pirates: one cog, its crew gone and its sails almost.
+		while (pirate.shipList.Count > 1)
+		{
+			Ship extra = pirate.shipList[1];
+			pirate.RemoveShip(extra);
+			Object.Destroy(extra.gameObject);
+		}
+		Ship cog = pirate.shipList[0];
+		cog.shipData.sails = 1;
+		cog.shipData.moral = 0;
+		int playerShips = player.shipList.Count;
+		BoardController board = ManualBattle();
+		BattleStateMachine battle = board.StateMachine;
+
+		// Boarding the freighters, confirmed with the knife, until the battle is over.
+		BattleResultWindow window = SceneWiring.Get<BattleResultWindow>(board.ui, "battleResultWindow");
+		PlayStrategy(board, 2);
+		Assert.True(GameHost.RunUntil(() => window.gameObject.activeSelf, 3000), battle.CurrentState.ToString());
+		Assert.Same(battle.winner, window.PlayerCombatant);
+		// The boarded cog is the loot shown on the player's side.
+		Assert.Same(cog.battleShip, Assert.Single(window.GetComponentInChildren<LootItem>().Loot));
+		Assert.Equal(LocalizationManager.instance.GetLocalizedValue("id_battle_result_win"), window.battleResultText.text);
+
+		board.ui.OnResultWindowConfirm();
+
+		// The cog sails with the player now, its goods free; the pirates' captain died; the first won battle is an achievement.
+		Assert.Equal(playerShips + 1, player.shipList.Count);
+		Assert.Contains(cog, player.shipList);
+		Assert.Empty(pirate.shipList);
+		Assert.Equal(GameController.instance.ControlledPlayer.Data.Faction, cog.Captain.faction);
+		Assert.Contains("ACHIEVEMENT_FIRST_BATTLE_WON", Steamworks.SteamUserStats.Achieved);
+		Assert.False(player.inBattle);
+	}
+
+	[Fact]
+	public void DamageFollowsTheAttackersAmmoAndShieldsHalveIt()
+	{
+		AttackPirates();
+		BattleShip attacker = player.shipList[0].battleShip, defender = pirate.shipList[0].battleShip;
+		Individual captain = player.FlagShip.Captain;
+		captain.firstTrait = captain.secondTrait = Trait.None;
+		player.shipList[0].shipData.cannons = 5;
+		player.shipList[0].shipData.attack = 1.5f;
+		Assert.Equal(7, attacker.Damage);
+
+		(AmmoType ammo, BattleStrategy strategy, int hull, int sails, int moral)[] cases =
+		{
+			(AmmoType.Cannonball, BattleStrategy.MaximumDamage, 7 + 4, 0, 0),
+			(AmmoType.Chains, BattleStrategy.MaximumDamage, 3 + 4, 3 + 4, 0),
+			(AmmoType.Shrapnel, BattleStrategy.MaximumDamage, 3 + 4, 0, 3 + 4),
+			// Boarding spares the hull.
+			(AmmoType.Chains, BattleStrategy.EnterFreighters, 0, 3 + 4, 0),
+		};
+		foreach (var c in cases)
+		{
+			player.shipList[0].shipData.ammoType = c.ammo;
+			AttackAction attack = new AttackAction(attacker, defender, true) { usedStrategy = c.strategy };
+			attack.CalculateDamage(4);
+			Assert.Equal((c.hull, c.sails, c.moral), (attack.damageHull, attack.damageSails, attack.damageMoral));
+		}
+
+		// A shield halves each part (truncated); values stop at zero; a ship attacking itself sinks.
+		int hullBefore = defender.Hull, sailsBefore = defender.Sails;
+		AttackAction shielded = new AttackAction(attacker, defender, true, 11, 7, 0) { damageMultiplier = 0.5f };
+		shielded.ApplyAction();
+		Assert.Equal((hullBefore - 5, sailsBefore - 3), (defender.Hull, defender.Sails));
+		new AttackAction(attacker, defender, true, 0, 1000, 0).ApplyAction();
+		Assert.Equal(0, defender.Sails);
+		Assert.False(defender.CanMove);
+		AttackAction sink = new AttackAction(defender, defender, false);
+		sink.CalculateDamage(2);
+		sink.ApplyAction();
+		Assert.True(defender.IsDestroyed);
 	}
 }
