@@ -47,6 +47,40 @@ public static partial class GameHost
 		}
 	}
 
+	/// <summary>
+	/// The town menu's production page and the production building window as their scene holds
+	/// them: a tooltip over each fertility button and resource icon, and the chain row prefab with
+	/// tooltips on its icons and its two cogs under one holder.
+	/// </summary>
+	static void BuildProductionPage(UiMain ui)
+	{
+		ProductionMenuPage page = ui.GetComponentsInChildren<ProductionMenuPage>(true)[0];
+		foreach (string field in new[] { "fertility1", "fertility2" })
+		{
+			Get<UnityEngine.UI.Image>(page, field).gameObject.AddComponent<TooltipTrigger>();
+		}
+		TooltipTrigger[] resources = new TooltipTrigger[3];
+		for (int i = 0; i < 3; i++)
+		{
+			resources[i] = Get<UnityEngine.UI.Image[]>(page, "resourceBuilding")[i].gameObject.AddComponent<TooltipTrigger>();
+		}
+		Set(page, "resourceTooltips", resources);
+		GameObject row = EngineHost.RegisterPrefab("Host/TownProductionItem", () =>
+		{
+			TownProductionItem item = Build("TownProductionItem", null, typeof(TownProductionItem)).GetComponent<TownProductionItem>();
+			foreach (UnityEngine.UI.Image icon in new[] { item.productionIcon, item.goodIcon1, item.goodIcon2, item.goodIcon3, item.outputGoodIcon1 })
+			{
+				icon.gameObject.AddComponent<TooltipTrigger>();
+			}
+			Transform cogs = NewObject("Cogs", item.transform).transform;
+			item.cog1.SetParent(cogs, false);
+			item.cog2.SetParent(cogs, false);
+			return item.gameObject;
+		});
+		Set(page, "productionItemPrefab", row);
+		ui.productionBuildingWindowController.chainPrefab = row;
+	}
+
 	public static Town FindTown(string id)
 	{
 		foreach (Town town in UnityEngine.Object.FindObjectsOfType<Town>())

@@ -381,6 +381,7 @@ public static partial class GameHost
 		ElectionWindows(ui.electionUI);
 		HanseCouncilSlots(ui.hanseCouncilController);
 		BuildMarketPage(ui);
+		BuildProductionPage(ui);
 		BuildShipsUI(ui);
 		Wire(controller);
 	}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using Place = MarketItemView.StorageLocation;
@@ -9,6 +10,7 @@ public class TradeTests
 	static readonly goodId Beer = 8u;
 	static readonly goodId Herring = 5u;
 	static readonly goodId Wood = 30u;
+	static readonly goodId Flax = 21u;
 
 	static PlayerTrader Player => GameController.instance.ControlledPlayer;
 
@@ -234,4 +236,56 @@ public class TradeTests
 		Assert.True(kontor.storageRoomSpoiled[Herring].count > 0);
 		Assert.Equal(100, kontor.storageRoomSpoiled[Herring].count + Count(kontor, Herring));
 	}
+
+	/// <summary>The player's founder stands for mayor (as the developer menu's election does) until the town's automatic election makes him mayor.</summary>
+	static void ElectPlayerMayor(Town town)
+	{
+		for (int i = 0; i < 20 && town.mayor.family != GameController.instance.playerFamily; i++)
+		{
+			town.Council.AskForNewMayor(true);
+			town.Council.PlayerElectionAutomatic();
+		}
+		Assert.Same(GameController.instance.playerFamily, town.mayor.family);
+	}
+
+	[Fact]
+	public void TheMayorsFamilyForcesABuildingsProductionChain()
+	{
+		Town luebeck = StartInLuebeck();
+		ElectPlayerMayor(luebeck);
+		GameHost.ClickTown(luebeck);
+		TownMenuController menu = GameController.instance.ui.townMenuController;
+		SceneWiring.Get<ProductionMenuPage>(menu, "productionMenu").ShowPage();
+		ProductionBuildingWindowController window = GameController.instance.ui.productionBuildingWindowController;
+
+		// The weaving mill's linen chain wants 20 flax, which the player sells to the market first; the mill's row's edit button opens the window.
+		Assert.Equal(0, luebeck.market.stocklist[Flax].count);
+		luebeck.SellGood(Player, Flax, 20, GameController.instance.playerFamily.paterfamilias, 0f);
+		TownProductionItem row = SceneWiring.Get<List<TownProductionItem>>(SceneWiring.Get<ProductionMenuPage>(menu, "productionMenu"), "productionItems")
+			.Find(item => SceneWiring.Get<ProductionBuilding>(item, "currentBuilding").type == productionBuilding.weaving);
+		ProductionData chain = SceneWiring.Get<ProductionBuilding>(row, "currentBuilding").goodsToProduce.Find(d => d.chain.productName == "linen");
+		Assert.NotNull(row);
+		Assert.True(row.editButton.gameObject.activeSelf, "edit");
+		row.editButton.leftClick.AddListener(row.OnEditButtonClicked);
+		GameHost.Click(row.editButton);
+		Assert.True(window.IsOpen, "open");
+		ProductionBuilding forced = SceneWiring.Get<ProductionBuilding>(window, "currentBuilding");
+
+		// The chain's toggle, then apply and the confirmation popup's OK.
+		SceneWiring.Get<List<TownProductionItem>>(window, "itemList").Find(i => i.currentChainData == chain).activeToggle.isOn = true;
+		window.applyButton.leftClick.AddListener(window.OnApplyClicked);
+		GameHost.Click(window.applyButton);
+		GameHost.ConfirmPopup();
+		Assert.Equal(ProductionBuilding.ProductionSelection.ForcePending, forced.forcedProduction);
+		Assert.Same(chain, forced.IntendedProductionData);
+
+		// The windows closed, at the next month the building runs the chain.
+		window.CloseWindow();
+		menu.CloseWindow();
+		int month = GameController.instance.gameMonths;
+		Assert.True(GameHost.RunUntil(() => GameController.instance.gameMonths > month, 700));
+		Assert.Equal(ProductionBuilding.ProductionSelection.Forced, forced.forcedProduction);
+		Assert.Same(chain, forced.CurrentProductionData);
+	}
+
 }
