@@ -30,6 +30,19 @@ public class TradeTests
 		return storage.storageRoom.ContainsKey(id) ? storage.storageRoom[id].count : 0;
 	}
 
+	static goodId MostStocked(Town town)
+	{
+		goodId good = goodId.none;
+		foreach (MarketGood offered in town.market.stocklist.Values)
+		{
+			if (good == goodId.none || offered.count > town.market.stocklist[good].count)
+			{
+				good = (goodId)offered.mGoodID;
+			}
+		}
+		return good;
+	}
+
 	static float Standing(Town town)
 	{
 		Diplomacy diplomacy = town.Council.CouncilTownData.CouncilDiplomacy;
@@ -106,14 +119,7 @@ public class TradeTests
 		StartInLuebeck();
 		Town kopenhagen = GameHost.FindTown("id_name_kopenhagen");
 		FactionCouncil danes = (FactionCouncil)CouncilManager.instance.GetCouncil(factions.danmark);
-		goodId good = goodId.none;
-		foreach (MarketGood offered in kopenhagen.market.stocklist.Values)
-		{
-			if (good == goodId.none || offered.count > kopenhagen.market.stocklist[good].count)
-			{
-				good = (goodId)offered.mGoodID;
-			}
-		}
+		goodId good = MostStocked(kopenhagen);
 		Individual captain = GameController.instance.playerFamily.paterfamilias;
 
 		danes.AddCouncilAction(new CustomBuy(good, factions.hanse, factions.danmark, 0.15f));
@@ -286,6 +292,48 @@ public class TradeTests
 		Assert.True(GameHost.RunUntil(() => GameController.instance.gameMonths > month, 700));
 		Assert.Equal(ProductionBuilding.ProductionSelection.Forced, forced.forcedProduction);
 		Assert.Same(chain, forced.CurrentProductionData);
+	}
+
+
+	[Fact]
+	public void ACommercialAgentLetsTheKontorTradeWithTheMarketWithoutAShip()
+	{
+		StartInLuebeck();
+		Town hamburg = GameHost.FindTown("id_name_hamburg");
+		PlayerFamily family = GameController.instance.playerFamily;
+		GameHost.ClickTown(hamburg);
+		MarketMenuPage page = GameController.instance.ui.townMenuController.marketMenu;
+		page.OnBuyKontorButtonClick();
+		if (page.RightMarketView.CurrentLocation != Place.Kontor)
+		{
+			page.OnSwitchRightViewButtonClick();
+		}
+		Assert.Equal(Place.Kontor, page.RightMarketView.CurrentLocation);
+		StorageRoom kontor = hamburg.kontorStorages[family];
+		goodId good = MostStocked(hamburg);
+
+		// No ship lies in Hamburg and no agent works there: the market's rows refuse the click.
+		float money = Player.Money;
+		GameHost.ClickRow(GameHost.MarketRow(Place.Market, good));
+		Assert.Equal(0, Count(kontor, good));
+		Assert.Equal(money, Player.Money);
+
+		// The founder is sent to Hamburg as the family's agent from his job list.
+		Individual agent = family.paterfamilias;
+		JobList jobs = GameController.instance.ui.individualView.jobScreen;
+		jobs.ShowList(agent, Jobmode.commercialAgent, GameController.instance.ui.individualView);
+		JobListItem townRow = Array.Find(jobs.listParent.GetComponentsInChildren<JobListItem>(), r => r.GetTownName() == "id_name_hamburg");
+		townRow.GetComponent<StyledButton>().leftClick.AddListener(townRow.OnClick);
+		GameHost.Click(townRow.GetComponent<StyledButton>());
+		Assert.Same(agent, hamburg.commercialAgents[family]);
+		Assert.Equal(Jobmode.commercialAgent, agent.jobMode);
+
+		// The market page shows the change on the next frame; now the row buys into the kontor.
+		GameHost.Frame();
+		float price = hamburg.GetBuyPriceFor(Player, good).finalPrice;
+		GameHost.ClickRow(GameHost.MarketRow(Place.Market, good));
+		Assert.Equal(10, Count(kontor, good));
+		Assert.Equal(money - 10 * price, Player.Money, 1);
 	}
 
 }
