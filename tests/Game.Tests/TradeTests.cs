@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using Place = MarketItemView.StorageLocation;
@@ -334,6 +335,85 @@ public class TradeTests
 		GameHost.ClickRow(GameHost.MarketRow(Place.Market, good));
 		Assert.Equal(10, Count(kontor, good));
 		Assert.Equal(money - 10 * price, Player.Money, 1);
+	}
+
+
+	[Fact]
+	public void AProductionChainBuysItsInputsAndSellsWhatItMakes()
+	{
+		Town luebeck = StartInLuebeck();
+		ProductionBuilding weaving = luebeck.townSimulation.productionBuildings.Find(b => b.type == productionBuilding.weaving);
+		ProductionData linen = weaving.goodsToProduce.Find(d => d.chain.productName == "linen");
+		goodId linenId = (goodId)linen.chain.output[0].id;
+		Assert.Equal((uint)Flax, linen.chain.input[0].id);
+		int needed = linen.chain.input[0].count;
+		int linenStock = luebeck.market.stocklist[linenId].count;
+
+		// Without the flax the forced chain waits and the building stays idle.
+		weaving.ForceProduction(linen);
+		weaving.Produce(luebeck);
+		Assert.Equal(ProductionBuilding.ProductionSelection.ForcedNextMonth, weaving.forcedProduction);
+		Assert.Null(weaving.CurrentProductionData);
+
+		// With it, the chain buys its whole input from the market and sells the first part of its output there.
+		luebeck.SellGood(Player, Flax, needed + 5, GameController.instance.playerFamily.paterfamilias, 0f);
+		weaving.Produce(luebeck);
+		Assert.Same(linen, weaving.CurrentProductionData);
+		Assert.Equal(5, luebeck.market.stocklist[Flax].count);
+		GoodStatisticData made = luebeck.townSimulation.statistics[linenId].GetDataForCurrentCyle();
+		Assert.InRange(made.produced, 1, linen.chain.output[0].count);
+		Assert.Equal(linenStock + made.produced, luebeck.market.stocklist[linenId].count);
+		Assert.True(luebeck.townSimulation.statistics[Flax].GetDataForCurrentCyle().processed > 0);
+	}
+
+	[Fact]
+	public void AMetNeedGrowsTheTownAndAPeriodWithNothingMetShrinksIt()
+	{
+		Town luebeck = StartInLuebeck();
+		TownSimulation simulation = luebeck.townSimulation;
+		TownHexes hexes = luebeck.GetComponent<TownHexes>();
+		int population = luebeck.market.population;
+		int tiles = hexes.instantiatedHexdata.Count;
+
+		// Every quality of clothing met earlier in the period (so locked as met): 1000 more people, the category starts anew.
+		simulation.needFulfillmentPercentages[goodCategory.clothing].lockedDuration = new[] { 5, 5, 5, 5 };
+		simulation.FinishSimulateStep();
+		Assert.Equal(population + 1000, luebeck.market.population);
+		Assert.False(simulation.needFulfillmentPercentages[goodCategory.clothing].completed);
+		Assert.True(hexes.instantiatedHexdata.Count >= tiles);
+
+		// The last month of a 36-month period in which no quality of nutrition was met: 1000 fewer.
+		GoodCategoryPercentage nutrition = simulation.needFulfillmentPercentages[goodCategory.nutrition];
+		nutrition.noLockDuration = 3 * 12 - 1;
+		simulation.FinishSimulateStep();
+		Assert.Equal(population, luebeck.market.population);
+
+		// Emptied, the town loses its tiles and falls to the lowest level.
+		simulation.ChangePopulation(-luebeck.market.population);
+		Assert.Equal(1, luebeck.market.population);
+		Assert.True(hexes.instantiatedHexdata.Count < tiles);
+		Assert.Equal(GameController.instance.townLevel[0].level, luebeck.market.level);
+	}
+
+	[Fact]
+	public void AFactionsGoodsAreSharedEvenlyAmongItsTowns()
+	{
+		StartInLuebeck();
+		FactionCouncil hanse = (FactionCouncil)CouncilManager.instance.GetCouncil(factions.hanse);
+		List<Town> towns = hanse.GetTownsWithCouncilMayor();
+		Assert.True(towns.Count > 1);
+		hanse.factionGoods.AddGoods(Beer, 2 * towns.Count + 1 - hanse.factionGoods.GetNumGoods(Beer) % towns.Count);
+		int count = hanse.factionGoods.GetNumGoods(Beer);
+		int[] before = towns.ConvertAll(t => t.market.stocklist[Beer].count).ToArray();
+
+		CouncilManager.instance.DistributeFactionGoods();
+
+		// count = n*q + 1: the first town gets one more.
+		for (int i = 0; i < towns.Count; i++)
+		{
+			Assert.Equal(before[i] + count / towns.Count + (i == 0 ? 1 : 0), towns[i].market.stocklist[Beer].count);
+		}
+		Assert.Equal(0, hanse.factionGoods.GetNumGoods(Beer));
 	}
 
 }
