@@ -272,10 +272,10 @@ public class TradeTests
 			.Find(item => SceneWiring.Get<ProductionBuilding>(item, "currentBuilding").type == productionBuilding.weaving);
 		ProductionData chain = SceneWiring.Get<ProductionBuilding>(row, "currentBuilding").goodsToProduce.Find(d => d.chain.productName == "linen");
 		Assert.NotNull(row);
-		Assert.True(row.editButton.gameObject.activeSelf, "edit");
+		Assert.True(row.editButton.gameObject.activeSelf);
 		row.editButton.leftClick.AddListener(row.OnEditButtonClicked);
 		GameHost.Click(row.editButton);
-		Assert.True(window.IsOpen, "open");
+		Assert.True(window.IsOpen);
 		ProductionBuilding forced = SceneWiring.Get<ProductionBuilding>(window, "currentBuilding");
 
 		// The chain's toggle, then apply and the confirmation popup's OK.
@@ -294,7 +294,6 @@ public class TradeTests
 		Assert.Equal(ProductionBuilding.ProductionSelection.Forced, forced.forcedProduction);
 		Assert.Same(chain, forced.CurrentProductionData);
 	}
-
 
 	[Fact]
 	public void ACommercialAgentLetsTheKontorTradeWithTheMarketWithoutAShip()
@@ -336,7 +335,6 @@ public class TradeTests
 		Assert.Equal(10, Count(kontor, good));
 		Assert.Equal(money - 10 * price, Player.Money, 1);
 	}
-
 
 	[Fact]
 	public void AProductionChainBuysItsInputsAndSellsWhatItMakes()
