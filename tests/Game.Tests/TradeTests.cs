@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using Place = MarketItemView.StorageLocation;
@@ -9,6 +11,7 @@ public class TradeTests
 	static readonly goodId Beer = 8u;
 	static readonly goodId Herring = 5u;
 	static readonly goodId Wood = 30u;
+	static readonly goodId Flax = 21u;
 
 	static PlayerTrader Player => GameController.instance.ControlledPlayer;
 
@@ -26,6 +29,19 @@ public class TradeTests
 	static int Count(StorageRoom storage, goodId id)
 	{
 		return storage.storageRoom.ContainsKey(id) ? storage.storageRoom[id].count : 0;
+	}
+
+	static goodId MostStocked(Town town)
+	{
+		goodId good = goodId.none;
+		foreach (MarketGood offered in town.market.stocklist.Values)
+		{
+			if (good == goodId.none || offered.count > town.market.stocklist[good].count)
+			{
+				good = (goodId)offered.mGoodID;
+			}
+		}
+		return good;
 	}
 
 	static float Standing(Town town)
@@ -104,14 +120,7 @@ public class TradeTests
 		StartInLuebeck();
 		Town kopenhagen = GameHost.FindTown("id_name_kopenhagen");
 		FactionCouncil danes = (FactionCouncil)CouncilManager.instance.GetCouncil(factions.danmark);
-		goodId good = goodId.none;
-		foreach (MarketGood offered in kopenhagen.market.stocklist.Values)
-		{
-			if (good == goodId.none || offered.count > kopenhagen.market.stocklist[good].count)
-			{
-				good = (goodId)offered.mGoodID;
-			}
-		}
+		goodId good = MostStocked(kopenhagen);
 		Individual captain = GameController.instance.playerFamily.paterfamilias;
 
 		danes.AddCouncilAction(new CustomBuy(good, factions.hanse, factions.danmark, 0.15f));
@@ -234,4 +243,175 @@ public class TradeTests
 		Assert.True(kontor.storageRoomSpoiled[Herring].count > 0);
 		Assert.Equal(100, kontor.storageRoomSpoiled[Herring].count + Count(kontor, Herring));
 	}
+
+	/// <summary>The player's founder stands for mayor (as the developer menu's election does) until the town's automatic election makes him mayor.</summary>
+	static void ElectPlayerMayor(Town town)
+	{
+		for (int i = 0; i < 20 && town.mayor.family != GameController.instance.playerFamily; i++)
+		{
+			town.Council.AskForNewMayor(true);
+			town.Council.PlayerElectionAutomatic();
+		}
+		Assert.Same(GameController.instance.playerFamily, town.mayor.family);
+	}
+
+	[Fact]
+	public void TheMayorsFamilyForcesABuildingsProductionChain()
+	{
+		Town luebeck = StartInLuebeck();
+		ElectPlayerMayor(luebeck);
+		GameHost.ClickTown(luebeck);
+		TownMenuController menu = GameController.instance.ui.townMenuController;
+		SceneWiring.Get<ProductionMenuPage>(menu, "productionMenu").ShowPage();
+		ProductionBuildingWindowController window = GameController.instance.ui.productionBuildingWindowController;
+
+		// The weaving mill's linen chain wants 20 flax, which the player sells to the market first; the mill's row's edit button opens the window.
+		Assert.Equal(0, luebeck.market.stocklist[Flax].count);
+		luebeck.SellGood(Player, Flax, 20, GameController.instance.playerFamily.paterfamilias, 0f);
+		TownProductionItem row = SceneWiring.Get<List<TownProductionItem>>(SceneWiring.Get<ProductionMenuPage>(menu, "productionMenu"), "productionItems")
+			.Find(item => SceneWiring.Get<ProductionBuilding>(item, "currentBuilding").type == productionBuilding.weaving);
+		ProductionData chain = SceneWiring.Get<ProductionBuilding>(row, "currentBuilding").goodsToProduce.Find(d => d.chain.productName == "linen");
+		Assert.NotNull(row);
+		Assert.True(row.editButton.gameObject.activeSelf);
+		row.editButton.leftClick.AddListener(row.OnEditButtonClicked);
+		GameHost.Click(row.editButton);
+		Assert.True(window.IsOpen);
+		ProductionBuilding forced = SceneWiring.Get<ProductionBuilding>(window, "currentBuilding");
+
+		// The chain's toggle, then apply and the confirmation popup's OK.
+		SceneWiring.Get<List<TownProductionItem>>(window, "itemList").Find(i => i.currentChainData == chain).activeToggle.isOn = true;
+		window.applyButton.leftClick.AddListener(window.OnApplyClicked);
+		GameHost.Click(window.applyButton);
+		GameHost.ConfirmPopup();
+		Assert.Equal(ProductionBuilding.ProductionSelection.ForcePending, forced.forcedProduction);
+		Assert.Same(chain, forced.IntendedProductionData);
+
+		// The windows closed, at the next month the building runs the chain.
+		window.CloseWindow();
+		menu.CloseWindow();
+		int month = GameController.instance.gameMonths;
+		Assert.True(GameHost.RunUntil(() => GameController.instance.gameMonths > month, 700));
+		Assert.Equal(ProductionBuilding.ProductionSelection.Forced, forced.forcedProduction);
+		Assert.Same(chain, forced.CurrentProductionData);
+	}
+
+	[Fact]
+	public void ACommercialAgentLetsTheKontorTradeWithTheMarketWithoutAShip()
+	{
+		StartInLuebeck();
+		Town hamburg = GameHost.FindTown("id_name_hamburg");
+		PlayerFamily family = GameController.instance.playerFamily;
+		GameHost.ClickTown(hamburg);
+		MarketMenuPage page = GameController.instance.ui.townMenuController.marketMenu;
+		page.OnBuyKontorButtonClick();
+		if (page.RightMarketView.CurrentLocation != Place.Kontor)
+		{
+			page.OnSwitchRightViewButtonClick();
+		}
+		Assert.Equal(Place.Kontor, page.RightMarketView.CurrentLocation);
+		StorageRoom kontor = hamburg.kontorStorages[family];
+		goodId good = MostStocked(hamburg);
+
+		// No ship lies in Hamburg and no agent works there: the market's rows refuse the click.
+		float money = Player.Money;
+		GameHost.ClickRow(GameHost.MarketRow(Place.Market, good));
+		Assert.Equal(0, Count(kontor, good));
+		Assert.Equal(money, Player.Money);
+
+		// The founder is sent to Hamburg as the family's agent from his job list.
+		Individual agent = family.paterfamilias;
+		JobList jobs = GameController.instance.ui.individualView.jobScreen;
+		jobs.ShowList(agent, Jobmode.commercialAgent, GameController.instance.ui.individualView);
+		JobListItem townRow = Array.Find(jobs.listParent.GetComponentsInChildren<JobListItem>(), r => r.GetTownName() == "id_name_hamburg");
+		townRow.GetComponent<StyledButton>().leftClick.AddListener(townRow.OnClick);
+		GameHost.Click(townRow.GetComponent<StyledButton>());
+		Assert.Same(agent, hamburg.commercialAgents[family]);
+		Assert.Equal(Jobmode.commercialAgent, agent.jobMode);
+
+		// The market page shows the change on the next frame; now the row buys into the kontor.
+		GameHost.Frame();
+		float price = hamburg.GetBuyPriceFor(Player, good).finalPrice;
+		GameHost.ClickRow(GameHost.MarketRow(Place.Market, good));
+		Assert.Equal(10, Count(kontor, good));
+		Assert.Equal(money - 10 * price, Player.Money, 1);
+	}
+
+	[Fact]
+	public void AProductionChainBuysItsInputsAndSellsWhatItMakes()
+	{
+		Town luebeck = StartInLuebeck();
+		ProductionBuilding weaving = luebeck.townSimulation.productionBuildings.Find(b => b.type == productionBuilding.weaving);
+		ProductionData linen = weaving.goodsToProduce.Find(d => d.chain.productName == "linen");
+		goodId linenId = (goodId)linen.chain.output[0].id;
+		Assert.Equal((uint)Flax, linen.chain.input[0].id);
+		int needed = linen.chain.input[0].count;
+		int linenStock = luebeck.market.stocklist[linenId].count;
+
+		// Without the flax the forced chain waits and the building stays idle.
+		weaving.ForceProduction(linen);
+		weaving.Produce(luebeck);
+		Assert.Equal(ProductionBuilding.ProductionSelection.ForcedNextMonth, weaving.forcedProduction);
+		Assert.Null(weaving.CurrentProductionData);
+
+		// With it, the chain buys its whole input from the market and sells the first part of its output there.
+		luebeck.SellGood(Player, Flax, needed + 5, GameController.instance.playerFamily.paterfamilias, 0f);
+		weaving.Produce(luebeck);
+		Assert.Same(linen, weaving.CurrentProductionData);
+		Assert.Equal(5, luebeck.market.stocklist[Flax].count);
+		GoodStatisticData made = luebeck.townSimulation.statistics[linenId].GetDataForCurrentCyle();
+		Assert.InRange(made.produced, 1, linen.chain.output[0].count);
+		Assert.Equal(linenStock + made.produced, luebeck.market.stocklist[linenId].count);
+		Assert.True(luebeck.townSimulation.statistics[Flax].GetDataForCurrentCyle().processed > 0);
+	}
+
+	[Fact]
+	public void AMetNeedGrowsTheTownAndAPeriodWithNothingMetShrinksIt()
+	{
+		Town luebeck = StartInLuebeck();
+		TownSimulation simulation = luebeck.townSimulation;
+		TownHexes hexes = luebeck.GetComponent<TownHexes>();
+		int population = luebeck.market.population;
+		int tiles = hexes.instantiatedHexdata.Count;
+
+		// Every quality of clothing met earlier in the period (so locked as met): 1000 more people, the category starts anew.
+		simulation.needFulfillmentPercentages[goodCategory.clothing].lockedDuration = new[] { 5, 5, 5, 5 };
+		simulation.FinishSimulateStep();
+		Assert.Equal(population + 1000, luebeck.market.population);
+		Assert.False(simulation.needFulfillmentPercentages[goodCategory.clothing].completed);
+		Assert.True(hexes.instantiatedHexdata.Count >= tiles);
+
+		// The last month of a 36-month period in which no quality of nutrition was met: 1000 fewer.
+		GoodCategoryPercentage nutrition = simulation.needFulfillmentPercentages[goodCategory.nutrition];
+		nutrition.noLockDuration = 3 * 12 - 1;
+		simulation.FinishSimulateStep();
+		Assert.Equal(population, luebeck.market.population);
+
+		// Emptied, the town loses its tiles and falls to the lowest level.
+		simulation.ChangePopulation(-luebeck.market.population);
+		Assert.Equal(1, luebeck.market.population);
+		Assert.True(hexes.instantiatedHexdata.Count < tiles);
+		Assert.Equal(GameController.instance.townLevel[0].level, luebeck.market.level);
+	}
+
+	[Fact]
+	public void AFactionsGoodsAreSharedEvenlyAmongItsTowns()
+	{
+		StartInLuebeck();
+		FactionCouncil hanse = (FactionCouncil)CouncilManager.instance.GetCouncil(factions.hanse);
+		List<Town> towns = hanse.GetTownsWithCouncilMayor();
+		Assert.True(towns.Count > 1);
+		hanse.factionGoods.AddGoods(Beer, 2 * towns.Count + 1 - hanse.factionGoods.GetNumGoods(Beer) % towns.Count);
+		int count = hanse.factionGoods.GetNumGoods(Beer);
+		int[] before = towns.ConvertAll(t => t.market.stocklist[Beer].count).ToArray();
+
+		CouncilManager.instance.DistributeFactionGoods();
+
+		// count = n*q + 1: the first town gets one more.
+		for (int i = 0; i < towns.Count; i++)
+		{
+			Assert.Equal(before[i] + count / towns.Count + (i == 0 ? 1 : 0), towns[i].market.stocklist[Beer].count);
+		}
+		Assert.Equal(0, hanse.factionGoods.GetNumGoods(Beer));
+	}
+
 }
