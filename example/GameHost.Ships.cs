@@ -30,6 +30,7 @@ public static partial class GameHost
 			Wire(slot.shipIcon.gameObject.AddComponent<StyledButton>());
 			ui.convoyMenu.convoyMenuShips[i] = slot;
 		}
+		BuildTradeRouteEditor(ui);
 		Tooltip(ui.convoyMenu.startRouteButton);
 		Tooltip(ui.convoyMenu.pauseRouteButton);
 		Tooltip(ui.convoyMenu.suppliesValue);
@@ -51,6 +52,32 @@ public static partial class GameHost
 				}
 			}
 		}
+	}
+
+	/// <summary>The route editor's lists and pickers with their row prefabs.</summary>
+	static void BuildTradeRouteEditor(UiMain ui)
+	{
+		TradingRoutesController editor = ui.tradingRoutesController;
+		GameObject routeRow = Prefab("Host/TradingRouteItem", typeof(TradingRouteItem));
+		Wire(routeRow.GetComponent<TradingRouteItem>().blocker.AddComponent<StyledButton>());
+		Set(Get<TradingRouteList>(editor, "tradingRouteList"), "itemPrefab", routeRow);
+		TradeWaypointList waypoints = Get<TradeWaypointList>(editor, "tradeWaypointList");
+		GameObject waypointRow = Prefab("Host/TradeWaypointItem", typeof(TradeWaypointItem));
+		Set(waypointRow.GetComponent<TradeWaypointItem>(), "tradeActionPrefab", Prefab("Host/TradeActionItem", typeof(TradeActionItem)));
+		Set(waypointRow.GetComponent<TradeWaypointItem>(), "addTradeActionPrefab", Prefab("Host/AddActionItem", typeof(AddActionItem)));
+		Set(waypoints, "itemPrefab", waypointRow);
+		Set(Get<TownSelectionDropDown>(waypoints, "townDropDown"), "itemPrefab", Prefab("Host/TownDropDownItem", typeof(TownDropDownItem)));
+		TradeActionWindow actions = Get<TradeActionWindow>(waypoints, "tradeActionWindow");
+		// The window's two tabs, market and warehouse.
+		Wire(actions.gameObject.AddComponent<TabController>());
+		Set(actions, "goodItemPrefab", Prefab("Host/GoodSelectionItem", typeof(GoodSelectionItem)));
+		// The amount slider's range as the window's author set it: up to a full hold.
+		Get<UnityEngine.UI.Slider>(actions, "amountSlider").maxValue = 500;
+		Get<UnityEngine.UI.Slider>(actions, "amountSlider").wholeNumbers = true;
+		TradeConvoyList convoys = Get<TradeConvoyList>(editor, "tradeConvoyList");
+		Set(convoys, "tradeConvoyItemPrefab", Prefab("Host/TradeConvoyItem", typeof(TradeConvoyItem)));
+		Set(Get<ConvoySelectionDropDown>(convoys, "convoyDropDown"), "itemPrefab", Prefab("Host/ConvoyDropDownItem", typeof(ConvoyDropDownItem)));
+		Tooltip(Get<StyledButton>(editor, "addConvoyButton"));
 	}
 
 	static void Tooltip(Component c)
@@ -75,6 +102,10 @@ public static partial class GameHost
 			world.fxMapClicks[i].SetActive(false);
 		}
 		content.GetComponentInChildren<GameController>().worldController = world;
+		// The trade routes' lines over the map, one colour for each route in turn.
+		TradeRouteVisualizer routes = Create<TradeRouteVisualizer>("TradeRouteVisualizer", content, wire: false);
+		Set(routes, "lineRendererPrefab", Prefab("Host/TradeRouteLine", typeof(LineRenderer)));
+		Set(routes, "colors", new[] { Color.red, Color.yellow, Color.green });
 	}
 
 	/// <summary>A click on the sea at this point, as the click panel's event trigger delivers it.</summary>

@@ -143,4 +143,55 @@ public class ShipTests
 		Assert.True(GameHost.RunUntil(() => convoy.SuppliesTotal < before, 400));
 		Assert.Equal(before - 10 * perDay, convoy.SuppliesTotal, 3);
 	}
+
+	[Fact]
+	public void AConvoyFollowsItsTradeRouteBuyingAndSellingUntilPaused()
+	{
+		Convoy convoy = NewGame();
+		Town luebeck = GameHost.FindTown("id_name_luebeck");
+		Town hamburg = GameHost.FindTown("id_name_hamburg");
+		TradingRoutesController editor = GameController.instance.ui.tradingRoutesController;
+		editor.ToggleWindowWithConfirmation();
+		SceneWiring.Get<TradingRouteList>(editor, "tradingRouteList").OnAddItemClick();
+		TradeWaypointList stops = SceneWiring.Get<TradeWaypointList>(editor, "tradeWaypointList");
+		foreach (Town town in new[] { luebeck, hamburg })
+		{
+			stops.OnAddItemClick();
+			stops.GetComponentsInChildren<TownDropDownItem>(true).Single(item => item.Town == town).OnItemClick();
+		}
+		TradeActionWindow window = SceneWiring.Get<TradeActionWindow>(stops, "tradeActionWindow");
+		goodId good = default(goodId);
+		foreach (TradeWaypoint stop in editor.SelectedRoute.Waypoints)
+		{
+			AddActionItem add = stop.UIItem.GetComponentsInChildren<AddActionItem>(true).Single();
+			if (stop.Destination == luebeck) add.OnAddBuyAction(); else add.OnAddSellAction();
+			GoodSelectionItem row = window.GetComponentsInChildren<GoodSelectionItem>(true)
+				.OrderByDescending(item => luebeck.market.stocklist[item.GetGoodId()].count).First();
+			good = row.GetGoodId();
+			row.OnItemClick();
+			SceneWiring.Get<UnityEngine.UI.Slider>(window, "amountSlider").value = 20;
+			SceneWiring.Get<UnityEngine.UI.InputField>(window, "priceInput").text = stop.Destination == luebeck ? "1000" : "0";
+			window.OnOkayClick();
+		}
+		TradeConvoyList convoys = SceneWiring.Get<TradeConvoyList>(editor, "tradeConvoyList");
+		convoys.OnAddItemClick();
+		convoys.GetComponentsInChildren<ConvoyDropDownItem>(true).Single().OnItemClick();
+		editor.ConfirmRoute();
+		editor.ToggleWindowWithConfirmation();
+		Assert.False(editor.IsOpen);
+
+		GameHost.ClickWorld(convoy);
+		GameController.instance.ui.convoyMenu.ToggleTradingRoute();
+		Assert.True(convoy.followTradingRoute);
+		Assert.True(GameHost.RunUntil(() => convoy.docked && convoy.DockingTarget == hamburg, 3000));
+		int cargo = convoy.shipList.Sum(ship => ship.storage.storageRoom.ContainsKey(good) ? ship.storage.storageRoom[good].count : 0);
+		Assert.Equal(20, cargo);
+		Assert.True(GameHost.RunUntil(() => !convoy.docked, 1200));
+		cargo = convoy.shipList.Sum(ship => ship.storage.storageRoom.ContainsKey(good) ? ship.storage.storageRoom[good].count : 0);
+		Assert.Equal(0, cargo);
+
+		GameController.instance.ui.convoyMenu.ToggleTradingRoute();
+		Assert.False(convoy.followTradingRoute);
+		Assert.Equal(convoy.transform.position, convoy.Destination);
+	}
 }
