@@ -20,6 +20,9 @@ public static partial class GameHost
 		Tooltip(repair.repairButtonHull);
 		Tooltip(repair.sellButton);
 		Tooltip(shipyard.suppliesSettings.currentAmount);
+		TownShipyardSupplies supplies = shipyard.suppliesSettings;
+		supplies.slider.onValueChanged.AddListener(value => supplies.OnSliderValueChanged());
+		supplies.buyButton.leftClick.AddListener(supplies.OnSupplyBought);
 		// The convoy window's five ship slots, the flagship's first.
 		ui.convoyMenu.convoyMenuShips = new ConvoyMenuShip[Convoy.MAX_SHIPS_IN_CONVOY];
 		for (int i = 0; i < Convoy.MAX_SHIPS_IN_CONVOY; i++)

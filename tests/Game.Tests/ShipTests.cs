@@ -194,4 +194,53 @@ public class ShipTests
 		Assert.False(convoy.followTradingRoute);
 		Assert.Equal(convoy.transform.position, convoy.Destination);
 	}
+
+	[Fact]
+	public void WithoutSuppliesMoraleFallsAndTheCrewMutiniesUntilResupplied()
+	{
+		Convoy convoy = NewGame();
+		Town luebeck = GameHost.FindTown("id_name_luebeck");
+		GameHost.ClickWorld(convoy);
+		GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -300));
+		int days = Mathf.CeilToInt(convoy.SuppliesTotal / convoy.TotalSupplyConsumptionPerDay);
+		Assert.True(GameHost.RunUntil(() => convoy.isMutinying, 30 * (days + 10)));
+		Assert.All(convoy.shipList, ship => Assert.Equal(0, ship.shipData.moral));
+		Assert.Equal(0, convoy.SuppliesTotal);
+		Assert.True(SceneWiring.Get<MutinyIconController>(convoy, "mutinyIconController").mutinyImage.activeSelf);
+		// The crew takes the convoy to the closest town it knows.
+		Assert.Equal(luebeck, convoy.DockingTarget);
+		Assert.True(GameHost.RunUntil(() => convoy.docked, 1200));
+		Assert.True(convoy.isMutinying);
+
+		ShipyardMenuPage page = GameHost.OpenShipyard(luebeck);
+		page.suppliesSettings.slider.value = page.suppliesSettings.slider.maxValue;
+		GameHost.Click(page.suppliesSettings.buyButton);
+		Assert.False(convoy.isMutinying);
+		Assert.False(SceneWiring.Get<MutinyIconController>(convoy, "mutinyIconController").mutinyImage.activeSelf);
+	}
+
+	[Fact]
+	public void ACaptainNamedFromTheFamilyCommandsTheConvoyAndHisTraitChangesSupplyUse()
+	{
+		Convoy convoy = NewGame();
+		ConvoyMenu menu = GameController.instance.ui.convoyMenu;
+		IndividualDetailView view = GameController.instance.ui.individualView;
+		Individual anna = GameController.instance.playerFamily.paterfamilias;
+		Assert.True(anna.HasTrait(Trait.Inventive));
+		GameHost.ClickWorld(convoy);
+		view.Init(anna);
+		GameHost.Click(view.setAsCaptian);
+		view.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single().OnClick();
+		Assert.Same(anna, convoy.FlagShip.Captain);
+		Assert.Equal(anna.name, menu.commanderName.text);
+		Assert.True(menu.additionalDays.enabled);
+
+		// An inventive captain stretches the supplies at sea.
+		float perDay = convoy.TotalSupplyConsumptionPerDayWithoutCaptainBuff * GameController.instance.familyConfig.inventiveMultiplier;
+		Assert.True(perDay < convoy.TotalSupplyConsumptionPerDayWithoutCaptainBuff);
+		GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -300));
+		float before = convoy.SuppliesTotal;
+		Assert.True(GameHost.RunUntil(() => convoy.SuppliesTotal < before, 400));
+		Assert.Equal(before - 10 * perDay, convoy.SuppliesTotal, 3);
+	}
 }
