@@ -81,6 +81,11 @@ public static partial class GameHost
 		Set(convoys, "tradeConvoyItemPrefab", Prefab("Host/TradeConvoyItem", typeof(TradeConvoyItem)));
 		Set(Get<ConvoySelectionDropDown>(convoys, "convoyDropDown"), "itemPrefab", Prefab("Host/ConvoyDropDownItem", typeof(ConvoyDropDownItem)));
 		Tooltip(Get<StyledButton>(editor, "addConvoyButton"));
+		Get<StyledButton>(editor, "addConvoyButton").leftClick.AddListener(convoys.OnAddItemClick);
+		Get<StyledButton>(editor, "confirmButton").leftClick.AddListener(editor.ConfirmRoute);
+		ui.statusBar.editTradeRoutesButton.leftClick.AddListener(editor.ToggleWindowWithConfirmation);
+		ui.convoyMenu.startRouteButton.leftClick.AddListener(ui.convoyMenu.ToggleTradingRoute);
+		ui.convoyMenu.pauseRouteButton.leftClick.AddListener(ui.convoyMenu.ToggleTradingRoute);
 	}
 
 	static void Tooltip(Component c)

@@ -151,7 +151,7 @@ public class ShipTests
 		Town luebeck = GameHost.FindTown("id_name_luebeck");
 		Town hamburg = GameHost.FindTown("id_name_hamburg");
 		TradingRoutesController editor = GameController.instance.ui.tradingRoutesController;
-		editor.ToggleWindowWithConfirmation();
+		GameHost.Click(StatusBar.instance.editTradeRoutesButton);
 		SceneWiring.Get<TradingRouteList>(editor, "tradingRouteList").OnAddItemClick();
 		TradeWaypointList stops = SceneWiring.Get<TradeWaypointList>(editor, "tradeWaypointList");
 		foreach (Town town in new[] { luebeck, hamburg })
@@ -174,14 +174,15 @@ public class ShipTests
 			window.OnOkayClick();
 		}
 		TradeConvoyList convoys = SceneWiring.Get<TradeConvoyList>(editor, "tradeConvoyList");
-		convoys.OnAddItemClick();
+		GameHost.Click(SceneWiring.Get<StyledButton>(editor, "addConvoyButton"));
 		convoys.GetComponentsInChildren<ConvoyDropDownItem>(true).Single().OnItemClick();
-		editor.ConfirmRoute();
-		editor.ToggleWindowWithConfirmation();
+		GameHost.Click(SceneWiring.Get<StyledButton>(editor, "confirmButton"));
+		GameHost.Click(StatusBar.instance.editTradeRoutesButton);
 		Assert.False(editor.IsOpen);
 
 		GameHost.ClickWorld(convoy);
-		GameController.instance.ui.convoyMenu.ToggleTradingRoute();
+		ConvoyMenu menu = GameController.instance.ui.convoyMenu;
+		GameHost.Click(menu.startRouteButton);
 		Assert.True(convoy.followTradingRoute);
 		Assert.True(GameHost.RunUntil(() => convoy.docked && convoy.DockingTarget == hamburg, 3000));
 		int cargo = convoy.shipList.Sum(ship => ship.storage.storageRoom.ContainsKey(good) ? ship.storage.storageRoom[good].count : 0);
@@ -190,9 +191,12 @@ public class ShipTests
 		cargo = convoy.shipList.Sum(ship => ship.storage.storageRoom.ContainsKey(good) ? ship.storage.storageRoom[good].count : 0);
 		Assert.Equal(0, cargo);
 
-		GameController.instance.ui.convoyMenu.ToggleTradingRoute();
+		GameHost.Click(menu.pauseRouteButton);
 		Assert.False(convoy.followTradingRoute);
 		Assert.Equal(convoy.transform.position, convoy.Destination);
+		GameHost.Click(menu.startRouteButton);
+		Assert.True(convoy.followTradingRoute);
+		Assert.Equal(luebeck, convoy.DockingTarget);
 	}
 
 	[Fact]
@@ -242,5 +246,37 @@ public class ShipTests
 		float before = convoy.SuppliesTotal;
 		Assert.True(GameHost.RunUntil(() => convoy.SuppliesTotal < before, 400));
 		Assert.Equal(before - 10 * perDay, convoy.SuppliesTotal, 3);
+	}
+
+	[Fact]
+	public void ARouteOrderOverItsPriceLimitWaitsOutTheStayAndTheConvoyMovesOn()
+	{
+		Convoy convoy = NewGame();
+		Town luebeck = GameHost.FindTown("id_name_luebeck");
+		Town hamburg = GameHost.FindTown("id_name_hamburg");
+		// Without a route the start button does nothing.
+		convoy.ToggleTradingRoute();
+		Assert.False(convoy.followTradingRoute);
+
+		goodId good = luebeck.market.stocklist.Values.OrderByDescending(g => g.count).First().mGoodID;
+		var route = new TradingRoute();
+		foreach (Town town in new[] { luebeck, hamburg })
+		{
+			route.Waypoints.Add(new TradeWaypoint { Destination = town });
+		}
+		float price = luebeck.GetBuyPriceFor(convoy.owner, good).finalPrice;
+		route.Waypoints[0].TradeActions.Add(new TradeAction { good = good, actionType = TradeAction.ActionType.Buy, amount = 10, maxPrice = price / 2 });
+		route.Convoys.Add(convoy);
+		convoy.SetTradingRoute(route);
+		convoy.ToggleTradingRoute();
+		Assert.True(GameHost.RunUntil(() => convoy.docked, 60));
+		float money = convoy.owner.Money;
+		int days = 0;
+		GameController.instance.nextDayHandler += () => days++;
+		Assert.True(GameHost.RunUntil(() => !convoy.docked, 600));
+		Assert.Equal(convoy.numDaysToStayDockedOnTradeRoute, days);
+		Assert.Equal(hamburg, convoy.DockingTarget);
+		Assert.Equal(money, convoy.owner.Money);
+		Assert.DoesNotContain(convoy.shipList, ship => ship.storage.storageRoom.ContainsKey(good) && ship.storage.storageRoom[good].count > 0);
 	}
 }
