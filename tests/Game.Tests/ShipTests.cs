@@ -143,4 +143,140 @@ public class ShipTests
 		Assert.True(GameHost.RunUntil(() => convoy.SuppliesTotal < before, 400));
 		Assert.Equal(before - 10 * perDay, convoy.SuppliesTotal, 3);
 	}
+
+	[Fact]
+	public void AConvoyFollowsItsTradeRouteBuyingAndSellingUntilPaused()
+	{
+		Convoy convoy = NewGame();
+		Town luebeck = GameHost.FindTown("id_name_luebeck");
+		Town hamburg = GameHost.FindTown("id_name_hamburg");
+		TradingRoutesController editor = GameController.instance.ui.tradingRoutesController;
+		GameHost.Click(StatusBar.instance.editTradeRoutesButton);
+		SceneWiring.Get<TradingRouteList>(editor, "tradingRouteList").OnAddItemClick();
+		TradeWaypointList stops = SceneWiring.Get<TradeWaypointList>(editor, "tradeWaypointList");
+		foreach (Town town in new[] { luebeck, hamburg })
+		{
+			stops.OnAddItemClick();
+			stops.GetComponentsInChildren<TownDropDownItem>(true).Single(item => item.Town == town).OnItemClick();
+		}
+		TradeActionWindow window = SceneWiring.Get<TradeActionWindow>(stops, "tradeActionWindow");
+		goodId good = default(goodId);
+		foreach (TradeWaypoint stop in editor.SelectedRoute.Waypoints)
+		{
+			AddActionItem add = stop.UIItem.GetComponentsInChildren<AddActionItem>(true).Single();
+			if (stop.Destination == luebeck) add.OnAddBuyAction(); else add.OnAddSellAction();
+			GoodSelectionItem row = window.GetComponentsInChildren<GoodSelectionItem>(true)
+				.OrderByDescending(item => luebeck.market.stocklist[item.GetGoodId()].count).First();
+			good = row.GetGoodId();
+			row.OnItemClick();
+			SceneWiring.Get<UnityEngine.UI.Slider>(window, "amountSlider").value = 20;
+			SceneWiring.Get<UnityEngine.UI.InputField>(window, "priceInput").text = stop.Destination == luebeck ? "1000" : "0";
+			window.OnOkayClick();
+		}
+		TradeConvoyList convoys = SceneWiring.Get<TradeConvoyList>(editor, "tradeConvoyList");
+		GameHost.Click(SceneWiring.Get<StyledButton>(editor, "addConvoyButton"));
+		convoys.GetComponentsInChildren<ConvoyDropDownItem>(true).Single().OnItemClick();
+		GameHost.Click(SceneWiring.Get<StyledButton>(editor, "confirmButton"));
+		GameHost.Click(StatusBar.instance.editTradeRoutesButton);
+		Assert.False(editor.IsOpen);
+
+		GameHost.ClickWorld(convoy);
+		ConvoyMenu menu = GameController.instance.ui.convoyMenu;
+		GameHost.Click(menu.startRouteButton);
+		Assert.True(convoy.followTradingRoute);
+		Assert.True(GameHost.RunUntil(() => convoy.docked && convoy.DockingTarget == hamburg, 3000));
+		int cargo = convoy.shipList.Sum(ship => ship.storage.storageRoom.ContainsKey(good) ? ship.storage.storageRoom[good].count : 0);
+		Assert.Equal(20, cargo);
+		Assert.True(GameHost.RunUntil(() => !convoy.docked, 1200));
+		cargo = convoy.shipList.Sum(ship => ship.storage.storageRoom.ContainsKey(good) ? ship.storage.storageRoom[good].count : 0);
+		Assert.Equal(0, cargo);
+
+		GameHost.Click(menu.pauseRouteButton);
+		Assert.False(convoy.followTradingRoute);
+		Assert.Equal(convoy.transform.position, convoy.Destination);
+		GameHost.Click(menu.startRouteButton);
+		Assert.True(convoy.followTradingRoute);
+		Assert.Equal(luebeck, convoy.DockingTarget);
+	}
+
+	[Fact]
+	public void WithoutSuppliesMoraleFallsAndTheCrewMutiniesUntilResupplied()
+	{
+		Convoy convoy = NewGame();
+		Town luebeck = GameHost.FindTown("id_name_luebeck");
+		GameHost.ClickWorld(convoy);
+		GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -300));
+		int days = Mathf.CeilToInt(convoy.SuppliesTotal / convoy.TotalSupplyConsumptionPerDay);
+		Assert.True(GameHost.RunUntil(() => convoy.isMutinying, 30 * (days + 10)));
+		Assert.All(convoy.shipList, ship => Assert.Equal(0, ship.shipData.moral));
+		Assert.Equal(0, convoy.SuppliesTotal);
+		Assert.True(SceneWiring.Get<MutinyIconController>(convoy, "mutinyIconController").mutinyImage.activeSelf);
+		// The crew takes the convoy to the closest town it knows.
+		Assert.Equal(luebeck, convoy.DockingTarget);
+		Assert.True(GameHost.RunUntil(() => convoy.docked, 1200));
+		Assert.True(convoy.isMutinying);
+
+		ShipyardMenuPage page = GameHost.OpenShipyard(luebeck);
+		page.suppliesSettings.slider.value = page.suppliesSettings.slider.maxValue;
+		GameHost.Click(page.suppliesSettings.buyButton);
+		Assert.False(convoy.isMutinying);
+		Assert.False(SceneWiring.Get<MutinyIconController>(convoy, "mutinyIconController").mutinyImage.activeSelf);
+	}
+
+	[Fact]
+	public void ACaptainNamedFromTheFamilyCommandsTheConvoyAndHisTraitChangesSupplyUse()
+	{
+		Convoy convoy = NewGame();
+		ConvoyMenu menu = GameController.instance.ui.convoyMenu;
+		IndividualDetailView view = GameController.instance.ui.individualView;
+		Individual anna = GameController.instance.playerFamily.paterfamilias;
+		Assert.True(anna.HasTrait(Trait.Inventive));
+		GameHost.ClickWorld(convoy);
+		view.Init(anna);
+		GameHost.Click(view.setAsCaptian);
+		view.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single().OnClick();
+		Assert.Same(anna, convoy.FlagShip.Captain);
+		Assert.Equal(anna.name, menu.commanderName.text);
+		Assert.True(menu.additionalDays.enabled);
+
+		// An inventive captain stretches the supplies at sea.
+		float perDay = convoy.TotalSupplyConsumptionPerDayWithoutCaptainBuff * GameController.instance.familyConfig.inventiveMultiplier;
+		Assert.True(perDay < convoy.TotalSupplyConsumptionPerDayWithoutCaptainBuff);
+		GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -300));
+		float before = convoy.SuppliesTotal;
+		Assert.True(GameHost.RunUntil(() => convoy.SuppliesTotal < before, 400));
+		Assert.Equal(before - 10 * perDay, convoy.SuppliesTotal, 3);
+	}
+
+	[Fact]
+	public void ARouteOrderOverItsPriceLimitWaitsOutTheStayAndTheConvoyMovesOn()
+	{
+		Convoy convoy = NewGame();
+		Town luebeck = GameHost.FindTown("id_name_luebeck");
+		Town hamburg = GameHost.FindTown("id_name_hamburg");
+		// Without a route the start button does nothing.
+		convoy.ToggleTradingRoute();
+		Assert.False(convoy.followTradingRoute);
+
+		goodId good = luebeck.market.stocklist.Values.OrderByDescending(g => g.count).First().mGoodID;
+		var route = new TradingRoute();
+		foreach (Town town in new[] { luebeck, hamburg })
+		{
+			route.Waypoints.Add(new TradeWaypoint { Destination = town });
+		}
+		float price = luebeck.GetBuyPriceFor(convoy.owner, good).finalPrice;
+		route.Waypoints[0].TradeActions.Add(new TradeAction { good = good, actionType = TradeAction.ActionType.Buy, amount = 10, maxPrice = price / 2 });
+		route.Convoys.Add(convoy);
+		convoy.SetTradingRoute(route);
+		convoy.ToggleTradingRoute();
+		Assert.True(GameHost.RunUntil(() => convoy.docked, 60));
+		float money = convoy.owner.Money;
+		int days = 0;
+		GameController.instance.nextDayHandler += () => days++;
+		Assert.True(GameHost.RunUntil(() => !convoy.docked, 600));
+		Assert.Equal(convoy.numDaysToStayDockedOnTradeRoute, days);
+		Assert.Equal(hamburg, convoy.DockingTarget);
+		Assert.Equal(money, convoy.owner.Money);
+		Assert.DoesNotContain(convoy.shipList, ship => ship.storage.storageRoom.ContainsKey(good) && ship.storage.storageRoom[good].count > 0);
+	}
 }
