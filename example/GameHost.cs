@@ -173,6 +173,7 @@ public static partial class GameHost
 		Set(controller, "optionsMenuController", optionsMenu);
 		Wire(controller);
 		BuildSaveWindows(controller);
+		BuildCredits(controller);
 	}
 
 	static void BuildMainMenu()
@@ -183,6 +184,7 @@ public static partial class GameHost
 		Set(window, "localizedLogos", new[] { new Sprite(), new Sprite() });
 		Wire(controller);
 		Get<StyledButton>(window, "newGameButton").leftClick.AddListener(window.OnButtonNewGameClick);
+		Get<StyledButton>(window, "creditsButton").leftClick.AddListener(window.OnButtonCreditsClick);
 	}
 
 	static void BuildLoadingScreen()
@@ -291,6 +293,7 @@ public static partial class GameHost
 			building => new GameController.stringBuilding { type = building, prefabName = building.ToString() });
 		cameraController.borderSprite = Create<SpriteRenderer>("Border", content);
 		cameraController.borderSprite.sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
+		BuildCameraWorld(content, cameraController);
 		// The town population's and the producers' traders, under their own factions.
 		Build("DemandAI", content, typeof(PlayerTrader)).GetComponent<PlayerTrader>().Data = new TraderData { ID = "DemandAI", Faction = factions.demandAI };
 		Build("SupplyAI", content, typeof(PlayerTrader)).GetComponent<PlayerTrader>().Data = new TraderData { ID = "SupplyAI", Faction = factions.supplyAI };
@@ -382,6 +385,7 @@ public static partial class GameHost
 		HanseCouncilSlots(ui.hanseCouncilController);
 		BuildMarketPage(ui);
 		BuildShipsUI(ui);
+		BuildMapInformation(ui);
 		Wire(controller);
 	}
 

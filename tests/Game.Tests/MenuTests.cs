@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -6,6 +7,29 @@ public class MenuTests
 	static UIPersistentSceneController Persistent()
 	{
 		return GameHost.Controller<UIPersistentSceneController>(Scenes.UIPersistent);
+	}
+
+	static UiMain NewGame()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		Assert.True(GameHost.StartNewGame("Anna"));
+		return GameController.instance.ui;
+	}
+
+	static void Type(params KeyCode[] keys)
+	{
+		foreach (KeyCode key in keys)
+		{
+			EngineHost.PressKey(key);
+			GameHost.Frame();
+		}
+	}
+
+	static float Yaw()
+	{
+		float yaw = CameraController.instance.transform.rotation.eulerAngles.y;
+		return yaw > 180 ? yaw - 360 : yaw;
 	}
 
 	[Fact]
@@ -65,5 +89,131 @@ public class MenuTests
 
 		Assert.Equal("Worldmap0", opened);
 		Assert.Equal("FamilyTree0", music.clip.name);
+	}
+
+	[Fact]
+	public void TheWheelZoomsFromTheMapIntoTheWorldAndTheCompassTurnsTheCameraNorth()
+	{
+		UiMain ui = NewGame();
+		CameraController camera = CameraController.instance;
+		GameObject luebeckOnTheMap = TownManager.instance.townIDs["id_name_luebeck"].GetComponent<TownZoomObject>().totalZoom;
+		Renderer map2D = Object.FindObjectOfType<WorldZoom>().map2D[0];
+		Assert.Equal(ZoomState.Total2DMap, camera.zoomState);
+		Assert.True(luebeckOnTheMap.activeSelf);
+
+		Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+		for (int i = 0; i < 6; i++)
+		{
+			EngineHost.Scroll(1);
+			GameHost.Frame();
+		}
+		GameHost.RunUntil(() => camera.currentZoom == 60 && !map2D.enabled, 120);
+		Assert.Equal(ZoomState.Normal3DMap, camera.zoomState);
+		Assert.False(luebeckOnTheMap.activeSelf);
+		Assert.False(map2D.enabled);
+
+		EngineHost.HoldKey(KeyCode.E, true);
+		GameHost.RunUntil(() => false, 30);
+		EngineHost.HoldKey(KeyCode.E, false);
+		GameHost.Frame();
+		float turned = Yaw();
+		Assert.InRange(turned, -45, -20);
+		Assert.Equal(camera.transform.rotation.eulerAngles.y, ui.compassNeedle.rotation.eulerAngles.z, 1);
+
+		GameHost.Click(ui.compassResetButton);
+		Assert.True(GameHost.RunUntil(() => Mathf.Abs(Yaw()) < 0.01f, 120));
+	}
+
+	[Fact]
+	public void TheDropDownListsShowTheFleetTheFamilyAndTheHanseAndARowTakesTheCameraThere()
+	{
+		UiMain ui = NewGame();
+		DropDownList list = ui.dropDownList;
+		list.ClickDropDownList(DropDownListMode.Convoys);
+		Assert.True(list.isOut);
+		Assert.Equal(GameController.instance.playerFleet.Count, list.allItems.Count);
+		Convoy convoy = GameController.instance.playerFleet[0];
+		Assert.Equal(convoy.name, list.allItems[0].text1.text);
+
+		list.allItems[0].FocusOnObject();
+		Assert.False(list.isOut);
+		Transform view = SceneWiring.Get<Transform>(CameraController.instance, "cameraZoom");
+		Assert.True(GameHost.RunUntil(() => (new Vector2(view.position.x, view.position.z) - new Vector2(convoy.transform.position.x, convoy.transform.position.z)).magnitude < 60, 600));
+
+		list.ClickDropDownList(DropDownListMode.FamilyMembers);
+		Assert.Equal(GameController.instance.playerFamily.FamilyMembers.Count, list.allItems.Count);
+		Assert.Equal(list.allItems.Count.ToString(), list.familyNumber.text);
+		list.ClickDropDownList(DropDownListMode.Hanse);
+		var families = GameController.instance.playerFamily.council.GetTownsOfFamilies(true);
+		Assert.Equal(families.Count + families.Sum(f => f.Value.Count), list.allItems.Count);
+		list.ClickDropDownList(DropDownListMode.Hanse);
+		Assert.False(list.isOut);
+	}
+
+	[Fact]
+	public void TheFilterWindowHidesTheCrestsOfAFactionsTownsAndOfTownsWithoutTheGood()
+	{
+		UiMain ui = NewGame();
+		FilterWindowController filters = ui.filterWindow;
+		GameHost.Click(ui.statusBar.showFiltersButton);
+		Assert.True(filters.IsOpen);
+		Town luebeck = TownManager.instance.townIDs["id_name_luebeck"];
+		Town kopenhagen = TownManager.instance.townIDs["id_name_kopenhagen"];
+		Assert.Equal(kopenhagen.market.population, kopenhagen.townCrest.populationSlider.value);
+
+		filters.townFilterToggles.First(t => t.faction == factions.danmark).toggle.isOn = false;
+		Assert.False(kopenhagen.townCrest.isShownInFilter);
+		Assert.True(luebeck.townCrest.isShownInFilter);
+		Assert.True(ui.statusBar.filterActiveIcon.gameObject.activeSelf);
+		GameHost.Click(filters.resetTownFilter);
+		Assert.True(kopenhagen.townCrest.isShownInFilter);
+
+		filters.convoyFilterToggles.First(t => t.faction == factions.hanse).toggle.isOn = false;
+		Assert.False(SceneWiring.Get<MutinyIconController>(GameController.instance.playerFleet[0], "mutinyIconController").gameObject.activeSelf);
+
+		GoodFilterItem herring = filters.GetComponentsInChildren<GoodFilterItem>().First(row => GameController.instance.mBaseGoods[row.good].mGoodNameID == "herring");
+		herring.toggle.isOn = true;
+		Assert.True(kopenhagen.townCrest.isShownInFilter);
+		Assert.False(luebeck.townCrest.isShownInFilter);
+		GameHost.Click(filters.resetGoodsFilter);
+		Assert.True(luebeck.townCrest.isShownInFilter);
+		Assert.False(herring.toggle.isOn);
+	}
+
+	[Fact]
+	public void TheKeySequenceRevealsTheDeveloperMenuWhoseButtonsCallTheGame()
+	{
+		UiMain ui = NewGame();
+		Type(KeyCode.C, KeyCode.H, KeyCode.A, KeyCode.E, KeyCode.A, KeyCode.T, KeyCode.M, KeyCode.F, KeyCode.L);
+		Assert.False(ui.devMenuButton.activeSelf);
+
+		Type(KeyCode.C, KeyCode.H, KeyCode.E, KeyCode.A, KeyCode.T, KeyCode.M, KeyCode.F, KeyCode.L);
+		Assert.True(ui.devMenuButton.activeSelf);
+		GameHost.Click(ui.devMenuButton.GetComponent<StyledButton>());
+		Assert.True(ui.developerMenu.gameObject.activeInHierarchy);
+
+		float money = GameController.instance.ControlledPlayer.Money;
+		ui.developerMenu.AddMoney();
+		Assert.Equal(money + 500, GameController.instance.ControlledPlayer.Money);
+		ui.developerMenu.TogglePirates();
+		Assert.False(SceneWiring.Get<bool>(GameController.instance.pirateController, "priatesEnabled"));
+	}
+
+	[Fact]
+	public void TheCreditsScrollFromTheMainMenuUpToTheirEnd()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		MainMenuController menu = GameHost.Controller<MainMenuSceneController>(Scenes.MainMenu).Content.GetComponentInChildren<MainMenuController>();
+		GameHost.Click(SceneWiring.Get<StyledButton>(menu, "creditsButton"));
+		CreditsWindowController credits = SceneWiring.Get<CreditsWindowController>(Persistent(), "creditsWindowController");
+		RectTransform content = SceneWiring.Get<RectTransform>(credits, "content");
+		Assert.True(credits.IsOpen);
+		Assert.InRange(content.anchoredPosition.y, -600, -590);
+
+		GameHost.RunUntil(() => false, 60);
+		Assert.InRange(content.anchoredPosition.y, -400, -390);
+		GameHost.RunUntil(() => false, 600);
+		Assert.InRange(content.anchoredPosition.y, 1400, 1404);
 	}
 }

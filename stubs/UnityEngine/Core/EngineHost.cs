@@ -50,6 +50,16 @@ namespace UnityEngine
         // A key the user presses: down during the next frame, released after it.
         public static void PressKey(KeyCode key) => Input.pressed.Add(key);
 
+        // A key the user holds: down in the next frame, held in the frames after until released.
+        public static void HoldKey(KeyCode key, bool hold)
+        {
+            if (hold && Input.held.Add(key)) Input.pressed.Add(key);
+            else if (!hold) Input.held.Remove(key);
+        }
+
+        // The mouse wheel turned by this many notches (up is positive) during the next frame.
+        public static void Scroll(float notches) => Input.scroll = new Vector2(0, notches);
+
         // One engine frame.
         public static void Frame(float deltaTime = 1f / 60f)
         {
@@ -65,6 +75,7 @@ namespace UnityEngine
             Engine.ProcessDestroys();
             Engine.EndFrame();
             Input.pressed.Clear();
+            Input.scroll = Vector2.zero;
         }
 
         // Destroys everything and forgets scenes, prefabs, registrations and time (for tests).
@@ -75,6 +86,8 @@ namespace UnityEngine
             Resources.Clear();
             Time.Reset();
             Input.pressed.Clear();
+            Input.held.Clear();
+            Input.scroll = Vector2.zero;
             QuitRequested = false;
             Application.runInBackground = false;
         }

@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine for headless runs: Input and KeyCode. Keys are down for the frame the host presses them; the mouse stays where it is put.
+// Stand-in of the Unity engine for headless runs: Input and KeyCode. Keys and the wheel act for the frame the host gives them; the mouse stays where it is put.
 namespace UnityEngine
 {
     public static class Input
@@ -6,14 +6,19 @@ namespace UnityEngine
         // Settable so a host or test can place the mouse; starts at the origin.
         public static Vector3 mousePosition { get; set; }
 
-        public static Vector2 mouseScrollDelta => Vector2.zero;
+        // The wheel turned during the coming frame (EngineHost.Scroll), zero after it.
+        internal static Vector2 scroll;
+        public static Vector2 mouseScrollDelta => scroll;
 
         // Keys pressed for the coming frame (EngineHost.PressKey), released after it.
         internal static readonly System.Collections.Generic.HashSet<KeyCode> pressed = new System.Collections.Generic.HashSet<KeyCode>();
 
+        // Keys held down (EngineHost.HoldKey) until released.
+        internal static readonly System.Collections.Generic.HashSet<KeyCode> held = new System.Collections.Generic.HashSet<KeyCode>();
+
         public static bool anyKeyDown => pressed.Count > 0;
 
-        public static bool GetKey(KeyCode key) => pressed.Contains(key);
+        public static bool GetKey(KeyCode key) => pressed.Contains(key) || held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
 
         public static bool GetMouseButton(int button) => false;
@@ -21,7 +26,16 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => false;
 
         public static float GetAxis(string axisName) => 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
+        // The default input manager's keyboard axes: arrows and WASD.
+        public static float GetAxisRaw(string axisName)
+        {
+            if (axisName == "Horizontal") return Axis(KeyCode.RightArrow, KeyCode.D, KeyCode.LeftArrow, KeyCode.A);
+            if (axisName == "Vertical") return Axis(KeyCode.UpArrow, KeyCode.W, KeyCode.DownArrow, KeyCode.S);
+            return 0f;
+        }
+
+        static float Axis(KeyCode positive, KeyCode altPositive, KeyCode negative, KeyCode altNegative)
+            => (GetKey(positive) || GetKey(altPositive) ? 1f : 0f) - (GetKey(negative) || GetKey(altNegative) ? 1f : 0f);
     }
 
     // Unity's numeric values.
@@ -35,6 +49,7 @@ namespace UnityEngine
         Alpha3 = 51,
         A = 97,
         C = 99,
+        D = 100,
         E = 101,
         F = 102,
         H = 104,
@@ -42,8 +57,14 @@ namespace UnityEngine
         M = 109,
         P = 112,
         Q = 113,
+        S = 115,
         T = 116,
         U = 117,
+        W = 119,
+        UpArrow = 273,
+        DownArrow = 274,
+        RightArrow = 275,
+        LeftArrow = 276,
         F5 = 286,
         F9 = 290,
     }

@@ -1,0 +1,145 @@
+using UnityEngine;
+using UnityEngine.UI;
+using static SceneWiring;
+
+/// <summary>The camera's scene values, the map's zoom objects, the map's information and the credits.</summary>
+public static partial class GameHost
+{
+	/// <summary>The world camera as the world scene sets it up, and the 2D map that fades into the 3D world.</summary>
+	static void BuildCameraWorld(Transform content, CameraController camera)
+	{
+		// Zoom 0..10 shows the whole map, ..30 a section of it, ..70 the 3D world, beyond that close 3D.
+		camera.fullMapZoomPercent = 10;
+		camera.sectionZoomPercent = 30;
+		camera.closeZoomPercent = 70;
+		// A wheel notch is 10 zoom steps, flown at 300 units a second; the compass turns 90 degrees a second.
+		camera.zoomMouseSpeed = 10;
+		camera.zoomSpeed = 300;
+		camera.alignSpeed = 90;
+		camera.panSpeedKeyboard = 200;
+		camera.keyboardTurnSpeed = 90;
+		// The border map: blue where the camera may go, which is the whole map here.
+		Texture2D border = camera.borderSprite.sprite.texture;
+		for (int x = 0; x < border.width; x++)
+		{
+			for (int y = 0; y < border.height; y++)
+			{
+				border.SetPixel(x, y, new Color(0, 0, 1, 1));
+			}
+		}
+		border.Apply();
+		camera.borderSprite.transform.localScale = new Vector3(3000, 3000, 1);
+		// The map's edges, which the 2D map's view keeps within.
+		camera.leftLimit.position = new Vector3(-1000, 0, 0);
+		camera.rightLimit.position = camera.rightLimitTradingRoute.position = new Vector3(1000, 0, 0);
+		camera.lowerLimit.position = new Vector3(0, 0, -1000);
+		camera.upperLimit.position = new Vector3(0, 0, 1000);
+		// The world's camera, looking straight down on the map until the zoom tilts it.
+		Transform cameraZoom = Get<Transform>(camera, "cameraZoom");
+		cameraZoom.gameObject.tag = "MainCamera";
+		cameraZoom.localRotation = Quaternion.Euler(90, 0, 0);
+		WorldZoom world = Create<WorldZoom>("WorldZoom", content);
+		world.map2D = new Renderer[] { Create<MeshRenderer>("Map2D", world.transform) };
+		world.fadeDuration = 0.5f;
+	}
+
+	/// <summary>The map's information in the UI scene: the drop-down lists' rows and the filter window with its toggles.</summary>
+	static void BuildMapInformation(UiMain ui)
+	{
+		ui.dropDownList.dropDownItemPrefab = EngineHost.RegisterPrefab("Host/DropDownItem", () => DropDownRow("DropDownItem"));
+		ui.dropDownList.dropDownFamilyItemPrefab = EngineHost.RegisterPrefab("Host/DropDownFamilyItem", () => DropDownRow("DropDownFamilyItem"));
+		FilterWindowController filters = ui.filterWindow;
+		ui.statusBar.showFiltersButton.leftClick.AddListener(filters.ToggleWindow);
+		filters.goodPrefab = FilterRowPrefab<GoodFilterItem>("OnToggleCliked");
+		filters.categoryPrefab = FilterRowPrefab<GoodCategoryFilterItem>("OnTogglePressed");
+		filters.qualityPrefab = FilterRowPrefab<GoodQualityFilterItem>("OnTogglePressed");
+		foreach (Toggle toggle in new[] { filters.goodToggleMarket, filters.goodToggleWarehouse, filters.producedGoodToggleActiveProductionChain,
+			filters.producedGoodToggleInactiveProductionChain, filters.processedGoodToggleActiveProductionChain, filters.processedGoodToggleInactiveProductionChain })
+		{
+			toggle.onValueChanged.AddListener(on => filters.OnGoodFilterToggleChanged());
+		}
+		filters.resetTownFilter.leftClick.AddListener(filters.ResetTowns);
+		filters.resetConvoyFilter.leftClick.AddListener(filters.ResetConvoys);
+		filters.resetGoodsFilter.leftClick.AddListener(filters.ResetGoods);
+		BuildDeveloperMenu(ui);
+		// A town toggle for each faction that holds towns, a convoy toggle for those and the pirates.
+		factions[] townFactions = { factions.hanse, factions.england, factions.france, factions.netherland, factions.danmark, factions.spain };
+		filters.townFilterToggles = new TownFilterToggle[townFactions.Length];
+		filters.convoyFilterToggles = new ConvoyFilterToggle[townFactions.Length + 1];
+		for (int i = 0; i <= townFactions.Length; i++)
+		{
+			ConvoyFilterToggle convoyToggle = Create<ConvoyFilterToggle>("ConvoyFilter" + i, filters.transform);
+			convoyToggle.faction = i < townFactions.Length ? townFactions[i] : factions.pirates;
+			convoyToggle.toggle.onValueChanged.AddListener(on => convoyToggle.OnToggleCliked());
+			filters.convoyFilterToggles[i] = convoyToggle;
+			if (i < townFactions.Length)
+			{
+				TownFilterToggle townToggle = Create<TownFilterToggle>("TownFilter" + i, filters.transform);
+				townToggle.faction = townFactions[i];
+				townToggle.toggle.onValueChanged.AddListener(on => townToggle.OnToggleCliked());
+				filters.townFilterToggles[i] = townToggle;
+			}
+		}
+	}
+
+	/// <summary>
+	/// The developer menu with its tabs, hidden until its status-bar button (shown by the key
+	/// sequence) toggles it.
+	/// </summary>
+	static void BuildDeveloperMenu(UiMain ui)
+	{
+		Object.Destroy(ui.developerMenu.gameObject);
+		GameObject menu = NewObject("DeveloperMenu", ui.transform);
+		menu.SetActive(false);
+		ui.developerMenu = menu.AddComponent<DeveloperUI>();
+		ui.developerMenu.tabs = new GameObject[4];
+		for (int i = 0; i < 4; i++)
+		{
+			ui.developerMenu.tabs[i] = NewObject("Tab" + i, menu.transform);
+		}
+		Wire(ui.developerMenu);
+		menu.SetActive(true);
+		ui.statusBar.developMenu = menu;
+		StyledButton devMenuButton = ui.devMenuButton.GetComponent<StyledButton>() ?? ui.devMenuButton.AddComponent<StyledButton>();
+		Wire(devMenuButton);
+		devMenuButton.leftClick.AddListener(ui.statusBar.ToggleDevelopMenu);
+		ui.devMenuButton.SetActive(false);
+	}
+
+	/// <summary>The credits window's scroll: from below the window to past its top, 200 units a second.</summary>
+	static void BuildCredits(UIPersistentSceneController controller)
+	{
+		CreditsWindowController credits = Get<CreditsWindowController>(controller, "creditsWindowController");
+		Set(credits, "start", -600f);
+		Set(credits, "end", 1400f);
+		Set(credits, "speed", 200f);
+	}
+
+	/// <summary>A row of a drop-down list: its texts and six status icons, each with its tooltip.</summary>
+	static GameObject DropDownRow(string name)
+	{
+		GameObject row = Build(name, null, typeof(DropDownListItem));
+		DropDownListItem item = row.GetComponent<DropDownListItem>();
+		item.icons = new Image[6];
+		item.tooltipTrigger = new TooltipTrigger[6];
+		for (int i = 0; i < 6; i++)
+		{
+			item.icons[i] = Create<Image>("Icon" + i, row.transform);
+			item.tooltipTrigger[i] = item.icons[i].gameObject.AddComponent<TooltipTrigger>();
+			Wire(item.tooltipTrigger[i]);
+		}
+		return row;
+	}
+
+	/// <summary>A row of the filter window's goods list whose toggle calls the row's handler, as the prefab file holds it.</summary>
+	static GameObject FilterRowPrefab<T>(string handler) where T : MonoBehaviour
+	{
+		return EngineHost.RegisterPrefab("Host/" + typeof(T).Name, () =>
+		{
+			GameObject row = Build(typeof(T).Name, null, typeof(T));
+			T item = row.GetComponent<T>();
+			EngineHost.AddPersistentListener(Get<Toggle>(item, "toggle").onValueChanged, item, handler);
+			return row;
+		});
+	}
+}
