@@ -41,6 +41,16 @@ public static partial class GameHost
 		WorldZoom world = Create<WorldZoom>("WorldZoom", content);
 		world.map2D = new Renderer[] { Create<MeshRenderer>("Map2D", world.transform) };
 		world.fadeDuration = 0.5f;
+		// The clouds drift west over the whole map at 5 to 10 units a second; new ones come in from the east every 10 seconds.
+		CloudSpawner clouds = Build("Clouds", content, typeof(BoxCollider), typeof(CloudSpawner)).GetComponent<CloudSpawner>();
+		clouds.GetComponent<BoxCollider>().size = new Vector3(2000, 100, 2000);
+		clouds.transform.position = new Vector3(0, 80, 0);
+		Get<System.Collections.Generic.List<GameObject>>(clouds, "clouds").Add(EngineHost.RegisterPrefab("Host/Cloud", () =>
+		{
+			GameObject cloud = Build("Cloud", null, typeof(CloudController), typeof(ParticleSystem));
+			Set(cloud.GetComponent<CloudController>(), "speedRange", new Vector2(5, 10));
+			return cloud;
+		}));
 	}
 
 	/// <summary>The map's information in the UI scene: the drop-down lists' rows and the filter window with its toggles.</summary>
@@ -62,6 +72,8 @@ public static partial class GameHost
 		filters.resetConvoyFilter.leftClick.AddListener(filters.ResetConvoys);
 		filters.resetGoodsFilter.leftClick.AddListener(filters.ResetGoods);
 		BuildDeveloperMenu(ui);
+		// The shared tooltip is hidden until a trigger shows it.
+		ui.tooltip.gameObject.SetActive(false);
 		// A town toggle for each faction that holds towns, a convoy toggle for those and the pirates.
 		factions[] townFactions = { factions.hanse, factions.england, factions.france, factions.netherland, factions.danmark, factions.spain };
 		filters.townFilterToggles = new TownFilterToggle[townFactions.Length];

@@ -216,4 +216,39 @@ public class MenuTests
 		GameHost.RunUntil(() => false, 600);
 		Assert.InRange(content.anchoredPosition.y, 1400, 1404);
 	}
+
+	[Fact]
+	public void ATooltipShowsItsTextAfterAShortHoverAndGoesWhenThePointerLeaves()
+	{
+		UiMain ui = NewGame();
+		GameHost.RunUntil(() => false, 3);
+		TooltipTrigger mostWanted = TownManager.instance.townIDs["id_name_luebeck"].townCrest.tooltipGoodIcon;
+		Assert.NotEmpty(mostWanted.tooltipText);
+		var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+
+		mostWanted.OnPointerEnter(pointer);
+		GameHost.RunUntil(() => false, 4);
+		Assert.False(ui.tooltip.gameObject.activeSelf);
+		GameHost.Frame();
+		Assert.True(ui.tooltip.gameObject.activeSelf);
+		Assert.Equal(mostWanted.tooltipText, ui.tooltip.basicText.text);
+
+		mostWanted.OnPointerExit(pointer);
+		GameHost.RunUntil(() => false, 5);
+		Assert.False(ui.tooltip.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void CloudsDriftWestAndNewOnesComeFromTheEast()
+	{
+		NewGame();
+		CloudController[] clouds = Object.FindObjectsOfType<CloudController>();
+		Assert.InRange(clouds.Length, 20, 29);
+		float x = clouds[0].transform.position.x;
+		GameHost.RunUntil(() => false, 60);
+		Assert.InRange(x - clouds[0].transform.position.x, 5, 10);
+
+		GameHost.RunUntil(() => false, 600);
+		Assert.InRange(Object.FindObjectsOfType<CloudController>().Length, clouds.Length + 3, clouds.Length + 6);
+	}
 }
