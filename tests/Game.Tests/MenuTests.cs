@@ -125,6 +125,62 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void ZoomingOutOfTheTurnedWorldTurnsTheCameraNorthBeforeTheMapShows()
+	{
+		NewGame();
+		CameraController camera = CameraController.instance;
+		Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+		for (int i = 0; i < 6; i++)
+		{
+			EngineHost.Scroll(1);
+			GameHost.Frame();
+		}
+		GameHost.RunUntil(() => camera.currentZoom == 60, 120);
+		EngineHost.HoldKey(KeyCode.Q, true);
+		GameHost.RunUntil(() => false, 40);
+		EngineHost.HoldKey(KeyCode.Q, false);
+		GameHost.Frame();
+		Assert.InRange(Yaw(), 50, 70);
+
+		for (int i = 0; i < 6; i++)
+		{
+			EngineHost.Scroll(-1);
+			GameHost.Frame();
+		}
+		Assert.True(GameHost.RunUntil(() => Mathf.Abs(Yaw()) < 0.01f, 300));
+		Assert.Equal(ZoomState.Normal3DMap, camera.zoomState);
+		Assert.True(GameHost.RunUntil(() => camera.currentZoom == 0, 120));
+		Assert.Equal(ZoomState.Total2DMap, camera.zoomState);
+	}
+
+	[Fact]
+	public void OnANarrowScreenTheArrowKeysPanTheMapSidewaysOnly()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		Screen.SetResolution(1280, 1024, true, 60);
+		try
+		{
+			Assert.True(GameHost.StartNewGame("Anna"));
+			GameHost.Frame();
+			Transform camera = CameraController.instance.transform;
+			Vector3 start = camera.position;
+			EngineHost.HoldKey(KeyCode.RightArrow, true);
+			EngineHost.HoldKey(KeyCode.UpArrow, true);
+			GameHost.RunUntil(() => false, 30);
+			EngineHost.HoldKey(KeyCode.RightArrow, false);
+			EngineHost.HoldKey(KeyCode.UpArrow, false);
+
+			Assert.Equal(start.x + 100, camera.position.x, 0);
+			Assert.Equal(start.z, camera.position.z, 3);
+		}
+		finally
+		{
+			Screen.SetResolution(1920, 1080, true, 60);
+		}
+	}
+
+	[Fact]
 	public void TheDropDownListsShowTheFleetTheFamilyAndTheHanseAndARowTakesTheCameraThere()
 	{
 		UiMain ui = NewGame();
@@ -185,6 +241,10 @@ public class MenuTests
 	{
 		UiMain ui = NewGame();
 		Type(KeyCode.C, KeyCode.H, KeyCode.A, KeyCode.E, KeyCode.A, KeyCode.T, KeyCode.M, KeyCode.F, KeyCode.L);
+		Assert.False(ui.devMenuButton.activeSelf);
+		Type(KeyCode.C, KeyCode.H, KeyCode.E, KeyCode.A);
+		GameHost.RunUntil(() => false, 31);
+		Type(KeyCode.T, KeyCode.M, KeyCode.F, KeyCode.L);
 		Assert.False(ui.devMenuButton.activeSelf);
 
 		Type(KeyCode.C, KeyCode.H, KeyCode.E, KeyCode.A, KeyCode.T, KeyCode.M, KeyCode.F, KeyCode.L);
