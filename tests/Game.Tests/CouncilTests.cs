@@ -114,4 +114,97 @@ public class CouncilTests
 		Assert.Equal(playerWon, luebeck.mayor == Game.playerFamily.paterfamilias);
 		Assert.Equal(5, result.playerRow.childCount + result.aiRow.childCount);
 	}
+
+	[Fact]
+	public void AManualElectionInTheCouncilSceneTakesDiplomacyMarriageAndBribes()
+	{
+		NewGame();
+		// The founder's grown son and daughter can be promised to council members.
+		Game.ui.individualView.Init(Game.playerFamily.paterfamilias);
+		DeveloperUI.instance.MarryRandom();
+		Individual wife = Game.playerFamily.paterfamilias.spouse;
+		Individual[] children = { wife.HaveAChildNonRandom(true), wife.HaveAChildNonRandom(false) };
+		foreach (Individual child in children)
+			child.age = Game.familyConfig.majorityAge + 10;
+		Town luebeck = PlayerElectionInLuebeck();
+
+		CouncilPage.StartElection(false);
+		Assert.True(GameHost.RunUntil(() => Object.FindObjectOfType<MayorElectionGame>() != null && Get<bool>(Object.FindObjectOfType<MayorElectionGame>(), "playerTurn"), 3000));
+		MayorElectionGame game = Object.FindObjectOfType<MayorElectionGame>();
+		MayorElectionVotingWindow voting = Game.ui.electionUI.votingWindow;
+		CandidateElectionData player = Get<CandidateElectionData>(game, "ced1");
+		int points = player.diplomacyPoints;
+
+		// The church (seat 2) gets a donation; the councilmen the Hanse lacks (seats 4 to 6, drawn from
+		// the town's standings) are persuaded, offered a marriage and bribed, in that order.
+		float bribes = Bribe(game, 2, 500);
+		int[] open = new[] { 4, 5, 6 }.Where(i => game.gameData.votingLoyalities[i] != factions.hanse).ToArray();
+		int used = 0;
+		Individual bride = null, groom = null;
+		for (int k = 0; k < open.Length; k++)
+		{
+			int seat = open[k];
+			if (k == 0)
+			{
+				// The point the cost needs is clicked: the points up to it are placed.
+				used = game.gameData.influenceCosts[seat].neededPoints;
+				game.SelectPortrait(seat);
+				voting.diplomacyPointsParent.GetChild(used - 1).GetComponent<InfluencePoint>().OnPointClicked();
+				voting.ConfirmWindow();
+				Assert.True(player.influences[seat].lockedDiplomacy);
+			}
+			else if (k == 1)
+			{
+				game.SelectPortrait(seat);
+				voting.allSmallPortraits[0].Clicked();
+				bride = voting.allSmallPortraits[0].individual;
+				groom = luebeck.Council.GetCouncilMember(seat);
+				Assert.Contains(bride, children);
+				Assert.NotEqual(groom.male, bride.male);
+				Assert.Same(groom, bride.promisedSpouse);
+				voting.ConfirmWindow();
+				Assert.True(player.influences[seat].lockedMarriage);
+			}
+			else
+			{
+				bribes += Bribe(game, seat, game.gameData.influenceCosts[seat].GetNeededMoney(player.candidate));
+			}
+		}
+		Assert.Equal(points - used, player.diplomacyPoints);
+		Assert.Equal(5000 - bribes, voting.TotalMoney);
+
+		// The bell ends the round; the rival answers and the council votes on the world map.
+		game.EndPlayerRound();
+		Assert.True(GameHost.RunUntil(() => Game.ui.electionUI.resultWindow.IsOpen, 3000));
+		GameHost.Frame();
+
+		Assert.False(ApplicationManager.instance.GetSceneInfo(Scenes.CouncilScene).isLoaded);
+		MayorElectionResultWindow result = Game.ui.electionUI.resultWindow;
+		Assert.Equal(5, result.playerRow.childCount + result.aiRow.childCount);
+		Assert.Equal(result.playerRow.childCount >= result.aiRow.childCount, luebeck.mayor == Game.playerFamily.paterfamilias);
+		// Bribes are paid won or lost; a promise ends in the marriage or is dropped.
+		Assert.Equal(5000 - bribes, Game.ControlledPlayer.Data.Money);
+		if (bride != null)
+		{
+			Assert.Null(bride.promisedSpouse);
+			Assert.True(bride.spouse == null || bride.spouse == groom);
+		}
+	}
+
+	/// <summary>The seat's bribe as typed in the voting window; one under the seat's minimum is handed back.</summary>
+	static float Bribe(MayorElectionGame game, int seat, float amount)
+	{
+		MayorElectionVotingWindow voting = Game.ui.electionUI.votingWindow;
+		game.SelectPortrait(seat);
+		voting.briberyInputField.text = (amount - 1).ToString();
+		voting.SetBribery();
+		voting.ConfirmWindow();
+		Assert.Equal(0, Get<CandidateElectionData>(game, "ced1").influences[seat].bribery);
+		game.SelectPortrait(seat);
+		voting.briberyInputField.text = amount.ToString();
+		voting.SetBribery();
+		voting.ConfirmWindow();
+		Assert.True(Get<CandidateElectionData>(game, "ced1").influences[seat].lockedBribe);
+		return amount;
+	}
 }
