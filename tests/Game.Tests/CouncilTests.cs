@@ -207,4 +207,82 @@ public class CouncilTests
 		Assert.True(Get<CandidateElectionData>(game, "ced1").influences[seat].lockedBribe);
 		return amount;
 	}
+
+	[Fact]
+	public void AFactionCouncilsGatheringGoesToWarBansLaysCustomsAndChangesTheChair()
+	{
+		NewGame();
+		// The councils start on the next frame, as the engine starts new components.
+		GameHost.Frame();
+		FactionCouncil denmark = Council(factions.danmark);
+		Town town = TownManager.instance.townIDs.Values.Single(t => t.mayor.faction == factions.danmark);
+		PlayerTrader english = Councils.CouncilFamilies.First(f => f.council == Council(factions.england)).playerTrader;
+		PlayerTrader french = Councils.CouncilFamilies.First(f => f.council == Council(factions.france)).playerTrader;
+		goodId grain = goodId.grain;
+		goodId other = town.market.stocklist.Keys.First(g => g != grain);
+
+		// England and France deliver to the town; England stands first there, so its trade counts toward a
+		// ban, France's toward customs.
+		town.SellGood(english, grain, 5000, english.GetComponent<Family>().paterfamilias, 0);
+		town.SellGood(french, other, 3000, french.GetComponent<Family>().paterfamilias, 0);
+		town.Council.CouncilTownData.CouncilDiplomacy.ChangeStanding(factions.england, 10000);
+		// The Hanse's ships attacked Denmark's as often as war takes.
+		for (int i = 0; i < Game.generalConfig.numAttacksForWar; i++)
+			denmark.NotifyShipAttackedBy(factions.hanse);
+		Set(denmark, "numMonthsUntilFactionGathering", 1);
+		// Another Danish family leads in standing and has the town's mayor: it takes the chair.
+		Family chair = denmark.chairFamily;
+		Assert.Same(chair, town.mayor.family);
+		Family rising = denmark.CouncilFactionData.familyDiplomacy.GetSortedStandings().First(f => f.Key != chair).Key;
+		denmark.CouncilFactionData.familyDiplomacy.ChangeStanding(rising, 9000);
+		town.mayor = rising.paterfamilias;
+
+		NextMonth();
+
+		Assert.Equal(FactionRelationship.War, denmark.GetRelationShipTo(factions.hanse));
+		CCouncilAction ban = denmark.CouncilFactionData.tradeEvents[grain];
+		Assert.IsType<TradeBanSell>(ban);
+		Assert.Equal(factions.england, ban.TargetFaction);
+		Assert.True(denmark.IsGoodBannedToSell(grain, english));
+		CustomSell customs = Assert.IsType<CustomSell>(denmark.CouncilFactionData.tradeEvents[other]);
+		Assert.Equal(factions.france, customs.TargetFaction);
+		Assert.InRange(customs.CustomValue, Game.generalConfig.minLowCustomsPercent / 100f, Game.generalConfig.maxHighCustomsPercent / 100f);
+		Assert.Equal(2, denmark.CouncilFactionData.tradeEvents.Count);
+		Assert.Equal(12, Get<int>(denmark, "numMonthsUntilFactionGathering"));
+		Assert.Same(rising, denmark.chairFamily);
+		Assert.Equal(36, denmark.numMonthsUntilFamilyIsRevoked);
+	}
+
+	static void Gather(FactionCouncil council)
+	{
+		typeof(FactionCouncil).GetMethod("GatherFactionCouncil", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(council, null);
+	}
+
+	/// <summary>
+	/// Diplomatic is better than Neutral, Neutral better than War: a gathering keeps the worse of what the
+	/// other's stance, attacks and bans suggest, and stores only relations with the player's faction.
+	/// </summary>
+	[Fact]
+	public void AGatheringTakesTheWorseRelationshipAndMirrorsAFreshStanceTowardsUs()
+	{
+		NewGame();
+		GameHost.Frame();
+		FactionCouncil denmark = Council(factions.danmark);
+		FactionCouncil hanse = Council(factions.hanse);
+		Assert.True(FactionRelationship.Diplomatic < FactionRelationship.Neutral && FactionRelationship.Neutral < FactionRelationship.War);
+		Assert.Equal(FactionRelationship.Neutral, denmark.GetRelationShipTo(factions.hanse));
+
+		// One attack, under the limit, makes the friendlier pull toward Diplomatic Neutral: no change.
+		denmark.NotifyShipAttackedBy(factions.hanse);
+		Gather(denmark);
+		Assert.Equal(FactionRelationship.Neutral, denmark.GetRelationShipTo(factions.hanse));
+		// Relations between two AI factions are never stored.
+		Assert.All(new[] { factions.england, factions.france, factions.netherland, factions.spain }, f => Assert.Equal(FactionRelationship.Neutral, denmark.GetRelationShipTo(f)));
+
+		// The Hanse turns to war against Denmark: Denmark's next gathering mirrors the fresh stance.
+		hanse.ChangeRelationshipToFaction(factions.danmark, FactionRelationship.War);
+		Assert.Equal(FactionRelationship.War, hanse.GetRelationShipTo(factions.danmark));
+		Gather(denmark);
+		Assert.Equal(FactionRelationship.War, denmark.GetRelationShipTo(factions.hanse));
+	}
 }
