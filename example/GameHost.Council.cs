@@ -73,5 +73,7 @@ public static partial class GameHost
 			council.customs[i] = Build("Customs" + i, council.transform, typeof(CouncilBansAndCustoms), typeof(StyledButton)).GetComponent<CouncilBansAndCustoms>();
 		}
 		council.setBanAndCustomsWindowWindow.goodItemPrefab = Prefab("Host/GoodSelectionItem", typeof(GoodSelectionItem), typeof(StyledButton));
+		// The customs slider runs in percent.
+		council.setBanAndCustomsWindowWindow.customsSlider.maxValue = 100;
 	}
 }

@@ -61,7 +61,7 @@ public class CouncilBanAndCustomsWindow : WindowController
 		selectedGood = good;
 		banOrCustomsElement.SetActive(true);
 		customsValue.text = (System.Math.Round(100 * customs, 2)).ToString() + "%";
-		customsSlider.value = customs;
+		customsSlider.value = 100 * customs;
 		if (isBan)
 		{
 			sellText.text = LocalizationManager.instance.GetLocalizedValue("id_message_title_trade_ban_sell");
@@ -123,6 +123,7 @@ public class CouncilBanAndCustomsWindow : WindowController
 			if (GameController.instance.americaDiscovered || !GameController.instance.IsAmericanGood(kvp.Key))
 			{
 				GameObject newElement = Instantiate(goodItemPrefab, objectContainer.transform);
+				objectsInList.Add(newElement);
 				GoodSelectionItem item = newElement.GetComponent<GoodSelectionItem>();
 				item.SetDataItemOnly(kvp.Key);
 				item.OnSelectItem += OnSelectItem;

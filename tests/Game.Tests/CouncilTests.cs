@@ -253,6 +253,87 @@ public class CouncilTests
 		Assert.Equal(36, denmark.numMonthsUntilFamilyIsRevoked);
 	}
 
+	/// <summary>The slot's add button: the slot subscribes to the ban and customs window, which its button opens.</summary>
+	static CouncilBanAndCustomsWindow AddTo(CouncilBansAndCustoms slot, goodId good)
+	{
+		CouncilBanAndCustomsWindow window = slot.banAndCustomsWindow;
+		slot.OnAddClicked();
+		window.ShowWindow();
+		// The list of the last opening is destroyed at the end of the frame, before the player picks.
+		GameHost.Frame();
+		window.objectContainer.GetComponentsInChildren<GoodSelectionItem>().Single(item => Get<goodId>(item, "good").Equals(good)).OnItemClick();
+		return window;
+	}
+
+	[Fact]
+	public void AsChairThePlayerDecidesTheHansesBansCustomsAndRelationshipsOrUndoesThem()
+	{
+		NewGame();
+		GameHost.Frame();
+		FactionCouncil hanse = Council(factions.hanse);
+		HanseCouncil window = Game.ui.hanseCouncilController;
+		goodId grain = goodId.grain;
+		goodId other = Game.mBaseGoods.Keys.First(g => !g.Equals(grain) && !Game.IsAmericanGood(g));
+		// The family convokes the Hanse from the drop-down list and takes the chair.
+		Game.ui.dropDownList.MakePlayerFamilyChairFamily();
+		Assert.Same(Game.playerFamily, hanse.chairFamily);
+
+		window.ShowWindow();
+		Assert.False(Get<bool>(window.buttonGatherCouncil, "inactive"));
+		window.GatheredHanseCouncil();
+		Assert.Equal(12, hanse.numMonthsUntilNextPlayerCouncilPossible);
+		int england = 0, france = 1, netherland = 2, spain = 4;
+
+		// A sell ban on England, buy customs of 15% on France, war with the Netherlands.
+		CouncilBanAndCustomsWindow choice = AddTo(window.bans[england], grain);
+		choice.OnSellToggleClicked();
+		choice.OnOkClicked();
+		choice = AddTo(window.customs[france], other);
+		choice.customsSlider.value = 15;
+		choice.OnOkClicked();
+		window.relationships[netherland].OnPreviousRelationship();
+		Assert.Equal(FactionRelationship.Diplomatic, window.relationships[netherland].currentRelationship);
+		window.relationships[netherland].OnNextRelationship();
+		window.relationships[netherland].OnNextRelationship();
+		Assert.Equal(FactionRelationship.War, window.relationships[netherland].currentRelationship);
+		// One relationship change at a time: the others are locked.
+		Assert.False(window.relationships[spain].elementActive);
+		// A customs rule on Spain drops France's (one customs change at a time); it is removed again.
+		AddTo(window.customs[spain], grain).OnOkClicked();
+		Assert.Equal((goodId)(-1), window.customs[france].good);
+		window.customs[spain].OnRemoveClicked();
+		Assert.Equal((goodId)(-1), window.customs[spain].good);
+
+		// Undo brings back the council as stored.
+		window.OnUndoClicked();
+		Assert.All(window.bans.Concat(window.customs), slot => Assert.Equal((goodId)(-1), slot.good));
+		Assert.Equal(FactionRelationship.Neutral, window.relationships[netherland].currentRelationship);
+
+		choice = AddTo(window.bans[england], grain);
+		choice.OnSellToggleClicked();
+		choice.OnOkClicked();
+		choice = AddTo(window.customs[france], other);
+		choice.customsSlider.value = 15;
+		choice.OnOkClicked();
+		// The customs slot's own button opens the window to edit it; OK keeps the rate.
+		window.customs[france].OnClicked();
+		choice.ShowWindow();
+		choice.OnOkClicked();
+		Assert.Equal(0.15f, window.customs[france].customs, 3);
+		window.relationships[netherland].OnNextRelationship();
+		window.OnOkClicked();
+
+		Assert.False(window.IsOpen);
+		Assert.Equal(2, hanse.CouncilFactionData.tradeEvents.Count);
+		TradeBanSell ban = Assert.IsType<TradeBanSell>(hanse.CouncilFactionData.tradeEvents[grain]);
+		Assert.Equal(factions.england, ban.TargetFaction);
+		CustomBuy customs = Assert.IsType<CustomBuy>(hanse.CouncilFactionData.tradeEvents[other]);
+		Assert.Equal(factions.france, customs.TargetFaction);
+		Assert.Equal(0.15f, customs.CustomValue, 3);
+		Assert.Equal(FactionRelationship.War, hanse.GetRelationShipTo(factions.netherland));
+		Assert.True(Game.willGetAchievementIfWinsNextBattleAgainst[factions.netherland]);
+	}
+
 	static void Gather(FactionCouncil council)
 	{
 		typeof(FactionCouncil).GetMethod("GatherFactionCouncil", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(council, null);
