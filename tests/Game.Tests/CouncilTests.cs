@@ -366,4 +366,44 @@ public class CouncilTests
 		Gather(denmark);
 		Assert.Equal(FactionRelationship.War, denmark.GetRelationShipTo(factions.hanse));
 	}
+
+	/// <summary>
+	/// A sale in a town of the family's faction raises the family's standing in its council by the per-item
+	/// rate (times a righteous trader's multiplier) and the faction's standing in the town; the other
+	/// standings make room so each council's standings add up to 100, between 0 and 100 each.
+	/// </summary>
+	[Fact]
+	public void StandingsRiseAfterATradeAndStayWithinTheirBoundsAndTotal()
+	{
+		NewGame();
+		Town hamburg = TownOf("id_name_hamburg");
+		FamilyDiplomacy families = Council(factions.hanse).CouncilFactionData.familyDiplomacy;
+		Diplomacy townFactions = hamburg.Council.CouncilTownData.CouncilDiplomacy;
+		Family player = Game.playerFamily;
+		Individual founder = player.paterfamilias;
+		founder.firstTrait = Trait.Righteous;
+		goodId good = hamburg.market.stocklist.Keys.First(g => !g.Equals(hamburg.townSimulation.mostNeededGood));
+		int standing = families.GetStanding(player);
+		float sub = families.GetSubStanding(player) + 400 * Game.familyConfig.familyStandingChangePerTradedItemInHanseTown * Game.familyConfig.righteousStandingMultiplier;
+		int hanseInTown = townFactions.GetStanding(factions.hanse);
+
+		hamburg.SellGood(Game.ControlledPlayer, good, 400, founder, 0);
+
+		Assert.Equal(Mathf.Min(100, standing + (int)(sub / 100)), families.GetStanding(player));
+		Assert.Equal(Mathf.Max(StandingData.LOWER_THRESHOLD, sub % 100), families.GetSubStanding(player), 3);
+		Assert.Equal(100, families.GetSortedStandings().Sum(f => f.Value.Standing));
+		Assert.True(townFactions.GetStanding(factions.hanse) > hanseInTown);
+		Assert.Equal(100, townFactions.GetSortedStandings().Sum(f => f.Value.Standing));
+
+		// Nothing is changed by zero; the bounds hold at both ends.
+		families.ChangeStanding(player, 0);
+		Assert.Equal(100, families.GetSortedStandings().Sum(f => f.Value.Standing));
+		families.ChangeStanding(player, 1000000);
+		Assert.Equal(100, families.GetStanding(player));
+		Assert.All(families.GetSortedStandings().Where(f => f.Key != player), f => Assert.Equal(0, f.Value.Standing));
+		families.ChangeStanding(player, -1000000);
+		Assert.Equal(0, families.GetStanding(player));
+		Assert.True(families.GetSubStanding(player) <= StandingData.UPPER_THRESHOLD);
+		Assert.Equal(100, families.GetSortedStandings().Sum(f => f.Value.Standing));
+	}
 }
