@@ -114,4 +114,296 @@ public class CouncilTests
 		Assert.Equal(playerWon, luebeck.mayor == Game.playerFamily.paterfamilias);
 		Assert.Equal(5, result.playerRow.childCount + result.aiRow.childCount);
 	}
+
+	[Fact]
+	public void AManualElectionInTheCouncilSceneTakesDiplomacyMarriageAndBribes()
+	{
+		NewGame();
+		// The founder's grown son and daughter can be promised to council members.
+		Game.ui.individualView.Init(Game.playerFamily.paterfamilias);
+		DeveloperUI.instance.MarryRandom();
+		Individual wife = Game.playerFamily.paterfamilias.spouse;
+		Individual[] children = { wife.HaveAChildNonRandom(true), wife.HaveAChildNonRandom(false) };
+		foreach (Individual child in children)
+			child.age = Game.familyConfig.majorityAge + 10;
+		Town luebeck = PlayerElectionInLuebeck();
+
+		CouncilPage.StartElection(false);
+		Assert.True(GameHost.RunUntil(() => Object.FindObjectOfType<MayorElectionGame>() != null && Get<bool>(Object.FindObjectOfType<MayorElectionGame>(), "playerTurn"), 3000));
+		MayorElectionGame game = Object.FindObjectOfType<MayorElectionGame>();
+		MayorElectionVotingWindow voting = Game.ui.electionUI.votingWindow;
+		CandidateElectionData player = Get<CandidateElectionData>(game, "ced1");
+		int points = player.diplomacyPoints;
+
+		// The church (seat 2) gets a donation; the councilmen the Hanse lacks (seats 4 to 6, drawn from
+		// the town's standings) are persuaded, offered a marriage and bribed, in that order.
+		float bribes = Bribe(game, 2, 500);
+		int[] open = new[] { 4, 5, 6 }.Where(i => game.gameData.votingLoyalities[i] != factions.hanse).ToArray();
+		int used = 0;
+		Individual bride = null, groom = null;
+		for (int k = 0; k < open.Length; k++)
+		{
+			int seat = open[k];
+			if (k == 0)
+			{
+				// The point the cost needs is clicked: the points up to it are placed.
+				used = game.gameData.influenceCosts[seat].neededPoints;
+				game.SelectPortrait(seat);
+				voting.diplomacyPointsParent.GetChild(used - 1).GetComponent<InfluencePoint>().OnPointClicked();
+				voting.ConfirmWindow();
+				Assert.True(player.influences[seat].lockedDiplomacy);
+			}
+			else if (k == 1)
+			{
+				game.SelectPortrait(seat);
+				voting.allSmallPortraits[0].Clicked();
+				bride = voting.allSmallPortraits[0].individual;
+				groom = luebeck.Council.GetCouncilMember(seat);
+				Assert.Contains(bride, children);
+				Assert.NotEqual(groom.male, bride.male);
+				Assert.Same(groom, bride.promisedSpouse);
+				voting.ConfirmWindow();
+				Assert.True(player.influences[seat].lockedMarriage);
+			}
+			else
+			{
+				bribes += Bribe(game, seat, game.gameData.influenceCosts[seat].GetNeededMoney(player.candidate));
+			}
+		}
+		Assert.Equal(points - used, player.diplomacyPoints);
+		Assert.Equal(5000 - bribes, voting.TotalMoney);
+
+		// The bell ends the round; the rival answers and the council votes on the world map.
+		game.EndPlayerRound();
+		Assert.True(GameHost.RunUntil(() => Game.ui.electionUI.resultWindow.IsOpen, 3000));
+		GameHost.Frame();
+
+		Assert.False(ApplicationManager.instance.GetSceneInfo(Scenes.CouncilScene).isLoaded);
+		MayorElectionResultWindow result = Game.ui.electionUI.resultWindow;
+		Assert.Equal(5, result.playerRow.childCount + result.aiRow.childCount);
+		Assert.Equal(result.playerRow.childCount >= result.aiRow.childCount, luebeck.mayor == Game.playerFamily.paterfamilias);
+		// Bribes are paid won or lost; a promise ends in the marriage or is dropped.
+		Assert.Equal(5000 - bribes, Game.ControlledPlayer.Data.Money);
+		if (bride != null)
+		{
+			Assert.Null(bride.promisedSpouse);
+			Assert.True(bride.spouse == null || bride.spouse == groom);
+		}
+	}
+
+	/// <summary>The seat's bribe as typed in the voting window; one under the seat's minimum is handed back.</summary>
+	static float Bribe(MayorElectionGame game, int seat, float amount)
+	{
+		MayorElectionVotingWindow voting = Game.ui.electionUI.votingWindow;
+		game.SelectPortrait(seat);
+		voting.briberyInputField.text = (amount - 1).ToString();
+		voting.SetBribery();
+		voting.ConfirmWindow();
+		Assert.Equal(0, Get<CandidateElectionData>(game, "ced1").influences[seat].bribery);
+		game.SelectPortrait(seat);
+		voting.briberyInputField.text = amount.ToString();
+		voting.SetBribery();
+		voting.ConfirmWindow();
+		Assert.True(Get<CandidateElectionData>(game, "ced1").influences[seat].lockedBribe);
+		return amount;
+	}
+
+	[Fact]
+	public void AFactionCouncilsGatheringGoesToWarBansLaysCustomsAndChangesTheChair()
+	{
+		NewGame();
+		// The councils start on the next frame, as the engine starts new components.
+		GameHost.Frame();
+		FactionCouncil denmark = Council(factions.danmark);
+		Town town = TownManager.instance.townIDs.Values.Single(t => t.mayor.faction == factions.danmark);
+		PlayerTrader english = Councils.CouncilFamilies.First(f => f.council == Council(factions.england)).playerTrader;
+		PlayerTrader french = Councils.CouncilFamilies.First(f => f.council == Council(factions.france)).playerTrader;
+		goodId grain = goodId.grain;
+		goodId other = town.market.stocklist.Keys.First(g => g != grain);
+
+		// England and France deliver to the town; England stands first there, so its trade counts toward a
+		// ban, France's toward customs.
+		town.SellGood(english, grain, 5000, english.GetComponent<Family>().paterfamilias, 0);
+		town.SellGood(french, other, 3000, french.GetComponent<Family>().paterfamilias, 0);
+		town.Council.CouncilTownData.CouncilDiplomacy.ChangeStanding(factions.england, 10000);
+		// The Hanse's ships attacked Denmark's as often as war takes.
+		for (int i = 0; i < Game.generalConfig.numAttacksForWar; i++)
+			denmark.NotifyShipAttackedBy(factions.hanse);
+		Set(denmark, "numMonthsUntilFactionGathering", 1);
+		// Another Danish family leads in standing and has the town's mayor: it takes the chair.
+		Family chair = denmark.chairFamily;
+		Assert.Same(chair, town.mayor.family);
+		Family rising = denmark.CouncilFactionData.familyDiplomacy.GetSortedStandings().First(f => f.Key != chair).Key;
+		denmark.CouncilFactionData.familyDiplomacy.ChangeStanding(rising, 9000);
+		town.mayor = rising.paterfamilias;
+
+		NextMonth();
+
+		Assert.Equal(FactionRelationship.War, denmark.GetRelationShipTo(factions.hanse));
+		CCouncilAction ban = denmark.CouncilFactionData.tradeEvents[grain];
+		Assert.IsType<TradeBanSell>(ban);
+		Assert.Equal(factions.england, ban.TargetFaction);
+		Assert.True(denmark.IsGoodBannedToSell(grain, english));
+		CustomSell customs = Assert.IsType<CustomSell>(denmark.CouncilFactionData.tradeEvents[other]);
+		Assert.Equal(factions.france, customs.TargetFaction);
+		Assert.InRange(customs.CustomValue, Game.generalConfig.minLowCustomsPercent / 100f, Game.generalConfig.maxHighCustomsPercent / 100f);
+		Assert.Equal(2, denmark.CouncilFactionData.tradeEvents.Count);
+		Assert.Equal(12, Get<int>(denmark, "numMonthsUntilFactionGathering"));
+		Assert.Same(rising, denmark.chairFamily);
+		Assert.Equal(36, denmark.numMonthsUntilFamilyIsRevoked);
+	}
+
+	/// <summary>The slot's add button: the slot subscribes to the ban and customs window, which its button opens.</summary>
+	static CouncilBanAndCustomsWindow AddTo(CouncilBansAndCustoms slot, goodId good)
+	{
+		CouncilBanAndCustomsWindow window = slot.banAndCustomsWindow;
+		slot.OnAddClicked();
+		window.ShowWindow();
+		// The list of the last opening is destroyed at the end of the frame, before the player picks.
+		GameHost.Frame();
+		window.objectContainer.GetComponentsInChildren<GoodSelectionItem>().Single(item => Get<goodId>(item, "good").Equals(good)).OnItemClick();
+		return window;
+	}
+
+	[Fact]
+	public void AsChairThePlayerDecidesTheHansesBansCustomsAndRelationshipsOrUndoesThem()
+	{
+		NewGame();
+		GameHost.Frame();
+		FactionCouncil hanse = Council(factions.hanse);
+		HanseCouncil window = Game.ui.hanseCouncilController;
+		goodId grain = goodId.grain;
+		goodId other = Game.mBaseGoods.Keys.First(g => !g.Equals(grain) && !Game.IsAmericanGood(g));
+		// The family convokes the Hanse from the drop-down list and takes the chair.
+		Game.ui.dropDownList.MakePlayerFamilyChairFamily();
+		Assert.Same(Game.playerFamily, hanse.chairFamily);
+
+		window.ShowWindow();
+		Assert.False(Get<bool>(window.buttonGatherCouncil, "inactive"));
+		window.GatheredHanseCouncil();
+		Assert.Equal(12, hanse.numMonthsUntilNextPlayerCouncilPossible);
+		int england = 0, france = 1, netherland = 2, spain = 4;
+
+		// A sell ban on England, buy customs of 15% on France, war with the Netherlands.
+		CouncilBanAndCustomsWindow choice = AddTo(window.bans[england], grain);
+		choice.OnSellToggleClicked();
+		choice.OnOkClicked();
+		choice = AddTo(window.customs[france], other);
+		choice.customsSlider.value = 15;
+		choice.OnOkClicked();
+		window.relationships[netherland].OnPreviousRelationship();
+		Assert.Equal(FactionRelationship.Diplomatic, window.relationships[netherland].currentRelationship);
+		window.relationships[netherland].OnNextRelationship();
+		window.relationships[netherland].OnNextRelationship();
+		Assert.Equal(FactionRelationship.War, window.relationships[netherland].currentRelationship);
+		// One relationship change at a time: the others are locked.
+		Assert.False(window.relationships[spain].elementActive);
+		// A customs rule on Spain drops France's (one customs change at a time); it is removed again.
+		AddTo(window.customs[spain], grain).OnOkClicked();
+		Assert.Equal((goodId)(-1), window.customs[france].good);
+		window.customs[spain].OnRemoveClicked();
+		Assert.Equal((goodId)(-1), window.customs[spain].good);
+
+		// Undo brings back the council as stored.
+		window.OnUndoClicked();
+		Assert.All(window.bans.Concat(window.customs), slot => Assert.Equal((goodId)(-1), slot.good));
+		Assert.Equal(FactionRelationship.Neutral, window.relationships[netherland].currentRelationship);
+
+		choice = AddTo(window.bans[england], grain);
+		choice.OnSellToggleClicked();
+		choice.OnOkClicked();
+		choice = AddTo(window.customs[france], other);
+		choice.customsSlider.value = 15;
+		choice.OnOkClicked();
+		// The customs slot's own button opens the window to edit it; OK keeps the rate.
+		window.customs[france].OnClicked();
+		choice.ShowWindow();
+		choice.OnOkClicked();
+		Assert.Equal(0.15f, window.customs[france].customs, 3);
+		window.relationships[netherland].OnNextRelationship();
+		window.OnOkClicked();
+
+		Assert.False(window.IsOpen);
+		Assert.Equal(2, hanse.CouncilFactionData.tradeEvents.Count);
+		TradeBanSell ban = Assert.IsType<TradeBanSell>(hanse.CouncilFactionData.tradeEvents[grain]);
+		Assert.Equal(factions.england, ban.TargetFaction);
+		CustomBuy customs = Assert.IsType<CustomBuy>(hanse.CouncilFactionData.tradeEvents[other]);
+		Assert.Equal(factions.france, customs.TargetFaction);
+		Assert.Equal(0.15f, customs.CustomValue, 3);
+		Assert.Equal(FactionRelationship.War, hanse.GetRelationShipTo(factions.netherland));
+		Assert.True(Game.willGetAchievementIfWinsNextBattleAgainst[factions.netherland]);
+	}
+
+	static void Gather(FactionCouncil council)
+	{
+		typeof(FactionCouncil).GetMethod("GatherFactionCouncil", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(council, null);
+	}
+
+	/// <summary>
+	/// Diplomatic is better than Neutral, Neutral better than War: a gathering keeps the worse of what the
+	/// other's stance, attacks and bans suggest, and stores only relations with the player's faction.
+	/// </summary>
+	[Fact]
+	public void AGatheringTakesTheWorseRelationshipAndMirrorsAFreshStanceTowardsUs()
+	{
+		NewGame();
+		GameHost.Frame();
+		FactionCouncil denmark = Council(factions.danmark);
+		FactionCouncil hanse = Council(factions.hanse);
+		Assert.True(FactionRelationship.Diplomatic < FactionRelationship.Neutral && FactionRelationship.Neutral < FactionRelationship.War);
+		Assert.Equal(FactionRelationship.Neutral, denmark.GetRelationShipTo(factions.hanse));
+
+		// One attack, under the limit, makes the friendlier pull toward Diplomatic Neutral: no change.
+		denmark.NotifyShipAttackedBy(factions.hanse);
+		Gather(denmark);
+		Assert.Equal(FactionRelationship.Neutral, denmark.GetRelationShipTo(factions.hanse));
+		// Relations between two AI factions are never stored.
+		Assert.All(new[] { factions.england, factions.france, factions.netherland, factions.spain }, f => Assert.Equal(FactionRelationship.Neutral, denmark.GetRelationShipTo(f)));
+
+		// The Hanse turns to war against Denmark: Denmark's next gathering mirrors the fresh stance.
+		hanse.ChangeRelationshipToFaction(factions.danmark, FactionRelationship.War);
+		Assert.Equal(FactionRelationship.War, hanse.GetRelationShipTo(factions.danmark));
+		Gather(denmark);
+		Assert.Equal(FactionRelationship.War, denmark.GetRelationShipTo(factions.hanse));
+	}
+
+	/// <summary>
+	/// A sale in a town of the family's faction raises the family's standing in its council by the per-item
+	/// rate (times a righteous trader's multiplier) and the faction's standing in the town; the other
+	/// standings make room so each council's standings add up to 100, between 0 and 100 each.
+	/// </summary>
+	[Fact]
+	public void StandingsRiseAfterATradeAndStayWithinTheirBoundsAndTotal()
+	{
+		NewGame();
+		Town hamburg = TownOf("id_name_hamburg");
+		FamilyDiplomacy families = Council(factions.hanse).CouncilFactionData.familyDiplomacy;
+		Diplomacy townFactions = hamburg.Council.CouncilTownData.CouncilDiplomacy;
+		Family player = Game.playerFamily;
+		Individual founder = player.paterfamilias;
+		founder.firstTrait = Trait.Righteous;
+		goodId good = hamburg.market.stocklist.Keys.First(g => !g.Equals(hamburg.townSimulation.mostNeededGood));
+		int standing = families.GetStanding(player);
+		float sub = families.GetSubStanding(player) + 400 * Game.familyConfig.familyStandingChangePerTradedItemInHanseTown * Game.familyConfig.righteousStandingMultiplier;
+		int hanseInTown = townFactions.GetStanding(factions.hanse);
+
+		hamburg.SellGood(Game.ControlledPlayer, good, 400, founder, 0);
+
+		Assert.Equal(Mathf.Min(100, standing + (int)(sub / 100)), families.GetStanding(player));
+		Assert.Equal(Mathf.Max(StandingData.LOWER_THRESHOLD, sub % 100), families.GetSubStanding(player), 3);
+		Assert.Equal(100, families.GetSortedStandings().Sum(f => f.Value.Standing));
+		Assert.True(townFactions.GetStanding(factions.hanse) > hanseInTown);
+		Assert.Equal(100, townFactions.GetSortedStandings().Sum(f => f.Value.Standing));
+
+		// Nothing is changed by zero; the bounds hold at both ends.
+		families.ChangeStanding(player, 0);
+		Assert.Equal(100, families.GetSortedStandings().Sum(f => f.Value.Standing));
+		families.ChangeStanding(player, 1000000);
+		Assert.Equal(100, families.GetStanding(player));
+		Assert.All(families.GetSortedStandings().Where(f => f.Key != player), f => Assert.Equal(0, f.Value.Standing));
+		families.ChangeStanding(player, -1000000);
+		Assert.Equal(0, families.GetStanding(player));
+		Assert.True(families.GetSubStanding(player) <= StandingData.UPPER_THRESHOLD);
+		Assert.Equal(100, families.GetSortedStandings().Sum(f => f.Value.Standing));
+	}
 }
