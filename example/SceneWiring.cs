@@ -33,7 +33,8 @@ public static class SceneWiring
 	{
 		{ typeof(MissionButton), c => { Add<Outline>(Get<RawImage>(c, "bgButton").gameObject); Add<StyledButton>(c.gameObject); } },
 		{ typeof(HintButton), c => Add<StyledButton>(c.gameObject) },
-		{ typeof(HintWindow), c => Wire(c.gameObject.AddComponent<TutorialHelpText>()) },
+		{ typeof(HintWindow), c => { Wire(c.gameObject.AddComponent<TutorialHelpText>());
+			foreach (string side in new[] { "parentRight", "parentLeft", "parentMiddle" }) Get<Transform>(c, side).SetParent(c.transform.parent, false); } },
 		{ typeof(LocalizedText), c => Add<Text>(c.gameObject) },
 		{ typeof(PortraitParents), c => Add<ClickOnParents>(c.gameObject) },
 		{ typeof(Portrait), c => Add<BoxCollider>(c.gameObject) },
