@@ -38,6 +38,8 @@ public static partial class GameHost
 		{
 			GameObject go = Build("TownMarketItem", null, typeof(TownMarketItem));
 			go.GetComponent<TownMarketItem>().knownAveragePrice.gameObject.AddComponent<TooltipTrigger>();
+			// The row's own tooltip is the good's information.
+			Get<TooltipTrigger>(go.GetComponent<TownMarketItem>(), "tooltipTrigger").tooltiptype = ToolTipType.goodinfo;
 			return go;
 		});
 		foreach (MarketItemView view in new[] { page.LeftMarketView, page.RightMarketView })

@@ -159,6 +159,19 @@ public class QuestTests
 		Game.ui.ToggleFamilyTree();
 		Assert.False(Game.ui.familyMenuOpen);
 		Assert.IsType<TutorialStepShowGoodInfo>(CurrentStep);
+
+		// The player reads the information of five goods in Luebeck's market.
+		GameHost.ClickTown(luebeck);
+		GameHost.Frame();
+		foreach (TownMarketItem row in Game.ui.townMenuController.GetComponentsInChildren<TownMarketItem>().Take(5))
+		{
+			TooltipTrigger good = Get<TooltipTrigger>(row, "tooltipTrigger");
+			var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+			good.OnPointerEnter(pointer);
+			GameHost.Frame();
+			good.OnPointerExit(pointer);
+		}
+		Assert.IsType<TutorialStepPlayerEarnMoney>(CurrentStep);
 	}
 
 	[Fact]
