@@ -157,4 +157,25 @@ public static partial class GameHost
 		pirates.EnablePirates();
 		return GameController.instance.pirateConvoys[0];
 	}
+
+	/// <summary>
+	/// A convoy of this (AI family's) trader at sea at this position with these ships, set up as the family's AI
+	/// spawns one from the convoy prefab.
+	/// </summary>
+	public static Convoy ConvoyOf(PlayerTrader owner, Vector3 position, params ShipType[] ships)
+	{
+		GameObject convoyObject = (GameObject)Object.Instantiate(Resources.Load("Loadable/ConvoyPrefab"), position, Quaternion.identity);
+		convoyObject.name = owner.Data.ID;
+		Convoy convoy = convoyObject.GetComponent<Convoy>();
+		convoy.owner = owner;
+		convoy.InitMutinyIconController();
+		convoy.InitConvoyEmblem();
+		GameController.instance.OnConvoyCreated(convoy);
+		convoyObject.transform.SetParent(GameController.instance.sceneContent.transform);
+		foreach (ShipType type in ships)
+		{
+			convoy.CreateShip(type);
+		}
+		return convoy;
+	}
 }

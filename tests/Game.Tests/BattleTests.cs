@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -208,5 +210,54 @@ public class BattleTests
 		sink.CalculateDamage(2);
 		sink.ApplyAction();
 		Assert.True(defender.IsDestroyed);
+	}
+
+	/// <summary>
+	/// The player's convoy attacks a Danish family's convoy: Denmark's council counts the Hanse's attack; with the
+	/// attacks of the year at the limit its gathering goes to war with the Hanse, and Danish convoys then attack
+	/// the player's.
+	/// </summary>
+	[Fact]
+	public void AnAttackOnAnotherFactionsConvoyCountsTowardWarAtItsCouncilsGathering()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		Assert.True(GameHost.StartNewGame("Anna"));
+		// The councils start on the next frame.
+		GameHost.Frame();
+		GameController game = GameController.instance;
+		player = GameHost.PlayerConvoy();
+		FactionCouncil denmark = (FactionCouncil)CouncilManager.instance.GetCouncil(factions.danmark);
+		PlayerTrader dane = CouncilManager.instance.CouncilFamilies.First(f => f.council == denmark).playerTrader;
+		Convoy danish = GameHost.ConvoyOf(dane, player.transform.position + new Vector3(3, 0, 0), ShipType.galleon);
+		// The Hanse attacked Danish ships once less than war takes this year.
+		for (int i = 1; i < game.generalConfig.numAttacksForWar; i++)
+			denmark.NotifyShipAttackedBy(factions.hanse);
+		Random.InitState(5);
+
+		player.BattleTarget = danish;
+		Assert.True(GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData is DecisionMessageData, 600));
+		var attacks = SceneWiring.Get<List<Dictionary<factions, int>>>(denmark, "numAttackedShipsInObservedTimeFrame");
+		Assert.Equal(game.generalConfig.numAttacksForWar, attacks.Last()[factions.hanse]);
+		MessageSystem.instance.detailBox.Option2();
+		BattleUI battleUI = game.ui.battleUI;
+		Assert.True(GameHost.RunUntil(() => SceneWiring.Get<BattleResultWindow>(battleUI, "battleResultWindow").gameObject.activeSelf, 600));
+		battleUI.OnResultWindowConfirm();
+		Assert.Equal(FactionRelationship.Neutral, denmark.GetRelationShipTo(factions.hanse));
+
+		// Denmark's gathering: war with the Hanse, told in a message.
+		SceneWiring.Set(denmark, "numMonthsUntilFactionGathering", 1);
+		int month = game.gameMonths + 1;
+		Assert.True(GameHost.RunUntil(() => game.gameMonths >= month, 700));
+		Assert.Equal(FactionRelationship.War, denmark.GetRelationShipTo(factions.hanse));
+
+		// Danish convoys now turn on the player's convoy (a second one spawned beside the first, as the game
+		// splits a convoy).
+		Convoy sibling = game.SpawnSiblingConvoy(danish);
+		sibling.CreateShip(ShipType.galleon);
+		Assert.True(GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData is DecisionMessageData, 600));
+		Assert.Equal("id_message_decision_convoy_attacked_title", MessageSystem.instance.detailBox.currentData.titleKey);
+		// The attacker's name, the family's id, is the message's place.
+		Assert.StartsWith(dane.Data.ID, MessageSystem.instance.detailBox.currentData.locationName);
 	}
 }
