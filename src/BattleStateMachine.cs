@@ -1827,12 +1827,12 @@ public class BattleStateMachine : SerializableNoMonoBehaviour
                 {
 					if (!oldCanShoot && !attack.defender.CanShoot)
 					{
-						fightLog.AddShipImmovable(attack.defender);
+						fightLog.AddShipCanNotShoot(attack.defender);
 					}
 
 					if (!oldCanMove && !attack.defender.CanMove)
 					{
-						fightLog.AddShipCanNotShoot(attack.defender);
+						fightLog.AddShipImmovable(attack.defender);
 					}					
 
 					if (!oldIsEntered && attack.defender.IsEntered)

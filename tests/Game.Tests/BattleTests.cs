@@ -260,4 +260,122 @@ public class BattleTests
 		// The attacker's name, the family's id, is the message's place.
 		Assert.StartsWith(dane.Data.ID, MessageSystem.instance.detailBox.currentData.locationName);
 	}
+
+	/// <summary>The pirates' convoy: one galleon, its crew's morale broken so it cannot fire.</summary>
+	static void HarmlessPirates()
+	{
+		while (pirate.shipList.Count > 0)
+		{
+			Ship ship = pirate.shipList[0];
+			pirate.RemoveShip(ship);
+			Object.Destroy(ship.gameObject);
+		}
+		pirate.CreateShip(ShipType.galleon).shipData.moral = 0;
+	}
+
+	/// <summary>A battle of the two convoys resolved without the board, initialised: the player's side chooses first.</summary>
+	static BattleStateMachine ResolvedBattle()
+	{
+		BattleStateMachine battle = new BattleStateMachine(new BattleInfo(player, pirate) { skip = true });
+		battle.StartBattle();
+		battle.ProcessBattleTurnSkip();
+		Assert.True(battle.CurrentCombatant.IsPlayer);
+		return battle;
+	}
+
+	/// <summary>Steps the resolved battle until the condition holds.</summary>
+	static bool StepUntil(BattleStateMachine battle, System.Func<bool> condition)
+	{
+		for (int step = 0; step < 200 && !condition(); step++)
+			battle.ProcessBattleTurnSkip();
+		return condition();
+	}
+
+	/// <summary>
+	/// The player's side flees: from then on it chooses nothing else and the opponent can't flee; round by round
+	/// the fast ships leave, then the medium, then the slow, each tier's front ships first falling back a row;
+	/// when the last ships leave, the ship that cannot move sinks. No one wins; the fled ships sail on.
+	/// </summary>
+	[Fact]
+	public void AFleeingSideLeavesByItsShipsSpeedsAndSinksTheShipThatCannotMove()
+	{
+		AttackPirates();
+		HarmlessPirates();
+		player.CreateShip(ShipType.galleon);
+		player.CreateShip(ShipType.flute);
+		BattleStateMachine battle = ResolvedBattle();
+		Combatant us = battle.CurrentCombatant;
+		BattleShip[] ships = us.allShips.ToArray();
+		// Fast, medium and slow, all in the front row (board row 5-9), and one without sails.
+		Assert.All(ships, ship => Assert.InRange(ship.pos, 5, 9));
+		ships[0].ship.shipData.speed = 7;
+		ships[1].ship.shipData.speed = 5;
+		ships[2].ship.shipData.speed = 3;
+		ships[3].Sails = 0;
+		int[] start = ships.Select(ship => ship.pos).ToArray();
+
+		us.strategy = BattleStrategy.Flee;
+		battle.ProcessBattleTurnSkip();
+		Assert.True(us.isFleeing);
+		StrategyFlee[] flee = SceneWiring.Get<StrategyFlee[]>(battle, "strategyFlee");
+		Assert.False(flee[1].IsAvailable());
+		Assert.False(SceneWiring.Get<StrategyMaximumDamage[]>(battle, "strategyMaximumDamage")[0].IsAvailable());
+
+		// Each of the player's turns: who has left, who stands where (the row behind is 0-4).
+		(bool[] fled, int[] pos)[] rounds =
+		{
+			(new[] { false, false, false, false }, new[] { start[0] - 5, start[1], start[2], start[3] }),
+			(new[] { true, false, false, false }, new[] { 100, start[1] - 5, start[2], start[3] }),
+			(new[] { true, true, false, false }, new[] { 100, 100, start[2] - 5, start[3] }),
+		};
+		foreach (var round in rounds)
+		{
+			Assert.True(StepUntil(battle, () => battle.CurrentState == BattleStateMachine.States.VisualizeActions));
+			Assert.Equal(round.fled, ships.Select(ship => ship.IsFled).ToArray());
+			Assert.Equal(round.pos, ships.Select(ship => ship.IsFled ? 100 : ship.pos).ToArray());
+			Assert.False(ships[3].IsDestroyed);
+			// The pirates' turn, then the player's.
+			Assert.True(StepUntil(battle, () => battle.CurrentCombatant.IsPlayer && battle.CurrentState == BattleStateMachine.States.StrategyChoice));
+		}
+		Assert.True(StepUntil(battle, () => battle.CurrentState == BattleStateMachine.States.AfterEndBattle));
+		Assert.True(ships[2].IsFled && ships[3].IsDestroyed);
+		Assert.Null(battle.winner);
+		BattleUI battleUI = GameController.instance.ui.battleUI;
+		Assert.Equal(LocalizationManager.instance.GetLocalizedValue("id_battle_result_player_fled"), SceneWiring.Get<BattleResultWindow>(battleUI, "battleResultWindow").battleResultText.text);
+
+		battleUI.OnResultWindowConfirm();
+		Assert.Equal(ships.Take(3).Select(ship => ship.RealShip), player.shipList);
+		Assert.All(ships.Take(3), ship => Assert.False(ship.IsFled));
+	}
+
+	/// <summary>
+	/// A ship whose morale an attack drives under a tenth of its maximum surrenders: it can't fire any more
+	/// (the log says so). The pirates, their only ship surrendered, are outnumbered by three able ships and flee.
+	/// </summary>
+	[Fact]
+	public void AShipWhoseMoraleBreaksSurrendersAndItsOutnumberedSideFlees()
+	{
+		AttackPirates();
+		HarmlessPirates();
+		BattleShip galleon = pirate.shipList[0].battleShip;
+		galleon.Moral = 11;
+		player.CreateShip(ShipType.galleon);
+		foreach (Ship ship in player.shipList)
+			ship.shipData.ammoType = AmmoType.Shrapnel;
+		Assert.Equal(3, player.shipList.Count);
+		Random.InitState(1);
+		BattleStateMachine battle = ResolvedBattle();
+		Combatant pirates = battle.ReactingCombatant;
+
+		battle.CurrentCombatant.strategy = BattleStrategy.MaximumDamage;
+		Assert.True(StepUntil(battle, () => battle.CurrentState == BattleStateMachine.States.VisualizeActions));
+		Assert.True(galleon.Moral < 10 && !galleon.CanShoot && galleon.CanMove);
+		List<string> log = SceneWiring.Get<List<string>>(battle.fightLog, "messages");
+		Assert.Contains(LocalizationManager.instance.GetLocalizedValue("id_fight_log_cannot_shoot").Replace("[STRING]", galleon.RealShip.mName), log);
+
+		Assert.True(StepUntil(battle, () => battle.CurrentState == BattleStateMachine.States.Reaction));
+		Assert.Same(pirates, battle.CurrentCombatant);
+		Assert.Equal(BattleStrategy.Flee, pirates.strategy);
+		Assert.True(pirates.isFleeing);
+	}
 }
