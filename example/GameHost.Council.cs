@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using static SceneWiring;
 
@@ -71,6 +72,16 @@ public static partial class GameHost
 			council.relationshipsTowardsUs[i] = Create<CouncilPolitics>("RelationshipTowardsUs" + i, council.transform);
 			council.bans[i] = Build("Ban" + i, council.transform, typeof(CouncilBansAndCustoms), typeof(StyledButton)).GetComponent<CouncilBansAndCustoms>();
 			council.customs[i] = Build("Customs" + i, council.transform, typeof(CouncilBansAndCustoms), typeof(StyledButton)).GetComponent<CouncilBansAndCustoms>();
+		}
+		// Each slot's add and remove buttons (its children, not the slot's own button) and the slot itself,
+		// which opens it for editing, call the slot.
+		foreach (CouncilBansAndCustoms slot in council.bans.Concat(council.customs))
+		{
+			slot.addGoodButton = Create<StyledButton>("AddGood", slot.transform);
+			slot.removeGoodButton = Create<StyledButton>("RemoveGood", slot.transform);
+			slot.addGoodButton.leftClick.AddListener(slot.OnAddClicked);
+			slot.removeGoodButton.leftClick.AddListener(slot.OnRemoveClicked);
+			slot.GetComponent<StyledButton>().leftClick.AddListener(slot.OnClicked);
 		}
 		council.setBanAndCustomsWindowWindow.goodItemPrefab = Prefab("Host/GoodSelectionItem", typeof(GoodSelectionItem), typeof(StyledButton));
 		// The customs slider runs in percent.

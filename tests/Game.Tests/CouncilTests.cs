@@ -253,12 +253,12 @@ public class CouncilTests
 		Assert.Equal(36, denmark.numMonthsUntilFamilyIsRevoked);
 	}
 
-	/// <summary>The slot's add button: the slot subscribes to the ban and customs window, which its button opens.</summary>
+	/// <summary>The slot's add button: the slot subscribes to the ban and customs window and opens it.</summary>
 	static CouncilBanAndCustomsWindow AddTo(CouncilBansAndCustoms slot, goodId good)
 	{
 		CouncilBanAndCustomsWindow window = slot.banAndCustomsWindow;
-		slot.OnAddClicked();
-		window.ShowWindow();
+		GameHost.Click(slot.addGoodButton);
+		Assert.True(window.IsOpen);
 		// The list of the last opening is destroyed at the end of the frame, before the player picks.
 		GameHost.Frame();
 		window.objectContainer.GetComponentsInChildren<GoodSelectionItem>().Single(item => Get<goodId>(item, "good").Equals(good)).OnItemClick();
@@ -298,11 +298,13 @@ public class CouncilTests
 		Assert.Equal(FactionRelationship.War, window.relationships[netherland].currentRelationship);
 		// One relationship change at a time: the others are locked.
 		Assert.False(window.relationships[spain].elementActive);
-		// A customs rule on Spain drops France's (one customs change at a time); it is removed again.
-		AddTo(window.customs[spain], grain).OnOkClicked();
+		// One customs change at a time: Spain's slot is locked while France's holds one, until that is removed.
+		GameHost.Click(window.customs[spain].addGoodButton);
+		Assert.False(choice.IsOpen);
+		GameHost.Click(window.customs[france].removeGoodButton);
 		Assert.Equal((goodId)(-1), window.customs[france].good);
-		window.customs[spain].OnRemoveClicked();
-		Assert.Equal((goodId)(-1), window.customs[spain].good);
+		AddTo(window.customs[spain], grain).OnOkClicked();
+		Assert.Equal(grain, window.customs[spain].good);
 
 		// Undo brings back the council as stored.
 		window.OnUndoClicked();
@@ -316,8 +318,8 @@ public class CouncilTests
 		choice.customsSlider.value = 15;
 		choice.OnOkClicked();
 		// The customs slot's own button opens the window to edit it; OK keeps the rate.
-		window.customs[france].OnClicked();
-		choice.ShowWindow();
+		GameHost.Click(window.customs[france].GetComponent<StyledButton>());
+		Assert.True(choice.IsOpen);
 		choice.OnOkClicked();
 		Assert.Equal(0.15f, window.customs[france].customs, 3);
 		window.relationships[netherland].OnNextRelationship();

@@ -213,6 +213,8 @@ public class MenuTests
 		FilterWindowController filters = ui.filterWindow;
 		GameHost.Click(ui.statusBar.showFiltersButton);
 		Assert.True(filters.IsOpen);
+		// A row for each category and quality, each with at least one good known before America.
+		Assert.Equal(16, filters.GetComponentsInChildren<GoodQualityFilterItem>().Length);
 		Town luebeck = TownManager.instance.townIDs["id_name_luebeck"];
 		Town kopenhagen = TownManager.instance.townIDs["id_name_kopenhagen"];
 		Assert.Equal(kopenhagen.market.population, kopenhagen.townCrest.populationSlider.value);
