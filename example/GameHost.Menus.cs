@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.UI;
 using static SceneWiring;
 
@@ -51,6 +52,21 @@ public static partial class GameHost
 			Set(cloud.GetComponent<CloudController>(), "speedRange", new Vector2(5, 10));
 			return cloud;
 		}));
+		BuildAmbient(content);
+	}
+
+	/// <summary>The world's ambient life: a whale swimming between its waypoints at sea and a flock of gulls that cry now and then.</summary>
+	static void BuildAmbient(Transform content)
+	{
+		WhaleController whale = Build("Whale", content, typeof(NavMeshAgent), typeof(WhaleController)).GetComponent<WhaleController>();
+		whale.transform.position = new Vector3(-600, 0, 600);
+		whale.waypoints = new[] { NewObject("WhaleWaypoint0", content).transform, NewObject("WhaleWaypoint1", content).transform };
+		whale.waypoints[0].position = new Vector3(-700, 0, 700);
+		whale.waypoints[1].position = new Vector3(-500, 0, 500);
+		BirdSoundController birds = Create<BirdSoundController>("Birds", content);
+		BirdFlockAmbient gulls = Build("Gulls", birds.transform, typeof(AudioSource), typeof(BirdFlockAmbient)).GetComponent<BirdFlockAmbient>();
+		Set(gulls, "soundKey", "ambient_seagull");
+		Get<System.Collections.Generic.List<BirdFlockAmbient>>(birds, "birdSounds").Add(gulls);
 	}
 
 	/// <summary>The map's information in the UI scene: the drop-down lists' rows and the filter window with its toggles.</summary>

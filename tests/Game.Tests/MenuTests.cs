@@ -313,4 +313,21 @@ public class MenuTests
 		GameHost.RunUntil(() => false, 600);
 		Assert.InRange(Object.FindObjectsOfType<CloudController>().Length, clouds.Length + 3, clouds.Length + 6);
 	}
+
+	[Fact]
+	public void TheWhaleSwimsToItsWaypointsAndTheGullsCryNowAndThen()
+	{
+		NewGame();
+		WhaleController whale = Object.FindObjectOfType<WhaleController>();
+		Vector3 start = whale.transform.position;
+		AudioSource gulls = Object.FindObjectOfType<BirdFlockAmbient>().GetComponent<AudioSource>();
+		GameHost.RunUntil(() => false, 60);
+		float swum = Vector3.Distance(start, whale.transform.position);
+		Assert.InRange(swum, 3, 4);
+		Assert.Contains(whale.waypoints, w => Mathf.Abs(Vector3.Distance(w.position, start) - Vector3.Distance(w.position, whale.transform.position) - swum) < 0.01f);
+
+		// The first cry comes within 5 seconds.
+		Assert.True(GameHost.RunUntil(() => gulls.clip != null, 300));
+		Assert.StartsWith("Seagull", gulls.clip.name);
+	}
 }
