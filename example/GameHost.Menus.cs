@@ -67,6 +67,11 @@ public static partial class GameHost
 		BirdFlockAmbient gulls = Build("Gulls", birds.transform, typeof(AudioSource), typeof(BirdFlockAmbient)).GetComponent<BirdFlockAmbient>();
 		Set(gulls, "soundKey", "ambient_seagull");
 		Get<System.Collections.Generic.List<BirdFlockAmbient>>(birds, "birdSounds").Add(gulls);
+		// A road between two towns that horse carts drive along.
+		HorseCartSpawner road = Build("HorseCartRoad", content, typeof(BezierCurve), typeof(HorseCartSpawner)).GetComponent<HorseCartSpawner>();
+		road.GetComponent<BezierCurve>().startPoint = new Vector3(100, 0, 100);
+		road.GetComponent<BezierCurve>().endPoint = new Vector3(120, 0, 100);
+		road.horseCartPrefab = Prefab("Host/HorseCart", typeof(HorseCart));
 	}
 
 	/// <summary>The map's information in the UI scene: the drop-down lists' rows and the filter window with its toggles.</summary>

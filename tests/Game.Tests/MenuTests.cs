@@ -315,7 +315,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void TheWhaleSwimsToItsWaypointsAndTheGullsCryNowAndThen()
+	public void TheWhaleSwimsTheGullsCryAndTheHorseCartsDrive()
 	{
 		NewGame();
 		WhaleController whale = Object.FindObjectOfType<WhaleController>();
@@ -329,5 +329,13 @@ public class MenuTests
 		// The first cry comes within 5 seconds.
 		Assert.True(GameHost.RunUntil(() => gulls.clip != null, 300));
 		Assert.StartsWith("Seagull", gulls.clip.name);
+
+		// The first horse cart sets off within 10 seconds and drives along its road.
+		HorseCartSpawner road = Object.FindObjectOfType<HorseCartSpawner>();
+		Assert.True(GameHost.RunUntil(() => road.carts.Exists(cart => cart.activeSelf), 600));
+		GameObject driving = road.carts.Find(cart => cart.activeSelf);
+		GameHost.RunUntil(() => false, 60);
+		Assert.InRange(driving.transform.position.x, 100.4f, 101f);
+		Assert.Equal(100, driving.transform.position.z, 3);
 	}
 }
