@@ -172,6 +172,17 @@ public class QuestTests
 			good.OnPointerExit(pointer);
 		}
 		Assert.IsType<TutorialStepPlayerEarnMoney>(CurrentStep);
+
+		// The player sells the office's goods to the market, in packages of 100, until the money is earned.
+		MarketMenuPage market = Game.ui.townMenuController.marketMenu;
+		Assert.Equal(MarketItemView.StorageLocation.Kontor, market.RightMarketView.CurrentLocation);
+		Get<UnityEngine.UI.Toggle>(market.marketFilters, "amount100Toggle").isOn = true;
+		foreach (goodId good in luebeck.kontorStorages[Game.playerFamily].storageRoom.Keys.ToArray())
+		{
+			GameHost.ClickRow(GameHost.MarketRow(MarketItemView.StorageLocation.Kontor, good));
+		}
+		Assert.True(Game.ControlledPlayer.Money >= 1900);
+		Assert.IsType<TutorialStepByTransporter>(CurrentStep);
 	}
 
 	[Fact]
