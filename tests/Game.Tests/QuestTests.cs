@@ -183,6 +183,24 @@ public class QuestTests
 		}
 		Assert.True(Game.ControlledPlayer.Money >= 1900);
 		Assert.IsType<TutorialStepByTransporter>(CurrentStep);
+
+		// A cog bought in Luebeck's shipyard; the player then selects its convoy on the map.
+		ShipyardMenuPage shipyard = GameHost.OpenShipyard(luebeck);
+		shipyard.contentShipyard1.GetComponentsInChildren<TownShipyardBuyItem>().First(offer => offer.offer.type == ShipType.cog).ConfirmBuy();
+		GameHost.ConfirmPopup();
+		Convoy convoy = Assert.Single(Game.playerFleet);
+		Assert.IsType<TutorialStepShipMenu>(CurrentStep);
+		GameHost.ClickWorld(convoy);
+		Assert.IsType<TutorialStepShipInfo>(CurrentStep);
+
+		// The founder, recalled from his office, takes command of the cog from his job list.
+		Game.ui.individualView.Init(Game.playerFamily.paterfamilias);
+		GameHost.Click(Game.ui.individualView.recallFromJob);
+		GameHost.Click(Game.ui.individualView.setAsCaptian);
+		GameHost.Frame();
+		Game.ui.individualView.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single().OnClick();
+		Assert.Same(Game.playerFamily.paterfamilias, convoy.FlagShip.Captain);
+		Assert.IsType<TutorialStepLoadShip>(CurrentStep);
 	}
 
 	[Fact]
