@@ -201,6 +201,22 @@ public class QuestTests
 		Game.ui.individualView.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single().OnClick();
 		Assert.Same(Game.playerFamily.paterfamilias, convoy.FlagShip.Captain);
 		Assert.IsType<TutorialStepLoadShip>(CurrentStep);
+
+		// Salt bought from Luebeck's market onto the cog: the market tab shows the docked ship beside the market.
+		goodId salt = Game.mBaseGoods.Values.Where(g => g.mGoodNameID == "salt").Select(g => (goodId)g.mID).Single();
+		market.ShowPage();
+		Assert.Equal(MarketItemView.StorageLocation.Ship, market.RightMarketView.CurrentLocation);
+		GameHost.ClickRow(GameHost.MarketRow(MarketItemView.StorageLocation.Market, salt));
+		Assert.True(convoy.shipList[0].storage.storageRoom[salt].count >= 50);
+		Assert.IsType<TutorialStepFindNowgorod>(CurrentStep);
+
+		// The cog sails to Nowgorod and sells its salt there.
+		Town nowgorod = Town("id_name_nowgorod");
+		SailTo(convoy, nowgorod, 20000);
+		GameHost.ClickTown(nowgorod);
+		GameHost.Frame();
+		GameHost.ClickRow(GameHost.MarketRow(MarketItemView.StorageLocation.Ship, salt));
+		Assert.IsType<TutorialStepExploreNowgorod>(CurrentStep);
 	}
 
 	[Fact]
@@ -313,7 +329,7 @@ public class QuestTests
 	}
 
 	/// <summary>Selects the convoy and right-clicks the town, as the player orders it there, and waits until it docks.</summary>
-	static void SailTo(Convoy convoy, Town town)
+	static void SailTo(Convoy convoy, Town town, int maxFrames = 3000)
 	{
 		if (convoy.docked)
 		{
@@ -323,7 +339,7 @@ public class QuestTests
 		}
 		GameHost.ClickWorld(convoy);
 		GameHost.ClickWorld(town, right: true);
-		Assert.True(GameHost.RunUntil(() => convoy.docked && convoy.shipList.All(s => town.market.shipsInHarborList.Contains(s)), 3000));
+		Assert.True(GameHost.RunUntil(() => convoy.docked && convoy.shipList.All(s => town.market.shipsInHarborList.Contains(s)), maxFrames));
 	}
 
 	[Fact]
