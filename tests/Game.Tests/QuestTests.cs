@@ -210,9 +210,10 @@ public class QuestTests
 		Assert.True(convoy.shipList[0].storage.storageRoom[salt].count >= 50);
 		Assert.IsType<TutorialStepFindNowgorod>(CurrentStep);
 
-		// The cog sails to Nowgorod and sells its salt there.
+		// The cog sails to Nowgorod, at the fastest speed the player picks, and sells its salt there.
 		Town nowgorod = Town("id_name_nowgorod");
-		SailTo(convoy, nowgorod, 20000);
+		Game.ui.statusBar.SetSpeedInternal(3);
+		SailTo(convoy, nowgorod, 5000);
 		GameHost.ClickTown(nowgorod);
 		GameHost.Frame();
 		GameHost.ClickRow(GameHost.MarketRow(MarketItemView.StorageLocation.Ship, salt));
