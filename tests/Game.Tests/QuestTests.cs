@@ -172,6 +172,52 @@ public class QuestTests
 			good.OnPointerExit(pointer);
 		}
 		Assert.IsType<TutorialStepPlayerEarnMoney>(CurrentStep);
+
+		// The player sells the office's goods to the market, in packages of 100, until the money is earned.
+		MarketMenuPage market = Game.ui.townMenuController.marketMenu;
+		Assert.Equal(MarketItemView.StorageLocation.Kontor, market.RightMarketView.CurrentLocation);
+		Get<UnityEngine.UI.Toggle>(market.marketFilters, "amount100Toggle").isOn = true;
+		foreach (goodId good in luebeck.kontorStorages[Game.playerFamily].storageRoom.Keys.ToArray())
+		{
+			GameHost.ClickRow(GameHost.MarketRow(MarketItemView.StorageLocation.Kontor, good));
+		}
+		Assert.True(Game.ControlledPlayer.Money >= 1900);
+		Assert.IsType<TutorialStepByTransporter>(CurrentStep);
+
+		// A cog bought in Luebeck's shipyard; the player then selects its convoy on the map.
+		ShipyardMenuPage shipyard = GameHost.OpenShipyard(luebeck);
+		shipyard.contentShipyard1.GetComponentsInChildren<TownShipyardBuyItem>().First(offer => offer.offer.type == ShipType.cog).ConfirmBuy();
+		GameHost.ConfirmPopup();
+		Convoy convoy = Assert.Single(Game.playerFleet);
+		Assert.IsType<TutorialStepShipMenu>(CurrentStep);
+		GameHost.ClickWorld(convoy);
+		Assert.IsType<TutorialStepShipInfo>(CurrentStep);
+
+		// The founder, recalled from his office, takes command of the cog from his job list.
+		Game.ui.individualView.Init(Game.playerFamily.paterfamilias);
+		GameHost.Click(Game.ui.individualView.recallFromJob);
+		GameHost.Click(Game.ui.individualView.setAsCaptian);
+		GameHost.Frame();
+		Game.ui.individualView.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single().OnClick();
+		Assert.Same(Game.playerFamily.paterfamilias, convoy.FlagShip.Captain);
+		Assert.IsType<TutorialStepLoadShip>(CurrentStep);
+
+		// Salt bought from Luebeck's market onto the cog: the market tab shows the docked ship beside the market.
+		goodId salt = Game.mBaseGoods.Values.Where(g => g.mGoodNameID == "salt").Select(g => (goodId)g.mID).Single();
+		market.ShowPage();
+		Assert.Equal(MarketItemView.StorageLocation.Ship, market.RightMarketView.CurrentLocation);
+		GameHost.ClickRow(GameHost.MarketRow(MarketItemView.StorageLocation.Market, salt));
+		Assert.True(convoy.shipList[0].storage.storageRoom[salt].count >= 50);
+		Assert.IsType<TutorialStepFindNowgorod>(CurrentStep);
+
+		// The cog sails to Nowgorod, at the fastest speed the player picks, and sells its salt there.
+		Town nowgorod = Town("id_name_nowgorod");
+		Game.ui.statusBar.SetSpeedInternal(3);
+		SailTo(convoy, nowgorod, 5000);
+		GameHost.ClickTown(nowgorod);
+		GameHost.Frame();
+		GameHost.ClickRow(GameHost.MarketRow(MarketItemView.StorageLocation.Ship, salt));
+		Assert.IsType<TutorialStepExploreNowgorod>(CurrentStep);
 	}
 
 	[Fact]
@@ -284,7 +330,7 @@ public class QuestTests
 	}
 
 	/// <summary>Selects the convoy and right-clicks the town, as the player orders it there, and waits until it docks.</summary>
-	static void SailTo(Convoy convoy, Town town)
+	static void SailTo(Convoy convoy, Town town, int maxFrames = 3000)
 	{
 		if (convoy.docked)
 		{
@@ -294,7 +340,7 @@ public class QuestTests
 		}
 		GameHost.ClickWorld(convoy);
 		GameHost.ClickWorld(town, right: true);
-		Assert.True(GameHost.RunUntil(() => convoy.docked && convoy.shipList.All(s => town.market.shipsInHarborList.Contains(s)), 3000));
+		Assert.True(GameHost.RunUntil(() => convoy.docked && convoy.shipList.All(s => town.market.shipsInHarborList.Contains(s)), maxFrames));
 	}
 
 	[Fact]
