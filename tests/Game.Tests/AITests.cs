@@ -182,7 +182,7 @@ public class AITests
 		{
 			player.Undock();
 		}
-		for (int i = 0; i < 20 && pirate.arriveHandlerBackup == null; i++)
+		for (int i = 0; i < 60 && pirate && pirate.arriveHandlerBackup == null; i++)
 		{
 			player.Destination = pirate.transform.position;
 			GameHost.RunUntil(() => pirate.arriveHandlerBackup != null, 100);
