@@ -265,9 +265,9 @@ public class TradeTests
 		SceneWiring.Get<ProductionMenuPage>(menu, "productionMenu").ShowPage();
 		ProductionBuildingWindowController window = GameController.instance.ui.productionBuildingWindowController;
 
-		// The weaving mill's linen chain wants 20 flax, which the player sells to the market first; the mill's row's edit button opens the window.
+		// The weaving mill's linen chain wants 20 flax, which the player sells to the market first, enough that traders leave some; the mill's row's edit button opens the window.
 		Assert.Equal(0, luebeck.market.stocklist[Flax].count);
-		luebeck.SellGood(Player, Flax, 20, GameController.instance.playerFamily.paterfamilias, 0f);
+		luebeck.SellGood(Player, Flax, 100, GameController.instance.playerFamily.paterfamilias, 0f);
 		TownProductionItem row = SceneWiring.Get<List<TownProductionItem>>(SceneWiring.Get<ProductionMenuPage>(menu, "productionMenu"), "productionItems")
 			.Find(item => SceneWiring.Get<ProductionBuilding>(item, "currentBuilding").type == productionBuilding.weaving);
 		ProductionData chain = SceneWiring.Get<ProductionBuilding>(row, "currentBuilding").goodsToProduce.Find(d => d.chain.productName == "linen");
