@@ -39,18 +39,7 @@ public class FireEvent : TownEvent
         Town town = Owner.GetComponent<Town>();
         town.townSimulation.ambience.PlayFireSound();
 
-        MessageData data = new MessageData();
-        data.titleKey = "id_message_event_townfire_title";
-        data.locationName = LocalizationManager.instance.GetLocalizedValue(town.name);
-        data.descriptionKey = "id_message_event_townfire";
-        data.location = new MessageLocation(town);
-        data.messageType = MessageDataType.disasters;
-
-        LocalizationDictionaryHelper dictionaryHelper = new LocalizationDictionaryHelper();
-        dictionaryHelper.AddKeyForString(data.locationName, 0);
-        data.replacedValues = dictionaryHelper.KeyValues;
-
-        MessageSystem.instance.AddMessage(data);
+        SendDisasterMessage(town, "id_message_event_townfire_title", "id_message_event_townfire");
     }
 
     public override void EndEvent()

@@ -55,18 +55,7 @@ public class PlagueEvent : TownEvent
             town.AddQuest(medicineQuest, true);
         }
 
-        MessageData data = new MessageData();
-        data.titleKey = "id_message_event_plague_title";
-        data.locationName = LocalizationManager.instance.GetLocalizedValue(town.name);
-        data.descriptionKey = causedByShip ? "id_message_event_plague_ship" : "id_message_event_plague";
-        data.location = new MessageLocation(town);
-        data.messageType = MessageDataType.disasters;
-
-        LocalizationDictionaryHelper dictionaryHelper = new LocalizationDictionaryHelper();
-        dictionaryHelper.AddKeyForString(data.locationName, 0);
-        data.replacedValues = dictionaryHelper.KeyValues;
-
-        MessageSystem.instance.AddMessage(data);
+        SendDisasterMessage(town, "id_message_event_plague_title", causedByShip ? "id_message_event_plague_ship" : "id_message_event_plague");
     }
 
     public override void EndEvent()

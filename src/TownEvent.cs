@@ -51,6 +51,25 @@ public abstract class TownEvent : EventBase
     }
 
     /// <summary>
+    /// Tells the player of the disaster in the town, with the town's name in the text.
+    /// </summary>
+    protected void SendDisasterMessage(Town town, string titleKey, string descriptionKey)
+    {
+        MessageData data = new MessageData();
+        data.titleKey = titleKey;
+        data.locationName = LocalizationManager.instance.GetLocalizedValue(town.name);
+        data.descriptionKey = descriptionKey;
+        data.location = new MessageLocation(town);
+        data.messageType = MessageDataType.disasters;
+
+        LocalizationDictionaryHelper dictionaryHelper = new LocalizationDictionaryHelper();
+        dictionaryHelper.AddKeyForString(data.locationName, 0);
+        data.replacedValues = dictionaryHelper.KeyValues;
+
+        MessageSystem.instance.AddMessage(data);
+    }
+
+    /// <summary>
     /// The visuals are spread again after loading, since coroutines are not saved.
     /// </summary>
     public override void FinalizeSerializationFromSerializer(Serializer serializer)
