@@ -310,10 +310,11 @@ public class QuestTests
 		Town source = Assert.Single(plagueTowns);
 		Assert.Contains(HintManager.HintTrigger.HintPlagueCity, HintManager.instance.TriggeredHints);
 
-		// A crew in good spirits that the plague does not demoralise, so the ship stays sick for its months.
+		// A well-supplied crew in full spirits that the plague does not demoralise, so no monthly roll cures the ship on a long voyage.
 		Game.generalConfig.plagueLossShipMoraleFactor = 1f;
 		Convoy convoy = Game.playerFleet[0];
-		convoy.shipList.ForEach(ship => ship.shipData.moral = 100);
+		convoy.shipList.ForEach(ship => ship.shipData.moral = ship.shipData.maxMoral = 100);
+		convoy.AddSupplies(convoy.TotalSupplySpace);
 		SailTo(convoy, source);
 		Assert.True(convoy.HasPlague);
 		// The nearest town, without medicine in its market, where the sick ship finds no cure.
