@@ -19,13 +19,13 @@ public static partial class GameHost
 		camera.alignSpeed = 90;
 		camera.panSpeedKeyboard = 200;
 		camera.keyboardTurnSpeed = 90;
-		// The border map: blue where the camera may go, which is the whole map here.
+		// The border map: where the camera may go, in the channel each scenario step reads (blue in play, red and green in the tutorial), which is the whole map here.
 		Texture2D border = camera.borderSprite.sprite.texture;
 		for (int x = 0; x < border.width; x++)
 		{
 			for (int y = 0; y < border.height; y++)
 			{
-				border.SetPixel(x, y, new Color(0, 0, 1, 1));
+				border.SetPixel(x, y, new Color(1, 1, 1, 1));
 			}
 		}
 		border.Apply();

@@ -400,13 +400,16 @@ public static partial class GameHost
 		{
 			rows[i] = new PopulationMenuPage.lsWrapper
 			{
-				category = categories[i], transforms = new RectTransform[4], sliders = new Slider[4],
+				category = categories[i], transforms = new RectTransform[4], sliders = new Slider[4], gridPerCategory = new Transform[4],
+				imagePerSlider = new Image[4], textPerSlider = new Text[4],
 				positiveIcon = new Image[4], negativeIcon = new Image[4], satisfiedIcon = new Image[4], notSatisfiedIcon = new Image[4]
 			};
 			for (int j = 0; j < 4; j++)
 			{
 				rows[i].transforms[j] = (RectTransform)NewObject("Row" + i + j, page.transform).transform;
-				Build("Grid", rows[i].transforms[j], typeof(GridLayoutGroup));
+				rows[i].gridPerCategory[j] = Build("Grid", rows[i].transforms[j], typeof(GridLayoutGroup)).transform;
+				rows[i].imagePerSlider[j] = Create<Image>("SliderImage", rows[i].transforms[j]);
+				rows[i].textPerSlider[j] = Create<Text>("SliderText", rows[i].transforms[j]);
 				rows[i].sliders[j] = Build("Slider", rows[i].transforms[j], typeof(Slider), typeof(Image), typeof(Text)).GetComponent<Slider>();
 				rows[i].positiveIcon[j] = Create<Image>("Positive", rows[i].transforms[j]);
 				rows[i].negativeIcon[j] = Create<Image>("Negative", rows[i].transforms[j]);
@@ -415,6 +418,13 @@ public static partial class GameHost
 			}
 		}
 		Set(page, "elementsAndSliders", rows);
+		// The two row heights the icon grids take their cell size from.
+		foreach (string height in new[] { "minHeightCategory", "minHeightCategorySmall" })
+		{
+			Transform template = NewObject(height, page.transform).transform;
+			Build("Grid", template, typeof(GridLayoutGroup));
+			Set(page, height, template);
+		}
 	}
 
 	static void BuildFamilyTree()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -41,6 +42,8 @@ public static class SceneWiring
 		{ typeof(BattleUI), c => Add<ScrollRect>(Get<GameObject>(c, "scrollView")) },
 		{ typeof(IndividualDetailView), c => { foreach (string b in new[] { "openFamilyTreeButton", "setAsCaptian", "setAsAgent", "setAsMayorCandidate", "recallFromJob", "searchForSpouse", "setAsHeir" })
 			Add<TooltipTrigger>(Get<Component>(c, b).gameObject); } },
+		{ typeof(CouncilMenuPage), c => { Set(c, "factions", Enumerable.Range(0, (int)factions._num).Select(i => Create<CouncilFaction>("Faction" + i, c.transform)).ToArray());
+			foreach (string b in new[] { "startAutomaticElection", "startManualElection" }) { Add<StyledButton>(Get<GameObject>(c, b)); Add<TooltipTrigger>(Get<GameObject>(c, b)); } } },
 		{ typeof(StatusBar), c => { Add<StandingAnimation>(Get<Image>(c, "standingImage").gameObject);
 			Set(c, "moneyAnimationPrefab", Prefab("Host/MoneyAnimation", typeof(LerpHelper), typeof(Text))); } },
 	};

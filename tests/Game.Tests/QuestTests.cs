@@ -38,6 +38,8 @@ public class QuestTests
 	{
 		Game.ui.townMenuController.SetTown(town);
 		Game.ui.townMenuController.questMenu.ShowPage();
+		// The rows of an earlier refresh are destroyed at the end of the frame.
+		GameHost.Frame();
 		TownQuestItem item = Game.ui.townMenuController.questMenu.GetComponentsInChildren<TownQuestItem>(true).Single(row => Get<Quest>(row, "quest") == quest);
 		Assert.True(item.button.gameObject.activeSelf);
 		item.CompleteQuest();
@@ -218,6 +220,29 @@ public class QuestTests
 		GameHost.Frame();
 		GameHost.ClickRow(GameHost.MarketRow(MarketItemView.StorageLocation.Ship, salt));
 		Assert.IsType<TutorialStepExploreNowgorod>(CurrentStep);
+
+		// In Nowgorod the player looks at its production, its people and its council, then starts the staged election.
+		Get<ProductionMenuPage>(Game.ui.townMenuController, "productionMenu").ShowPage();
+		Get<PopulationMenuPage>(Game.ui.townMenuController, "populationMenu").ShowPage();
+		CouncilMenuPage council = Get<CouncilMenuPage>(Game.ui.townMenuController, "councilMenu");
+		council.ShowPage();
+		council.StartElection(false);
+		Assert.True(GameHost.RunUntil(() => Object.FindObjectOfType<MayorElectionGame>() != null && Get<bool>(Object.FindObjectOfType<MayorElectionGame>(), "playerTurn"), 3000));
+		MayorElectionGame election = Object.FindObjectOfType<MayorElectionGame>();
+		// The player, for the candidate Bodo, looks at a councilman who does not vote for the Hanse; the bell then ends the round.
+		election.SelectPortrait(Enumerable.Range(2, 5).First(seat => election.gameData.votingLoyalities[seat] != factions.hanse));
+		election.EndPlayerRound();
+		Assert.True(GameHost.RunUntil(() => Game.ui.electionUI.resultWindow.IsOpen, 3000));
+		GameHost.Frame();
+		int ships = convoy.shipList.Count;
+		Game.ui.electionUI.resultWindow.CloseWindow();
+		Assert.Equal(ships + 1, convoy.shipList.Count);
+
+		// The cog and the carrack it was given leave Nowgorod, and the staged pirates attack.
+		GameHost.ClickWorld(convoy);
+		GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -20));
+		Assert.True(GameHost.RunUntil(() => !convoy.docked, 60));
+		Assert.IsType<TutorialStepShipBattle>(CurrentStep);
 	}
 
 	[Fact]
