@@ -71,7 +71,7 @@ public class BattleTests
 	}
 
 	/// <summary>The manual battle chosen in the decision message, on its board at the player's strategy choice.</summary>
-	static BoardController ManualBattle()
+	internal static BoardController ManualBattle()
 	{
 		GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData is DecisionMessageData, 600);
 		MessageSystem.instance.detailBox.Option1();

@@ -243,6 +243,40 @@ public class QuestTests
 		GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -20));
 		Assert.True(GameHost.RunUntil(() => !convoy.docked, 60));
 		Assert.IsType<TutorialStepShipBattle>(CurrentStep);
+
+		// The pirates catch up; the player fights on the board with the strongest strategy, and meets their attacks
+		// without shields, confirming with the knife, until the battle ends.
+		Assert.True(GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData is DecisionMessageData, 3000));
+		BoardController board = BattleTests.ManualBattle();
+		BattleStateMachine battle = board.StateMachine;
+		BattleResultWindow result = Get<BattleResultWindow>(board.ui, "battleResultWindow");
+		while (true)
+		{
+			Assert.True(GameHost.RunUntil(() => result.gameObject.activeSelf || battle.CurrentCombatant.IsPlayer && battle.CurrentState == BattleStateMachine.States.StrategyChoice
+				|| battle.ReactingCombatant.IsPlayer && battle.CurrentState == BattleStateMachine.States.Reaction && Game.currentlySelectedKnife != null, 6000), battle.CurrentState.ToString());
+			if (result.gameObject.activeSelf)
+			{
+				break;
+			}
+			// The battle UI follows the state on the next frame.
+			GameHost.Frame();
+			if (battle.CurrentCombatant.IsPlayer)
+			{
+				// A strategy that has been used must rest for some turns; the player takes the first one ready, fleeing last.
+				BattleStrategy strategy = new[] { BattleStrategy.MaximumDamage, BattleStrategy.EnterFreighters, BattleStrategy.Protection, BattleStrategy.Flee }.First(s => battle.CanStrategyBeSelected(s));
+				GameHost.Click(Get<GameObject>(board.ui, "strategyButtons").GetComponent<StyledButtonGroup>().buttons[(int)strategy - 1]);
+				Assert.True(GameHost.RunUntil(() => battle.CurrentCombatant.strategy == strategy && Game.currentlySelectedKnife != null, 120));
+			}
+			board.confirmKnife.GetComponent<UnityEngine.EventSystems.EventTrigger>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+			GameHost.Frame();
+		}
+		board.ui.OnResultWindowConfirm();
+		Assert.True(GameHost.RunUntil(() => !ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded, 60));
+		// The mission window tells how the battle went; closing it ends the step.
+		Assert.IsType<MissionEndShipBattle>(MissionManager.instance.triggeredMissions.Last());
+		Assert.True(Game.ui.MissionWindow.activeSelf);
+		missionButton.OnPointerClick();
+		Assert.IsType<TutorialStepMarriage>(CurrentStep);
 	}
 
 	[Fact]
