@@ -277,6 +277,23 @@ public class QuestTests
 		Assert.True(Game.ui.MissionWindow.activeSelf);
 		missionButton.OnPointerClick();
 		Assert.IsType<TutorialStepMarriage>(CurrentStep);
+
+		// The other families now have grown sons and daughters: the founder searches a spouse and marries.
+		Individual founder = Game.playerFamily.paterfamilias;
+		Game.ui.individualView.Init(founder);
+		GameHost.Click(Game.ui.individualView.searchForSpouse);
+		Game.ui.individualView.marriageScreen.content.GetComponentsInChildren<MarriageListItem>()[0].Select();
+		GameHost.Click(Game.ui.individualView.decideForSpouse.GetComponent<StyledButton>());
+		Assert.NotNull(founder.spouse);
+		Assert.IsType<MissionMarrySpouse>(MissionManager.instance.triggeredMissions.Last());
+		missionButton.OnPointerClick();
+		Assert.IsType<TutorialStepTutorialEnded>(CurrentStep);
+		Assert.False(Game.preventEvents);
+
+		// Closing the tutorial's last mission hands the game over to the carrot scenario.
+		Assert.True(Game.ui.MissionWindow.activeSelf);
+		missionButton.OnPointerClick();
+		Assert.IsType<CarrotMissionMoney>(CurrentStep);
 	}
 
 	[Fact]
