@@ -334,8 +334,11 @@ public class MenuTests
 		HorseCartSpawner road = Object.FindObjectOfType<HorseCartSpawner>();
 		Assert.True(GameHost.RunUntil(() => road.carts.Exists(cart => cart.activeSelf), 600));
 		GameObject driving = road.carts.Find(cart => cart.activeSelf);
+		float since = Time.time;
 		GameHost.RunUntil(() => false, 60);
-		Assert.InRange(driving.transform.position.x, 100.4f, 101f);
+		// Half a unit for each second of game time, which the game's speed scales.
+		float driven = 0.5f * (Time.time - since);
+		Assert.InRange(driving.transform.position.x, 100 + driven - 0.1f, 100 + driven + 0.05f);
 		Assert.Equal(100, driving.transform.position.z, 3);
 	}
 }

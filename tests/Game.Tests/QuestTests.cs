@@ -386,8 +386,10 @@ public class QuestTests
 		Town source = Assert.Single(plagueTowns);
 		Assert.Contains(HintManager.HintTrigger.HintPlagueCity, HintManager.instance.TriggeredHints);
 
-		// A well-supplied crew in full spirits that the plague does not demoralise, so no monthly roll cures the ship on a long voyage.
+		// A well-supplied crew in full spirits that the plague does not demoralise, and a sickness that lasts a year,
+		// so neither the monthly roll nor the months cure the ship on a long voyage.
 		Game.generalConfig.plagueLossShipMoraleFactor = 1f;
+		Game.generalConfig.plagueDurationShipMin = Game.generalConfig.plagueDurationShipMax = 12;
 		Convoy convoy = Game.playerFleet[0];
 		convoy.shipList.ForEach(ship => ship.shipData.moral = ship.shipData.maxMoral = 100);
 		convoy.AddSupplies(convoy.TotalSupplySpace);
