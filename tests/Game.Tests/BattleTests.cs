@@ -244,6 +244,7 @@ public class BattleTests
 		Assert.True(GameHost.RunUntil(() => SceneWiring.Get<BattleResultWindow>(battleUI, "battleResultWindow").gameObject.activeSelf, 600));
 		battleUI.OnResultWindowConfirm();
 		Assert.Equal(FactionRelationship.Neutral, denmark.GetRelationShipTo(factions.hanse));
+		MessageData shown = MessageSystem.instance.detailBox.currentData;
 
 		// Denmark's gathering: war with the Hanse, told in a message.
 		SceneWiring.Set(denmark, "numMonthsUntilFactionGathering", 1);
@@ -255,7 +256,9 @@ public class BattleTests
 		// splits a convoy).
 		Convoy sibling = game.SpawnSiblingConvoy(danish);
 		sibling.CreateShip(ShipType.galleon);
-		Assert.True(GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData is DecisionMessageData, 600));
+		// A new decision, not the first battle's one that the box may still hold; the Danes may already have attacked
+		// while the month passed.
+		Assert.True(GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData != shown && MessageSystem.instance.detailBox.currentData is DecisionMessageData, 600));
 		Assert.Equal("id_message_decision_convoy_attacked_title", MessageSystem.instance.detailBox.currentData.titleKey);
 		// The attacker's name, the family's id, is the message's place.
 		Assert.StartsWith(dane.Data.ID, MessageSystem.instance.detailBox.currentData.locationName);
