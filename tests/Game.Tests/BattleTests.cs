@@ -89,6 +89,12 @@ public class BattleTests
 		GameHost.Click(group.buttons[strategy - 1]);
 		// The board previews the strategy's moves and attacks, then the knife is clicked.
 		Assert.True(GameHost.RunUntil(() => board.StateMachine.HasPlannedAttacks() && GameController.instance.currentlySelectedKnife != null, 120));
+		ConfirmWithKnife(board);
+	}
+
+	/// <summary>The player clicks the board's knife, which confirms a strategy or a reaction.</summary>
+	internal static void ConfirmWithKnife(BoardController board)
+	{
 		board.confirmKnife.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current));
 	}
 

@@ -239,9 +239,7 @@ public class QuestTests
 		Assert.Equal(ships + 1, convoy.shipList.Count);
 
 		// The cog and the carrack it was given leave Nowgorod, and the staged pirates attack.
-		GameHost.ClickWorld(convoy);
-		GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -20));
-		Assert.True(GameHost.RunUntil(() => !convoy.docked, 60));
+		Undock(convoy);
 		Assert.IsType<TutorialStepShipBattle>(CurrentStep);
 
 		// The pirates catch up; the player fights on the board with the strongest strategy, and meets their attacks
@@ -267,7 +265,7 @@ public class QuestTests
 				GameHost.Click(Get<GameObject>(board.ui, "strategyButtons").GetComponent<StyledButtonGroup>().buttons[(int)strategy - 1]);
 				Assert.True(GameHost.RunUntil(() => battle.CurrentCombatant.strategy == strategy && Game.currentlySelectedKnife != null, 120));
 			}
-			board.confirmKnife.GetComponent<UnityEngine.EventSystems.EventTrigger>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+			BattleTests.ConfirmWithKnife(board);
 			GameHost.Frame();
 		}
 		board.ui.OnResultWindowConfirm();
@@ -413,13 +411,19 @@ public class QuestTests
 	{
 		if (convoy.docked)
 		{
-			GameHost.ClickWorld(convoy);
-			GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -20));
-			Assert.True(GameHost.RunUntil(() => !convoy.docked, 60));
+			Undock(convoy);
 		}
 		GameHost.ClickWorld(convoy);
 		GameHost.ClickWorld(town, right: true);
 		Assert.True(GameHost.RunUntil(() => convoy.docked && convoy.shipList.All(s => town.market.shipsInHarborList.Contains(s)), maxFrames));
+	}
+
+	/// <summary>Selects the docked convoy and sends it to the sea beside the town, and waits until it has left.</summary>
+	static void Undock(Convoy convoy)
+	{
+		GameHost.ClickWorld(convoy);
+		GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -20));
+		Assert.True(GameHost.RunUntil(() => !convoy.docked, 60));
 	}
 
 	[Fact]

@@ -137,9 +137,14 @@ public class ShipTests
 	{
 		Convoy convoy = NewGame();
 		GameHost.ClickWorld(convoy);
+		SailsTenDaysUsing(convoy, convoy.TotalSupplyConsumptionPerDay);
+	}
+
+	/// <summary>The selected convoy is sent out to sea; its first use of supplies is ten days at the given rate.</summary>
+	static void SailsTenDaysUsing(Convoy convoy, float perDay)
+	{
 		GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -300));
 		float before = convoy.SuppliesTotal;
-		float perDay = convoy.TotalSupplyConsumptionPerDay;
 		Assert.True(GameHost.RunUntil(() => convoy.SuppliesTotal < before, 400));
 		Assert.Equal(before - 10 * perDay, convoy.SuppliesTotal, 3);
 	}
@@ -243,10 +248,7 @@ public class ShipTests
 		// An inventive captain stretches the supplies at sea.
 		float perDay = convoy.TotalSupplyConsumptionPerDayWithoutCaptainBuff * GameController.instance.familyConfig.inventiveMultiplier;
 		Assert.True(perDay < convoy.TotalSupplyConsumptionPerDayWithoutCaptainBuff);
-		GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -300));
-		float before = convoy.SuppliesTotal;
-		Assert.True(GameHost.RunUntil(() => convoy.SuppliesTotal < before, 400));
-		Assert.Equal(before - 10 * perDay, convoy.SuppliesTotal, 3);
+		SailsTenDaysUsing(convoy, perDay);
 	}
 
 	[Fact]
