@@ -321,7 +321,7 @@ public class CouncilTests
 		GameHost.Click(window.customs[france].GetComponent<StyledButton>());
 		Assert.True(choice.IsOpen);
 		choice.OnOkClicked();
-		Assert.Equal(0.15f, window.customs[france].customs, 3);
+		Assert.Equal(0.15f, window.customs[france].customs, 0.001f);
 		window.relationships[netherland].OnNextRelationship();
 		window.OnOkClicked();
 
@@ -331,7 +331,7 @@ public class CouncilTests
 		Assert.Equal(factions.england, ban.TargetFaction);
 		CustomBuy customs = Assert.IsType<CustomBuy>(hanse.CouncilFactionData.tradeEvents[other]);
 		Assert.Equal(factions.france, customs.TargetFaction);
-		Assert.Equal(0.15f, customs.CustomValue, 3);
+		Assert.Equal(0.15f, customs.CustomValue, 0.001f);
 		Assert.Equal(FactionRelationship.War, hanse.GetRelationShipTo(factions.netherland));
 		Assert.True(Game.willGetAchievementIfWinsNextBattleAgainst[factions.netherland]);
 	}
@@ -392,7 +392,7 @@ public class CouncilTests
 		hamburg.SellGood(Game.ControlledPlayer, good, 400, founder, 0);
 
 		Assert.Equal(Mathf.Min(100, standing + (int)(sub / 100)), families.GetStanding(player));
-		Assert.Equal(Mathf.Max(StandingData.LOWER_THRESHOLD, sub % 100), families.GetSubStanding(player), 3);
+		Assert.Equal(Mathf.Max(StandingData.LOWER_THRESHOLD, sub % 100), families.GetSubStanding(player), 0.001f);
 		Assert.Equal(100, families.GetSortedStandings().Sum(f => f.Value.Standing));
 		Assert.True(townFactions.GetStanding(factions.hanse) > hanseInTown);
 		Assert.Equal(100, townFactions.GetSortedStandings().Sum(f => f.Value.Standing));

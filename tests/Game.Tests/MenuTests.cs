@@ -118,7 +118,7 @@ public class MenuTests
 		GameHost.Frame();
 		float turned = Yaw();
 		Assert.InRange(turned, -45, -20);
-		Assert.Equal(camera.transform.rotation.eulerAngles.y, ui.compassNeedle.rotation.eulerAngles.z, 1);
+		Assert.Equal(camera.transform.rotation.eulerAngles.y, ui.compassNeedle.rotation.eulerAngles.z, 0.05f);
 
 		GameHost.Click(ui.compassResetButton);
 		Assert.True(GameHost.RunUntil(() => Mathf.Abs(Yaw()) < 0.01f, 120));
@@ -171,8 +171,8 @@ public class MenuTests
 			EngineHost.HoldKey(KeyCode.RightArrow, false);
 			EngineHost.HoldKey(KeyCode.UpArrow, false);
 
-			Assert.Equal(start.x + 100, camera.position.x, 0);
-			Assert.Equal(start.z, camera.position.z, 3);
+			Assert.Equal(start.x + 100, camera.position.x, 1f);
+			Assert.Equal(start.z, camera.position.z, 0.001f);
 		}
 		finally
 		{
@@ -339,6 +339,6 @@ public class MenuTests
 		// Half a unit for each second of game time, which the game's speed scales.
 		float driven = 0.5f * (Time.time - since);
 		Assert.InRange(driving.transform.position.x, 100 + driven - 0.1f, 100 + driven + 0.05f);
-		Assert.Equal(100, driving.transform.position.z, 3);
+		Assert.Equal(100, driving.transform.position.z, 0.001f);
 	}
 }

@@ -146,7 +146,7 @@ public class ShipTests
 		GameHost.ClickSea(convoy.transform.position + new Vector3(0, 0, -300));
 		float before = convoy.SuppliesTotal;
 		Assert.True(GameHost.RunUntil(() => convoy.SuppliesTotal < before, 400));
-		Assert.Equal(before - 10 * perDay, convoy.SuppliesTotal, 3);
+		Assert.Equal(before - 10 * perDay, convoy.SuppliesTotal, 0.001f);
 	}
 
 	[Fact]

@@ -66,7 +66,7 @@ public class TradeTests
 		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Wood));
 		Assert.Equal(stock - 10, luebeck.market.stocklist[Wood].count);
 		Assert.Equal(10, Count(page.CurrentShip.storage, Wood));
-		Assert.Equal(5000 - 10 * buyPrice, Player.Money, 1);
+		Assert.Equal(5000 - 10 * buyPrice, Player.Money, 0.05f);
 		Assert.True(Standing(luebeck) > standing);
 
 		float money = Player.Money;
@@ -74,7 +74,7 @@ public class TradeTests
 		GameHost.ClickRow(GameHost.MarketRow(Place.Ship, Wood));
 		Assert.Equal(0, Count(page.CurrentShip.storage, Wood));
 		Assert.Equal(stock, luebeck.market.stocklist[Wood].count);
-		Assert.Equal(money + 10 * sellPrice, Player.Money, 1);
+		Assert.Equal(money + 10 * sellPrice, Player.Money, 0.05f);
 
 		// A kontor for 2500, shown in the right panel; the market row then buys into it.
 		page.OnBuyKontorButtonClick();
@@ -83,7 +83,7 @@ public class TradeTests
 		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Wood));
 		Assert.Contains(luebeck, GameController.instance.playerFamily.townsWithKontor);
 		Assert.Equal(10, Count(luebeck.kontorStorages[GameController.instance.playerFamily], Wood));
-		Assert.Equal(money + 10 * sellPrice - 2500 - 10 * buyPrice, Player.Money, 1);
+		Assert.Equal(money + 10 * sellPrice - 2500 - 10 * buyPrice, Player.Money, 0.05f);
 	}
 
 	[Fact]
@@ -100,7 +100,7 @@ public class TradeTests
 		Assert.Equal(3, Count(page.CurrentShip.storage, Wood));
 		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Wood));
 		Assert.Equal(3, Count(page.CurrentShip.storage, Wood));
-		Assert.Equal(0.5f * price, Player.Money, 1);
+		Assert.Equal(0.5f * price, Player.Money, 0.01f);
 
 		// Packages of 100 wood (volume 2 each): only what the hold's free volume takes is bought and paid.
 		Player.Money = 5000;
@@ -129,8 +129,8 @@ public class TradeTests
 		float townMoney = kopenhagen.Trader.Money;
 		TradeInformation bought = kopenhagen.BuyGood(Player, good, 10, captain);
 		Assert.Equal(10, bought.count);
-		Assert.Equal(5000 - 10 * customs.finalPrice, Player.Money, 1);
-		Assert.Equal(townMoney + 10 * customs.basicPrice, kopenhagen.Trader.Money, 1);
+		Assert.Equal(5000 - 10 * customs.finalPrice, Player.Money, 0.05f);
+		Assert.Equal(townMoney + 10 * customs.basicPrice, kopenhagen.Trader.Money, 0.05f);
 
 		danes.AddCouncilAction(new TradeBanBuy(good, factions.hanse, factions.danmark));
 		int stock = kopenhagen.market.stocklist[good].count;
@@ -188,9 +188,9 @@ public class TradeTests
 		known.UpdateGoodData(kopenhagen, now, kopenhagen.market.stocklist);
 
 		float remembered = kopenhagen.market.stocklist[Beer].localBuyPrice;
-		Assert.Equal((live + remembered) / (councilTowns.Count + 1), known.GetAverageKnownPrice(Beer, now), 2);
+		Assert.Equal((live + remembered) / (councilTowns.Count + 1), known.GetAverageKnownPrice(Beer, now), 0.005f);
 		float later = councilTowns.Count > 0 ? live / councilTowns.Count : GameController.instance.mBaseGoods[Beer].mBasePrice;
-		Assert.Equal(later, known.GetAverageKnownPrice(Beer, now.AddDays(181)), 2);
+		Assert.Equal(later, known.GetAverageKnownPrice(Beer, now.AddDays(181)), 0.005f);
 	}
 
 	[Fact]
@@ -333,7 +333,7 @@ public class TradeTests
 		float price = hamburg.GetBuyPriceFor(Player, good).finalPrice;
 		GameHost.ClickRow(GameHost.MarketRow(Place.Market, good));
 		Assert.Equal(10, Count(kontor, good));
-		Assert.Equal(money - 10 * price, Player.Money, 1);
+		Assert.Equal(money - 10 * price, Player.Money, 0.05f);
 	}
 
 	[Fact]
