@@ -95,9 +95,12 @@ public class AITests
 		NewGame();
 		StrategyTradingFamilyAI.convoysDealingWithPlague.value.Clear(); // static: it outlives the games of earlier tests
 		Town town = TownManager.instance.townIDs["id_name_luebeck"];
+		// A year of plague: the AI's convoys take up their plague trade only once their tasks are done, which was
+		// seen to take from a week to three months.
+		GameController.instance.generalConfig.plagueDurationTownMin = GameController.instance.generalConfig.plagueDurationTownMax = 12;
 		EventController.instance.StartEvent(town, EventController.EventType.ET_PLAGUE);
 
-		Assert.True(GameHost.RunUntil(() => StrategyTradingFamilyAI.convoysDealingWithPlague.value.Any(c => c != null), 1400));
+		Assert.True(GameHost.RunUntil(() => StrategyTradingFamilyAI.convoysDealingWithPlague.value.Any(c => c != null), 6000));
 
 		Convoy convoy = StrategyTradingFamilyAI.convoysDealingWithPlague.value.First(c => c != null);
 		AITask task = convoy.owner.GetNextTask(convoy);

@@ -260,8 +260,14 @@ public class QuestTests
 			GameHost.Frame();
 			if (battle.CurrentCombatant.IsPlayer)
 			{
-				// A strategy that has been used must rest for some turns; the player takes the first one ready, fleeing last.
-				BattleStrategy strategy = new[] { BattleStrategy.MaximumDamage, BattleStrategy.EnterFreighters, BattleStrategy.Protection, BattleStrategy.Flee }.First(s => battle.CanStrategyBeSelected(s));
+				// A fleeing convoy chooses nothing: its flight goes on by itself.
+				if (battle.CurrentCombatant.isFleeing)
+				{
+					continue;
+				}
+				// A strategy that has been used must rest for some turns, and some are not offered while the pirates flee;
+				// the player takes the first one ready, fleeing last.
+				BattleStrategy strategy = new[] { BattleStrategy.MaximumDamage, BattleStrategy.EnterFreighters, BattleStrategy.Protection, BattleStrategy.Flee }.First(s => battle.IsStrategyAvailable(s) && battle.CanStrategyBeSelected(s));
 				GameHost.Click(Get<GameObject>(board.ui, "strategyButtons").GetComponent<StyledButtonGroup>().buttons[(int)strategy - 1]);
 				Assert.True(GameHost.RunUntil(() => battle.CurrentCombatant.strategy == strategy && Game.currentlySelectedKnife != null, 120));
 			}

@@ -1,5 +1,4 @@
 // Stand-in of the Unity engine for headless runs: Application.
-using System;
 using System.Globalization;
 using System.IO;
 
@@ -7,8 +6,8 @@ namespace UnityEngine
 {
     public static class Application
     {
-        // The StreamingAssets folder beside the program.
-        public static string streamingAssetsPath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets");
+        // The StreamingAssets folder beside the program (and this stand-in's assembly, also where a test runner loads it).
+        public static string streamingAssetsPath => Path.Combine(Path.GetDirectoryName(typeof(Application).Assembly.Location), "StreamingAssets");
 
         public static string persistentDataPath => EngineHost.PersistentDataPath;
 
