@@ -284,7 +284,8 @@ public class MenuTests
 	{
 		UiMain ui = NewGame();
 		GameHost.RunUntil(() => false, 3);
-		TooltipTrigger mostWanted = TownManager.instance.townIDs["id_name_luebeck"].townCrest.tooltipGoodIcon;
+		// A town's crest shows its most wanted good only when it has one.
+		TooltipTrigger mostWanted = TownManager.instance.townIDs.Values.First(town => town.townSimulation.mostNeededGood != 0).townCrest.tooltipGoodIcon;
 		Assert.NotEmpty(mostWanted.tooltipText);
 		var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
 
@@ -334,11 +335,13 @@ public class MenuTests
 		HorseCartSpawner road = Object.FindObjectOfType<HorseCartSpawner>();
 		Assert.True(GameHost.RunUntil(() => road.carts.Exists(cart => cart.activeSelf), 600));
 		GameObject driving = road.carts.Find(cart => cart.activeSelf);
+		// It may have set off while the gulls were awaited.
 		float since = Time.time;
+		float from = driving.transform.position.x;
 		GameHost.RunUntil(() => false, 60);
 		// Half a unit for each second of game time, which the game's speed scales.
 		float driven = 0.5f * (Time.time - since);
-		Assert.InRange(driving.transform.position.x, 100 + driven - 0.1f, 100 + driven + 0.05f);
+		Assert.InRange(driving.transform.position.x, from + driven - 0.1f, from + driven + 0.05f);
 		Assert.Equal(100, driving.transform.position.z, 0.001f);
 	}
 }

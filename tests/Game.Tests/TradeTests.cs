@@ -159,7 +159,7 @@ public class TradeTests
 		wood.count = 0;
 		UnityEngine.Random.InitState(7);
 		calculation.CalculatePrice(luebeck, wood, out float scarceBuy, out float scarceSell);
-		wood.count = stock + 1000;
+		wood.count = stock + 500;
 		UnityEngine.Random.InitState(7);
 		calculation.CalculatePrice(luebeck, wood, out float plentyBuy, out float plentySell);
 
