@@ -448,15 +448,21 @@ public class BoardController : MonoBehaviour {
 				curShip.IsFled = true;
 				Vector3 fleePosition;
 				// The local board position minus 5 indexes the flight arrays. For example, local
-				// position 7 gives flight slot 2. Unlike the preview, there is no clamp here, so
-				// an index outside the array throws.
+				// position 7 gives flight slot 2. As in the preview, a ship leaving from the front
+				// row takes slot 0.
 				var boardPosition = stateMachine.BoardToLocalPosition(curShip.pos, currentFleeAction.owner) - 5; //5 ships (1 line) placed before, so offset is 5 (board positions from 5 to 9)
 
 				if (currentFleeAction.owner == 0) {
 					//fleeing player ship
+					if (boardPosition < 0 || boardPosition >= flightPositionsPlayer.Length) {
+						boardPosition = 0;
+					}
 					fleePosition = flightPositionsPlayer[boardPosition].position;
 				} else {
 					//fleeing opponent ship
+					if (boardPosition < 0 || boardPosition >= flightPositionsAI.Length) {
+						boardPosition = 0;
+					}
 					fleePosition = flightPositionsAI[boardPosition].position;
 				}
 

@@ -358,6 +358,38 @@ public class BattleTests
 	}
 
 	/// <summary>
+	/// On the board, a ship too slow to fall back a row leaves from the front row in the last round of its
+	/// side's flight, to the first flight slot, and the battle ends.
+	/// </summary>
+	[Fact]
+	public void OnTheBoardASlowShipLeavesFromTheFrontRow()
+	{
+		AttackPirates();
+		HarmlessPirates();
+		BoardController board = ManualBattle();
+		BattleStateMachine battle = board.StateMachine;
+		foreach (BattleShip ship in battle.CurrentCombatant.allShips)
+		{
+			ship.ship.shipData.speed = 1;
+		}
+		BattleShip slow = battle.CurrentCombatant.allShips.First(ship => ship.pos >= 5);
+		GameHost.Click(SceneWiring.Get<GameObject>(board.ui, "strategyButtons").GetComponent<StyledButtonGroup>().buttons[(int)BattleStrategy.Flee - 1]);
+		BattleResultWindow result = SceneWiring.Get<BattleResultWindow>(board.ui, "battleResultWindow");
+		while (!result.gameObject.activeSelf)
+		{
+			Assert.True(GameHost.RunUntil(() => result.gameObject.activeSelf || GameController.instance.currentlySelectedKnife != null, 3000), battle.CurrentState.ToString());
+			if (!result.gameObject.activeSelf)
+			{
+				Assert.InRange(slow.pos, 5, 9);
+				ConfirmWithKnife(board);
+				GameHost.Frame();
+			}
+		}
+		Assert.True(slow.IsFled);
+		Assert.Equal(board.flightPositionsPlayer[0].position, board.shipModels[slow].transform.position);
+	}
+
+	/// <summary>
 	/// A ship whose morale an attack drives under a tenth of its maximum surrenders: it can't fire any more
 	/// (the log says so). The pirates, their only ship surrendered, are outnumbered by three able ships and flee.
 	/// </summary>
