@@ -106,6 +106,8 @@ public class TradeTests
 		Player.Money = 5000;
 		SceneWiring.Get<UnityEngine.UI.Toggle>(page.marketFilters, "amount100Toggle").isOn = true;
 		int fits = (int)(page.CurrentShip.storage.FreeVolume / 2);
+		// The market holds more than a package, whatever it started with.
+		luebeck.market.stocklist[Wood].count += 100;
 		int stock = luebeck.market.stocklist[Wood].count;
 		Assert.True(fits < 100 && fits < stock);
 		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Wood));
