@@ -375,23 +375,7 @@ public class BoardController : MonoBehaviour {
 
 		foreach (var fleeAction in fleeActions) {
 			var curCubePos = shipModels[fleeAction.ship].transform.position;
-			// Preview clamps an out-of-range flight slot to 0, so a bad index still draws an arrow
-			// instead of throwing.
-			var boardPosition = stateMachine.BoardToLocalPosition(fleeAction.ship.pos, fleeAction.owner) - 5; //5 ships (1 line) placed before, so offset is 5 (board positions from 5 to 9)
-			Transform fleePosition = null;
-			if (fleeAction.owner == 0) {
-				//fleeing player ship
-				if(boardPosition < 0 || boardPosition >= flightPositionsPlayer.Length) {
-					boardPosition = 0;
-				}
-				fleePosition = flightPositionsPlayer[boardPosition].transform;
-			} else {
-				//fleeing opponent ship
-				if (boardPosition < 0 || boardPosition >= flightPositionsAI.Length) {
-					boardPosition = 0;
-				}
-				fleePosition = flightPositionsAI[boardPosition].transform;
-			}
+			Transform fleePosition = GetFlightPosition(fleeAction);
 
 			RiverArrow arrow = GetMoveArrow();
 			ConnectCubeAndPositionWithArrow(arrow, GetCube(fleeAction.ship), fleePosition.position);
@@ -427,6 +411,22 @@ public class BoardController : MonoBehaviour {
 	/// animating, so the caller must keep calling until it gets true. Order is flee queue, then
 	/// move queue, then attack sequences.
 	/// </summary>
+	/// <summary>
+	/// The flight slot a ship leaves the board to, on its owner's side. The local board position
+	/// minus 5 indexes the flight arrays: for example, local position 7 gives slot 2. A position
+	/// outside the slots, such as a ship leaving from the front row, takes slot 0, so a bad index
+	/// neither throws in the preview nor stops the battle.
+	/// </summary>
+	private Transform GetFlightPosition(FleeAction fleeAction) {
+		var boardPosition = stateMachine.BoardToLocalPosition(fleeAction.ship.pos, fleeAction.owner) - 5; //5 ships (1 line) placed before, so offset is 5 (board positions from 5 to 9)
+		//fleeing player ship or fleeing opponent ship
+		Transform[] flightPositions = fleeAction.owner == 0 ? flightPositionsPlayer : flightPositionsAI;
+		if (boardPosition < 0 || boardPosition >= flightPositions.Length) {
+			boardPosition = 0;
+		}
+		return flightPositions[boardPosition];
+	}
+
 	public bool ApplyActions() {
 		// Attack sequences are built once, on the first call of a playback run, from the attack,
 		// immovable, surrender, enter and destroy queues. Those queues are emptied right after, so
@@ -446,25 +446,7 @@ public class BoardController : MonoBehaviour {
 
 				var curShip = currentFleeAction.ship;
 				curShip.IsFled = true;
-				Vector3 fleePosition;
-				// The local board position minus 5 indexes the flight arrays. For example, local
-				// position 7 gives flight slot 2. As in the preview, a ship leaving from the front
-				// row takes slot 0.
-				var boardPosition = stateMachine.BoardToLocalPosition(curShip.pos, currentFleeAction.owner) - 5; //5 ships (1 line) placed before, so offset is 5 (board positions from 5 to 9)
-
-				if (currentFleeAction.owner == 0) {
-					//fleeing player ship
-					if (boardPosition < 0 || boardPosition >= flightPositionsPlayer.Length) {
-						boardPosition = 0;
-					}
-					fleePosition = flightPositionsPlayer[boardPosition].position;
-				} else {
-					//fleeing opponent ship
-					if (boardPosition < 0 || boardPosition >= flightPositionsAI.Length) {
-						boardPosition = 0;
-					}
-					fleePosition = flightPositionsAI[boardPosition].position;
-				}
+				Vector3 fleePosition = GetFlightPosition(currentFleeAction).position;
 
 				if (!shipModels.ContainsKey(curShip)) {
 					// A fled ship with no model yet is spawned directly at its flight position, so
