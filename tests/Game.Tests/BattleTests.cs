@@ -85,11 +85,16 @@ public class BattleTests
 	/// <summary>The player picks a strategy with its button and confirms it with the knife once the knife is there.</summary>
 	static void PlayStrategy(BoardController board, int strategy)
 	{
-		StyledButtonGroup group = SceneWiring.Get<GameObject>(board.ui, "strategyButtons").GetComponent<StyledButtonGroup>();
-		GameHost.Click(group.buttons[strategy - 1]);
+		ClickStrategy(board, (BattleStrategy)strategy);
 		// The board previews the strategy's moves and attacks, then the knife is clicked.
 		Assert.True(GameHost.RunUntil(() => board.StateMachine.HasPlannedAttacks() && GameController.instance.currentlySelectedKnife != null, 120));
 		ConfirmWithKnife(board);
+	}
+
+	/// <summary>The player clicks a strategy's button in the battle UI.</summary>
+	internal static void ClickStrategy(BoardController board, BattleStrategy strategy)
+	{
+		GameHost.Click(SceneWiring.Get<GameObject>(board.ui, "strategyButtons").GetComponent<StyledButtonGroup>().buttons[(int)strategy - 1]);
 	}
 
 	/// <summary>The player clicks the board's knife, which confirms a strategy or a reaction.</summary>
@@ -373,7 +378,7 @@ public class BattleTests
 			ship.ship.shipData.speed = 1;
 		}
 		BattleShip slow = battle.CurrentCombatant.allShips.First(ship => ship.pos >= 5);
-		GameHost.Click(SceneWiring.Get<GameObject>(board.ui, "strategyButtons").GetComponent<StyledButtonGroup>().buttons[(int)BattleStrategy.Flee - 1]);
+		ClickStrategy(board, BattleStrategy.Flee);
 		BattleResultWindow result = SceneWiring.Get<BattleResultWindow>(board.ui, "battleResultWindow");
 		while (!result.gameObject.activeSelf)
 		{

@@ -268,7 +268,7 @@ public class QuestTests
 				// A strategy that has been used must rest for some turns, and some are not offered while the pirates flee;
 				// the player takes the first one ready, fleeing last.
 				BattleStrategy strategy = new[] { BattleStrategy.MaximumDamage, BattleStrategy.EnterFreighters, BattleStrategy.Protection, BattleStrategy.Flee }.First(s => battle.IsStrategyAvailable(s) && battle.CanStrategyBeSelected(s));
-				GameHost.Click(Get<GameObject>(board.ui, "strategyButtons").GetComponent<StyledButtonGroup>().buttons[(int)strategy - 1]);
+				BattleTests.ClickStrategy(board, strategy);
 				Assert.True(GameHost.RunUntil(() => battle.CurrentCombatant.strategy == strategy && Game.currentlySelectedKnife != null, 120));
 			}
 			BattleTests.ConfirmWithKnife(board);
