@@ -3,7 +3,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>The computer-run traders: the AI trading families, the faction councils' economy view and the pirates.</summary>
-public class AITests
+public class AITests : OwnDocuments
 {
 	static void NewGame()
 	{

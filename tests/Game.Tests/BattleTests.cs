@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-public class BattleTests
+public class BattleTests : OwnDocuments
 {
 	static Convoy player, pirate;
 

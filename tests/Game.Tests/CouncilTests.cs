@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static SceneWiring;
 
-public class CouncilTests
+public class CouncilTests : OwnDocuments
 {
 	static GameController Game { get { return GameController.instance; } }
 	static CouncilManager Councils { get { return CouncilManager.instance; } }

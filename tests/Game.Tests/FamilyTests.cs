@@ -3,7 +3,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>Family life, the player's family choices, family jobs and the family tree, run from a new game.</summary>
-public class FamilyTests
+public class FamilyTests : OwnDocuments
 {
 	static PlayerFamily Family => GameController.instance.playerFamily;
 	static UiMain Ui => GameController.instance.ui;

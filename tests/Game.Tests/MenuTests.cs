@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class MenuTests
+public class MenuTests : OwnDocuments
 {
 	static UIPersistentSceneController Persistent()
 	{

@@ -4,7 +4,7 @@ using Xunit;
 using static SceneWiring;
 
 /// <summary>Quests, scenarios and missions, the tutorial, plague and fire, America, messages and hints.</summary>
-public class QuestTests
+public class QuestTests : OwnDocuments
 {
 	static GameController Game => GameController.instance;
 

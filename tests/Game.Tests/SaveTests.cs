@@ -5,22 +5,8 @@ using UnityEngine;
 using Xunit;
 using static SceneWiring;
 
-public class SaveTests : IDisposable
+public class SaveTests : OwnDocuments
 {
-	readonly string documents = Path.Combine(Path.GetTempPath(), "save-tests-" + Guid.NewGuid().ToString("N"));
-
-	public SaveTests()
-	{
-		Directory.CreateDirectory(documents);
-		GameHost.UseDocumentsFolder(documents);
-	}
-
-	public void Dispose()
-	{
-		GameHost.UseDocumentsFolder(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
-		Directory.Delete(documents, true);
-	}
-
 	string SaveFolder => Path.Combine(documents, "Hanse");
 
 	static void NewGame()

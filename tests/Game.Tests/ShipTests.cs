@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
-public class ShipTests
+public class ShipTests : OwnDocuments
 {
 	readonly ITestOutputHelper output;
 	public ShipTests(ITestOutputHelper output) { this.output = output; }

@@ -3,7 +3,7 @@ using Xunit;
 // The engine stand-in holds one world at a time: the tests run one after another.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class StartTests
+public class StartTests : OwnDocuments
 {
 	[Fact]
 	public void BootShowsTheMainMenu()
@@ -35,7 +35,7 @@ public class StartTests
 	}
 }
 
-public class LocalizationTests
+public class LocalizationTests : OwnDocuments
 {
 	[Fact]
 	public void PlaceholdersAreFilledInTheChosenLanguage()

@@ -6,7 +6,7 @@ using Xunit;
 using Place = MarketItemView.StorageLocation;
 
 /// <summary>Trading at a town market, prices, the town's month and spoiling, as the host runs them.</summary>
-public class TradeTests
+public class TradeTests : OwnDocuments
 {
 	static readonly goodId Beer = 8u;
 	static readonly goodId Herring = 5u;
