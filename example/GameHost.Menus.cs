@@ -117,18 +117,32 @@ public static partial class GameHost
 
 	/// <summary>
 	/// The developer menu with its tabs, hidden until its status-bar button (shown by the key
-	/// sequence) toggles it.
+	/// sequence) toggles it. A button for each tab, and on each tab a button for each of its
+	/// handlers, named after the handler: the game's, the town's, the convoy's, the family member's.
 	/// </summary>
 	static void BuildDeveloperMenu(UiMain ui)
 	{
 		Object.Destroy(ui.developerMenu.gameObject);
 		GameObject menu = NewObject("DeveloperMenu", ui.transform);
 		menu.SetActive(false);
-		ui.developerMenu = menu.AddComponent<DeveloperUI>();
-		ui.developerMenu.tabs = new GameObject[4];
+		DeveloperUI developer = ui.developerMenu = menu.AddComponent<DeveloperUI>();
+		string[][] handlers =
+		{
+			new[] { "UnlockAmerica", "TogglePirates", "ToggleImmortal", "GetReputation", "AddMoney", "ToggleCamBorders", "AddCustomToTown", "BanGoodsFromTown" },
+			new[] { "AddPeopleToTown", "RemovePeopleFromTown", "InitElection", "StartElectionGame", "DebugPrintPriceList" },
+			new[] { "InitBattle" },
+			new[] { "MarryRandom", "HaveAChild", "Die", "AgeOneYear", "AgeTo20", "Get5Daughters20YearsOld" },
+		};
+		developer.tabs = new GameObject[4];
 		for (int i = 0; i < 4; i++)
 		{
-			ui.developerMenu.tabs[i] = NewObject("Tab" + i, menu.transform);
+			int tab = i;
+			developer.tabs[i] = NewObject("Tab" + i, menu.transform);
+			Create<StyledButton>("SetTab" + i, menu.transform).leftClick.AddListener(() => developer.SetTab(tab));
+			foreach (string handler in handlers[i])
+			{
+				Listen(Create<StyledButton>(handler, developer.tabs[i].transform), developer, handler);
+			}
 		}
 		Wire(ui.developerMenu);
 		menu.SetActive(true);

@@ -17,6 +17,11 @@ public static partial class GameHost
 		HintManager hints = UnityEngine.Object.FindObjectOfType<HintManager>();
 		hints.hints = Array.ConvertAll((HintManager.HintTrigger[])Enum.GetValues(typeof(HintManager.HintTrigger)),
 			trigger => new Hint { trigger = trigger, baseTextID = "id_" + trigger.ToString().ToLowerInvariant() });
+		// The hint button opens its window, whose arrows page through the triggered hints.
+		Listen(hints.hintButton.GetComponent<StyledButton>(), hints.hintButton, "OnPointerClick");
+		HintWindow hintWindow = Get<HintWindow>(hints.hintButton, "hintWindow");
+		Listen(Get<StyledButton>(hintWindow, "buttonLeft"), hintWindow, "PreviousHint");
+		Listen(Get<StyledButton>(hintWindow, "buttonRight"), hintWindow, "NextHint");
 
 		container.tutorialScenario = EngineHost.RegisterPrefab("Loadable/TutorialScenario", () =>
 		{
@@ -34,6 +39,40 @@ public static partial class GameHost
 			battle.ambushPoint = pirates.ambushpointsEuropa[0].gameObject;
 			return tutorial.gameObject;
 		});
+	}
+
+	/// <summary>
+	/// The mission button and its window's arrows, a message box's click, and the detail box's
+	/// buttons: its options, delete, the arrows between the box's messages and the focus.
+	/// </summary>
+	static void BuildMessageWindows(UiMain ui, MissionButton missionButton)
+	{
+		Set(ui, "missionButton", missionButton.GetComponent<StyledButton>());
+		Listen(missionButton.GetComponent<StyledButton>(), missionButton, "OnPointerClick");
+		MissionWindow missionWindow = Get<MissionWindow>(missionButton, "missionWindow");
+		Listen(Get<StyledButton>(missionWindow, "buttonLeft"), missionWindow, "PreviousMission");
+		Listen(Get<StyledButton>(missionWindow, "buttonRight"), missionWindow, "NextMission");
+
+		Listen(ui.messageSystem.messageBoxPrefab.GetComponent<StyledButton>(), ui.messageSystem.messageBoxPrefab.GetComponent<MessageBox>(), "LeftClick");
+		MessageDetailBox box = ui.messageSystem.detailBox;
+		string[] options = { "Option1", "Option2", "Option3" };
+		GameObject[] buttons = { box.button1, box.button2, box.button3, box.focus };
+		for (int i = 0; i < buttons.Length; i++)
+		{
+			StyledButton button = buttons[i].AddComponent<StyledButton>();
+			Wire(button);
+			Listen(button, box, i < options.Length ? options[i] : "FocusOnLocation");
+		}
+		Listen(box.deleteButton, box, "DeleteCurrentMessage");
+		box.indexButtonLeft.leftClick.AddListener(() => box.ChangeIndex(-1));
+		box.indexButtonRight.leftClick.AddListener(() => box.ChangeIndex(1));
+	}
+
+	/// <summary>The info window's OK button, which runs its callback and closes it.</summary>
+	static void BuildInfoWindow(UIPersistentSceneController controller)
+	{
+		InfoController info = Get<InfoController>(controller, "infoController");
+		Listen(Create<StyledButton>("OKButton", info.transform), info, "OnOKClick");
 	}
 
 	/// <summary>The letter window the UI holds, whose button closes the letter.</summary>
@@ -54,12 +93,13 @@ public static partial class GameHost
 		letter.lateDateID = "id_tut_fathers_letter_date_late";
 	}
 
-	/// <summary>The town menu's task row, as the task page's prefab holds it, with its reward slots.</summary>
+	/// <summary>The town menu's task row, as the task page's prefab holds it, with its reward slots and the button that completes the task.</summary>
 	static void BuildTaskPage(QuestMenuPage page)
 	{
 		Set(page, "questPrefab", EngineHost.RegisterPrefab("Host/TownQuestItem", () =>
 		{
 			GameObject row = Build("TownQuestItem", null, typeof(TownQuestItem));
+			Listen(row.GetComponent<TownQuestItem>().button, row.GetComponent<TownQuestItem>(), "CompleteQuest");
 			// Slots for the rewards and penalties of a task.
 			row.GetComponent<TownQuestItem>().rewards = Array.ConvertAll(new int[4], i => Create<QuestBonusAndMalus>("Reward" + i, row.transform));
 			return row;

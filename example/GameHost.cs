@@ -172,6 +172,7 @@ public static partial class GameHost
 		Wire(optionsMenu);
 		Set(controller, "optionsMenuController", optionsMenu);
 		Wire(controller);
+		BuildInfoWindow(controller);
 		BuildSaveWindows(controller);
 		BuildCredits(controller);
 	}
@@ -365,7 +366,11 @@ public static partial class GameHost
 		Wire(missionButton);
 		Get<MissionWindow>(missionButton, "missionWindow").button = missionButton;
 		MissionManager.instance.missionButton = missionButton;
-		ui.messageSystem.messageBoxPrefab = Prefab("Host/MessageBox", typeof(MessageBox), typeof(TooltipTrigger));
+		// UiMain's mission window is the mission button's.
+		UnityEngine.Object.Destroy(ui.MissionWindow);
+		ui.MissionWindow = Get<MissionWindow>(missionButton, "missionWindow").gameObject;
+		ui.messageSystem.messageBoxPrefab = Prefab("Host/MessageBox", typeof(MessageBox), typeof(TooltipTrigger), typeof(StyledButton));
+		BuildMessageWindows(ui, missionButton);
 		// The speed buttons: pause, normal, fast, fastest.
 		StyledButtonGroup speedGroup = Get<StyledButtonGroup>(ui.statusBar, "speedGroup");
 		speedGroup.buttons = new StyledButton[4];

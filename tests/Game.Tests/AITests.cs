@@ -199,15 +199,15 @@ public class AITests : OwnDocuments
 	public void TheDeveloperToggleTurnsPiratesOffAndBackOnWithARaidAtOnce()
 	{
 		NewGame();
-		DeveloperUI developer = GameController.instance.ui.developerMenu;
+		StyledButton togglePirates = MenuTests.DeveloperButton("TogglePirates");
 		Assert.True(RunMonths(1));
 
-		developer.TogglePirates();
+		GameHost.Click(togglePirates);
 		// Switched off, the spawn delay is 0: a raid would start within the month.
 		Assert.True(RunMonths(2));
 		Assert.Empty(GameController.instance.pirateConvoys);
 
-		developer.TogglePirates();
+		GameHost.Click(togglePirates);
 		Assert.Single(GameController.instance.pirateConvoys);
 	}
 }

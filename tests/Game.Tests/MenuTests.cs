@@ -255,10 +255,37 @@ public class MenuTests : OwnDocuments
 		Assert.True(ui.developerMenu.gameObject.activeInHierarchy);
 
 		float money = GameController.instance.ControlledPlayer.Money;
-		ui.developerMenu.AddMoney();
+		GameHost.Click(DeveloperButton("AddMoney"));
 		Assert.Equal(money + 500, GameController.instance.ControlledPlayer.Money);
-		ui.developerMenu.TogglePirates();
-		Assert.False(SceneWiring.Get<bool>(GameController.instance.pirateController, "priatesEnabled"));
+		GameHost.Click(DeveloperButton("SetTab3"));
+		Assert.True(ui.developerMenu.tabs[3].activeSelf);
+		Assert.False(ui.developerMenu.tabs[0].activeSelf);
+		ui.currentSelectedIndividual = GameController.instance.playerFamily.paterfamilias;
+		int age = ui.currentSelectedIndividual.age;
+		GameHost.Click(DeveloperButton("AgeOneYear"));
+		Assert.Equal(age + 12, ui.currentSelectedIndividual.age);
+	}
+
+	/// <summary>The developer menu's button named after its handler.</summary>
+	public static StyledButton DeveloperButton(string handler)
+	{
+		return GameController.instance.ui.developerMenu.GetComponentsInChildren<StyledButton>(true).Single(button => button.name == handler);
+	}
+
+	[Fact]
+	public void ALoadThatFailsTellsWhyAndItsOKLeadsBackToTheMainMenu()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		IOManager.instance.LoadGame(System.IO.Path.Combine(documents, "missing.sav"));
+		InfoController info = SceneWiring.Get<InfoController>(Persistent(), "infoController");
+		Assert.True(GameHost.RunUntil(() => info.IsOpen, 3000));
+		Assert.Contains("File not found", SceneWiring.Get<UnityEngine.UI.Text>(info, "popupText").text);
+
+		GameHost.Click(info.GetComponentsInChildren<StyledButton>().Single());
+
+		Assert.True(GameHost.RunUntil(() => GameHost.MainMenuShown && !ApplicationManager.instance.IsSceneLoaded(Scenes.WorldmapLoader), 1200));
+		Assert.False(info.IsOpen);
 	}
 
 	[Fact]

@@ -33,7 +33,7 @@ public class QuestTests : OwnDocuments
 		town.kontorStorages[Game.playerFamily].Store(new TradeInformation(good, count, 10f, Game.currentDate, null));
 	}
 
-	/// <summary>Opens the town's task page as the tab's click does and completes the task as its row's button does.</summary>
+	/// <summary>Opens the town's task page as the tab's click does and clicks the task row's button, which is inactive until the task can be completed.</summary>
 	static void CompleteTaskInTown(Town town, Quest quest)
 	{
 		Game.ui.townMenuController.SetTown(town);
@@ -41,8 +41,7 @@ public class QuestTests : OwnDocuments
 		// The rows of an earlier refresh are destroyed at the end of the frame.
 		GameHost.Frame();
 		TownQuestItem item = Game.ui.townMenuController.questMenu.GetComponentsInChildren<TownQuestItem>(true).Single(row => Get<Quest>(row, "quest") == quest);
-		Assert.True(item.button.gameObject.activeSelf);
-		item.CompleteQuest();
+		GameHost.Click(item.button);
 	}
 
 	[Fact]
@@ -144,14 +143,14 @@ public class QuestTests : OwnDocuments
 		Assert.True(Game.ui.letterWindow.activeSelf);
 		GameHost.Click(Game.ui.letterWindow.GetComponent<LetterWindow>().confirmButton);
 		Assert.IsType<TutorialStepMissonButton>(CurrentStep);
-		MissionButton missionButton = Game.ui.statusBar.missionButton.GetComponent<MissionButton>();
-		missionButton.OnPointerClick();
-		missionButton.OnPointerClick();
+		StyledButton missionButton = Game.ui.statusBar.missionButton.GetComponent<StyledButton>();
+		GameHost.Click(missionButton);
+		GameHost.Click(missionButton);
 		Assert.IsType<TutorialStepBecomeCommercialAgent>(CurrentStep);
 
 		// The mission window opened again lets the player be made agent in Luebeck; then back to the world map.
-		missionButton.OnPointerClick();
-		missionButton.OnPointerClick();
+		GameHost.Click(missionButton);
+		GameHost.Click(missionButton);
 		Town luebeck = Town("id_name_luebeck");
 		Game.ui.individualView.Init(Game.playerFamily.paterfamilias);
 		GameHost.Click(Game.ui.individualView.setAsAgent);
@@ -279,7 +278,7 @@ public class QuestTests : OwnDocuments
 		// The mission window tells how the battle went; closing it ends the step.
 		Assert.IsType<MissionEndShipBattle>(MissionManager.instance.triggeredMissions.Last());
 		Assert.True(Game.ui.MissionWindow.activeSelf);
-		missionButton.OnPointerClick();
+		GameHost.Click(missionButton);
 		Assert.IsType<TutorialStepMarriage>(CurrentStep);
 
 		// The other families now have grown sons and daughters: the founder searches a spouse and marries.
@@ -290,13 +289,13 @@ public class QuestTests : OwnDocuments
 		GameHost.Click(Game.ui.individualView.decideForSpouse.GetComponent<StyledButton>());
 		Assert.NotNull(founder.spouse);
 		Assert.IsType<MissionMarrySpouse>(MissionManager.instance.triggeredMissions.Last());
-		missionButton.OnPointerClick();
+		GameHost.Click(missionButton);
 		Assert.IsType<TutorialStepTutorialEnded>(CurrentStep);
 		Assert.False(Game.preventEvents);
 
 		// Closing the tutorial's last mission hands the game over to the carrot scenario.
 		Assert.True(Game.ui.MissionWindow.activeSelf);
-		missionButton.OnPointerClick();
+		GameHost.Click(missionButton);
 		Assert.IsType<CarrotMissionMoney>(CurrentStep);
 	}
 
@@ -460,6 +459,30 @@ public class QuestTests : OwnDocuments
 		Assert.False(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.disasters));
 	}
 
+	[Fact]
+	public void AMessageBoxOpensOnItsClickPagesItsMessagesAndDeletesThem()
+	{
+		NewGame();
+		for (int i = 0; i < 2; i++)
+		{
+			MessageSystem.instance.AddMessage(new MessageData { titleKey = "id_message_event_plague_title", descriptionKey = "id_message_event_plague", messageType = MessageDataType.disasters });
+		}
+		MessageDetailBox detail = MessageSystem.instance.detailBox;
+		GameHost.Click(MessageSystem.instance.activeMessageBoxes[MessageDataType.disasters].GetComponent<StyledButton>());
+		Assert.Equal("2/2", detail.countText.text);
+
+		GameHost.Click(detail.indexButtonLeft);
+		Assert.Equal("1/2", detail.countText.text);
+		GameHost.Click(detail.indexButtonRight);
+		Assert.Equal("2/2", detail.countText.text);
+		GameHost.Click(detail.deleteButton);
+		Assert.Equal("1/1", detail.countText.text);
+		GameHost.Click(detail.deleteButton);
+
+		Assert.False(detail.gameObject.activeSelf);
+		Assert.False(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.disasters));
+	}
+
 	class Answer : MessageCallback
 	{
 		public int calls;
@@ -476,15 +499,17 @@ public class QuestTests : OwnDocuments
 		Assert.True(MessageSystem.instance.detailBox.gameObject.activeSelf);
 		Assert.Equal(0, Time.timeScale);
 
-		MessageSystem.instance.detailBox.Option1();
+		GameHost.Click(MessageSystem.instance.detailBox.button1.GetComponent<StyledButton>());
 
 		Assert.Equal(1, answer.calls);
 		Assert.True(Time.timeScale > 0);
 		Assert.False(MessageSystem.instance.activeMessageBoxes.ContainsKey(MessageDataType.pirates));
 	}
 
+	static string HintText => HintManager.instance.hintWindow.GetComponent<TutorialHelpText>().content.GetComponent<UnityEngine.UI.Text>().text;
+
 	[Fact]
-	public void AHintShowsOnce()
+	public void AHintShowsOnceAndItsWindowPagesThroughTheHints()
 	{
 		NewGame();
 		HintManager.instance.TriggerHint(HintManager.HintTrigger.HintTasks, HintWindow.HintWindowPosition.left);
@@ -493,5 +518,44 @@ public class QuestTests : OwnDocuments
 		Assert.Single(HintManager.instance.TriggeredHints, HintManager.HintTrigger.HintTasks);
 		Assert.True(HintManager.instance.hintWindow.gameObject.activeSelf);
 		Assert.Equal(0, HintManager.instance.GetNumUnreadHints());
+		string tasks = HintText;
+		Assert.Equal(LocalizationManager.instance.GetLocalizedValue("id_hinttasks"), tasks);
+		Assert.DoesNotContain("not found", tasks + HintManager.instance.hintWindow.GetComponent<TutorialHelpText>().title.GetComponent<UnityEngine.UI.Text>().text);
+
+		// The window open shows each new hint; its arrows go back and forth, its button closes and opens it.
+		HintManager.instance.TriggerHint(HintManager.HintTrigger.HintFire, HintWindow.HintWindowPosition.left);
+		string fire = HintText;
+		Assert.NotEqual(tasks, fire);
+		GameHost.Click(Get<StyledButton>(HintManager.instance.hintWindow, "buttonLeft"));
+		Assert.Equal(tasks, HintText);
+		GameHost.Click(Get<StyledButton>(HintManager.instance.hintWindow, "buttonRight"));
+		Assert.Equal(fire, HintText);
+		StyledButton hintButton = HintManager.instance.hintButton.GetComponent<StyledButton>();
+		GameHost.Click(hintButton);
+		Assert.False(HintManager.instance.hintWindow.gameObject.activeSelf);
+		GameHost.Click(hintButton);
+		Assert.True(HintManager.instance.hintWindow.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ANewMissionStaysUnreadUntilItsWindowIsOpenedWhoseArrowsPageThroughTheMissions()
+	{
+		NewGame();
+		Mission[] missions = { new MissionGetMoney("id_mission_getmoney_title", "id_mission_getmoney", 9000), new MissionGetMoney("id_mission_getkontor_title", "id_mission_getmoney", 9000) };
+		foreach (Mission mission in missions)
+		{
+			MissionManager.instance.TriggerMission(mission, false);
+		}
+		Assert.Empty(MissionManager.instance.readMissions);
+
+		GameHost.Click(Game.ui.statusBar.missionButton.GetComponent<StyledButton>());
+		Assert.True(Game.ui.MissionWindow.activeSelf);
+		Assert.Equal(new[] { missions[1] }, MissionManager.instance.readMissions);
+		MissionWindow window = Game.ui.MissionWindow.GetComponent<MissionWindow>();
+		GameHost.Click(Get<StyledButton>(window, "buttonLeft"));
+		Assert.Equal(missions[0].caption, Get<UnityEngine.UI.Text>(window, "caption").text);
+		Assert.Equal(2, MissionManager.instance.readMissions.Count);
+		GameHost.Click(Get<StyledButton>(window, "buttonRight"));
+		Assert.Equal(missions[1].caption, Get<UnityEngine.UI.Text>(window, "caption").text);
 	}
 }
