@@ -463,13 +463,17 @@ public class QuestTests : OwnDocuments
 	public void AMessageBoxOpensOnItsClickPagesItsMessagesAndDeletesThem()
 	{
 		NewGame();
+		Convoy convoy = Game.playerFleet[0];
 		for (int i = 0; i < 2; i++)
 		{
-			MessageSystem.instance.AddMessage(new MessageData { titleKey = "id_message_event_plague_title", descriptionKey = "id_message_event_plague", messageType = MessageDataType.disasters });
+			MessageSystem.instance.AddMessage(new MessageData { titleKey = "id_message_event_plague_title", descriptionKey = "id_message_event_plague", messageType = MessageDataType.disasters, location = new MessageLocation(convoy) });
 		}
 		MessageDetailBox detail = MessageSystem.instance.detailBox;
 		GameHost.Click(MessageSystem.instance.activeMessageBoxes[MessageDataType.disasters].GetComponent<StyledButton>());
 		Assert.Equal("2/2", detail.countText.text);
+		// The focus button takes the camera to the message's convoy.
+		GameHost.Click(detail.focus.GetComponent<StyledButton>());
+		Assert.Same(convoy.transform, Get<Transform>(CameraController.instance, "toFollow"));
 
 		GameHost.Click(detail.indexButtonLeft);
 		Assert.Equal("1/2", detail.countText.text);
