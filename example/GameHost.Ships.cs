@@ -150,7 +150,6 @@ public static partial class GameHost
 	/// <summary>The open confirmation popup's OK button.</summary>
 	public static void ConfirmPopup()
 	{
-		PopupController popup = Get<PopupController>(Controller<UIPersistentSceneController>(Scenes.UIPersistent), "popupController");
-		popup.OnConfirmClick();
+		Click(Button(Get<PopupController>(Controller<UIPersistentSceneController>(Scenes.UIPersistent), "popupController"), "ConfirmButton"));
 	}
 }

@@ -185,6 +185,10 @@ public static partial class GameHost
 		Wire(controller);
 		Get<StyledButton>(window, "newGameButton").leftClick.AddListener(window.OnButtonNewGameClick);
 		Get<StyledButton>(window, "creditsButton").leftClick.AddListener(window.OnButtonCreditsClick);
+		Listen(Get<StyledButton>(window, "continueButton"), window, "OnButtonContinueClick");
+		Listen(Get<StyledButton>(window, "loadGameButton"), window, "OnButtonLoadGameClick");
+		Listen(Get<StyledButton>(window, "optionsButton"), window, "OnButtonOptionsClick");
+		Listen(Get<StyledButton>(window, "exitDesktopButton"), window, "OnButtonExitDesktopClick");
 	}
 
 	static void BuildLoadingScreen()
@@ -301,17 +305,7 @@ public static partial class GameHost
 
 		ConvoyObject("PlayerConvoy", content).GetComponent<Convoy>().owner = human.GetComponent<PlayerTrader>();
 
-		// The pirates: their trader, a convoy prefab, where they spawn and where they lie in wait.
-		PirateManager pirates = Build("PirateManager", content, typeof(PirateManager), typeof(PlayerTrader)).GetComponent<PirateManager>();
-		pirates.owner = pirates.GetComponent<PlayerTrader>();
-		pirates.owner.Data.Faction = factions.pirates;
-		pirates.convoyPrefab = (GameObject)Resources.Load("Loadable/ConvoyPrefab");
-		pirates.spawnpointsEurope = new[] { NewObject("PirateSpawn", pirates.transform).transform };
-		pirates.spawnpointsEurope[0].position = new Vector3(200, 0, 0);
-		pirates.ambushpointsEuropa = new[] { NewObject("Ambush0", pirates.transform).transform, NewObject("Ambush1", pirates.transform).transform };
-		pirates.ambushpointsEuropa[0].position = new Vector3(250, 0, 200);
-		pirates.ambushpointsEuropa[1].position = new Vector3(0, 0, 100);
-		pirates.shipGoods = new[] { "spices", "amber", "wine", "clothes" };
+		PirateManager pirates = PirateObject(content);
 		game.pirateController = pirates;
 		BuildTutorialScenarioAndHints(scenarios.container, pirates);
 		game.convoyPrefab = (GameObject)Resources.Load("Loadable/ConvoyPrefab");
@@ -321,6 +315,22 @@ public static partial class GameHost
 		Wire(game);
 		Wire(towns);
 		Wire(controller);
+	}
+
+	/// <summary>The pirates: their trader, a convoy prefab, where they spawn and where they lie in wait.</summary>
+	static PirateManager PirateObject(Transform parent)
+	{
+		PirateManager pirates = Build("PirateManager", parent, typeof(PirateManager), typeof(PlayerTrader)).GetComponent<PirateManager>();
+		pirates.owner = pirates.GetComponent<PlayerTrader>();
+		pirates.owner.Data.Faction = factions.pirates;
+		pirates.convoyPrefab = (GameObject)Resources.Load("Loadable/ConvoyPrefab");
+		pirates.spawnpointsEurope = new[] { NewObject("PirateSpawn", pirates.transform).transform };
+		pirates.spawnpointsEurope[0].position = new Vector3(200, 0, 0);
+		pirates.ambushpointsEuropa = new[] { NewObject("Ambush0", pirates.transform).transform, NewObject("Ambush1", pirates.transform).transform };
+		pirates.ambushpointsEuropa[0].position = new Vector3(250, 0, 200);
+		pirates.ambushpointsEuropa[1].position = new Vector3(0, 0, 100);
+		pirates.shipGoods = new[] { "spices", "amber", "wine", "clothes" };
+		return pirates;
 	}
 
 	/// <summary>A town as its prefab holds it, with these components besides.</summary>

@@ -17,15 +17,17 @@ public class SaveTests : OwnDocuments
 		GameHost.RunUntil(() => false, 60);
 	}
 
-	/// <summary>The date, money, ships and towns, then the families with their members and money, and the councils.</summary>
+	/// <summary>The date, money, ships and towns, then the families with their members and money, the councils with their families' standings, the kontors each town keeps, and the pirates' trader.</summary>
 	static string World()
 	{
 		GameController game = GameController.instance;
 		string families = string.Join(" ", CouncilManager.instance.CouncilFamilies.Select(f => f.playerTrader.Data.ID + ":" + f.FamilyMembers.Count + ":" + f.playerTrader.Data.Money));
-		string councils = string.Join(" ", CouncilManager.instance.FactionCouncils.Select(c => c.Key + ":" + c.Value.GetMoney()));
+		string councils = string.Join(" ", CouncilManager.instance.FactionCouncils.Select(c => c.Key + ":" + c.Value.GetMoney() + ":"
+			+ string.Join(",", Get<System.Collections.Generic.Dictionary<Family, StandingData>>(c.Value.CouncilFactionData.familyDiplomacy, "familiesStandings").Select(s => s.Key?.familyName + "=" + s.Value.Standing).OrderBy(s => s))));
+		string kontors = string.Join(" ", UnityEngine.Object.FindObjectsOfType<Town>().Select(t => t.name + ":" + string.Join(",", t.kontorStorages.Keys.Select(f => f?.familyName).OrderBy(f => f))).OrderBy(t => t));
 		string[] state = GameHost.StateLine().Split(new[] { " towns:" }, StringSplitOptions.None);
 		return state[0] + " towns:" + string.Join(" ", state[1].Split(' ').OrderBy(t => t)) + " player:" + game.playerFamily.paterfamilias.name + ":" + game.playerFamily.FamilyMembers.Count
-			+ " families: " + families + " councils: " + councils;
+			+ " families: " + families + " councils: " + councils + " kontors: " + kontors + " pirates: " + game.pirateController.owner?.Data.Faction;
 	}
 
 	[Fact]

@@ -47,6 +47,10 @@ namespace UnityEngine
         public static void AddPersistentListener(Events.UnityEventBase unityEvent, Object target, string methodName)
             => unityEvent.AddPersistentCall(target, methodName);
 
+        // One whose method the file gives a constant int argument (a tab's index, a menu's number).
+        public static void AddPersistentListener(Events.UnityEventBase unityEvent, Object target, string methodName, int argument)
+            => unityEvent.AddPersistentCall(target, methodName, argument);
+
         // A key the user presses: down during the next frame, released after it.
         public static void PressKey(KeyCode key) => Input.pressed.Add(key);
 

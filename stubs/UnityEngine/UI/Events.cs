@@ -21,6 +21,8 @@ namespace UnityEngine.Events
         {
             public Object target;
             public string methodName;
+            public bool hasIntArgument;
+            public int intArgument;
         }
 
         // The editor's part (EngineHost.AddPersistentListener): a listener the scene or prefab file holds.
@@ -29,7 +31,13 @@ namespace UnityEngine.Events
             m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
         }
 
-        // Listeners from the file run first, each with the event's argument if its method takes one.
+        // A listener whose method the file gives a constant int argument instead of the event's.
+        internal void AddPersistentCall(Object target, string methodName, int argument)
+        {
+            m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, hasIntArgument = true, intArgument = argument });
+        }
+
+        // Listeners from the file run first, each with its constant argument or the event's if its method takes one.
         internal void InvokePersistent(params object[] args)
         {
             foreach (PersistentCall call in m_PersistentCalls.ToArray())
@@ -37,7 +45,7 @@ namespace UnityEngine.Events
                 if (!Object.IsAlive(call.target)) continue;
                 System.Reflection.MethodInfo method = call.target.GetType().GetMethod(call.methodName,
                     System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
-                method.Invoke(call.target, method.GetParameters().Length == 0 ? null : args);
+                method.Invoke(call.target, method.GetParameters().Length == 0 ? null : call.hasIntArgument ? new object[] { call.intArgument } : args);
             }
         }
 
