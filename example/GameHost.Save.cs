@@ -48,7 +48,9 @@ public static partial class GameHost
 			Listen(Create<StyledButton>("SortDateButton", window.transform), window, "OnSortDateClick");
 		}
 		OptionsMenuController options = Get<OptionsMenuController>(controller, "optionsMenuController");
-		Set(options, "screenResolutionItemPrefab", Prefab("Host/ResolutionItem", typeof(GraphicsListElement), typeof(StyledButton)));
+		GameObject resolution = Prefab("Host/ResolutionItem", typeof(GraphicsListElement), typeof(StyledButton));
+		Listen(resolution.GetComponent<StyledButton>(), resolution.GetComponent<GraphicsListElement>(), "OnClick");
+		Set(options, "screenResolutionItemPrefab", resolution);
 		TabController tabs = options.GetComponent<TabController>();
 		Wire(tabs);
 		// The three tabs (graphics, audio, controls) and each tab's apply and discard buttons.

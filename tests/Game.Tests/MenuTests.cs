@@ -33,23 +33,43 @@ public class MenuTests : OwnDocuments
 	}
 
 	[Fact]
-	public void EscapeOpensTheMenuWhoseMainMenuButtonLeavesTheWorld()
+	public void EscapeClosesTheWindowOnTopAndTheMenusButtonsStartANewGameQuitAndLeaveTheWorld()
 	{
-		GameHost.Boot();
-		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
-		Assert.True(GameHost.StartNewGame("Anna"));
-
-		EngineHost.PressKey(KeyCode.Escape);
-		GameHost.Frame();
+		NewGame();
+		GameHost.RunUntil(() => !ApplicationManager.instance.IsSceneLoaded(Scenes.LoadingScreen), 600);
 		EscapeMenuController menu = SceneWiring.Get<EscapeMenuController>(Persistent(), "escapeMenuController");
+		Type(KeyCode.Escape);
 		Assert.True(menu.IsOpen);
+		GameHost.Click(GameHost.Button(menu, "OptionsButton"));
+		Assert.True(SceneWiring.Get<OptionsMenuController>(Persistent(), "optionsMenuController").IsOpen);
+		Type(KeyCode.Escape);
+		Assert.False(SceneWiring.Get<OptionsMenuController>(Persistent(), "optionsMenuController").IsOpen);
+		// Escape answers the question No.
+		GameHost.Click(GameHost.Button(menu, "QuitButton"));
+		Type(KeyCode.Escape);
+		Assert.False(Persistent().IsPopupOpen());
+		Assert.False(EngineHost.QuitRequested);
+		GameHost.Click(GameHost.Button(menu, "QuitButton"));
+		GameHost.ConfirmPopup();
+		Assert.True(EngineHost.QuitRequested);
+		Type(KeyCode.Escape);
+		Assert.False(menu.IsOpen);
 
-		menu.OnMainMenuClick();
-		SceneWiring.Get<PopupController>(Persistent(), "popupController").OnConfirmClick();
+		Type(KeyCode.Escape);
+		GameController first = GameController.instance;
+		GameHost.Click(GameHost.Button(menu, "NewGameButton"));
+		GameHost.ConfirmPopup();
+		Assert.True(GameHost.RunUntil(() => GameController.instance != null && GameController.instance != first && SceneWiring.Get<bool>(GameController.instance, "gameIsReady") && GameController.instance.ui.characterCreationMenu.gameObject.activeInHierarchy, 3000));
 
+		Type(KeyCode.Escape);
+		GameHost.Click(GameHost.Button(menu, "MainMenuButton"));
+		GameHost.ConfirmPopup();
 		Assert.True(GameHost.RunUntil(() => GameHost.MainMenuShown, 1200));
 		Assert.False(ApplicationManager.instance.IsSceneLoaded(Scenes.WorldmapLoader));
 		Assert.True(GameController.instance == null);
+		EngineHost.QuitRequested = false;
+		GameHost.Click(SceneWiring.Get<StyledButton>(Object.FindObjectOfType<MainMenuController>(), "exitDesktopButton"));
+		Assert.True(EngineHost.QuitRequested);
 	}
 
 	[Fact]

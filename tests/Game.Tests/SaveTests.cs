@@ -30,33 +30,63 @@ public class SaveTests : OwnDocuments
 			+ " families: " + families + " councils: " + councils + " kontors: " + kontors + " pirates: " + game.pirateController.owner?.Data.Faction;
 	}
 
+	static EscapeMenuController Escape => Get<EscapeMenuController>(GameHost.PersistentUI, "escapeMenuController");
+
+	/// <summary>Escape, the menu's save button, the new slot, the name, then save.</summary>
+	static void Save(string name)
+	{
+		GameHost.EscapeMenu();
+		GameHost.Click(Get<StyledButton>(Escape, "saveButton"));
+		GameHost.Frame();
+		SaveController saveWindow = Get<SaveController>(GameHost.PersistentUI, "saveWindowController");
+		GameHost.Click(GameHost.SaveSlots(saveWindow)[0].GetComponent<StyledButton>());
+		Get<UnityEngine.UI.InputField>(saveWindow, "saveGameNameInput").text = name;
+		GameHost.Click(Get<StyledButton>(saveWindow, "saveButton"));
+		GameHost.EscapeMenu();
+		GameHost.RunUntil(() => false, 5);
+	}
+
+	static string[] Names(WindowController window) => GameHost.SaveSlots(window).Select(s => s.info?.header.name).ToArray();
+
 	[Fact]
-	public void TheSaveWindowWritesASaveThatTheLoadWindowBringsBack()
+	public void TheSaveWindowWritesASaveThatTheLoadWindowSortsDeletesAndBringsBack()
 	{
 		NewGame();
 		string saved = World();
-
-		GameHost.EscapeMenu();
-		GameHost.Click(Get<StyledButton>(Get<EscapeMenuController>(GameHost.PersistentUI, "escapeMenuController"), "saveButton"));
-		SaveController saveWindow = Get<SaveController>(GameHost.PersistentUI, "saveWindowController");
-		GameHost.Click(GameHost.SaveSlots(saveWindow)[0].GetComponent<StyledButton>());
-		Get<UnityEngine.UI.InputField>(saveWindow, "saveGameNameInput").text = "before the month";
-		GameHost.Click(Get<StyledButton>(saveWindow, "saveButton"));
-		GameHost.RunUntil(() => false, 5);
-		Assert.Single(Directory.GetFiles(SaveFolder, "Hanse_*.sav"));
-
+		Save("before the month");
 		int month = GameController.instance.gameMonths;
 		GameHost.RunUntil(() => GameController.instance.gameMonths > month, 700);
 		Assert.NotEqual(saved, World());
+		Save("later");
+		Assert.Equal(2, Directory.GetFiles(SaveFolder, "Hanse_*.sav").Length);
 
 		GameHost.EscapeMenu();
-		GameHost.PersistentUI.ShowLoadWindow();
+		GameHost.Click(GameHost.Button(Escape, "LoadButton"));
 		LoadController loadWindow = Get<LoadController>(GameHost.PersistentUI, "loadWindowController");
+		GameHost.Click(GameHost.Button(loadWindow, "SortNameButton"));
+		Assert.Equal(new[] { "before the month", "later" }, Names(loadWindow));
+		GameHost.Click(GameHost.Button(loadWindow, "SortDateButton"));
+		Assert.Equal(new[] { "later", "before the month" }, Names(loadWindow));
+		GameHost.Click(Get<StyledButton>(loadWindow, "cancelButton"));
+		Assert.False(loadWindow.IsOpen);
+
+		GameHost.Click(Get<StyledButton>(Escape, "saveButton"));
+		GameHost.Frame();
+		SaveController saveWindow = Get<SaveController>(GameHost.PersistentUI, "saveWindowController");
+		GameHost.Click(GameHost.SaveSlots(saveWindow).Single(s => s.info?.header.name == "later").GetComponent<StyledButton>());
+		GameHost.Click(Get<StyledButton>(saveWindow, "deleteButton"));
+		GameHost.ConfirmPopup();
+		GameHost.Click(Get<StyledButton>(saveWindow, "cancelButton"));
+		Assert.False(saveWindow.IsOpen);
+		Assert.Single(Directory.GetFiles(SaveFolder, "Hanse_*.sav"));
+
+		GameHost.Click(GameHost.Button(Escape, "LoadButton"));
+		GameHost.Frame();
 		SaveGameSlot slot = GameHost.SaveSlots(loadWindow).Single();
 		Assert.Equal("before the month", slot.info.header.name);
 		GameHost.Click(slot.GetComponent<StyledButton>());
 		GameHost.Click(Get<StyledButton>(loadWindow, "loadButton"));
-		Get<PopupController>(GameHost.PersistentUI, "popupController").OnConfirmClick();
+		GameHost.ConfirmPopup();
 		Assert.True(GameHost.RunUntil(() => !IOManager.instance.isLoadingGame, 3000));
 
 		Assert.Equal(saved, World());
@@ -71,10 +101,29 @@ public class SaveTests : OwnDocuments
 		GameHost.RunUntil(() => false, 5);
 		Assert.True(File.Exists(Path.Combine(SaveFolder, "quicksave.sav")));
 
-		IOManager.instance.BackToMainMenu();
+		GameHost.EscapeMenu();
+		GameHost.Click(GameHost.Button(Escape, "MainMenuButton"));
+		GameHost.ConfirmPopup();
 		Assert.True(GameHost.RunUntil(() => GameHost.MainMenuShown, 600));
-		UnityEngine.Object.FindObjectOfType<MainMenuController>().OnButtonContinueClick();
-		Assert.True(GameHost.RunUntil(() => GameController.instance != null && !IOManager.instance.isLoadingGame, 3000));
+		MainMenuController menu = UnityEngine.Object.FindObjectOfType<MainMenuController>();
+		GameHost.Click(Get<StyledButton>(menu, "loadGameButton"));
+		LoadController loadWindow = Get<LoadController>(GameHost.PersistentUI, "loadWindowController");
+		Assert.Equal("quicksave", GameHost.SaveSlots(loadWindow).Single().info.header.name);
+		GameHost.Click(Get<StyledButton>(loadWindow, "cancelButton"));
+		// The load logs no family lost as a null key.
+		var log = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(log);
+		try
+		{
+			GameHost.Click(Get<StyledButton>(menu, "continueButton"));
+			Assert.True(GameHost.RunUntil(() => GameController.instance != null && !IOManager.instance.isLoadingGame, 3000));
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		Assert.DoesNotContain("Dictionary with invalid key", log.ToString());
 		Assert.Equal(saved, World());
 
 		int month = GameController.instance.gameMonths;
@@ -117,35 +166,41 @@ public class SaveTests : OwnDocuments
 		Assert.Contains("File has wrong version", Get<UnityEngine.UI.Text>(Get<InfoController>(GameHost.PersistentUI, "infoController"), "popupText").text);
 	}
 
+	static OptionsMenuController Options => Get<OptionsMenuController>(GameHost.PersistentUI, "optionsMenuController");
+
+	/// <summary>The options window's tab: 0 graphics, 1 audio, 2 controls.</summary>
+	static void Tab(int tab) => GameHost.Click(Get<GameObject[]>(Options.GetComponent<TabController>(), "tabsBackground")[tab].GetComponent<StyledButton>());
+
+	static void Apply(string tab) => GameHost.Click(Get<StyledButton>(Options, "apply" + tab + "Button"));
+
 	[Fact]
 	public void AppliedOptionsAreWrittenAndReadBackAtTheNextStart()
 	{
 		GameHost.Boot();
 		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
-		UnityEngine.Object.FindObjectOfType<MainMenuController>().OnButtonOptionsClick();
-		OptionsMenuController options = Get<OptionsMenuController>(GameHost.PersistentUI, "optionsMenuController");
-		TabController tabs = options.GetComponent<TabController>();
+		GameHost.Click(Get<StyledButton>(UnityEngine.Object.FindObjectOfType<MainMenuController>(), "optionsButton"));
 
-		GraphicsListElement hd = Get<Transform>(options, "screenResolutionItemContainer").GetComponentsInChildren<GraphicsListElement>().First(e => e.res.width == 1280);
-		options.SetScreenResolution(hd);
-		options.OnApplyButtonClick();
+		GraphicsListElement hd = Get<Transform>(Options, "screenResolutionItemContainer").GetComponentsInChildren<GraphicsListElement>().First(e => e.res.width == 1280);
+		GameHost.Click(hd.GetComponent<StyledButton>());
+		Apply("Graphics");
 
-		tabs.ShowTab(1);
-		Get<UnityEngine.UI.Slider>(options, "masterVolumeSlider").value = -20;
-		options.OnAudioSettingsValueChanged();
-		options.OnApplyButtonClick();
-		Get<UnityEngine.UI.Slider>(options, "masterVolumeSlider").value = -40;
-		options.OnAudioSettingsValueChanged();
-		options.OnDiscardButtonClick();
+		Tab(1);
+		Get<UnityEngine.UI.Slider>(Options, "masterVolumeSlider").value = -20;
+		Apply("Audio");
+		Get<UnityEngine.UI.Slider>(Options, "masterVolumeSlider").value = -40;
+		Get<UnityEngine.UI.Toggle>(Options, "musicMuteToggle").isOn = true;
+		UnityEngine.Audio.AudioMixer mixer = Get<UnityEngine.Audio.AudioMixer>(SoundManager.instance, "audioMixer");
+		Assert.True(mixer.GetFloat("MusicVolume", out float music) && music == -80);
+		GameHost.Click(Get<StyledButton>(Options, "discardAudioButton"));
+		Assert.True(mixer.GetFloat("MusicVolume", out music) && music > -80);
 		Assert.Equal(-20f, SoundManager.instance.GetCurrentSettings().masterVolume);
 
-		tabs.ShowTab(2);
-		Get<UnityEngine.UI.Slider>(options, "zoomSensitivity").value = 2.5f;
-		Get<UnityEngine.UI.Toggle>(options, "unpauseWhenShipMovedAlwaysToggle").isOn = false;
-		Get<UnityEngine.UI.Toggle>(options, "unpauseWhenShipMovedNoUserPauseToggle").isOn = true;
-		options.OnPauseToggleChange();
-		options.OnLanguageSelected(2);
-		options.OnApplyButtonClick();
+		Tab(2);
+		Get<UnityEngine.UI.Slider>(Options, "zoomSensitivity").value = 2.5f;
+		Get<UnityEngine.UI.Toggle>(Options, "unpauseWhenShipMovedAlwaysToggle").isOn = false;
+		Get<UnityEngine.UI.Toggle>(Options, "unpauseWhenShipMovedNoUserPauseToggle").isOn = true;
+		Get<UnityEngine.UI.Toggle>(Options, "languageEnglishToggle").isOn = true;
+		Apply("Controls");
 
 		GameHost.Boot();
 		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
@@ -163,11 +218,11 @@ public class SaveTests : OwnDocuments
 		LocalizedText season = GameController.instance.ui.statusBar.seasonText;
 		string german = season.GetComponent<UnityEngine.UI.Text>().text;
 
-		GameHost.PersistentUI.ShowOptionsMenu();
-		OptionsMenuController options = Get<OptionsMenuController>(GameHost.PersistentUI, "optionsMenuController");
-		options.GetComponent<TabController>().ShowTab(2);
-		options.OnLanguageSelected(2);
-		options.OnApplyButtonClick();
+		GameHost.EscapeMenu();
+		GameHost.Click(GameHost.Button(Escape, "OptionsButton"));
+		Tab(2);
+		Get<UnityEngine.UI.Toggle>(Options, "languageEnglishToggle").isOn = true;
+		Apply("Controls");
 
 		Assert.Equal(2, LocalizationManager.instance.CurrentLanguage);
 		Assert.NotEqual(german, season.GetComponent<UnityEngine.UI.Text>().text);
@@ -178,12 +233,14 @@ public class SaveTests : OwnDocuments
 	public void TheAutosaveTimerOfTheOptionsWritesTheAutosave()
 	{
 		NewGame();
-		GameHost.PersistentUI.ShowOptionsMenu();
-		OptionsMenuController options = Get<OptionsMenuController>(GameHost.PersistentUI, "optionsMenuController");
-		options.GetComponent<TabController>().ShowTab(2);
-		Get<UnityEngine.UI.Toggle>(options, "uiAutosaveToggle").isOn = true;
-		Get<UnityEngine.UI.InputField>(options, "autosaveInput").text = "1";
-		options.OnApplyButtonClick();
+		GameHost.EscapeMenu();
+		GameHost.Click(GameHost.Button(Escape, "OptionsButton"));
+		Tab(2);
+		Get<UnityEngine.UI.Toggle>(Options, "uiAutosaveToggle").isOn = true;
+		Get<UnityEngine.UI.InputField>(Options, "autosaveInput").text = "1";
+		Apply("Controls");
+		GameHost.EscapeMenu();
+		GameHost.EscapeMenu();
 		// The game paused: the timer runs on the real time.
 		GameHost.Click(Get<StyledButtonGroup>(GameController.instance.ui.statusBar, "speedGroup").buttons[0]);
 		string autosave = Path.Combine(SaveFolder, "autosave.sav");
