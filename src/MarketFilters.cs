@@ -175,6 +175,8 @@ public class MarketFilters : MonoBehaviour
     /// </summary>
     public void OnToggleAll()
     {
+        if(blockToggles)
+            return;
         blockToggles = true;
 
         foreach(var toggle in qualityToggles)
@@ -211,6 +213,7 @@ public class MarketFilters : MonoBehaviour
 
         // Select-all reads as on only when every quality and category toggle is on; otherwise it
         // offers "select all".
+        blockToggles = true;
         if(counter < (qualityToggles.Length + categoryToggles.Length))
         {
             selectAllText.SetAndDisplayNewKey("id_ui_select_all");
@@ -221,5 +224,6 @@ public class MarketFilters : MonoBehaviour
             selectAllText.SetAndDisplayNewKey("id_ui_deselect_all");
             selectAllToggle.isOn = true;
         }
+        blockToggles = false;
     }
 }

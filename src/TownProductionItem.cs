@@ -173,8 +173,7 @@ public class TownProductionItem : MonoBehaviour
         }
         productionChainIndex %= currentBuilding.goodsToProduce.Count;
         // If only the running chain exists, this recursion never ends; ShowActiveProduction does
-        // not step in that case when no other chain exists only if Count is at least 2 or no chain
-        // runs.
+        // not step in that case.
         if(productionChainIndex == activeProduction)
         {
             if (diff < 0)
@@ -235,7 +234,10 @@ public class TownProductionItem : MonoBehaviour
                 arrowRight.SetActive(true);
             }
             // A step of 0 from index 0 moves past the running chain when it is at index 0.
-            ChangeProductionIndex(0);
+            if (currentBuilding.goodsToProduce.Count >= minChains)
+                ChangeProductionIndex(0);
+            else
+                showData = false;
 
         }
         if(showData)
