@@ -54,12 +54,13 @@ public static partial class GameHost
 		letter.lateDateID = "id_tut_fathers_letter_date_late";
 	}
 
-	/// <summary>The town menu's task row, as the task page's prefab holds it, with its reward slots.</summary>
+	/// <summary>The town menu's task row, as the task page's prefab holds it, with its reward slots and its deliver button.</summary>
 	static void BuildTaskPage(QuestMenuPage page)
 	{
 		Set(page, "questPrefab", EngineHost.RegisterPrefab("Host/TownQuestItem", () =>
 		{
 			GameObject row = Build("TownQuestItem", null, typeof(TownQuestItem));
+			Listen(row.GetComponent<TownQuestItem>().button, row.GetComponent<TownQuestItem>(), "CompleteQuest");
 			// Slots for the rewards and penalties of a task.
 			row.GetComponent<TownQuestItem>().rewards = Array.ConvertAll(new int[4], i => Create<QuestBonusAndMalus>("Reward" + i, row.transform));
 			return row;

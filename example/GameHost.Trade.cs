@@ -8,8 +8,10 @@ public static partial class GameHost
 {
 	/// <summary>
 	/// The town menu's market page as its scene holds it: the filter toggles (all qualities and
-	/// categories on, packages of 10) wired to the filter's handlers, a scroll view and the row
-	/// prefab in each panel.
+	/// categories on, packages of 10), the select-all toggle and the amount slider (1 to 100) wired
+	/// to the filter's handlers, a scroll view and the row prefab (whose button trades the row) in
+	/// each panel, the ship arrows, a switch button over each panel, the kontor's buy buttons and
+	/// the header's level arrows.
 	/// </summary>
 	static void BuildMarketPage(UiMain ui)
 	{
@@ -34,9 +36,28 @@ public static partial class GameHost
 			Get<UnityEngine.UI.Toggle>(filters, field).group = packages;
 			Get<UnityEngine.UI.Toggle>(filters, field).onValueChanged.AddListener(on => filters.OnAmountTogglesValueChanged());
 		}
+		EngineHost.AddPersistentListener(Get<UnityEngine.UI.Toggle>(filters, "selectAllToggle").onValueChanged, filters, "OnToggleAll");
+		UnityEngine.UI.Slider amount = Get<UnityEngine.UI.Slider>(filters, "amountSlider");
+		amount.maxValue = 100;
+		amount.wholeNumbers = true;
+		EngineHost.AddPersistentListener(amount.onValueChanged, filters, "OnAmountSliderValueChanged");
+		foreach (string field in new[] { "nextShipButton", "previousShipButton" })
+		{
+			Wire(Get<GameObject>(page, field).AddComponent<StyledButton>());
+		}
+		Listen(Get<GameObject>(page, "nextShipButton").GetComponent<StyledButton>(), page, "OnNextShipButtonClick");
+		Listen(Get<GameObject>(page, "previousShipButton").GetComponent<StyledButton>(), page, "OnPreviousShipButtonClick");
+		Listen(Create<StyledButton>("SwitchLeftViewButton", page.transform), page, "OnSwitchLeftViewButtonClick");
+		Listen(Create<StyledButton>("SwitchRightViewButton", page.transform), page, "OnSwitchRightViewButtonClick");
+		Listen(Get<StyledButton>(page, "buyKontorButtonLeft"), page, "OnBuyKontorButtonClick");
+		Listen(Get<StyledButton>(page, "buyKontorButtonRight"), page, "OnBuyKontorButtonClick");
+		TownMenuController menu = ui.townMenuController;
+		Get<StyledButton>(menu, "lastLevel").leftClick.AddListener(() => menu.SetTownLevelID(-1));
+		Get<StyledButton>(menu, "nextLevel").leftClick.AddListener(() => menu.SetTownLevelID(1));
 		GameObject row = EngineHost.RegisterPrefab("Host/TownMarketItem", () =>
 		{
 			GameObject go = Build("TownMarketItem", null, typeof(TownMarketItem));
+			Listen(go.GetComponent<TownMarketItem>().button, go.GetComponent<TownMarketItem>(), "BuyProduct");
 			go.GetComponent<TownMarketItem>().knownAveragePrice.gameObject.AddComponent<TooltipTrigger>();
 			// The row's own tooltip is the good's information.
 			Get<TooltipTrigger>(go.GetComponent<TownMarketItem>(), "tooltipTrigger").tooltiptype = ToolTipType.goodinfo;
@@ -51,8 +72,9 @@ public static partial class GameHost
 
 	/// <summary>
 	/// The town menu's production page and the production building window as their scene holds
-	/// them: a tooltip over each fertility button and resource icon, and the chain row prefab with
-	/// tooltips on its icons and its two cogs under one holder.
+	/// them: a tooltip over each fertility button and resource icon, the fertility buttons and the
+	/// alternative chains toggle, the window's apply button, and the chain row prefab with tooltips
+	/// on its icons, its two cogs under one holder and its edit and view buttons opening the window.
 	/// </summary>
 	static void BuildProductionPage(UiMain ui)
 	{
@@ -67,6 +89,10 @@ public static partial class GameHost
 			resources[i] = Get<UnityEngine.UI.Image[]>(page, "resourceBuilding")[i].gameObject.AddComponent<TooltipTrigger>();
 		}
 		Set(page, "resourceTooltips", resources);
+		Get<StyledButton>(page, "fertility1Button").leftClick.AddListener(() => page.SelectFertility(true));
+		Get<StyledButton>(page, "fertility2Button").leftClick.AddListener(() => page.SelectFertility(false));
+		EngineHost.AddPersistentListener(Get<UnityEngine.UI.Toggle>(page, "alternativeChains").onValueChanged, page, "ToggleProductionList");
+		Listen(ui.productionBuildingWindowController.applyButton, ui.productionBuildingWindowController, "OnApplyClicked");
 		GameObject row = EngineHost.RegisterPrefab("Host/TownProductionItem", () =>
 		{
 			TownProductionItem item = Build("TownProductionItem", null, typeof(TownProductionItem)).GetComponent<TownProductionItem>();
@@ -77,6 +103,8 @@ public static partial class GameHost
 			Transform cogs = NewObject("Cogs", item.transform).transform;
 			item.cog1.SetParent(cogs, false);
 			item.cog2.SetParent(cogs, false);
+			Listen(item.editButton, item, "OnEditButtonClicked");
+			Listen(item.viewButton, item, "OnEditButtonClicked");
 			return item.gameObject;
 		});
 		Set(page, "productionItemPrefab", row);
@@ -116,11 +144,9 @@ public static partial class GameHost
 		return null;
 	}
 
-	/// <summary>A click on a row's trade button, which the row's prefab hands to the row.</summary>
+	/// <summary>A click on a row's trade button.</summary>
 	public static void ClickRow(TownMarketItem row)
 	{
-		row.button.leftClick.RemoveListener(row.BuyProduct);
-		row.button.leftClick.AddListener(row.BuyProduct);
 		Click(row.button);
 	}
 }

@@ -42,7 +42,7 @@ public class QuestTests : OwnDocuments
 		GameHost.Frame();
 		TownQuestItem item = Game.ui.townMenuController.questMenu.GetComponentsInChildren<TownQuestItem>(true).Single(row => Get<Quest>(row, "quest") == quest);
 		Assert.True(item.button.gameObject.activeSelf);
-		item.CompleteQuest();
+		GameHost.Click(item.button);
 	}
 
 	[Fact]

@@ -50,6 +50,12 @@ public class TradeTests : OwnDocuments
 		return diplomacy.GetStanding(factions.hanse) * 100 + diplomacy.GetSubStanding(factions.hanse);
 	}
 
+	/// <summary>The button of this name within the page.</summary>
+	static StyledButton Button(Component page, string name)
+	{
+		return page.GetComponentsInChildren<StyledButton>(true).First(button => button.name == name);
+	}
+
 	[Fact]
 	public void BuyAndSellAtTheMarketWithTheDockedConvoyAndTheKontor()
 	{
@@ -76,9 +82,16 @@ public class TradeTests : OwnDocuments
 		Assert.Equal(stock, luebeck.market.stocklist[Wood].count);
 		Assert.Equal(money + 10 * sellPrice, Player.Money, 0.05f);
 
-		// A kontor for 2500, shown in the right panel; the market row then buys into it.
-		page.OnBuyKontorButtonClick();
-		page.OnSwitchRightViewButtonClick();
+		// The arrows step through the docked ships.
+		Ship first = page.CurrentShip;
+		GameHost.Click(Button(page, "nextShipButton"));
+		Assert.NotSame(first, page.CurrentShip);
+		GameHost.Click(Button(page, "previousShipButton"));
+		Assert.Same(first, page.CurrentShip);
+
+		// A kontor for 2500 (its button, which the kontor's panel holds), shown in the right panel; the market row then buys into it.
+		GameHost.Click(SceneWiring.Get<StyledButton>(page, "buyKontorButtonRight"));
+		GameHost.Click(Button(page, "SwitchRightViewButton"));
 		Assert.Equal(Place.Kontor, page.RightMarketView.CurrentLocation);
 		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Wood));
 		Assert.Contains(luebeck, GameController.instance.playerFamily.townsWithKontor);
@@ -102,9 +115,10 @@ public class TradeTests : OwnDocuments
 		Assert.Equal(3, Count(page.CurrentShip.storage, Wood));
 		Assert.Equal(0.5f * price, Player.Money, 0.01f);
 
-		// Packages of 100 wood (volume 2 each): only what the hold's free volume takes is bought and paid.
+		// Packages of 100 wood (volume 2 each), the amount slider's end: only what the hold's free volume takes is bought and paid.
 		Player.Money = 5000;
-		SceneWiring.Get<UnityEngine.UI.Toggle>(page.marketFilters, "amount100Toggle").isOn = true;
+		SceneWiring.Get<UnityEngine.UI.Slider>(page.marketFilters, "amountSlider").value = 100;
+		Assert.Equal(100, page.marketFilters.Amount);
 		int fits = (int)(page.CurrentShip.storage.FreeVolume / 2);
 		// The market holds more than a package, whatever it started with.
 		luebeck.market.stocklist[Wood].count += 100;
@@ -114,6 +128,27 @@ public class TradeTests : OwnDocuments
 		Assert.Equal(3 + fits, Count(page.CurrentShip.storage, Wood));
 		Assert.Equal(stock - fits, luebeck.market.stocklist[Wood].count);
 		Assert.Equal(0, page.CurrentShip.storage.GetMaximumStoreAmount(Wood));
+	}
+
+	[Fact]
+	public void TheFiltersHideACategoryAndSelectAllShowsEveryGoodAgain()
+	{
+		Town luebeck = StartInLuebeck();
+		GameHost.ClickTown(luebeck);
+		MarketFilters filters = GameController.instance.ui.townMenuController.marketMenu.marketFilters;
+		UnityEngine.UI.Toggle all = SceneWiring.Get<UnityEngine.UI.Toggle>(filters, "selectAllToggle");
+		Assert.True(all.isOn);
+
+		// The toggles' order: clothing, nutrition, utility, other goods.
+		goodCategory wood = GameController.instance.mBaseGoods[Wood].category;
+		SceneWiring.Get<UnityEngine.UI.Toggle[]>(filters, "categoryToggles")[Array.IndexOf(new[] { goodCategory.clothing, goodCategory.nutrition, goodCategory.utility, goodCategory.none }, wood)].isOn = false;
+		Assert.False(all.isOn);
+		Assert.Equal(3, filters.Categories.Count);
+		Assert.Null(GameHost.MarketRow(Place.Market, Wood));
+
+		all.isOn = true;
+		Assert.Equal(4, filters.Categories.Count);
+		Assert.NotNull(GameHost.MarketRow(Place.Market, Wood));
 	}
 
 	[Fact]
@@ -275,14 +310,12 @@ public class TradeTests : OwnDocuments
 		ProductionData chain = SceneWiring.Get<ProductionBuilding>(row, "currentBuilding").goodsToProduce.Find(d => d.chain.productName == "linen");
 		Assert.NotNull(row);
 		Assert.True(row.editButton.gameObject.activeSelf);
-		row.editButton.leftClick.AddListener(row.OnEditButtonClicked);
 		GameHost.Click(row.editButton);
 		Assert.True(window.IsOpen);
 		ProductionBuilding forced = SceneWiring.Get<ProductionBuilding>(window, "currentBuilding");
 
 		// The chain's toggle, then apply and the confirmation popup's OK.
 		SceneWiring.Get<List<TownProductionItem>>(window, "itemList").Find(i => i.currentChainData == chain).activeToggle.isOn = true;
-		window.applyButton.leftClick.AddListener(window.OnApplyClicked);
 		GameHost.Click(window.applyButton);
 		GameHost.ConfirmPopup();
 		Assert.Equal(ProductionBuilding.ProductionSelection.ForcePending, forced.forcedProduction);
@@ -298,6 +331,40 @@ public class TradeTests : OwnDocuments
 	}
 
 	[Fact]
+	public void TheProductionPageShowsEachFertilitysChainsTheirAlternativesAndABuildingsWindow()
+	{
+		Town luebeck = StartInLuebeck();
+		GameHost.ClickTown(luebeck);
+		TownMenuController menu = GameController.instance.ui.townMenuController;
+		ProductionMenuPage page = SceneWiring.Get<ProductionMenuPage>(menu, "productionMenu");
+		page.ShowPage();
+		List<TownProductionItem> Rows() => SceneWiring.Get<List<TownProductionItem>>(page, "productionItems");
+		ProductionBuilding Building(TownProductionItem row) => SceneWiring.Get<ProductionBuilding>(row, "currentBuilding");
+		Assert.All(Rows(), row => Assert.Contains(Building(row), luebeck.townSimulation.fertility1));
+
+		// The second fertility's buildings, then the alternative chains of each.
+		GameHost.Click(SceneWiring.Get<StyledButton>(page, "fertility2Button"));
+		Assert.NotEmpty(Rows());
+		Assert.All(Rows(), row => Assert.Contains(Building(row), luebeck.townSimulation.fertility2));
+		SceneWiring.Get<UnityEngine.UI.Toggle>(page, "alternativeChains").isOn = true;
+		Assert.All(Rows(), row => Assert.False(SceneWiring.Get<bool>(row, "activeMode")));
+
+		// Not the mayor's family: a row's view button opens the building's window without the apply button.
+		TownProductionItem first = Rows()[0];
+		Assert.True(first.viewButton.gameObject.activeSelf);
+		GameHost.Click(first.viewButton);
+		ProductionBuildingWindowController window = GameController.instance.ui.productionBuildingWindowController;
+		Assert.True(window.IsOpen);
+		Assert.Same(Building(first), SceneWiring.Get<ProductionBuilding>(window, "currentBuilding"));
+		Assert.False(window.applyButton.gameObject.activeSelf);
+
+		// The header's arrows page through the town levels.
+		int level = SceneWiring.Get<int>(menu, "townLevelID");
+		GameHost.Click(SceneWiring.Get<StyledButton>(menu, level < 3 ? "nextLevel" : "lastLevel"));
+		Assert.Equal(level < 3 ? level + 1 : level - 1, SceneWiring.Get<int>(menu, "townLevelID"));
+	}
+
+	[Fact]
 	public void ACommercialAgentLetsTheKontorTradeWithTheMarketWithoutAShip()
 	{
 		StartInLuebeck();
@@ -305,11 +372,7 @@ public class TradeTests : OwnDocuments
 		PlayerFamily family = GameController.instance.playerFamily;
 		GameHost.ClickTown(hamburg);
 		MarketMenuPage page = GameController.instance.ui.townMenuController.marketMenu;
-		page.OnBuyKontorButtonClick();
-		if (page.RightMarketView.CurrentLocation != Place.Kontor)
-		{
-			page.OnSwitchRightViewButtonClick();
-		}
+		GameHost.Click(SceneWiring.Get<StyledButton>(page, "buyKontorButtonRight"));
 		Assert.Equal(Place.Kontor, page.RightMarketView.CurrentLocation);
 		StorageRoom kontor = hamburg.kontorStorages[family];
 		goodId good = MostStocked(hamburg);
