@@ -125,7 +125,7 @@ public class TradeActionWindow : WindowController
 
     public void OnPriceSliderChanged()
     {
-        priceText.text = Math.Round(priceSlider.value, 2).ToString();
+        priceInput.text = priceText.text = Math.Round(priceSlider.value, 2).ToString();
     }
 
     public void SetData(TradeAction action)
