@@ -57,17 +57,32 @@ public static partial class GameHost
 		}
 	}
 
-	/// <summary>The route editor's lists and pickers with their row prefabs.</summary>
+	/// <summary>
+	/// The route editor's lists and pickers with their row prefabs: a route row's blocker selects
+	/// it, its delete button and name field; a stop's delete and move buttons; a convoy row's delete
+	/// button; the action window's sliders, OK and help buttons; the editor's toggles.
+	/// </summary>
 	static void BuildTradeRouteEditor(UiMain ui)
 	{
 		TradingRoutesController editor = ui.tradingRoutesController;
-		GameObject routeRow = Prefab("Host/TradingRouteItem", typeof(TradingRouteItem));
-		Wire(routeRow.GetComponent<TradingRouteItem>().blocker.AddComponent<StyledButton>());
+		GameObject routeRow = EngineHost.RegisterPrefab("Host/TradingRouteItem", () =>
+		{
+			TradingRouteItem item = Build("TradingRouteItem", null, typeof(TradingRouteItem)).GetComponent<TradingRouteItem>();
+			Wire(item.blocker.AddComponent<StyledButton>());
+			Listen(item.blocker.GetComponent<StyledButton>(), item, "OnItemClick");
+			Listen(Create<StyledButton>("DeleteButton", item.transform), item, "OnDeleteButtonClick");
+			EngineHost.AddPersistentListener(Get<UnityEngine.UI.InputField>(item, "routeNameText").onEndEdit, item, "OnRename");
+			return item.gameObject;
+		});
 		Set(Get<TradingRouteList>(editor, "tradingRouteList"), "itemPrefab", routeRow);
 		TradeWaypointList waypoints = Get<TradeWaypointList>(editor, "tradeWaypointList");
 		GameObject waypointRow = Prefab("Host/TradeWaypointItem", typeof(TradeWaypointItem));
-		Set(waypointRow.GetComponent<TradeWaypointItem>(), "tradeActionPrefab", Prefab("Host/TradeActionItem", typeof(TradeActionItem)));
-		Set(waypointRow.GetComponent<TradeWaypointItem>(), "addTradeActionPrefab", Prefab("Host/AddActionItem", typeof(AddActionItem)));
+		TradeWaypointItem stop = waypointRow.GetComponent<TradeWaypointItem>();
+		Set(stop, "tradeActionPrefab", Prefab("Host/TradeActionItem", typeof(TradeActionItem)));
+		Set(stop, "addTradeActionPrefab", Prefab("Host/AddActionItem", typeof(AddActionItem)));
+		Listen(Get<StyledButton>(stop, "deleteButton"), stop, "OnDeleteButtonClick");
+		Listen(Get<StyledButton>(stop, "buttonMoveUp"), stop, "OnMoveUpClicked");
+		Listen(Get<StyledButton>(stop, "buttonMoveDown"), stop, "OnMoveDownClicked");
 		Set(waypoints, "itemPrefab", waypointRow);
 		Set(Get<TownSelectionDropDown>(waypoints, "townDropDown"), "itemPrefab", Prefab("Host/TownDropDownItem", typeof(TownDropDownItem)));
 		TradeActionWindow actions = Get<TradeActionWindow>(waypoints, "tradeActionWindow");
@@ -77,8 +92,24 @@ public static partial class GameHost
 		// The amount slider's range as the window's author set it: up to a full hold.
 		Get<UnityEngine.UI.Slider>(actions, "amountSlider").maxValue = 500;
 		Get<UnityEngine.UI.Slider>(actions, "amountSlider").wholeNumbers = true;
+		EngineHost.AddPersistentListener(Get<UnityEngine.UI.Slider>(actions, "amountSlider").onValueChanged, actions, "OnAmountSliderChanged");
+		EngineHost.AddPersistentListener(Get<UnityEngine.UI.Slider>(actions, "priceSlider").onValueChanged, actions, "OnPriceSliderChanged");
+		Get<UnityEngine.UI.InputField>(actions, "priceInput").text = "0";
+		Listen(Create<StyledButton>("OkButton", actions.transform), actions, "OnOkayClick");
+		Get<StyledButton>(actions, "buttonHelpBuy").leftClick.AddListener(() => actions.ShowHelpText("id_tut_trade_route_buy"));
+		Get<StyledButton>(actions, "buttonHelpSell").leftClick.AddListener(() => actions.ShowHelpText("id_tut_trade_route_sell"));
 		TradeConvoyList convoys = Get<TradeConvoyList>(editor, "tradeConvoyList");
-		Set(convoys, "tradeConvoyItemPrefab", Prefab("Host/TradeConvoyItem", typeof(TradeConvoyItem)));
+		Set(convoys, "tradeConvoyItemPrefab", EngineHost.RegisterPrefab("Host/TradeConvoyItem", () =>
+		{
+			TradeConvoyItem item = Build("TradeConvoyItem", null, typeof(TradeConvoyItem)).GetComponent<TradeConvoyItem>();
+			Listen(Create<StyledButton>("DeleteButton", item.transform), item, "OnDeleteButtonClick");
+			return item.gameObject;
+		}));
+		foreach (var (toggle, handler) in new[] { ("townFireToggle", "OnTownFireToggleChanged"), ("plagueToggle", "OnPlagueToggleChanged"),
+			("bannsToggle", "OnBannsToggleChanged"), ("refillToggle", "OnRefillToggleChanged") })
+		{
+			EngineHost.AddPersistentListener(Get<UnityEngine.UI.Toggle>(editor, toggle).onValueChanged, editor, handler);
+		}
 		Set(Get<ConvoySelectionDropDown>(convoys, "convoyDropDown"), "itemPrefab", Prefab("Host/ConvoyDropDownItem", typeof(ConvoyDropDownItem)));
 		Tooltip(Get<StyledButton>(editor, "addConvoyButton"));
 		Get<StyledButton>(editor, "addConvoyButton").leftClick.AddListener(convoys.OnAddItemClick);

@@ -149,6 +149,23 @@ public class ShipTests : OwnDocuments
 		Assert.Equal(before - 10 * perDay, convoy.SuppliesTotal, 0.001f);
 	}
 
+	/// <summary>The route editor opened from the status bar with a new route calling at these towns in turn.</summary>
+	static TradingRoute NewRoute(params Town[] towns)
+	{
+		TradingRoutesController editor = GameController.instance.ui.tradingRoutesController;
+		GameHost.Click(StatusBar.instance.editTradeRoutesButton);
+		SceneWiring.Get<TradingRouteList>(editor, "tradingRouteList").OnAddItemClick();
+		TradeWaypointList stops = SceneWiring.Get<TradeWaypointList>(editor, "tradeWaypointList");
+		foreach (Town town in towns)
+		{
+			stops.OnAddItemClick();
+			stops.GetComponentsInChildren<TownDropDownItem>(true).Single(item => item.Town == town).OnItemClick();
+		}
+		return editor.SelectedRoute;
+	}
+
+	static StyledButton Named(Component parent, string name) => parent.GetComponentsInChildren<StyledButton>(true).First(button => button.name == name);
+
 	[Fact]
 	public void AConvoyFollowsItsTradeRouteBuyingAndSellingUntilPaused()
 	{
@@ -156,17 +173,10 @@ public class ShipTests : OwnDocuments
 		Town luebeck = GameHost.FindTown("id_name_luebeck");
 		Town hamburg = GameHost.FindTown("id_name_hamburg");
 		TradingRoutesController editor = GameController.instance.ui.tradingRoutesController;
-		GameHost.Click(StatusBar.instance.editTradeRoutesButton);
-		SceneWiring.Get<TradingRouteList>(editor, "tradingRouteList").OnAddItemClick();
 		TradeWaypointList stops = SceneWiring.Get<TradeWaypointList>(editor, "tradeWaypointList");
-		foreach (Town town in new[] { luebeck, hamburg })
-		{
-			stops.OnAddItemClick();
-			stops.GetComponentsInChildren<TownDropDownItem>(true).Single(item => item.Town == town).OnItemClick();
-		}
 		TradeActionWindow window = SceneWiring.Get<TradeActionWindow>(stops, "tradeActionWindow");
 		goodId good = default(goodId);
-		foreach (TradeWaypoint stop in editor.SelectedRoute.Waypoints)
+		foreach (TradeWaypoint stop in NewRoute(luebeck, hamburg).Waypoints)
 		{
 			AddActionItem add = stop.UIItem.GetComponentsInChildren<AddActionItem>(true).Single();
 			if (stop.Destination == luebeck) add.OnAddBuyAction(); else add.OnAddSellAction();
@@ -175,9 +185,25 @@ public class ShipTests : OwnDocuments
 			good = row.GetGoodId();
 			row.OnItemClick();
 			SceneWiring.Get<UnityEngine.UI.Slider>(window, "amountSlider").value = 20;
-			SceneWiring.Get<UnityEngine.UI.InputField>(window, "priceInput").text = stop.Destination == luebeck ? "1000" : "0";
-			window.OnOkayClick();
+			Assert.Equal("20", SceneWiring.Get<UnityEngine.UI.Text>(window, "amountText").text);
+			if (stop.Destination == luebeck)
+			{
+				// The help for buying, and a price up to the slider's end.
+				GameHost.Click(SceneWiring.Get<StyledButton>(window, "buttonHelpBuy"));
+				Assert.Equal("id_tut_trade_route_buy", SceneWiring.Get<TutorialHelpText>(window, "helpText").content.key);
+				UnityEngine.UI.Slider price = SceneWiring.Get<UnityEngine.UI.Slider>(window, "priceSlider");
+				price.value = price.maxValue;
+			}
+			else
+			{
+				UnityEngine.UI.InputField price = SceneWiring.Get<UnityEngine.UI.InputField>(window, "priceInput");
+				price.text = "1";
+				price.onEndEdit.Invoke(price.text);
+			}
+			GameHost.Click(Named(window, "OkButton"));
 		}
+		Assert.True(editor.SelectedRoute.Waypoints[0].TradeActions.Single().maxPrice > luebeck.GetBuyPriceFor(convoy.owner, good).finalPrice);
+		Assert.Equal(1, editor.SelectedRoute.Waypoints[1].TradeActions.Single().maxPrice);
 		TradeConvoyList convoys = SceneWiring.Get<TradeConvoyList>(editor, "tradeConvoyList");
 		GameHost.Click(SceneWiring.Get<StyledButton>(editor, "addConvoyButton"));
 		convoys.GetComponentsInChildren<ConvoyDropDownItem>(true).Single().OnItemClick();
@@ -203,6 +229,49 @@ public class ShipTests : OwnDocuments
 		GameHost.Click(menu.startRouteButton);
 		Assert.True(convoy.followTradingRoute);
 		Assert.Equal(luebeck, convoy.DockingTarget);
+	}
+
+	[Fact]
+	public void TheRouteEditorReordersAndDeletesStopsAndConvoysSetsTheRoutesRulesRenamesAndDeletesIt()
+	{
+		Convoy convoy = NewGame();
+		Town[] towns = { GameHost.FindTown("id_name_luebeck"), GameHost.FindTown("id_name_hamburg"), GameHost.FindTown("id_name_kopenhagen") };
+		TradingRoutesController editor = GameController.instance.ui.tradingRoutesController;
+		TradingRoute route = NewRoute(towns);
+		TradeWaypointItem Stop(int i) => route.Waypoints[i].UIItem;
+		GameHost.Click(SceneWiring.Get<StyledButton>(Stop(1), "buttonMoveUp"));
+		Assert.Equal(new[] { towns[1], towns[0], towns[2] }, route.Waypoints.Select(w => w.Destination));
+		GameHost.Click(SceneWiring.Get<StyledButton>(Stop(0), "buttonMoveDown"));
+		Assert.Equal(towns, route.Waypoints.Select(w => w.Destination));
+		GameHost.Click(SceneWiring.Get<StyledButton>(Stop(2), "deleteButton"));
+		Assert.Equal(towns.Take(2), route.Waypoints.Select(w => w.Destination));
+
+		TradeConvoyList convoys = SceneWiring.Get<TradeConvoyList>(editor, "tradeConvoyList");
+		GameHost.Click(SceneWiring.Get<StyledButton>(editor, "addConvoyButton"));
+		convoys.GetComponentsInChildren<ConvoyDropDownItem>(true).Single().OnItemClick();
+		Assert.Equal(new[] { convoy }, route.Convoys);
+		GameHost.Click(Named(convoys, "DeleteButton"));
+		Assert.Empty(route.Convoys);
+
+		// Each rule's toggle turned over.
+		string[] toggles = { "townFireToggle", "plagueToggle", "bannsToggle", "refillToggle" };
+		bool[] Rules() => new[] { route.skipWhenBurning, route.skipWhenPlague, route.skipBanns, route.refillProvisions };
+		bool[] before = Rules();
+		foreach (string toggle in toggles)
+		{
+			SceneWiring.Get<UnityEngine.UI.Toggle>(editor, toggle).isOn = !SceneWiring.Get<UnityEngine.UI.Toggle>(editor, toggle).isOn;
+		}
+		Assert.Equal(before.Select(rule => !rule), Rules());
+
+		// The route's row: a new name typed in, then its delete button and the popup's OK.
+		UnityEngine.UI.InputField name = SceneWiring.Get<UnityEngine.UI.InputField>(route.UIItem, "routeNameText");
+		name.text = "Salt";
+		name.onEndEdit.Invoke(name.text);
+		Assert.Equal("Salt", route.RouteName);
+		GameHost.Click(Named(route.UIItem, "DeleteButton"));
+		GameHost.ConfirmPopup();
+		Assert.Empty(convoy.owner.TradingRoutes);
+		Assert.Null(editor.SelectedRoute);
 	}
 
 	[Fact]
