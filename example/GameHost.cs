@@ -332,6 +332,8 @@ public static partial class GameHost
 		{
 			Wire(town.AddComponent(type));
 		}
+		// What a convoy pays for docking, unless the town frees its faction of it.
+		town.GetComponent<Town>().berthageFee = 50;
 		town.GetComponent<TownHexes>().selectablePrefab = Prefab("Host/Hex", typeof(UnityEngine.EventSystems.EventTrigger));
 		town.GetComponent<TownspeopleController>().townPersonPrefab = Prefab("Host/Townsperson", typeof(Townsperson), typeof(UnityEngine.AI.NavMeshAgent));
 		return town;

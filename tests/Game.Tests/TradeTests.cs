@@ -185,6 +185,29 @@ public class TradeTests : OwnDocuments
 		Assert.False(kopenhagen.CanSell(Player, good, GameHost.FindTown("id_name_luebeck")));
 	}
 
+	/// <summary>Sends the player's convoy to the town; what the player's money lost in the frame it docked.</summary>
+	static float Docking(Town town)
+	{
+		Convoy convoy = GameHost.PlayerConvoy();
+		GameHost.ClickWorld(convoy);
+		GameHost.ClickWorld(town, right: true);
+		float before = Player.Money;
+		Assert.True(GameHost.RunUntil(() => { if (!convoy.docked) before = Player.Money; return convoy.docked; }, 3000));
+		return before - Player.Money;
+	}
+
+	[Fact]
+	public void DockingCostsTheTownsBerthageUnlessItsPrivilegesFreeTheHanse()
+	{
+		StartInLuebeck();
+		// Hamburg frees the Hanse's ships of berthage; Kopenhagen does not, and takes its fee for each ship.
+		Assert.Equal(0, Docking(GameHost.FindTown("id_name_hamburg")));
+		Town kopenhagen = GameHost.FindTown("id_name_kopenhagen");
+		float cost = Docking(kopenhagen);
+		Assert.True(cost > 0);
+		Assert.Equal(kopenhagen.berthageFee * GameHost.PlayerConvoy().shipList.Count, cost, 0.01f);
+	}
+
 	[Fact]
 	public void BuyPricesFallWithStockAndSellPricesLieBelowThem()
 	{
