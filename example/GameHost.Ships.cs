@@ -58,9 +58,10 @@ public static partial class GameHost
 	}
 
 	/// <summary>
-	/// The route editor's lists and pickers with their row prefabs: a route row's blocker selects
-	/// it, its delete button and name field; a stop's delete and move buttons; a convoy row's delete
-	/// button; the action window's sliders, OK and help buttons; the editor's toggles.
+	/// The route editor's lists and pickers with their row prefabs: the route and stop lists' add
+	/// buttons; a route row's blocker selects it, its delete button and name field; a stop's delete
+	/// and move buttons and its add-action row's buy and sell buttons; a picker row's click; a
+	/// convoy row's delete button; the action window's sliders, OK and help buttons; the editor's toggles.
 	/// </summary>
 	static void BuildTradeRouteEditor(UiMain ui)
 	{
@@ -75,20 +76,28 @@ public static partial class GameHost
 			return item.gameObject;
 		});
 		Set(Get<TradingRouteList>(editor, "tradingRouteList"), "itemPrefab", routeRow);
+		Listen(Create<StyledButton>("AddButton", Get<TradingRouteList>(editor, "tradingRouteList").transform), Get<TradingRouteList>(editor, "tradingRouteList"), "OnAddItemClick");
 		TradeWaypointList waypoints = Get<TradeWaypointList>(editor, "tradeWaypointList");
+		Listen(Create<StyledButton>("AddButton", waypoints.transform), waypoints, "OnAddItemClick");
 		GameObject waypointRow = Prefab("Host/TradeWaypointItem", typeof(TradeWaypointItem));
 		TradeWaypointItem stop = waypointRow.GetComponent<TradeWaypointItem>();
 		Set(stop, "tradeActionPrefab", Prefab("Host/TradeActionItem", typeof(TradeActionItem)));
-		Set(stop, "addTradeActionPrefab", Prefab("Host/AddActionItem", typeof(AddActionItem)));
+		Set(stop, "addTradeActionPrefab", EngineHost.RegisterPrefab("Host/AddActionItem", () =>
+		{
+			AddActionItem item = Build("AddActionItem", null, typeof(AddActionItem)).GetComponent<AddActionItem>();
+			Listen(Create<StyledButton>("BuyButton", item.transform), item, "OnAddBuyAction");
+			Listen(Create<StyledButton>("SellButton", item.transform), item, "OnAddSellAction");
+			return item.gameObject;
+		}));
 		Listen(Get<StyledButton>(stop, "deleteButton"), stop, "OnDeleteButtonClick");
 		Listen(Get<StyledButton>(stop, "buttonMoveUp"), stop, "OnMoveUpClicked");
 		Listen(Get<StyledButton>(stop, "buttonMoveDown"), stop, "OnMoveDownClicked");
 		Set(waypoints, "itemPrefab", waypointRow);
-		Set(Get<TownSelectionDropDown>(waypoints, "townDropDown"), "itemPrefab", Prefab("Host/TownDropDownItem", typeof(TownDropDownItem)));
+		Set(Get<TownSelectionDropDown>(waypoints, "townDropDown"), "itemPrefab", ClickableRow<TownDropDownItem>());
 		TradeActionWindow actions = Get<TradeActionWindow>(waypoints, "tradeActionWindow");
 		// The window's two tabs, market and warehouse.
 		Wire(actions.gameObject.AddComponent<TabController>());
-		Set(actions, "goodItemPrefab", Prefab("Host/GoodSelectionItem", typeof(GoodSelectionItem)));
+		Set(actions, "goodItemPrefab", ClickableRow<GoodSelectionItem>());
 		// The amount slider's range as the window's author set it: up to a full hold.
 		Get<UnityEngine.UI.Slider>(actions, "amountSlider").maxValue = 500;
 		Get<UnityEngine.UI.Slider>(actions, "amountSlider").wholeNumbers = true;
@@ -110,13 +119,21 @@ public static partial class GameHost
 		{
 			EngineHost.AddPersistentListener(Get<UnityEngine.UI.Toggle>(editor, toggle).onValueChanged, editor, handler);
 		}
-		Set(Get<ConvoySelectionDropDown>(convoys, "convoyDropDown"), "itemPrefab", Prefab("Host/ConvoyDropDownItem", typeof(ConvoyDropDownItem)));
+		Set(Get<ConvoySelectionDropDown>(convoys, "convoyDropDown"), "itemPrefab", ClickableRow<ConvoyDropDownItem>());
 		Tooltip(Get<StyledButton>(editor, "addConvoyButton"));
 		Get<StyledButton>(editor, "addConvoyButton").leftClick.AddListener(convoys.OnAddItemClick);
 		Get<StyledButton>(editor, "confirmButton").leftClick.AddListener(editor.ConfirmRoute);
 		ui.statusBar.editTradeRoutesButton.leftClick.AddListener(editor.ToggleWindowWithConfirmation);
 		ui.convoyMenu.startRouteButton.leftClick.AddListener(ui.convoyMenu.ToggleTradingRoute);
 		ui.convoyMenu.pauseRouteButton.leftClick.AddListener(ui.convoyMenu.ToggleTradingRoute);
+	}
+
+	/// <summary>A picker's row prefab whose button calls the row's OnItemClick.</summary>
+	static GameObject ClickableRow<T>() where T : Component
+	{
+		GameObject row = Prefab("Host/" + typeof(T).Name, typeof(T), typeof(StyledButton));
+		Listen(row.GetComponent<StyledButton>(), row.GetComponent<T>(), "OnItemClick");
+		return row;
 	}
 
 	static void Tooltip(Component c)

@@ -154,12 +154,12 @@ public class ShipTests : OwnDocuments
 	{
 		TradingRoutesController editor = GameController.instance.ui.tradingRoutesController;
 		GameHost.Click(StatusBar.instance.editTradeRoutesButton);
-		SceneWiring.Get<TradingRouteList>(editor, "tradingRouteList").OnAddItemClick();
+		GameHost.Click(Named(SceneWiring.Get<TradingRouteList>(editor, "tradingRouteList"), "AddButton"));
 		TradeWaypointList stops = SceneWiring.Get<TradeWaypointList>(editor, "tradeWaypointList");
 		foreach (Town town in towns)
 		{
-			stops.OnAddItemClick();
-			stops.GetComponentsInChildren<TownDropDownItem>(true).Single(item => item.Town == town).OnItemClick();
+			GameHost.Click(Named(stops, "AddButton"));
+			GameHost.Click(stops.GetComponentsInChildren<TownDropDownItem>(true).Single(item => item.Town == town).GetComponent<StyledButton>());
 		}
 		return editor.SelectedRoute;
 	}
@@ -179,11 +179,11 @@ public class ShipTests : OwnDocuments
 		foreach (TradeWaypoint stop in NewRoute(luebeck, hamburg).Waypoints)
 		{
 			AddActionItem add = stop.UIItem.GetComponentsInChildren<AddActionItem>(true).Single();
-			if (stop.Destination == luebeck) add.OnAddBuyAction(); else add.OnAddSellAction();
+			GameHost.Click(Named(add, stop.Destination == luebeck ? "BuyButton" : "SellButton"));
 			GoodSelectionItem row = window.GetComponentsInChildren<GoodSelectionItem>(true)
 				.OrderByDescending(item => luebeck.market.stocklist[item.GetGoodId()].count).First();
 			good = row.GetGoodId();
-			row.OnItemClick();
+			GameHost.Click(row.GetComponent<StyledButton>());
 			SceneWiring.Get<UnityEngine.UI.Slider>(window, "amountSlider").value = 20;
 			Assert.Equal("20", SceneWiring.Get<UnityEngine.UI.Text>(window, "amountText").text);
 			if (stop.Destination == luebeck)
@@ -206,7 +206,7 @@ public class ShipTests : OwnDocuments
 		Assert.Equal(1, editor.SelectedRoute.Waypoints[1].TradeActions.Single().maxPrice);
 		TradeConvoyList convoys = SceneWiring.Get<TradeConvoyList>(editor, "tradeConvoyList");
 		GameHost.Click(SceneWiring.Get<StyledButton>(editor, "addConvoyButton"));
-		convoys.GetComponentsInChildren<ConvoyDropDownItem>(true).Single().OnItemClick();
+		GameHost.Click(convoys.GetComponentsInChildren<ConvoyDropDownItem>(true).Single().GetComponent<StyledButton>());
 		GameHost.Click(SceneWiring.Get<StyledButton>(editor, "confirmButton"));
 		GameHost.Click(StatusBar.instance.editTradeRoutesButton);
 		Assert.False(editor.IsOpen);
@@ -248,7 +248,7 @@ public class ShipTests : OwnDocuments
 
 		TradeConvoyList convoys = SceneWiring.Get<TradeConvoyList>(editor, "tradeConvoyList");
 		GameHost.Click(SceneWiring.Get<StyledButton>(editor, "addConvoyButton"));
-		convoys.GetComponentsInChildren<ConvoyDropDownItem>(true).Single().OnItemClick();
+		GameHost.Click(convoys.GetComponentsInChildren<ConvoyDropDownItem>(true).Single().GetComponent<StyledButton>());
 		Assert.Equal(new[] { convoy }, route.Convoys);
 		GameHost.Click(Named(convoys, "DeleteButton"));
 		Assert.Empty(route.Convoys);
