@@ -51,6 +51,8 @@ public static partial class GameHost
 		Listen(Create<StyledButton>("SwitchRightViewButton", page.transform), page, "OnSwitchRightViewButtonClick");
 		Listen(Get<StyledButton>(page, "buyKontorButtonLeft"), page, "OnBuyKontorButtonClick");
 		Listen(Get<StyledButton>(page, "buyKontorButtonRight"), page, "OnBuyKontorButtonClick");
+		// The ship window's goods filter: its all toggle sets every filter toggle.
+		EngineHost.AddPersistentListener(ui.shipMenu.goodFilter.totalToggle.onValueChanged, ui.shipMenu.goodFilter, "ToggleAllFiltersUI");
 		TownMenuController menu = ui.townMenuController;
 		Get<StyledButton>(menu, "lastLevel").leftClick.AddListener(() => menu.SetTownLevelID(-1));
 		Get<StyledButton>(menu, "nextLevel").leftClick.AddListener(() => menu.SetTownLevelID(1));
