@@ -8,7 +8,7 @@ public static partial class GameHost
 {
 	/// <summary>
 	/// The town menu's market page as its scene holds it: the filter toggles (all qualities and
-	/// categories on, packages of 10), the select-all toggle and the amount slider (1 to 100) wired
+	/// categories on, packages of 10), the select-all toggle and the amount slider (up to 100) wired
 	/// to the filter's handlers, a scroll view and the row prefab (whose button trades the row) in
 	/// each panel, the ship arrows, a switch button over each panel, the kontor's buy buttons and
 	/// the header's level arrows.

@@ -89,7 +89,7 @@ public class TradeTests : OwnDocuments
 		GameHost.Click(Button(page, "previousShipButton"));
 		Assert.Same(first, page.CurrentShip);
 
-		// A kontor for 2500 (its button, which the kontor's panel holds), shown in the right panel; the market row then buys into it.
+		// A kontor for 2500 from the kontor panel's buy button (which the page never shows), then the kontor shown in the right panel; the market row buys into it.
 		GameHost.Click(SceneWiring.Get<StyledButton>(page, "buyKontorButtonRight"));
 		GameHost.Click(Button(page, "SwitchRightViewButton"));
 		Assert.Equal(Place.Kontor, page.RightMarketView.CurrentLocation);
