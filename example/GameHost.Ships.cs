@@ -57,35 +57,83 @@ public static partial class GameHost
 		}
 	}
 
-	/// <summary>The route editor's lists and pickers with their row prefabs.</summary>
+	/// <summary>
+	/// The route editor's lists and pickers with their row prefabs: the route and stop lists' add
+	/// buttons; a route row's blocker selects it, its delete button and name field; a stop's delete
+	/// and move buttons and its add-action row's buy and sell buttons; a picker row's click; a
+	/// convoy row's delete button; the action window's sliders, OK and help buttons; the editor's toggles.
+	/// </summary>
 	static void BuildTradeRouteEditor(UiMain ui)
 	{
 		TradingRoutesController editor = ui.tradingRoutesController;
-		GameObject routeRow = Prefab("Host/TradingRouteItem", typeof(TradingRouteItem));
-		Wire(routeRow.GetComponent<TradingRouteItem>().blocker.AddComponent<StyledButton>());
+		GameObject routeRow = EngineHost.RegisterPrefab("Host/TradingRouteItem", () =>
+		{
+			TradingRouteItem item = Build("TradingRouteItem", null, typeof(TradingRouteItem)).GetComponent<TradingRouteItem>();
+			Wire(item.blocker.AddComponent<StyledButton>());
+			Listen(item.blocker.GetComponent<StyledButton>(), item, "OnItemClick");
+			Listen(Create<StyledButton>("DeleteButton", item.transform), item, "OnDeleteButtonClick");
+			EngineHost.AddPersistentListener(Get<UnityEngine.UI.InputField>(item, "routeNameText").onEndEdit, item, "OnRename");
+			return item.gameObject;
+		});
 		Set(Get<TradingRouteList>(editor, "tradingRouteList"), "itemPrefab", routeRow);
+		Listen(Create<StyledButton>("AddButton", Get<TradingRouteList>(editor, "tradingRouteList").transform), Get<TradingRouteList>(editor, "tradingRouteList"), "OnAddItemClick");
 		TradeWaypointList waypoints = Get<TradeWaypointList>(editor, "tradeWaypointList");
+		Listen(Create<StyledButton>("AddButton", waypoints.transform), waypoints, "OnAddItemClick");
 		GameObject waypointRow = Prefab("Host/TradeWaypointItem", typeof(TradeWaypointItem));
-		Set(waypointRow.GetComponent<TradeWaypointItem>(), "tradeActionPrefab", Prefab("Host/TradeActionItem", typeof(TradeActionItem)));
-		Set(waypointRow.GetComponent<TradeWaypointItem>(), "addTradeActionPrefab", Prefab("Host/AddActionItem", typeof(AddActionItem)));
+		TradeWaypointItem stop = waypointRow.GetComponent<TradeWaypointItem>();
+		Set(stop, "tradeActionPrefab", Prefab("Host/TradeActionItem", typeof(TradeActionItem)));
+		Set(stop, "addTradeActionPrefab", EngineHost.RegisterPrefab("Host/AddActionItem", () =>
+		{
+			AddActionItem item = Build("AddActionItem", null, typeof(AddActionItem)).GetComponent<AddActionItem>();
+			Listen(Create<StyledButton>("BuyButton", item.transform), item, "OnAddBuyAction");
+			Listen(Create<StyledButton>("SellButton", item.transform), item, "OnAddSellAction");
+			return item.gameObject;
+		}));
+		Listen(Get<StyledButton>(stop, "deleteButton"), stop, "OnDeleteButtonClick");
+		Listen(Get<StyledButton>(stop, "buttonMoveUp"), stop, "OnMoveUpClicked");
+		Listen(Get<StyledButton>(stop, "buttonMoveDown"), stop, "OnMoveDownClicked");
 		Set(waypoints, "itemPrefab", waypointRow);
-		Set(Get<TownSelectionDropDown>(waypoints, "townDropDown"), "itemPrefab", Prefab("Host/TownDropDownItem", typeof(TownDropDownItem)));
+		Set(Get<TownSelectionDropDown>(waypoints, "townDropDown"), "itemPrefab", ClickableRow<TownDropDownItem>());
 		TradeActionWindow actions = Get<TradeActionWindow>(waypoints, "tradeActionWindow");
 		// The window's two tabs, market and warehouse.
 		Wire(actions.gameObject.AddComponent<TabController>());
-		Set(actions, "goodItemPrefab", Prefab("Host/GoodSelectionItem", typeof(GoodSelectionItem)));
+		Set(actions, "goodItemPrefab", ClickableRow<GoodSelectionItem>());
 		// The amount slider's range as the window's author set it: up to a full hold.
 		Get<UnityEngine.UI.Slider>(actions, "amountSlider").maxValue = 500;
 		Get<UnityEngine.UI.Slider>(actions, "amountSlider").wholeNumbers = true;
+		EngineHost.AddPersistentListener(Get<UnityEngine.UI.Slider>(actions, "amountSlider").onValueChanged, actions, "OnAmountSliderChanged");
+		EngineHost.AddPersistentListener(Get<UnityEngine.UI.Slider>(actions, "priceSlider").onValueChanged, actions, "OnPriceSliderChanged");
+		Get<UnityEngine.UI.InputField>(actions, "priceInput").text = "0";
+		Listen(Create<StyledButton>("OkButton", actions.transform), actions, "OnOkayClick");
+		Get<StyledButton>(actions, "buttonHelpBuy").leftClick.AddListener(() => actions.ShowHelpText("id_tut_trade_route_buy"));
+		Get<StyledButton>(actions, "buttonHelpSell").leftClick.AddListener(() => actions.ShowHelpText("id_tut_trade_route_sell"));
 		TradeConvoyList convoys = Get<TradeConvoyList>(editor, "tradeConvoyList");
-		Set(convoys, "tradeConvoyItemPrefab", Prefab("Host/TradeConvoyItem", typeof(TradeConvoyItem)));
-		Set(Get<ConvoySelectionDropDown>(convoys, "convoyDropDown"), "itemPrefab", Prefab("Host/ConvoyDropDownItem", typeof(ConvoyDropDownItem)));
+		Set(convoys, "tradeConvoyItemPrefab", EngineHost.RegisterPrefab("Host/TradeConvoyItem", () =>
+		{
+			TradeConvoyItem item = Build("TradeConvoyItem", null, typeof(TradeConvoyItem)).GetComponent<TradeConvoyItem>();
+			Listen(Create<StyledButton>("DeleteButton", item.transform), item, "OnDeleteButtonClick");
+			return item.gameObject;
+		}));
+		foreach (var (toggle, handler) in new[] { ("townFireToggle", "OnTownFireToggleChanged"), ("plagueToggle", "OnPlagueToggleChanged"),
+			("bannsToggle", "OnBannsToggleChanged"), ("refillToggle", "OnRefillToggleChanged") })
+		{
+			EngineHost.AddPersistentListener(Get<UnityEngine.UI.Toggle>(editor, toggle).onValueChanged, editor, handler);
+		}
+		Set(Get<ConvoySelectionDropDown>(convoys, "convoyDropDown"), "itemPrefab", ClickableRow<ConvoyDropDownItem>());
 		Tooltip(Get<StyledButton>(editor, "addConvoyButton"));
 		Get<StyledButton>(editor, "addConvoyButton").leftClick.AddListener(convoys.OnAddItemClick);
 		Get<StyledButton>(editor, "confirmButton").leftClick.AddListener(editor.ConfirmRoute);
 		ui.statusBar.editTradeRoutesButton.leftClick.AddListener(editor.ToggleWindowWithConfirmation);
 		ui.convoyMenu.startRouteButton.leftClick.AddListener(ui.convoyMenu.ToggleTradingRoute);
 		ui.convoyMenu.pauseRouteButton.leftClick.AddListener(ui.convoyMenu.ToggleTradingRoute);
+	}
+
+	/// <summary>A picker's row prefab whose button calls the row's OnItemClick.</summary>
+	static GameObject ClickableRow<T>() where T : Component
+	{
+		GameObject row = Prefab("Host/" + typeof(T).Name, typeof(T), typeof(StyledButton));
+		Listen(row.GetComponent<StyledButton>(), row.GetComponent<T>(), "OnItemClick");
+		return row;
 	}
 
 	static void Tooltip(Component c)
