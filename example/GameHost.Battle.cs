@@ -35,6 +35,9 @@ public static partial class GameHost
 		controller.cogPrefab = controller.carrackPrefab = controller.flutePrefab = ship;
 		controller.frigatePrefab = controller.galleonPrefab = controller.linerPrefab = ship;
 		controller.cannonPrefab = Prefab("Host/Cannon", typeof(Cannon), typeof(UnityEngine.EventSystems.EventTrigger), typeof(TooltipTrigger), typeof(AudioSource));
+		EventTrigger.Entry cannonClick = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
+		EngineHost.AddPersistentListener(cannonClick.callback, controller.cannonPrefab.GetComponent<Cannon>(), "OnCannonClick");
+		controller.cannonPrefab.GetComponent<EventTrigger>().triggers.Add(cannonClick);
 		controller.shieldPrefab = Prefab("Host/Shield", typeof(Shield), typeof(UnityEngine.EventSystems.EventTrigger), typeof(TooltipTrigger), typeof(AudioSource));
 		controller.cannonBallPrefab = Prefab("Host/CannonBall", typeof(Ammo));
 		controller.chainsPrefab = Prefab("Host/Chains", typeof(Ammo));
@@ -132,8 +135,19 @@ public static partial class GameHost
 		Set(battleUI, "fightLogEntryPrefab", Prefab("Host/FightLogEntry", typeof(Text)));
 		BattleResultWindow result = Get<BattleResultWindow>(battleUI, "battleResultWindow");
 		Set(result, "shipIconPrefab", Prefab("Host/BattleResultShipIcon", typeof(BattleResultShipIcon)));
-		Set(result, "lootItemPrefab", Prefab("Host/LootItem", typeof(LootItem)));
+		LootItem loot = Prefab("Host/LootItem", typeof(LootItem)).GetComponent<LootItem>();
+		Listen(Get<StyledButton>(loot, "buttonLeft"), loot, "OnLeftClick");
+		Listen(Get<StyledButton>(loot, "buttonRight"), loot, "OnRightClick");
+		Set(result, "lootItemPrefab", loot.gameObject);
 		result.gameObject.SetActive(false);
+		// The buttons of the battle UI: auto-calculation (not in the tutorial's battle), the fight log's extrude, the result's OK.
+		Listen(Build("AutoCalcButton", battleUI.normalButtons.transform, typeof(StyledButton)).GetComponent<StyledButton>(), battleUI, "OnAutoCalcBattleClicked");
+		Listen(Build("ExtrudeButton", Get<GameObject>(battleUI, "battleLog").transform, typeof(StyledButton)).GetComponent<StyledButton>(), battleUI, "OnExtrudeFighlogClicked");
+		Listen(Build("OkButton", result.transform, typeof(StyledButton)).GetComponent<StyledButton>(), battleUI, "OnResultWindowConfirm");
+		// The enemy's strategy icon, framed in a holder of its own that the battle UI shows and hides.
+		Transform frame = NewObject("Frame", NewObject("EnemyStrategy", battleUI.transform).transform).transform;
+		Get<Image>(battleUI, "enemyStrategyIcon").transform.SetParent(frame, false);
+		Get<Text>(battleUI, "enemyStrategyText").transform.SetParent(frame, false);
 	}
 
 	/// <summary>The controlled player's first convoy.</summary>

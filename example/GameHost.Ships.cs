@@ -12,13 +12,28 @@ public static partial class GameHost
 		shipyard.shipOfferClassPrefab = Prefab("Host/ShipOfferClass", typeof(TownShipyardClassTypeItem));
 		shipyard.shipOfferTypePrefab = Prefab("Host/ShipOfferType", typeof(TownShipyardClassTypeItem));
 		shipyard.shipOfferOfferPrefab = Prefab("Host/ShipOffer", typeof(TownShipyardBuyItem));
-		Tooltip(shipyard.shipOfferOfferPrefab.GetComponent<TownShipyardBuyItem>().buyButton);
+		TownShipyardBuyItem offer = shipyard.shipOfferOfferPrefab.GetComponent<TownShipyardBuyItem>();
+		Tooltip(offer.buyButton);
+		Listen(offer.buyButton, offer, "ConfirmBuy");
 		shipyard.expectedPrefab = Prefab("Host/ExpectedConvoy", typeof(TownPortExpectedItem));
 		shipyard.contentShipyard1.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
 		TownShipyardRepairItem repair = shipyard.shipRepairItem;
 		Tooltip(repair.repairButtonSails);
 		Tooltip(repair.repairButtonHull);
 		Tooltip(repair.sellButton);
+		Listen(repair.repairButtonSails, repair, "RepairShipSails");
+		Listen(repair.repairButtonHull, repair, "RepairShipHull");
+		Listen(repair.equipButton, repair, "EquipShip");
+		Listen(repair.sellButton, repair, "ConfirmSellShip");
+		// The arrows through the docked convoys and through the ships of the one shown.
+		GameObject[] arrows = { shipyard.leftConvoyButton, shipyard.rightConvoyButton, shipyard.leftShipButton, shipyard.rightShipButton };
+		for (int i = 0; i < arrows.Length; i++)
+		{
+			int step = i % 2 == 0 ? -1 : 1;
+			StyledButton arrow = arrows[i].AddComponent<StyledButton>();
+			Wire(arrow);
+			arrow.leftClick.AddListener(i < 2 ? (UnityEngine.Events.UnityAction)(() => shipyard.AddConvoyIndex(step)) : () => shipyard.AddShipIndex(step));
+		}
 		Tooltip(shipyard.suppliesSettings.currentAmount);
 		TownShipyardSupplies supplies = shipyard.suppliesSettings;
 		supplies.slider.onValueChanged.AddListener(value => supplies.OnSliderValueChanged());
@@ -30,18 +45,26 @@ public static partial class GameHost
 			ConvoyMenuShip slot = Create<ConvoyMenuShip>("ConvoyMenuShip" + i, ui.convoyMenu.transform);
 			slot.id = i;
 			slot.convoyMenu = ui.convoyMenu;
-			Wire(slot.shipIcon.gameObject.AddComponent<StyledButton>());
+			StyledButton icon = slot.shipIcon.gameObject.AddComponent<StyledButton>();
+			Wire(icon);
+			Listen(icon, slot, "SelectShip");
 			ui.convoyMenu.convoyMenuShips[i] = slot;
 		}
 		BuildTradeRouteEditor(ui);
 		Tooltip(ui.convoyMenu.startRouteButton);
 		Tooltip(ui.convoyMenu.pauseRouteButton);
 		Tooltip(ui.convoyMenu.suppliesValue);
-		foreach (GameObject button in new[] { ui.convoyMenu.splitButton, ui.convoyMenu.mergeButton })
+		// Split and merge: each mode's button, and the buttons that apply the split and leave merging.
+		(GameObject button, string handler)[] modes = { (ui.convoyMenu.splitButton, "ToggleSplitMode"), (ui.convoyMenu.applySplitButton, "ApplySplit"),
+			(ui.convoyMenu.mergeButton, "ToggleMergeMode"), (ui.convoyMenu.applyMergeButton, "ToggleMergeMode") };
+		foreach (var mode in modes)
 		{
-			Wire(button.AddComponent<StyledButton>());
-			Tooltip(button.transform);
+			StyledButton button = mode.button.AddComponent<StyledButton>();
+			Wire(button);
+			Tooltip(button);
+			Listen(button, ui.convoyMenu, mode.handler);
 		}
+		EngineHost.AddPersistentListener(ui.convoyMenu.inputField.onEndEdit, ui.convoyMenu, "SetConvoyName");
 		foreach (ShipModelTextureDisplay display in new[] { ui.shipModelTextureDisplayMenu, ui.shipModelTextureDisplayHarbor })
 		{
 			foreach (GameObject model in display.normalShips.Concat(display.boardShips))

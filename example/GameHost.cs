@@ -209,6 +209,9 @@ public static partial class GameHost
 			Prefab("TownAssets/" + building);
 			icons.Add(building.ToString());
 		}
+		// The plague's and the fire's effects, blank, under the names TownManager looks them up by.
+		Prefab("Effects/Plague");
+		Prefab("Effects/Conflagration");
 		string goods = System.IO.File.ReadAllText(System.IO.Path.Combine(Application.streamingAssetsPath, "goodList.json"));
 		foreach (Newtonsoft.Json.Linq.JToken good in Newtonsoft.Json.Linq.JObject.Parse(goods.Split('|')[1])["items"])
 		{

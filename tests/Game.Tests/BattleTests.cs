@@ -97,6 +97,12 @@ public class BattleTests : OwnDocuments
 		GameHost.Click(SceneWiring.Get<GameObject>(board.ui, "strategyButtons").GetComponent<StyledButtonGroup>().buttons[(int)strategy - 1]);
 	}
 
+	/// <summary>The player clicks the result window's OK.</summary>
+	static void ConfirmResult(BoardController board)
+	{
+		GameHost.Click(SceneWiring.Get<BattleResultWindow>(board.ui, "battleResultWindow").GetComponentsInChildren<StyledButton>(true).Single(button => button.name == "OkButton"));
+	}
+
 	/// <summary>The player clicks the board's knife, which confirms a strategy or a reaction.</summary>
 	internal static void ConfirmWithKnife(BoardController board)
 	{
@@ -114,6 +120,11 @@ public class BattleTests : OwnDocuments
 		Assert.True(GameController.instance.ui.battleUI.gameObject.activeSelf);
 		Assert.True(battle.CurrentCombatant.IsPlayer);
 		Assert.Equal(player.shipList.Count + pirate.shipList.Count, board.shipModels.Count);
+		// Escape opens the escape menu on the board as well.
+		GameHost.EscapeMenu();
+		EscapeMenuController escape = SceneWiring.Get<EscapeMenuController>(GameHost.PersistentUI, "escapeMenuController");
+		Assert.True(escape.IsOpen);
+		escape.CloseWindow();
 
 		// Maximum damage, confirmed with the knife: the dice are thrown and the state machine waits for them.
 		PlayStrategy(board, 1);
@@ -130,15 +141,20 @@ public class BattleTests : OwnDocuments
 		Assert.True(GameHost.RunUntil(() => !battle.CurrentCombatant.IsPlayer, 3000), battle.CurrentState.ToString());
 		Assert.True(GameHost.RunUntil(() => battle.CurrentCombatant.IsPlayer && battle.CurrentState == BattleStateMachine.States.StrategyChoice, 3000), battle.CurrentState.ToString());
 
+		// The fight log opens to its full height.
+		GameObject log = SceneWiring.Get<GameObject>(board.ui, "battleLog");
+		GameHost.Click(log.GetComponentInChildren<StyledButton>());
+		Assert.Equal(550, log.GetComponent<RectTransform>().sizeDelta.y);
+
 		// Calculated to the end, after the confirmation popup.
-		GameController.instance.ui.battleUI.OnAutoCalcBattleClicked();
+		GameHost.Click(board.ui.normalButtons.GetComponentsInChildren<StyledButton>(true).Single());
 		SceneWiring.Get<PopupController>(GameHost.PersistentUI, "popupController").OnConfirmClick();
 		BattleResultWindow window = SceneWiring.Get<BattleResultWindow>(board.ui, "battleResultWindow");
 		Assert.True(GameHost.RunUntil(() => window.gameObject.activeSelf, 600));
 		Assert.Equal(BattleStateMachine.States.AfterEndBattle, battle.CurrentState);
 		Assert.True(battle.battleInfo.wasManualBattleSimulatedToEnd);
 
-		board.ui.OnResultWindowConfirm();
+		ConfirmResult(board);
 		GameHost.RunUntil(() => !ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded, 60);
 		Assert.False(ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded);
 		Assert.False(player.inBattle);
@@ -148,16 +164,20 @@ public class BattleTests : OwnDocuments
 	public void APirateTransporterBoardedOnTheBoardJoinsTheWinnersConvoy()
 	{
 		AttackPirates();
-		// The pirates: one cog, its crew gone and its sails almost.
+		// The pirates: two cogs, their crews gone, the sails of one almost and of the other all.
 		while (pirate.shipList.Count > 1)
 		{
 			Ship extra = pirate.shipList[1];
 			pirate.RemoveShip(extra);
 			Object.Destroy(extra.gameObject);
 		}
-		Ship cog = pirate.shipList[0];
-		cog.shipData.sails = 1;
-		cog.shipData.moral = 0;
+		Ship[] cogs = { pirate.shipList[0], pirate.CreateShip(ShipType.cog) };
+		foreach (Ship cog in cogs)
+		{
+			cog.shipData.sails = 1;
+			cog.shipData.moral = 0;
+		}
+		cogs[1].shipData.sails = 0;
 		int playerShips = player.shipList.Count;
 		BoardController board = ManualBattle();
 		BattleStateMachine battle = board.StateMachine;
@@ -167,17 +187,22 @@ public class BattleTests : OwnDocuments
 		PlayStrategy(board, 2);
 		Assert.True(GameHost.RunUntil(() => window.gameObject.activeSelf, 3000), battle.CurrentState.ToString());
 		Assert.Same(battle.winner, window.PlayerCombatant);
-		// The boarded cog is the loot shown on the player's side.
-		Assert.Same(cog.battleShip, Assert.Single(window.GetComponentInChildren<LootItem>().Loot));
+		// The boarded cogs are the loot shown on the player's side, one at a time, stepped through with the arrows.
+		LootItem loot = window.GetComponentInChildren<LootItem>();
+		Assert.Equal(cogs.Select(cog => cog.battleShip), loot.Loot);
+		GameHost.Click(SceneWiring.Get<StyledButton>(loot, "buttonRight"));
+		Assert.Equal(1, SceneWiring.Get<int>(loot, "currentLootIndex"));
+		GameHost.Click(SceneWiring.Get<StyledButton>(loot, "buttonLeft"));
+		Assert.Equal(0, SceneWiring.Get<int>(loot, "currentLootIndex"));
 		Assert.Equal(LocalizationManager.instance.GetLocalizedValue("id_battle_result_win"), window.battleResultText.text);
 
-		board.ui.OnResultWindowConfirm();
+		ConfirmResult(board);
 
-		// The cog sails with the player now, its goods free; the pirates' captain died; the first won battle is an achievement.
-		Assert.Equal(playerShips + 1, player.shipList.Count);
-		Assert.Contains(cog, player.shipList);
+		// The cogs sail with the player now, their goods free; the pirates' captain died; the first won battle is an achievement.
+		Assert.Equal(playerShips + 2, player.shipList.Count);
+		Assert.Contains(cogs[1], player.shipList);
 		Assert.Empty(pirate.shipList);
-		Assert.Equal(GameController.instance.ControlledPlayer.Data.Faction, cog.Captain.faction);
+		Assert.Equal(GameController.instance.ControlledPlayer.Data.Faction, cogs[1].Captain.faction);
 		Assert.Contains("ACHIEVEMENT_FIRST_BATTLE_WON", Steamworks.SteamUserStats.Achieved);
 		Assert.False(player.inBattle);
 	}

@@ -21,46 +21,52 @@ public class ShipTests : OwnDocuments
 	{
 		Convoy convoy = NewGame();
 		PlayerTrader player = convoy.owner;
+		player.Money = 10000;
 		Town luebeck = GameHost.FindTown("id_name_luebeck");
+		Ship ship = convoy.shipList[0];
+		ship.shipData.hull -= 10;
+		ship.shipData.sails -= 10;
 		ShipyardMenuPage page = GameHost.OpenShipyard(luebeck);
 
-		TownShipyardBuyItem offer = page.contentShipyard1.GetComponentsInChildren<TownShipyardBuyItem>().First();
-		offer.ConfirmBuy();
+		// Luebeck offers a frigate, whose shrapnel breaks a crew's morale.
+		TownShipyardBuyItem offer = page.contentShipyard1.GetComponentsInChildren<TownShipyardBuyItem>().Single(row => row.offer.type == ShipType.frigate);
+		GameHost.Click(offer.buyButton);
 		GameHost.ConfirmPopup();
 		Assert.Equal(3, convoy.shipList.Count);
-		Assert.Equal(offer.offer.type, convoy.shipList[2].shipData.type);
-		Assert.Equal(5000 - offer.offer.price, player.Money);
+		Assert.Equal(ShipType.frigate, convoy.shipList[2].shipData.type);
+		Assert.Equal(AmmoType.Shrapnel, convoy.shipList[2].shipData.ammoType);
+		Assert.Equal(10000 - offer.offer.price, player.Money);
 
 		// The new ship brought hold space for supplies: buy as many as fit.
 		float money = player.Money;
 		int free = convoy.TotalSupplySpace - (int)convoy.SuppliesTotal;
 		page.suppliesSettings.slider.value = page.suppliesSettings.slider.maxValue;
-		page.suppliesSettings.OnSupplyBought();
+		GameHost.Click(page.suppliesSettings.buyButton);
 		Assert.Equal(convoy.TotalSupplySpace, convoy.SuppliesTotal);
 		Assert.Equal(money - free * GameController.instance.generalConfig.pricePerSupply, player.Money);
 
-		Ship ship = convoy.shipList[0];
-		ship.shipData.hull -= 10;
-		ship.shipData.sails -= 10;
-		page.shipRepairItem.SetData(ship);
+		// The first ship, shown first: its sails, then its hull, then cannons.
 		money = player.Money;
-		int repair = luebeck.GetTownSpecificRepairPrice(ship);
-		page.shipRepairItem.RepairShip();
+		int repair = luebeck.GetTownSpecificRepairPriceSails(ship) + luebeck.GetTownSpecificRepairPriceHull(ship);
+		GameHost.Click(page.shipRepairItem.repairButtonSails);
+		GameHost.Click(page.shipRepairItem.repairButtonHull);
 		Assert.Equal(ship.shipData.maxHull, ship.shipData.hull);
 		Assert.Equal(ship.shipData.maxSails, ship.shipData.sails);
 		Assert.Equal(money - repair, player.Money);
 
 		int cannons = ship.shipData.cannons;
 		money = player.Money;
-		page.shipRepairItem.EquipShip();
+		GameHost.Click(page.shipRepairItem.equipButton);
 		Assert.Equal(Mathf.Min(cannons + 6, ship.shipData.maxCannons), ship.shipData.cannons);
 		Assert.Equal(money - luebeck.GetTownSpecificPriceForCannonPackage(ship), player.Money);
 
+		// The arrow to the third ship, which is sold back.
 		Ship sold = convoy.shipList[2];
-		page.shipRepairItem.SetData(sold);
+		GameHost.Click(page.rightShipButton.GetComponent<StyledButton>());
+		GameHost.Click(page.rightShipButton.GetComponent<StyledButton>());
 		money = player.Money;
 		int price = luebeck.GetTownSpecificSellPriceForShip(sold);
-		page.shipRepairItem.ConfirmSellShip();
+		GameHost.Click(page.shipRepairItem.sellButton);
 		GameHost.ConfirmPopup();
 		Assert.Equal(2, convoy.shipList.Count);
 		Assert.DoesNotContain(sold, convoy.shipList);
@@ -86,11 +92,14 @@ public class ShipTests : OwnDocuments
 		Assert.Equal(100, player.Money);
 	}
 
+	/// <summary>Hamburg has the plague, which every ship that docks there catches.</summary>
 	[Fact]
-	public void AConvoySailsToATownDocksAndUndocksToTheSea()
+	public void AConvoySailsToAPlagueTownDocksCatchingItAndUndocksToTheSea()
 	{
 		Convoy convoy = NewGame();
 		Town hamburg = GameHost.FindTown("id_name_hamburg");
+		GameController.instance.generalConfig.chanceToInfectShip = 100;
+		EventController.instance.StartEvent(hamburg, EventController.EventType.ET_PLAGUE);
 		GameHost.ClickWorld(convoy);
 		GameHost.ClickWorld(hamburg, right: true);
 		Assert.False(convoy.docked);
@@ -99,6 +108,7 @@ public class ShipTests : OwnDocuments
 		Assert.True(GameHost.RunUntil(() => convoy.docked, 600));
 		Assert.True(Vector3.Distance(convoy.transform.position, hamburg.pierPosition) < convoy.dockingDistance);
 		Assert.All(convoy.shipList, ship => Assert.Contains(ship, hamburg.market.shipsInHarborList));
+		Assert.All(convoy.shipList, ship => Assert.True(ship.hasPlague));
 
 		Vector3 sea = hamburg.pierPosition + new Vector3(0, 0, -40);
 		GameHost.ClickSea(sea);
@@ -114,22 +124,25 @@ public class ShipTests : OwnDocuments
 		Convoy convoy = NewGame();
 		ConvoyMenu menu = GameController.instance.ui.convoyMenu;
 		GameHost.ClickWorld(convoy);
+		menu.inputField.text = "Hansa";
+		menu.inputField.onEndEdit.Invoke(menu.inputField.text);
+		Assert.Equal("Hansa", convoy.name);
+
 		Ship second = convoy.shipList[1];
-		menu.ToggleSplitMode();
-		menu.SelectShip(1);
-		menu.ApplySplit();
+		GameHost.Click(menu.splitButton.GetComponent<StyledButton>());
+		GameHost.Click(menu.convoyMenuShips[1].shipIcon.GetComponent<StyledButton>());
+		GameHost.Click(menu.applySplitButton.GetComponent<StyledButton>());
 		Assert.Equal(2, GameController.instance.playerFleet.Count);
 		Convoy child = GameController.instance.playerFleet.Single(c => c != convoy);
 		Assert.Equal(new[] { second }, child.shipList);
 		Assert.Single(convoy.shipList);
 
-		menu.ToggleMergeMode();
+		GameHost.Click(menu.mergeButton.GetComponent<StyledButton>());
 		GameHost.ClickWorld(child);
 		GameHost.Frame();
 		Assert.Single(GameController.instance.playerFleet);
 		Assert.Equal(2, convoy.shipList.Count);
 		Assert.Contains(second, convoy.shipList);
-
 	}
 
 	[Fact]
