@@ -7,7 +7,8 @@ public static partial class GameHost
 {
 	/// <summary>
 	/// The family windows as the UI scene holds them: the individual view's buttons wired to its
-	/// handlers, the marriage and job lists inside their scroll views with their row prefabs, and
+	/// handlers, the marriage and job lists inside their scroll views with their row prefabs (whose
+	/// button reaches the row), and
 	/// the status bar's family tree button.
 	/// </summary>
 	static void BuildFamilyWindows(UiMain ui)
@@ -34,8 +35,10 @@ public static partial class GameHost
 		// The lists find their scroll view two levels above their content.
 		view.marriageScreen.content = ScrollContent(view.marriageScreen.transform);
 		view.marriageScreen.itemPrefab = Prefab("Host/MarriageListItem", typeof(MarriageListItem), typeof(StyledButton));
+		Listen(view.marriageScreen.itemPrefab.GetComponent<StyledButton>(), view.marriageScreen.itemPrefab.GetComponent<MarriageListItem>(), "Select");
 		view.jobScreen.listParent = ScrollContent(view.jobScreen.transform);
 		view.jobScreen.listItemPrefab = Prefab("Host/JobListItem", typeof(JobListItem), typeof(StyledButton));
+		Listen(view.jobScreen.listItemPrefab.GetComponent<StyledButton>(), view.jobScreen.listItemPrefab.GetComponent<JobListItem>(), "OnClick");
 	}
 
 	static RectTransform ScrollContent(Transform window)

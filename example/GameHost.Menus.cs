@@ -148,19 +148,28 @@ public static partial class GameHost
 		Set(credits, "speed", 200f);
 	}
 
-	/// <summary>A row of a drop-down list: its texts and six status icons, each with its tooltip.</summary>
+	/// <summary>
+	/// A row of a drop-down list: its texts, five status icons each with its tooltip and the supplies
+	/// tooltip beside the third text; the row's button selects what it shows, its zoom button takes
+	/// the camera there, its help button explains the family's standing.
+	/// </summary>
 	static GameObject DropDownRow(string name)
 	{
 		GameObject row = Build(name, null, typeof(DropDownListItem));
 		DropDownListItem item = row.GetComponent<DropDownListItem>();
-		item.icons = new Image[6];
+		item.icons = new Image[5];
 		item.tooltipTrigger = new TooltipTrigger[6];
 		for (int i = 0; i < 6; i++)
 		{
-			item.icons[i] = Create<Image>("Icon" + i, row.transform);
-			item.tooltipTrigger[i] = item.icons[i].gameObject.AddComponent<TooltipTrigger>();
+			Image icon = i < 5 ? item.icons[i] = Create<Image>("Icon" + i, row.transform) : item.text3Icon;
+			item.tooltipTrigger[i] = icon.gameObject.AddComponent<TooltipTrigger>();
 			Wire(item.tooltipTrigger[i]);
 		}
+		StyledButton button = row.AddComponent<StyledButton>();
+		Wire(button);
+		Listen(button, item, "Select");
+		Listen(item.zoomButton, item, "FocusOnObject");
+		Listen(item.helpButton, item, "OnHelpButtonClicked");
 		return row;
 	}
 

@@ -83,7 +83,10 @@ public static partial class GameHost
 			return false;
 		}
 		CharacterCreationMenu creation = GameController.instance.ui.characterCreationMenu;
-		Get<UnityEngine.UI.InputField>(creation, "firstName").text = firstName;
+		// Typed as the engine delivers it: the text, then the end of the edit.
+		InputField field = Get<InputField>(creation, "firstName");
+		field.text = firstName;
+		field.onEndEdit.Invoke(field.text);
 		creation.SelectTrait(Trait.Inventive);
 		creation.SelectTrait(Trait.Sluggish);
 		choices?.Invoke(creation);
@@ -271,9 +274,10 @@ public static partial class GameHost
 		ScenarioManager scenarios = Create<ScenarioManager>("ScenarioManager", content, false);
 		Set(scenarios, "emptyScenario", ScenarioObject("EmptyScenario", scenarios.transform));
 		scenarios.container = Create<ScenarioContainer>("ScenarioContainer", content, false);
+		// CarrotMissionGetKontor and CarrotMissionUnlockGoodCategory are left out: nothing here can end them, and as
+		// tutorial steps they would stop every standing change for the rest of the game.
 		scenarios.container.carrotScenario = EngineHost.RegisterPrefab("Loadable/CarrotScenario", () => ScenarioObject("CarrotScenario", null,
-			typeof(CarrotMissionMoney), typeof(CarrotMissionGetKontor), typeof(CarrotMissionUnlockGoodCategory),
-			typeof(CarrotMissionReputationForHanse), typeof(CarrotMissionReachAmerica)).gameObject);
+			typeof(CarrotMissionMoney), typeof(CarrotMissionReputationForHanse), typeof(CarrotMissionReachAmerica)).gameObject);
 		Create<MissionManager>("MissionManager", content);
 		Create<HintManager>("HintManager", content);
 		Create<Achievements>("Achievements", content);
@@ -376,7 +380,21 @@ public static partial class GameHost
 			speedGroup.buttons[i].lockable = true;
 			speedGroup.buttons[i].leftClick.AddListener(() => ui.statusBar.SetSpeedInternal(speed));
 		}
-		ui.characterCreationMenu.startGameButton.leftClick.AddListener(ui.characterCreationMenu.StartGame);
+		// The status bar's list buttons open their drop-down list (a second click closes it), its council button the Hanse council.
+		ui.statusBar.showConvoyListButton.leftClick.AddListener(() => ui.dropDownList.ClickDropDownList(DropDownListMode.Convoys));
+		ui.statusBar.showFamilyMemberButton.leftClick.AddListener(() => ui.dropDownList.ClickDropDownList(DropDownListMode.FamilyMembers));
+		ui.statusBar.showHanseTownsButton.leftClick.AddListener(() => ui.dropDownList.ClickDropDownList(DropDownListMode.Towns));
+		ui.statusBar.showPoliticsButton.leftClick.AddListener(() => ui.dropDownList.ClickDropDownList(DropDownListMode.Hanse));
+		ui.statusBar.showHanseCouncil.leftClick.AddListener(ui.hanseCouncilController.ToggleWindow);
+		ui.dropDownList.convokeHanse.leftClick.AddListener(ui.dropDownList.MakePlayerFamilyChairFamily);
+		CharacterCreationMenu creation = ui.characterCreationMenu;
+		creation.startGameButton.leftClick.AddListener(creation.StartGame);
+		// The name fields mark a typed name and show the whole name when editing ends; the sex toggle changes the character.
+		Get<InputField>(creation, "firstName").onValueChanged.AddListener(text => creation.OnFirstNameChanged());
+		Get<InputField>(creation, "lastName").onValueChanged.AddListener(text => creation.OnLastNameChanged());
+		Get<InputField>(creation, "firstName").onEndEdit.AddListener(text => creation.UpdateName());
+		Get<InputField>(creation, "lastName").onEndEdit.AddListener(text => creation.UpdateName());
+		creation.maleToggle.onValueChanged.AddListener(on => creation.ToggleMale());
 		BuildTaskPage(ui.GetComponentsInChildren<QuestMenuPage>(true)[0]);
 		BuildLetterWindow(ui);
 		PopulationRows(ui.GetComponentsInChildren<PopulationMenuPage>(true)[0]);

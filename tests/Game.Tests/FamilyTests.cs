@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 /// <summary>Family life, the player's family choices, family jobs and the family tree, run from a new game.</summary>
@@ -43,6 +44,11 @@ public class FamilyTests : OwnDocuments
 		View.Init(person);
 		DeveloperUI.instance.MarryRandom();
 		return person.spouse;
+	}
+
+	static void Click(Component row)
+	{
+		GameHost.Click(row.GetComponent<StyledButton>());
 	}
 
 	static bool Inactive(StyledButton button)
@@ -148,7 +154,7 @@ public class FamilyTests : OwnDocuments
 		GameHost.Click(View.searchForSpouse);
 		MarriageListItem[] offers = View.marriageScreen.content.GetComponentsInChildren<MarriageListItem>();
 		Assert.NotEmpty(offers);
-		offers[0].Select();
+		GameHost.Click(offers[0].GetComponent<StyledButton>());
 		Individual bride = Ui.currentSelectedIndividual;
 		GameHost.Click(View.decideForSpouse.GetComponent<StyledButton>());
 
@@ -227,7 +233,7 @@ public class FamilyTests : OwnDocuments
 		GameHost.Click(View.setAsCaptian);
 		JobListItem[] ships = View.jobScreen.listParent.GetComponentsInChildren<JobListItem>();
 		Assert.Equal(GameController.instance.playerFleet.Count, ships.Length);
-		ships[0].OnClick();
+		Click(ships[0]);
 		Ship flagship = GameController.instance.playerFleet[0].FlagShip;
 		Assert.Equal(Jobmode.captain, anna.jobMode);
 		Assert.Same(anna, flagship.Captain);
@@ -239,7 +245,7 @@ public class FamilyTests : OwnDocuments
 		GameHost.Frame();
 		JobListItem[] towns = View.jobScreen.listParent.GetComponentsInChildren<JobListItem>();
 		Assert.Equal(TownManager.instance.townIDs.Values.Count(t => t.mayor.faction == factions.hanse), towns.Length);
-		towns[0].OnClick();
+		Click(towns[0]);
 		Town town = anna.currentLocation.GetTown();
 		Assert.Equal(Jobmode.commercialAgent, anna.jobMode);
 		Assert.Same(anna, town.commercialAgents[Family]);
@@ -251,7 +257,7 @@ public class FamilyTests : OwnDocuments
 		View.Init(anna);
 		GameHost.Click(View.setAsMayorCandidate);
 		GameHost.Frame();
-		View.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single(row => row.GetTownName() == Family.hometown.name).OnClick();
+		Click(View.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single(row => row.GetTownName() == Family.hometown.name));
 		Assert.Equal(Jobmode.mayorCandidate, anna.jobMode);
 		Assert.Same(anna, Family.hometown.mayorCandidate);
 		GameHost.Click(View.recallFromJob);
@@ -266,7 +272,7 @@ public class FamilyTests : OwnDocuments
 		Individual anna = Family.paterfamilias;
 		View.Init(anna);
 		GameHost.Click(View.setAsAgent);
-		View.jobScreen.listParent.GetComponentsInChildren<JobListItem>()[0].OnClick();
+		Click(View.jobScreen.listParent.GetComponentsInChildren<JobListItem>()[0]);
 		GameHost.Click(View.recallFromJob);
 
 		Assert.Equal(1, (int)System.Math.Round(anna.GetNumMonthsBeforeCanTakeJob(Jobmode.commercialAgent)));
