@@ -101,7 +101,7 @@ public class QuestTests : OwnDocuments
 	}
 
 	[Fact]
-	public void TheCarrotScenarioAsksForMoneyThenGivesACog()
+	public void TheCarrotScenarioAsksForMoneyGivesACogThenAsksForStanding()
 	{
 		NewGame();
 		Assert.IsType<CarrotMissionMoney>(CurrentStep);
@@ -114,7 +114,12 @@ public class QuestTests : OwnDocuments
 
 		Assert.True(mission.accomplished);
 		Assert.Equal(ships + 1, Game.playerFleet.Count);
-		Assert.IsType<CarrotMissionGetKontor>(CurrentStep);
+		// Standing changes still count in the next step, which asks for standing in the Hanse.
+		Assert.IsType<CarrotMissionReputationForHanse>(CurrentStep);
+		FamilyDiplomacy families = ((FactionCouncil)CouncilManager.instance.GetCouncil(factions.hanse, null)).CouncilFactionData.familyDiplomacy;
+		int standing = families.GetStanding(Game.playerFamily);
+		families.ChangeStanding(Game.playerFamily, 500);
+		Assert.True(families.GetStanding(Game.playerFamily) > standing);
 	}
 
 	[Fact]
