@@ -41,7 +41,11 @@ public static partial class GameHost
 		Wire(game);
 	}
 
-	/// <summary>The election's voting and result windows as the UI holds them: their portraits, points and voters.</summary>
+	/// <summary>
+	/// The election's voting and result windows as the UI holds them: their portraits, points and
+	/// voters, each portrait and point calling itself when clicked, the bribe taken when its field's
+	/// edit ends; and the town council page's buttons that start the player's election.
+	/// </summary>
 	static void ElectionWindows(MayorElectionUI election)
 	{
 		MayorElectionVotingWindow voting = election.votingWindow;
@@ -49,17 +53,37 @@ public static partial class GameHost
 		for (int i = 0; i < 3; i++)
 		{
 			voting.allSmallPortraits[i] = Create<MayorElectionSmallPortrait>("SmallPortrait" + i, voting.transform);
+			Listen(voting.allSmallPortraits[i].styledButton, voting.allSmallPortraits[i], "Clicked");
 		}
 		voting.diplomacyPointPrefab = Prefab("Host/InfluencePoint", typeof(InfluencePoint), typeof(StyledButton), typeof(UnityEngine.UI.Image));
+		Listen(voting.diplomacyPointPrefab.GetComponent<StyledButton>(), voting.diplomacyPointPrefab.GetComponent<InfluencePoint>(), "OnPointClicked");
 		voting.briberyInputField.textComponent = Create<UnityEngine.UI.Text>("Text", voting.briberyInputField.transform);
+		EngineHost.AddPersistentListener(voting.briberyInputField.onEndEdit, voting, "SetBribery");
+		CouncilMenuPage page = election.GetComponentInParent<UiMain>().GetComponentsInChildren<CouncilMenuPage>(true)[0];
+		Get<GameObject>(page, "startAutomaticElection").GetComponent<StyledButton>().leftClick.AddListener(() => page.StartElection(true));
+		Get<GameObject>(page, "startManualElection").GetComponent<StyledButton>().leftClick.AddListener(() => page.StartElection(false));
 		// The thought bubble shows itself when the rival starts to think.
 		election.thoughtBubble.gameObject.SetActive(false);
 		election.resultWindow.voterPrefab = Prefab("Host/Voter", typeof(VotersItem));
 	}
 
-	/// <summary>The Hanse council window: a relationship, ban and customs slot for each other faction.</summary>
+	/// <summary>
+	/// The Hanse council window: a relationship, ban and customs slot for each other faction, the
+	/// relationship arrows, the window's buttons and those of its ban and customs window, as the
+	/// window's prefab wires them.
+	/// </summary>
 	static void HanseCouncilSlots(HanseCouncil council)
 	{
+		Listen(council.buttonGatherCouncil, council, "GatheredHanseCouncil");
+		Listen(council.buttonApply, council, "OnOkClicked");
+		Listen(council.buttonUndo, council, "OnUndoClicked");
+		Listen(council.buttonExit, council, "CloseWindow");
+		CouncilBanAndCustomsWindow choice = council.setBanAndCustomsWindowWindow;
+		Listen(choice.buttonOk, choice, "OnOkClicked");
+		Listen(choice.buttonCancel, choice, "CloseWindow");
+		EngineHost.AddPersistentListener(choice.customsSlider.onValueChanged, choice, "OnCustomsSliderChanged");
+		EngineHost.AddPersistentListener(choice.sellToggle.onValueChanged, choice, "OnSellToggleClicked");
+		EngineHost.AddPersistentListener(choice.buyToggle.onValueChanged, choice, "OnBuyToggleClicked");
 		council.allFactions = new[] { factions.england, factions.france, factions.netherland, factions.danmark, factions.spain };
 		int n = council.allFactions.Length;
 		council.relationships = new CouncilPolitics[n];
@@ -69,6 +93,8 @@ public static partial class GameHost
 		for (int i = 0; i < n; i++)
 		{
 			council.relationships[i] = Create<CouncilPolitics>("Relationship" + i, council.transform);
+			Listen(council.relationships[i].buttonLeft, council.relationships[i], "OnPreviousRelationship");
+			Listen(council.relationships[i].buttonRight, council.relationships[i], "OnNextRelationship");
 			council.relationshipsTowardsUs[i] = Create<CouncilPolitics>("RelationshipTowardsUs" + i, council.transform);
 			council.bans[i] = Build("Ban" + i, council.transform, typeof(CouncilBansAndCustoms), typeof(StyledButton)).GetComponent<CouncilBansAndCustoms>();
 			council.customs[i] = Build("Customs" + i, council.transform, typeof(CouncilBansAndCustoms), typeof(StyledButton)).GetComponent<CouncilBansAndCustoms>();
@@ -83,8 +109,9 @@ public static partial class GameHost
 			slot.removeGoodButton.leftClick.AddListener(slot.OnRemoveClicked);
 			slot.GetComponent<StyledButton>().leftClick.AddListener(slot.OnClicked);
 		}
-		council.setBanAndCustomsWindowWindow.goodItemPrefab = Prefab("Host/GoodSelectionItem", typeof(GoodSelectionItem), typeof(StyledButton));
+		choice.goodItemPrefab = Prefab("Host/CouncilGoodItem", typeof(GoodSelectionItem), typeof(StyledButton));
+		Listen(choice.goodItemPrefab.GetComponent<StyledButton>(), choice.goodItemPrefab.GetComponent<GoodSelectionItem>(), "OnItemClick");
 		// The customs slider runs in percent.
-		council.setBanAndCustomsWindowWindow.customsSlider.maxValue = 100;
+		choice.customsSlider.maxValue = 100;
 	}
 }

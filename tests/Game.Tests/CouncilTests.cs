@@ -42,8 +42,6 @@ public class CouncilTests : OwnDocuments
 		JobList jobs = Game.ui.individualView.jobScreen;
 		jobs.ShowList(Game.playerFamily.paterfamilias, Jobmode.mayorCandidate, Game.ui.individualView);
 		JobListItem row = jobs.listParent.GetComponentsInChildren<JobListItem>().Single(r => r.GetTownName() == "id_name_luebeck");
-		// The row's button calls OnClick, as its prefab wires it; the detail view it returns to is not part of this area.
-		row.GetComponent<StyledButton>().leftClick.AddListener(row.OnClick);
 		GameHost.Click(row.GetComponent<StyledButton>());
 		Assert.Same(Game.playerFamily.paterfamilias, luebeck.mayorCandidate);
 		Game.ui.townMenuController.SetTown(luebeck);
@@ -51,6 +49,12 @@ public class CouncilTests : OwnDocuments
 	}
 
 	static CouncilMenuPage CouncilPage { get { return Get<CouncilMenuPage>(Game.ui.townMenuController, "councilMenu"); } }
+
+	/// <summary>The council page's button that starts the player's automatic or manual election.</summary>
+	static StyledButton ElectionButton(bool automatic)
+	{
+		return Get<GameObject>(CouncilPage, automatic ? "startAutomaticElection" : "startManualElection").GetComponent<StyledButton>();
+	}
 
 	[Fact]
 	public void CouncilsAndFamiliesAreCreatedFromTheCouncilData()
@@ -103,7 +107,7 @@ public class CouncilTests : OwnDocuments
 		NewGame();
 		Town luebeck = PlayerElectionInLuebeck();
 
-		CouncilPage.StartElection(true);
+		GameHost.Click(ElectionButton(true));
 
 		MayorElectionResultWindow result = Game.ui.electionUI.resultWindow;
 		Assert.True(result.IsOpen);
@@ -128,7 +132,7 @@ public class CouncilTests : OwnDocuments
 			child.age = Game.familyConfig.majorityAge + 10;
 		Town luebeck = PlayerElectionInLuebeck();
 
-		CouncilPage.StartElection(false);
+		GameHost.Click(ElectionButton(false));
 		Assert.True(GameHost.RunUntil(() => Object.FindObjectOfType<MayorElectionGame>() != null && Get<bool>(Object.FindObjectOfType<MayorElectionGame>(), "playerTurn"), 3000));
 		MayorElectionGame game = Object.FindObjectOfType<MayorElectionGame>();
 		MayorElectionVotingWindow voting = Game.ui.electionUI.votingWindow;
@@ -149,14 +153,14 @@ public class CouncilTests : OwnDocuments
 				// The point the cost needs is clicked: the points up to it are placed.
 				used = game.gameData.influenceCosts[seat].neededPoints;
 				game.SelectPortrait(seat);
-				voting.diplomacyPointsParent.GetChild(used - 1).GetComponent<InfluencePoint>().OnPointClicked();
+				GameHost.Click(voting.diplomacyPointsParent.GetChild(used - 1).GetComponent<StyledButton>());
 				voting.ConfirmWindow();
 				Assert.True(player.influences[seat].lockedDiplomacy);
 			}
 			else if (k == 1)
 			{
 				game.SelectPortrait(seat);
-				voting.allSmallPortraits[0].Clicked();
+				GameHost.Click(voting.allSmallPortraits[0].styledButton);
 				bride = voting.allSmallPortraits[0].individual;
 				groom = luebeck.Council.GetCouncilMember(seat);
 				Assert.Contains(bride, children);
@@ -196,16 +200,21 @@ public class CouncilTests : OwnDocuments
 	{
 		MayorElectionVotingWindow voting = Game.ui.electionUI.votingWindow;
 		game.SelectPortrait(seat);
-		voting.briberyInputField.text = (amount - 1).ToString();
-		voting.SetBribery();
+		Type(voting.briberyInputField, (amount - 1).ToString());
 		voting.ConfirmWindow();
 		Assert.Equal(0, Get<CandidateElectionData>(game, "ced1").influences[seat].bribery);
 		game.SelectPortrait(seat);
-		voting.briberyInputField.text = amount.ToString();
-		voting.SetBribery();
+		Type(voting.briberyInputField, amount.ToString());
 		voting.ConfirmWindow();
 		Assert.True(Get<CandidateElectionData>(game, "ced1").influences[seat].lockedBribe);
 		return amount;
+	}
+
+	/// <summary>Text typed into a field as the engine delivers it: the text, then the end of the edit.</summary>
+	static void Type(UnityEngine.UI.InputField field, string text)
+	{
+		field.text = text;
+		field.onEndEdit.Invoke(field.text);
 	}
 
 	[Fact]
@@ -261,7 +270,7 @@ public class CouncilTests : OwnDocuments
 		Assert.True(window.IsOpen);
 		// The list of the last opening is destroyed at the end of the frame, before the player picks.
 		GameHost.Frame();
-		window.objectContainer.GetComponentsInChildren<GoodSelectionItem>().Single(item => Get<goodId>(item, "good").Equals(good)).OnItemClick();
+		GameHost.Click(window.objectContainer.GetComponentsInChildren<GoodSelectionItem>().Single(item => Get<goodId>(item, "good").Equals(good)).GetComponent<StyledButton>());
 		return window;
 	}
 
@@ -274,27 +283,32 @@ public class CouncilTests : OwnDocuments
 		HanseCouncil window = Game.ui.hanseCouncilController;
 		goodId grain = goodId.grain;
 		goodId other = Game.mBaseGoods.Keys.First(g => !g.Equals(grain) && !Game.IsAmericanGood(g));
-		// The family convokes the Hanse from the drop-down list and takes the chair.
-		Game.ui.dropDownList.MakePlayerFamilyChairFamily();
+		// The family leads the Hanse and holds its towns' mayors: it convokes the Hanse from the politics list and takes the chair.
+		hanse.CouncilFactionData.familyDiplomacy.ChangeStanding(Game.playerFamily, 9000);
+		foreach (Town town in hanse.GetTownsWithCouncilMayor())
+			town.mayor = Game.playerFamily.paterfamilias;
+		GameHost.Click(Game.ui.statusBar.showPoliticsButton);
+		GameHost.Click(Game.ui.dropDownList.convokeHanse);
 		Assert.Same(Game.playerFamily, hanse.chairFamily);
 
-		window.ShowWindow();
-		Assert.False(Get<bool>(window.buttonGatherCouncil, "inactive"));
-		window.GatheredHanseCouncil();
+		GameHost.Click(Game.ui.statusBar.showHanseCouncil);
+		Assert.True(window.IsOpen);
+		GameHost.Click(window.buttonGatherCouncil);
 		Assert.Equal(12, hanse.numMonthsUntilNextPlayerCouncilPossible);
 		int england = 0, france = 1, netherland = 2, spain = 4;
 
 		// A sell ban on England, buy customs of 15% on France, war with the Netherlands.
 		CouncilBanAndCustomsWindow choice = AddTo(window.bans[england], grain);
-		choice.OnSellToggleClicked();
-		choice.OnOkClicked();
+		choice.sellToggle.isOn = true;
+		GameHost.Click(choice.buttonOk);
 		choice = AddTo(window.customs[france], other);
 		choice.customsSlider.value = 15;
-		choice.OnOkClicked();
-		window.relationships[netherland].OnPreviousRelationship();
+		Assert.Equal("15%", choice.customsValue.text);
+		GameHost.Click(choice.buttonOk);
+		GameHost.Click(window.relationships[netherland].buttonLeft);
 		Assert.Equal(FactionRelationship.Diplomatic, window.relationships[netherland].currentRelationship);
-		window.relationships[netherland].OnNextRelationship();
-		window.relationships[netherland].OnNextRelationship();
+		GameHost.Click(window.relationships[netherland].buttonRight);
+		GameHost.Click(window.relationships[netherland].buttonRight);
 		Assert.Equal(FactionRelationship.War, window.relationships[netherland].currentRelationship);
 		// One relationship change at a time: the others are locked.
 		Assert.False(window.relationships[spain].elementActive);
@@ -303,27 +317,30 @@ public class CouncilTests : OwnDocuments
 		Assert.False(choice.IsOpen);
 		GameHost.Click(window.customs[france].removeGoodButton);
 		Assert.Equal((goodId)(-1), window.customs[france].good);
-		AddTo(window.customs[spain], grain).OnOkClicked();
+		GameHost.Click(AddTo(window.customs[spain], grain).buttonOk);
 		Assert.Equal(grain, window.customs[spain].good);
 
 		// Undo brings back the council as stored.
-		window.OnUndoClicked();
+		GameHost.Click(window.buttonUndo);
 		Assert.All(window.bans.Concat(window.customs), slot => Assert.Equal((goodId)(-1), slot.good));
 		Assert.Equal(FactionRelationship.Neutral, window.relationships[netherland].currentRelationship);
 
 		choice = AddTo(window.bans[england], grain);
-		choice.OnSellToggleClicked();
-		choice.OnOkClicked();
+		choice.sellToggle.isOn = true;
+		GameHost.Click(choice.buttonOk);
 		choice = AddTo(window.customs[france], other);
 		choice.customsSlider.value = 15;
-		choice.OnOkClicked();
+		choice.sellToggle.isOn = true;
+		choice.buyToggle.isOn = true;
+		Assert.False(choice.sellToggle.isOn);
+		GameHost.Click(choice.buttonOk);
 		// The customs slot's own button opens the window to edit it; OK keeps the rate.
 		GameHost.Click(window.customs[france].GetComponent<StyledButton>());
 		Assert.True(choice.IsOpen);
-		choice.OnOkClicked();
+		GameHost.Click(choice.buttonOk);
 		Assert.Equal(0.15f, window.customs[france].customs, 0.001f);
-		window.relationships[netherland].OnNextRelationship();
-		window.OnOkClicked();
+		GameHost.Click(window.relationships[netherland].buttonRight);
+		GameHost.Click(window.buttonApply);
 
 		Assert.False(window.IsOpen);
 		Assert.Equal(2, hanse.CouncilFactionData.tradeEvents.Count);
@@ -334,6 +351,9 @@ public class CouncilTests : OwnDocuments
 		Assert.Equal(0.15f, customs.CustomValue, 0.001f);
 		Assert.Equal(FactionRelationship.War, hanse.GetRelationShipTo(factions.netherland));
 		Assert.True(Game.willGetAchievementIfWinsNextBattleAgainst[factions.netherland]);
+		GameHost.Click(Game.ui.statusBar.showHanseCouncil);
+		GameHost.Click(window.buttonExit);
+		Assert.False(window.IsOpen);
 	}
 
 	static void Gather(FactionCouncil council)
