@@ -185,24 +185,36 @@ public class MenuTests : OwnDocuments
 	{
 		UiMain ui = NewGame();
 		DropDownList list = ui.dropDownList;
-		list.ClickDropDownList(DropDownListMode.Convoys);
+		StatusBar bar = ui.statusBar;
+		GameHost.Click(bar.showConvoyListButton);
 		Assert.True(list.isOut);
 		Assert.Equal(GameController.instance.playerFleet.Count, list.allItems.Count);
 		Convoy convoy = GameController.instance.playerFleet[0];
 		Assert.Equal(convoy.name, list.allItems[0].text1.text);
+		// The supplies tooltip stays while the pointer rests on it.
+		var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+		list.allItems[0].tooltipTrigger[5].OnPointerEnter(pointer);
+		GameHost.RunUntil(() => false, 10);
+		Assert.True(ui.tooltip.gameObject.activeSelf);
+		list.allItems[0].tooltipTrigger[5].OnPointerExit(pointer);
 
-		list.allItems[0].FocusOnObject();
+		GameHost.Click(list.allItems[0].zoomButton);
 		Assert.False(list.isOut);
 		Transform view = SceneWiring.Get<Transform>(CameraController.instance, "cameraZoom");
 		Assert.True(GameHost.RunUntil(() => (new Vector2(view.position.x, view.position.z) - new Vector2(convoy.transform.position.x, convoy.transform.position.z)).magnitude < 60, 600));
 
-		list.ClickDropDownList(DropDownListMode.FamilyMembers);
+		GameHost.Click(bar.showFamilyMemberButton);
 		Assert.Equal(GameController.instance.playerFamily.FamilyMembers.Count, list.allItems.Count);
 		Assert.Equal(list.allItems.Count.ToString(), list.familyNumber.text);
-		list.ClickDropDownList(DropDownListMode.Hanse);
+		GameHost.Click(list.allItems[0].GetComponent<StyledButton>());
+		Assert.True(ui.individualView.IsOpen);
+		Assert.Same(GameController.instance.playerFamily.FamilyMembers[0], ui.currentSelectedIndividual);
+		GameHost.Click(bar.showHanseTownsButton);
+		Assert.Equal(GameController.instance.playerFamily.council.GetTownsWithCouncilMayor().Count, list.allItems.Count);
+		GameHost.Click(bar.showPoliticsButton);
 		var families = GameController.instance.playerFamily.council.GetTownsOfFamilies(true);
 		Assert.Equal(families.Count + families.Sum(f => f.Value.Count), list.allItems.Count);
-		list.ClickDropDownList(DropDownListMode.Hanse);
+		GameHost.Click(bar.showPoliticsButton);
 		Assert.False(list.isOut);
 	}
 
