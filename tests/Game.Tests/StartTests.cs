@@ -1,3 +1,4 @@
+using UnityEngine.UI;
 using Xunit;
 
 // The engine stand-in holds one world at a time: the tests run one after another.
@@ -32,6 +33,30 @@ public class StartTests : OwnDocuments
 		Assert.StartsWith("1450-01-01 money=5000 ships=2", start);
 		Assert.StartsWith("1450-04-01", GameHost.StateLine());
 		Assert.NotEqual(start.Substring(start.IndexOf("towns:")), GameHost.StateLine().Substring(GameHost.StateLine().IndexOf("towns:")));
+	}
+
+	[Fact]
+	public void TheCharacterCreationTakesTheTypedNamesAndTheSex()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		Text complete = null;
+
+		// A typed first name stays when the sex changes; a random one would be replaced.
+		Assert.True(GameHost.StartNewGame("Anna", creation =>
+		{
+			InputField last = SceneWiring.Get<InputField>(creation, "lastName");
+			last.text = "Hansen";
+			last.onEndEdit.Invoke(last.text);
+			creation.maleToggle.isOn = false;
+			complete = SceneWiring.Get<Text>(creation, "completeName");
+		}));
+
+		Individual founder = GameController.instance.playerFamily.paterfamilias;
+		Assert.Equal("Anna Hansen", complete.text);
+		Assert.Equal("Anna", founder.name);
+		Assert.Equal("Hansen", GameController.instance.playerFamily.familyName);
+		Assert.False(founder.male);
 	}
 }
 
