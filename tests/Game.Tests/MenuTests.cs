@@ -219,6 +219,34 @@ public class MenuTests : OwnDocuments
 	}
 
 	[Fact]
+	public void TheFamilyTreesCameraZoomsByTheWheelAndPansWhileTheRightButtonDragsTheMouse()
+	{
+		UiMain ui = NewGame();
+		GameHost.Click(ui.statusBar.familyTreeButton);
+		Transform camera = ui.familyTree.familycam.transform;
+		Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+		GameHost.RunUntil(() => false, 60);
+		Vector3 start = camera.localPosition;
+
+		EngineHost.Scroll(1);
+		GameHost.RunUntil(() => false, 10);
+		Assert.True(camera.localPosition.z > start.z);
+
+		// The tree follows the mouse: the camera moves the other way.
+		start = camera.localPosition;
+		EngineHost.HoldMouseButton(1, true);
+		for (int i = 0; i < 10; i++)
+		{
+			Input.mousePosition += new Vector3(10, 0, 0);
+			GameHost.Frame();
+		}
+		EngineHost.HoldMouseButton(1, false);
+		GameHost.RunUntil(() => false, 10);
+		Assert.True(camera.localPosition.x < start.x - 0.1f);
+		Assert.Equal(start.y, camera.localPosition.y, 3);
+	}
+
+	[Fact]
 	public void TheFilterWindowHidesTheCrestsOfAFactionsTownsAndOfTownsWithoutTheGood()
 	{
 		UiMain ui = NewGame();

@@ -57,6 +57,13 @@ namespace UnityEngine
             else if (!hold) Input.held.Remove(key);
         }
 
+        // A mouse button (0 left, 1 right, 2 middle) the user holds: down in the next frame, held until released, up in the frame after.
+        public static void HoldMouseButton(int button, bool hold)
+        {
+            if (hold && Input.buttonsHeld.Add(button)) Input.buttonsDown.Add(button);
+            else if (!hold && Input.buttonsHeld.Remove(button)) Input.buttonsUp.Add(button);
+        }
+
         // The mouse wheel turned by this many notches (up is positive) during the next frame.
         public static void Scroll(float notches) => Input.scroll = new Vector2(0, notches);
 
@@ -76,6 +83,9 @@ namespace UnityEngine
             Engine.EndFrame();
             Input.pressed.Clear();
             Input.scroll = Vector2.zero;
+            Input.buttonsDown.Clear();
+            Input.buttonsUp.Clear();
+            Input.lastMousePosition = Input.mousePosition;
         }
 
         // Destroys everything and forgets scenes, prefabs, registrations and time (for tests).
@@ -88,6 +98,10 @@ namespace UnityEngine
             Input.pressed.Clear();
             Input.held.Clear();
             Input.scroll = Vector2.zero;
+            Input.buttonsHeld.Clear();
+            Input.buttonsDown.Clear();
+            Input.buttonsUp.Clear();
+            Input.lastMousePosition = Input.mousePosition;
             QuitRequested = false;
             Application.runInBackground = false;
         }

@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine for headless runs: Input and KeyCode. Keys and the wheel act for the frame the host gives them; the mouse stays where it is put.
+// Stand-in of the Unity engine for headless runs: Input and KeyCode. Keys, mouse buttons and the wheel act for the frame the host gives them; the mouse stays where it is put.
 namespace UnityEngine
 {
     public static class Input
@@ -21,16 +21,28 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => pressed.Contains(key) || held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
 
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        // Mouse buttons held (EngineHost.HoldMouseButton) until released, and those going down or up in the coming frame.
+        internal static readonly System.Collections.Generic.HashSet<int> buttonsHeld = new System.Collections.Generic.HashSet<int>();
+        internal static readonly System.Collections.Generic.HashSet<int> buttonsDown = new System.Collections.Generic.HashSet<int>();
+        internal static readonly System.Collections.Generic.HashSet<int> buttonsUp = new System.Collections.Generic.HashSet<int>();
 
-        public static float GetAxis(string axisName) => 0f;
-        // The default input manager's keyboard axes: arrows and WASD.
+        // Where the mouse was when the frame began; the mouse axes give its move since.
+        internal static Vector3 lastMousePosition;
+
+        public static bool GetMouseButton(int button) => buttonsHeld.Contains(button);
+        public static bool GetMouseButtonDown(int button) => buttonsDown.Contains(button);
+        public static bool GetMouseButtonUp(int button) => buttonsUp.Contains(button);
+
+        // Without smoothing, as the raw axes.
+        public static float GetAxis(string axisName) => GetAxisRaw(axisName);
+        // The default input manager's axes: arrows and WASD, and the mouse's move and wheel at their sensitivity of 0.1.
         public static float GetAxisRaw(string axisName)
         {
             if (axisName == "Horizontal") return Axis(KeyCode.RightArrow, KeyCode.D, KeyCode.LeftArrow, KeyCode.A);
             if (axisName == "Vertical") return Axis(KeyCode.UpArrow, KeyCode.W, KeyCode.DownArrow, KeyCode.S);
+            if (axisName == "Mouse X") return (mousePosition.x - lastMousePosition.x) * 0.1f;
+            if (axisName == "Mouse Y") return (mousePosition.y - lastMousePosition.y) * 0.1f;
+            if (axisName == "Mouse ScrollWheel") return scroll.y * 0.1f;
             return 0f;
         }
 
