@@ -214,6 +214,9 @@ public class MenuTests : OwnDocuments
 		GameHost.Click(bar.showPoliticsButton);
 		var families = GameController.instance.playerFamily.council.GetTownsOfFamilies(true);
 		Assert.Equal(families.Count + families.Sum(f => f.Value.Count), list.allItems.Count);
+		// The help button on the player's family row explains the family's standing.
+		GameHost.Click(list.allItems.First(item => SceneWiring.Get<Family>(item, "family_") == GameController.instance.playerFamily).helpButton);
+		Assert.Equal("id_tut_family_reputation", list.helpText.content.key);
 		GameHost.Click(bar.showPoliticsButton);
 		Assert.False(list.isOut);
 	}
