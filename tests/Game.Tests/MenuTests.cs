@@ -205,25 +205,68 @@ public class MenuTests : OwnDocuments
 	{
 		UiMain ui = NewGame();
 		DropDownList list = ui.dropDownList;
-		list.ClickDropDownList(DropDownListMode.Convoys);
+		StatusBar bar = ui.statusBar;
+		GameHost.Click(bar.showConvoyListButton);
 		Assert.True(list.isOut);
 		Assert.Equal(GameController.instance.playerFleet.Count, list.allItems.Count);
 		Convoy convoy = GameController.instance.playerFleet[0];
 		Assert.Equal(convoy.name, list.allItems[0].text1.text);
+		// The supplies tooltip stays while the pointer rests on it.
+		var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+		list.allItems[0].tooltipTrigger[5].OnPointerEnter(pointer);
+		GameHost.RunUntil(() => false, 10);
+		Assert.True(ui.tooltip.gameObject.activeSelf);
+		list.allItems[0].tooltipTrigger[5].OnPointerExit(pointer);
 
-		list.allItems[0].FocusOnObject();
+		GameHost.Click(list.allItems[0].zoomButton);
 		Assert.False(list.isOut);
 		Transform view = SceneWiring.Get<Transform>(CameraController.instance, "cameraZoom");
 		Assert.True(GameHost.RunUntil(() => (new Vector2(view.position.x, view.position.z) - new Vector2(convoy.transform.position.x, convoy.transform.position.z)).magnitude < 60, 600));
 
-		list.ClickDropDownList(DropDownListMode.FamilyMembers);
+		GameHost.Click(bar.showFamilyMemberButton);
 		Assert.Equal(GameController.instance.playerFamily.FamilyMembers.Count, list.allItems.Count);
 		Assert.Equal(list.allItems.Count.ToString(), list.familyNumber.text);
-		list.ClickDropDownList(DropDownListMode.Hanse);
+		GameHost.Click(list.allItems[0].GetComponent<StyledButton>());
+		Assert.True(ui.individualView.IsOpen);
+		Assert.Same(GameController.instance.playerFamily.FamilyMembers[0], ui.currentSelectedIndividual);
+		GameHost.Click(bar.showHanseTownsButton);
+		Assert.Equal(GameController.instance.playerFamily.council.GetTownsWithCouncilMayor().Count, list.allItems.Count);
+		GameHost.Click(bar.showPoliticsButton);
 		var families = GameController.instance.playerFamily.council.GetTownsOfFamilies(true);
 		Assert.Equal(families.Count + families.Sum(f => f.Value.Count), list.allItems.Count);
-		list.ClickDropDownList(DropDownListMode.Hanse);
+		// The help button on the player's family row explains the family's standing.
+		GameHost.Click(list.allItems.First(item => SceneWiring.Get<Family>(item, "family_") == GameController.instance.playerFamily).helpButton);
+		Assert.Equal("id_tut_family_reputation", list.helpText.content.key);
+		GameHost.Click(bar.showPoliticsButton);
 		Assert.False(list.isOut);
+	}
+
+	[Fact]
+	public void TheFamilyTreesCameraZoomsByTheWheelAndPansWhileTheRightButtonDragsTheMouse()
+	{
+		UiMain ui = NewGame();
+		GameHost.Click(ui.statusBar.familyTreeButton);
+		Transform camera = ui.familyTree.familycam.transform;
+		Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+		GameHost.RunUntil(() => false, 60);
+		Vector3 start = camera.localPosition;
+
+		EngineHost.Scroll(1);
+		GameHost.RunUntil(() => false, 10);
+		Assert.True(camera.localPosition.z > start.z);
+
+		// The tree follows the mouse: the camera moves the other way.
+		start = camera.localPosition;
+		EngineHost.HoldMouseButton(1, true);
+		for (int i = 0; i < 10; i++)
+		{
+			Input.mousePosition += new Vector3(10, 0, 0);
+			GameHost.Frame();
+		}
+		EngineHost.HoldMouseButton(1, false);
+		GameHost.RunUntil(() => false, 10);
+		Assert.True(camera.localPosition.x < start.x - 0.1f);
+		Assert.Equal(start.y, camera.localPosition.y, 3);
 	}
 
 	[Fact]
