@@ -236,8 +236,9 @@ public class SaveTests : OwnDocuments
 		GameHost.EscapeMenu();
 		GameHost.Click(GameHost.Button(Escape, "OptionsButton"));
 		Tab(2);
-		Get<UnityEngine.UI.Toggle>(Options, "uiAutosaveToggle").isOn = true;
 		Get<UnityEngine.UI.InputField>(Options, "autosaveInput").text = "1";
+		Apply("Controls");
+		Get<UnityEngine.UI.Toggle>(Options, "uiAutosaveToggle").isOn = true;
 		Apply("Controls");
 		GameHost.EscapeMenu();
 		GameHost.EscapeMenu();
