@@ -46,6 +46,16 @@ public static partial class GameHost
 		{
 			Set(view, "itemPrefab", row);
 			Get<RectTransform>(view, "scrollView").gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+			// The sort buttons, one group, each giving its sort type (count, price, volume).
+			SortingControls sorting = Get<SortingControls>(view, "sortControls");
+			StyledButtonGroup sortButtons = sorting.gameObject.AddComponent<StyledButtonGroup>();
+			sortButtons.buttons = new StyledButton[3];
+			for (int i = 0; i < 3; i++)
+			{
+				sortButtons.buttons[i] = Create<StyledButton>("Sort" + (SortingControls.SortType)i, sorting.transform);
+				sortButtons.buttons[i].lockable = true;
+				EngineHost.AddPersistentListener(sortButtons.buttons[i].leftClick, sorting, "OnSortButtonClick", i);
+			}
 		}
 	}
 

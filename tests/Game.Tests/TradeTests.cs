@@ -51,6 +51,22 @@ public class TradeTests : OwnDocuments
 	}
 
 	[Fact]
+	public void TheMarketsSortButtonOrdersTheRowsByCountUpThenDown()
+	{
+		Town luebeck = StartInLuebeck();
+		GameHost.ClickTown(luebeck);
+		MarketItemView market = GameController.instance.ui.townMenuController.marketMenu.LeftMarketView;
+		StyledButton count = SceneWiring.Get<SortingControls>(market, "sortControls").GetComponent<StyledButtonGroup>().buttons[0];
+		Func<int[]> counts = () => SceneWiring.Get<List<TownMarketItem>>(market, "itemList").Select(row => luebeck.market.stocklist[row.currentGoodId].count).ToArray();
+
+		GameHost.Click(count);
+		Assert.Equal(counts().OrderBy(c => c), counts());
+		GameHost.Click(count);
+		Assert.Equal(counts().OrderByDescending(c => c), counts());
+		Assert.NotEqual(counts().OrderBy(c => c), counts());
+	}
+
+	[Fact]
 	public void BuyAndSellAtTheMarketWithTheDockedConvoyAndTheKontor()
 	{
 		Town luebeck = StartInLuebeck();
