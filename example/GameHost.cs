@@ -255,6 +255,8 @@ public static partial class GameHost
 	{
 		GameObject ship = Prefab(path, typeof(Ship), typeof(Animator));
 		ship.GetComponent<Ship>().sailsForward = Create<Cloth>("sailsForward", ship.transform);
+		// A healthy ship has no plague effect: it is made from its prefab when the ship catches the plague.
+		ship.GetComponent<Ship>().plagueParticles = null;
 		return ship;
 	}
 
