@@ -8,8 +8,7 @@ public static partial class GameHost
 	/// <summary>
 	/// The family windows as the UI scene holds them: the individual view's buttons wired to its
 	/// handlers, the marriage and job lists inside their scroll views with their row prefabs (whose
-	/// button reaches the row), and
-	/// the status bar's family tree button.
+	/// button reaches the row), and the status bar's family tree button.
 	/// </summary>
 	static void BuildFamilyWindows(UiMain ui)
 	{
