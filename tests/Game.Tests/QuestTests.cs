@@ -134,11 +134,25 @@ public class QuestTests : OwnDocuments
 		Assert.Empty(Game.playerFleet);
 		Assert.True(Game.preventEvents);
 
-		// The family camera reports each kind of move the player makes with it.
-		for (int i = 0; i < (int)MissionCameraEvent.CameraMoveType._Count; i++)
+		// The family camera reports each kind of move the player makes with it: the wheel zooms in and out,
+		// the arrow keys move it, and the mouse dragged with the right button held pans it.
+		Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+		EngineHost.Scroll(1);
+		GameHost.Frame();
+		EngineHost.Scroll(-1);
+		GameHost.Frame();
+		foreach (KeyCode key in new[] { KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.UpArrow, KeyCode.DownArrow })
 		{
-			MissionManager.instance.OnMissionEvent(new MissionCameraEvent((MissionCameraEvent.CameraMoveType)i));
+			EngineHost.PressKey(key);
+			GameHost.Frame();
 		}
+		EngineHost.HoldMouseButton(1, true);
+		for (int i = 0; i < 10; i++)
+		{
+			Input.mousePosition += new Vector3(10, 0, 0);
+			GameHost.Frame();
+		}
+		EngineHost.HoldMouseButton(1, false);
 		Assert.IsType<TutorialStepShowParents>(CurrentStep);
 		Object.FindObjectOfType<ClickOnParents>().ShowFather();
 		Assert.IsType<TutoralStepFindLetter>(CurrentStep);
@@ -160,9 +174,9 @@ public class QuestTests : OwnDocuments
 		Game.ui.individualView.Init(Game.playerFamily.paterfamilias);
 		GameHost.Click(Game.ui.individualView.setAsAgent);
 		GameHost.Frame();
-		Game.ui.individualView.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single(row => row.GetTownName() == luebeck.name).OnClick();
+		GameHost.Click(Game.ui.individualView.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single(row => row.GetTownName() == luebeck.name).GetComponent<StyledButton>());
 		Assert.IsType<TutorialStepBecomeCommercialAgent>(CurrentStep);
-		Game.ui.ToggleFamilyTree();
+		GameHost.Click(Game.ui.statusBar.familyTreeButton);
 		Assert.False(Game.ui.familyMenuOpen);
 		Assert.IsType<TutorialStepShowGoodInfo>(CurrentStep);
 
@@ -192,7 +206,7 @@ public class QuestTests : OwnDocuments
 
 		// A cog bought in Luebeck's shipyard; the player then selects its convoy on the map.
 		ShipyardMenuPage shipyard = GameHost.OpenShipyard(luebeck);
-		shipyard.contentShipyard1.GetComponentsInChildren<TownShipyardBuyItem>().First(offer => offer.offer.type == ShipType.cog).ConfirmBuy();
+		GameHost.Click(shipyard.contentShipyard1.GetComponentsInChildren<TownShipyardBuyItem>().First(offer => offer.offer.type == ShipType.cog).buyButton);
 		GameHost.ConfirmPopup();
 		Convoy convoy = Assert.Single(Game.playerFleet);
 		Assert.IsType<TutorialStepShipMenu>(CurrentStep);
@@ -204,7 +218,7 @@ public class QuestTests : OwnDocuments
 		GameHost.Click(Game.ui.individualView.recallFromJob);
 		GameHost.Click(Game.ui.individualView.setAsCaptian);
 		GameHost.Frame();
-		Game.ui.individualView.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single().OnClick();
+		GameHost.Click(Game.ui.individualView.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single().GetComponent<StyledButton>());
 		Assert.Same(Game.playerFamily.paterfamilias, convoy.FlagShip.Captain);
 		Assert.IsType<TutorialStepLoadShip>(CurrentStep);
 
@@ -218,7 +232,7 @@ public class QuestTests : OwnDocuments
 
 		// The cog sails to Nowgorod, at the fastest speed the player picks, and sells its salt there.
 		Town nowgorod = Town("id_name_nowgorod");
-		Game.ui.statusBar.SetSpeedInternal(3);
+		GameHost.Click(Get<StyledButtonGroup>(Game.ui.statusBar, "speedGroup").buttons[3]);
 		SailTo(convoy, nowgorod, 5000);
 		GameHost.ClickTown(nowgorod);
 		GameHost.Frame();
@@ -230,7 +244,7 @@ public class QuestTests : OwnDocuments
 		Get<PopulationMenuPage>(Game.ui.townMenuController, "populationMenu").ShowPage();
 		CouncilMenuPage council = Get<CouncilMenuPage>(Game.ui.townMenuController, "councilMenu");
 		council.ShowPage();
-		council.StartElection(false);
+		GameHost.Click(Get<GameObject>(council, "startManualElection").GetComponent<StyledButton>());
 		Assert.True(GameHost.RunUntil(() => Object.FindObjectOfType<MayorElectionGame>() != null && Get<bool>(Object.FindObjectOfType<MayorElectionGame>(), "playerTurn"), 3000));
 		MayorElectionGame election = Object.FindObjectOfType<MayorElectionGame>();
 		// The player, for the candidate Bodo, looks at a councilman who does not vote for the Hanse; the bell then ends the round.
@@ -278,7 +292,7 @@ public class QuestTests : OwnDocuments
 			BattleTests.ConfirmWithKnife(board);
 			GameHost.Frame();
 		}
-		board.ui.OnResultWindowConfirm();
+		GameHost.Click(GameHost.Button(result, "OkButton"));
 		Assert.True(GameHost.RunUntil(() => !ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded, 60));
 		// The mission window tells how the battle went; closing it ends the step.
 		Assert.IsType<MissionEndShipBattle>(MissionManager.instance.triggeredMissions.Last());
@@ -290,7 +304,7 @@ public class QuestTests : OwnDocuments
 		Individual founder = Game.playerFamily.paterfamilias;
 		Game.ui.individualView.Init(founder);
 		GameHost.Click(Game.ui.individualView.searchForSpouse);
-		Game.ui.individualView.marriageScreen.content.GetComponentsInChildren<MarriageListItem>()[0].Select();
+		GameHost.Click(Game.ui.individualView.marriageScreen.content.GetComponentsInChildren<MarriageListItem>()[0].GetComponent<StyledButton>());
 		GameHost.Click(Game.ui.individualView.decideForSpouse.GetComponent<StyledButton>());
 		Assert.NotNull(founder.spouse);
 		Assert.IsType<MissionMarrySpouse>(MissionManager.instance.triggeredMissions.Last());
