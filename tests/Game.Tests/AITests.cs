@@ -179,7 +179,8 @@ public class AITests : OwnDocuments
 	{
 		NewGame();
 		Convoy pirate = RunUntilPiratesSpawn();
-		// The player's convoy leaves port for the pirates' waters, as clicks on the sea order it.
+		// The player's convoy leaves port for the point of the pirates' next ambush, as clicks on the sea order it, and
+		// waits for them there: a raider whose prey docked lies in wait again only once it reaches its next point.
 		Convoy player = GameController.instance.playerFleet[0];
 		if (player.docked)
 		{
@@ -187,7 +188,7 @@ public class AITests : OwnDocuments
 		}
 		for (int i = 0; i < 60 && pirate && pirate.arriveHandlerBackup == null; i++)
 		{
-			player.Destination = pirate.transform.position;
+			player.Destination = pirate.Destination;
 			GameHost.RunUntil(() => pirate.arriveHandlerBackup != null, 100);
 		}
 
