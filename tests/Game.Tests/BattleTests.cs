@@ -46,7 +46,7 @@ public class BattleTests : OwnDocuments
 		player.CreateShip(ShipType.galleon);
 		Random.InitState(7);
 
-		MessageSystem.instance.detailBox.Option2();
+		Decide(2);
 		BattleUI battleUI = GameController.instance.ui.battleUI;
 		BattleResultWindow window = SceneWiring.Get<BattleResultWindow>(battleUI, "battleResultWindow");
 		Assert.True(GameHost.RunUntil(() => window.gameObject.activeSelf, 600));
@@ -61,7 +61,7 @@ public class BattleTests : OwnDocuments
 		Assert.Contains(player.shipList, ship => ship.shipData.hull < ship.shipData.maxHull);
 		Assert.Equal(LocalizationManager.instance.GetLocalizedValue("id_battle_result_opponent_fled"), window.battleResultText.text);
 
-		battleUI.OnResultWindowConfirm();
+		ConfirmResult(battleUI);
 
 		Assert.Equal(BattleStateMachine.States.None, battle.CurrentState);
 		Assert.False(window.gameObject.activeSelf);
@@ -74,7 +74,7 @@ public class BattleTests : OwnDocuments
 	internal static BoardController ManualBattle()
 	{
 		GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData is DecisionMessageData, 600);
-		MessageSystem.instance.detailBox.Option1();
+		Decide(1);
 		GameHost.RunUntil(() => ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded, 60);
 		BoardController board = Object.FindObjectOfType<BoardController>();
 		// The battle UI takes the board's knife when it shows the first turn.
@@ -98,9 +98,16 @@ public class BattleTests : OwnDocuments
 	}
 
 	/// <summary>The player clicks the result window's OK.</summary>
-	static void ConfirmResult(BoardController board)
+	static void ConfirmResult(BattleUI ui)
 	{
-		GameHost.Click(SceneWiring.Get<BattleResultWindow>(board.ui, "battleResultWindow").GetComponentsInChildren<StyledButton>(true).Single(button => button.name == "OkButton"));
+		GameHost.Click(SceneWiring.Get<BattleResultWindow>(ui, "battleResultWindow").GetComponentsInChildren<StyledButton>(true).Single(button => button.name == "OkButton"));
+	}
+
+	/// <summary>The player clicks an option of the battle's decision: the first fights on the board, the second lets it be resolved.</summary>
+	static void Decide(int option)
+	{
+		MessageDetailBox box = MessageSystem.instance.detailBox;
+		GameHost.Click((option == 1 ? box.button1 : box.button2).GetComponent<StyledButton>());
 	}
 
 	/// <summary>The player clicks the board's knife, which confirms a strategy or a reaction.</summary>
@@ -154,7 +161,7 @@ public class BattleTests : OwnDocuments
 		Assert.Equal(BattleStateMachine.States.AfterEndBattle, battle.CurrentState);
 		Assert.True(battle.battleInfo.wasManualBattleSimulatedToEnd);
 
-		ConfirmResult(board);
+		ConfirmResult(board.ui);
 		GameHost.RunUntil(() => !ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded, 60);
 		Assert.False(ApplicationManager.instance.GetSceneInfo(Scenes.BattleScene).isLoaded);
 		Assert.False(player.inBattle);
@@ -196,7 +203,7 @@ public class BattleTests : OwnDocuments
 		Assert.Equal(0, SceneWiring.Get<int>(loot, "currentLootIndex"));
 		Assert.Equal(LocalizationManager.instance.GetLocalizedValue("id_battle_result_win"), window.battleResultText.text);
 
-		ConfirmResult(board);
+		ConfirmResult(board.ui);
 
 		// The cogs sail with the player now, their goods free; the pirates' captain died; the first won battle is an achievement.
 		Assert.Equal(playerShips + 2, player.shipList.Count);
@@ -275,10 +282,10 @@ public class BattleTests : OwnDocuments
 		Assert.True(GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData is DecisionMessageData, 600));
 		var attacks = SceneWiring.Get<List<Dictionary<factions, int>>>(denmark, "numAttackedShipsInObservedTimeFrame");
 		Assert.Equal(game.generalConfig.numAttacksForWar, attacks.Last()[factions.hanse]);
-		MessageSystem.instance.detailBox.Option2();
+		Decide(2);
 		BattleUI battleUI = game.ui.battleUI;
 		Assert.True(GameHost.RunUntil(() => SceneWiring.Get<BattleResultWindow>(battleUI, "battleResultWindow").gameObject.activeSelf, 600));
-		battleUI.OnResultWindowConfirm();
+		ConfirmResult(battleUI);
 		Assert.Equal(FactionRelationship.Neutral, denmark.GetRelationShipTo(factions.hanse));
 		MessageData shown = MessageSystem.instance.detailBox.currentData;
 
@@ -382,7 +389,7 @@ public class BattleTests : OwnDocuments
 		BattleUI battleUI = GameController.instance.ui.battleUI;
 		Assert.Equal(LocalizationManager.instance.GetLocalizedValue("id_battle_result_player_fled"), SceneWiring.Get<BattleResultWindow>(battleUI, "battleResultWindow").battleResultText.text);
 
-		battleUI.OnResultWindowConfirm();
+		ConfirmResult(battleUI);
 		Assert.Equal(ships.Take(3).Select(ship => ship.RealShip), player.shipList);
 		Assert.All(ships.Take(3), ship => Assert.False(ship.IsFled));
 	}
