@@ -26,13 +26,14 @@ public static partial class GameHost
 		Listen(repair.equipButton, repair, "EquipShip");
 		Listen(repair.sellButton, repair, "ConfirmSellShip");
 		// The arrows through the docked convoys and through the ships of the one shown.
-		GameObject[] arrows = { shipyard.leftConvoyButton, shipyard.rightConvoyButton, shipyard.leftShipButton, shipyard.rightShipButton };
-		for (int i = 0; i < arrows.Length; i++)
+		(GameObject button, UnityEngine.Events.UnityAction click)[] arrows = { (shipyard.leftConvoyButton, () => shipyard.AddConvoyIndex(-1)),
+			(shipyard.rightConvoyButton, () => shipyard.AddConvoyIndex(1)), (shipyard.leftShipButton, () => shipyard.AddShipIndex(-1)),
+			(shipyard.rightShipButton, () => shipyard.AddShipIndex(1)) };
+		foreach (var arrow in arrows)
 		{
-			int step = i % 2 == 0 ? -1 : 1;
-			StyledButton arrow = arrows[i].AddComponent<StyledButton>();
-			Wire(arrow);
-			arrow.leftClick.AddListener(i < 2 ? (UnityEngine.Events.UnityAction)(() => shipyard.AddConvoyIndex(step)) : () => shipyard.AddShipIndex(step));
+			StyledButton button = arrow.button.AddComponent<StyledButton>();
+			Wire(button);
+			button.leftClick.AddListener(arrow.click);
 		}
 		Tooltip(shipyard.suppliesSettings.currentAmount);
 		TownShipyardSupplies supplies = shipyard.suppliesSettings;
