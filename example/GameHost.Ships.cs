@@ -66,6 +66,15 @@ public static partial class GameHost
 			Listen(button, ui.convoyMenu, mode.handler);
 		}
 		EngineHost.AddPersistentListener(ui.convoyMenu.inputField.onEndEdit, ui.convoyMenu, "SetConvoyName");
+		// The window's collapse arrows, the captain's portrait, which shows him, and the button that takes the camera to the convoy.
+		(GameObject button, string handler)[] others = { (ui.convoyMenu.collapseUpButton, "Collapse"), (ui.convoyMenu.collapseDownButton, "Collapse"),
+			(ui.convoyMenu.commanderImage.gameObject, "ShowCaptainInfos"), (NewObject("ZoomButton", ui.convoyMenu.transform), "ZoomToConvoy") };
+		foreach (var other in others)
+		{
+			StyledButton button = other.button.AddComponent<StyledButton>();
+			Wire(button);
+			Listen(button, ui.convoyMenu, other.handler);
+		}
 		foreach (ShipModelTextureDisplay display in new[] { ui.shipModelTextureDisplayMenu, ui.shipModelTextureDisplayHarbor })
 		{
 			foreach (GameObject model in display.normalShips.Concat(display.boardShips))

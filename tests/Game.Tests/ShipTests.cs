@@ -127,6 +127,12 @@ public class ShipTests : OwnDocuments
 		menu.inputField.text = "Hansa";
 		menu.inputField.onEndEdit.Invoke(menu.inputField.text);
 		Assert.Equal("Hansa", convoy.name);
+		GameHost.Click(menu.collapseDownButton.GetComponent<StyledButton>());
+		Assert.True(menu.collapseUpButton.activeSelf);
+		GameHost.Click(menu.collapseUpButton.GetComponent<StyledButton>());
+		Assert.True(menu.collapseDownButton.activeSelf);
+		GameHost.Click(GameHost.Button(menu, "ZoomButton"));
+		Assert.Equal(convoy.transform, SceneWiring.Get<Transform>(CameraController.instance, "toFollow"));
 
 		Ship second = convoy.shipList[1];
 		GameHost.Click(menu.splitButton.GetComponent<StyledButton>());
@@ -322,10 +328,14 @@ public class ShipTests : OwnDocuments
 		GameHost.ClickWorld(convoy);
 		view.Init(anna);
 		GameHost.Click(view.setAsCaptian);
-		view.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single().OnClick();
+		GameHost.Click(view.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single().GetComponent<StyledButton>());
 		Assert.Same(anna, convoy.FlagShip.Captain);
 		Assert.Equal(anna.name, menu.commanderName.text);
 		Assert.True(menu.additionalDays.enabled);
+		// Closed, the captain's view opens again from his portrait in the convoy window.
+		view.CloseWindow();
+		GameHost.Click(menu.commanderImage.GetComponent<StyledButton>());
+		Assert.True(view.IsOpen);
 
 		// An inventive captain stretches the supplies at sea.
 		float perDay = convoy.TotalSupplyConsumptionPerDayWithoutCaptainBuff * GameController.instance.familyConfig.inventiveMultiplier;
