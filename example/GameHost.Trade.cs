@@ -10,8 +10,8 @@ public static partial class GameHost
 	/// The town menu's market page as its scene holds it: the filter toggles (all qualities and
 	/// categories on, packages of 10), the select-all toggle and the amount slider (up to 100) wired
 	/// to the filter's handlers, a scroll view and the row prefab (whose button trades the row) in
-	/// each panel, the ship arrows, a switch button over each panel, the kontor's buy buttons and
-	/// the header's level arrows.
+	/// each panel, the ship arrows, a switch button over each panel, the kontor's buy buttons,
+	/// the header's level arrows and the tab headers.
 	/// </summary>
 	static void BuildMarketPage(UiMain ui)
 	{
@@ -56,6 +56,14 @@ public static partial class GameHost
 		TownMenuController menu = ui.townMenuController;
 		Get<StyledButton>(menu, "lastLevel").leftClick.AddListener(() => menu.SetTownLevelID(-1));
 		Get<StyledButton>(menu, "nextLevel").leftClick.AddListener(() => menu.SetTownLevelID(1));
+		// Each tab's header shows its page when clicked.
+		foreach (string tab in new[] { "marketMenu", "councilMenu", "populationMenu", "productionMenu", "questMenu", "shipyardMenu" })
+		{
+			TabPageController tabPage = Get<TabPageController>(menu, tab);
+			StyledButton header = Get<GameObject>(tabPage, "headerBackground").AddComponent<StyledButton>();
+			Wire(header);
+			Listen(header, tabPage, "ShowPage");
+		}
 		GameObject row = EngineHost.RegisterPrefab("Host/TownMarketItem", () =>
 		{
 			GameObject go = Build("TownMarketItem", null, typeof(TownMarketItem));
@@ -133,6 +141,12 @@ public static partial class GameHost
 			}
 		}
 		return null;
+	}
+
+	/// <summary>A click on the town menu's tab of this page.</summary>
+	public static void ClickTab(TabPageController page)
+	{
+		Click(Get<GameObject>(page, "headerBackground").GetComponent<StyledButton>());
 	}
 
 	/// <summary>A left click on a town on the map, as the engine's event trigger on it delivers it.</summary>

@@ -37,7 +37,7 @@ public class QuestTests : OwnDocuments
 	static void CompleteTaskInTown(Town town, Quest quest)
 	{
 		Game.ui.townMenuController.SetTown(town);
-		Game.ui.townMenuController.questMenu.ShowPage();
+		GameHost.ClickTab(Game.ui.townMenuController.questMenu);
 		// The rows of an earlier refresh are destroyed at the end of the frame.
 		GameHost.Frame();
 		TownQuestItem item = Game.ui.townMenuController.questMenu.GetComponentsInChildren<TownQuestItem>(true).Single(row => Get<Quest>(row, "quest") == quest);
@@ -224,7 +224,7 @@ public class QuestTests : OwnDocuments
 
 		// Salt bought from Luebeck's market onto the cog: the market tab shows the docked ship beside the market.
 		goodId salt = Game.mBaseGoods.Values.Where(g => g.mGoodNameID == "salt").Select(g => (goodId)g.mID).Single();
-		market.ShowPage();
+		GameHost.ClickTab(market);
 		Assert.Equal(MarketItemView.StorageLocation.Ship, market.RightMarketView.CurrentLocation);
 		GameHost.ClickRow(GameHost.MarketRow(MarketItemView.StorageLocation.Market, salt));
 		Assert.True(convoy.shipList[0].storage.storageRoom[salt].count >= 50);
@@ -240,10 +240,10 @@ public class QuestTests : OwnDocuments
 		Assert.IsType<TutorialStepExploreNowgorod>(CurrentStep);
 
 		// In Nowgorod the player looks at its production, its people and its council, then starts the staged election.
-		Get<ProductionMenuPage>(Game.ui.townMenuController, "productionMenu").ShowPage();
-		Get<PopulationMenuPage>(Game.ui.townMenuController, "populationMenu").ShowPage();
+		GameHost.ClickTab(Get<ProductionMenuPage>(Game.ui.townMenuController, "productionMenu"));
+		GameHost.ClickTab(Get<PopulationMenuPage>(Game.ui.townMenuController, "populationMenu"));
 		CouncilMenuPage council = Get<CouncilMenuPage>(Game.ui.townMenuController, "councilMenu");
-		council.ShowPage();
+		GameHost.ClickTab(council);
 		GameHost.Click(Get<GameObject>(council, "startManualElection").GetComponent<StyledButton>());
 		Assert.True(GameHost.RunUntil(() => Object.FindObjectOfType<MayorElectionGame>() != null && Get<bool>(Object.FindObjectOfType<MayorElectionGame>(), "playerTurn"), 3000));
 		MayorElectionGame election = Object.FindObjectOfType<MayorElectionGame>();

@@ -338,7 +338,7 @@ public class TradeTests : OwnDocuments
 		ElectPlayerMayor(luebeck);
 		GameHost.ClickTown(luebeck);
 		TownMenuController menu = GameController.instance.ui.townMenuController;
-		SceneWiring.Get<ProductionMenuPage>(menu, "productionMenu").ShowPage();
+		GameHost.ClickTab(SceneWiring.Get<ProductionMenuPage>(menu, "productionMenu"));
 		ProductionBuildingWindowController window = GameController.instance.ui.productionBuildingWindowController;
 
 		// The weaving mill's linen chain wants 20 flax, which the player sells to the market first, enough that traders leave some; the mill's row's edit button opens the window.
@@ -376,9 +376,10 @@ public class TradeTests : OwnDocuments
 		GameHost.ClickTown(luebeck);
 		TownMenuController menu = GameController.instance.ui.townMenuController;
 		ProductionMenuPage page = SceneWiring.Get<ProductionMenuPage>(menu, "productionMenu");
-		page.ShowPage();
+		GameHost.ClickTab(page);
 		List<TownProductionItem> Rows() => SceneWiring.Get<List<TownProductionItem>>(page, "productionItems");
 		ProductionBuilding Building(TownProductionItem row) => SceneWiring.Get<ProductionBuilding>(row, "currentBuilding");
+		Assert.NotEmpty(Rows());
 		Assert.All(Rows(), row => Assert.Contains(Building(row), luebeck.townSimulation.fertility1));
 
 		// The second fertility's buildings, then the alternative chains of each.
