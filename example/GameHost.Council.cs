@@ -1,13 +1,15 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using static SceneWiring;
 
 public static partial class GameHost
 {
 	/// <summary>
 	/// The council scene: what the mayor election's scene file holds. The table with its seven
-	/// chairs, the candidates' places, the influence items and the council camera belong to the
-	/// MayorElectionGame that TownCouncil finds once the scene is loaded. The voting and result
+	/// chairs (a click selects the seat), the bell (a click ends the round), the candidates' places,
+	/// the influence items and the council camera belong to the MayorElectionGame that TownCouncil
+	/// finds once the scene is loaded. The voting and result
 	/// windows are the UI's (ui.electionUI, which the game looks them up in): the result window
 	/// opens after this scene is unloaded and for automatic elections without it.
 	/// </summary>
@@ -19,7 +21,10 @@ public static partial class GameHost
 		game.allChairs = new MayorElectionChair[7];
 		for (int i = 0; i < game.allChairs.Length; i++)
 		{
-			game.allChairs[i] = Build("Chair" + i, game.transform, typeof(MayorElectionChair), typeof(BoxCollider)).GetComponent<MayorElectionChair>();
+			game.allChairs[i] = Build("Chair" + i, game.transform, typeof(MayorElectionChair), typeof(BoxCollider), typeof(EventTrigger)).GetComponent<MayorElectionChair>();
+			EventTrigger.Entry click = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
+			EngineHost.AddPersistentListener(click.callback, game, "SelectPortrait", i);
+			game.allChairs[i].GetComponent<EventTrigger>().triggers.Add(click);
 		}
 		game.ownTrigger = new TooltipTrigger[3];
 		game.enemyTrigger = new TooltipTrigger[3];
@@ -39,12 +44,23 @@ public static partial class GameHost
 			return arrow;
 		}).GetComponent<RiverArrow>();
 		Wire(game);
+		// The bell, under its tooltip, ends the player's round.
+		EventTrigger.Entry ring = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
+		EngineHost.AddPersistentListener(ring.callback, game, "EndPlayerRound");
+		game.bellTooltipTrigger.gameObject.AddComponent<EventTrigger>().triggers.Add(ring);
+	}
+
+	/// <summary>A click on a chair or the bell of the council scene, as the engine's event trigger on it delivers it.</summary>
+	public static void ClickInCouncil(Component target)
+	{
+		target.GetComponent<EventTrigger>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
 	}
 
 	/// <summary>
 	/// The election's voting and result windows as the UI holds them: their portraits, points and
 	/// voters, each portrait and point calling itself when clicked, the bribe taken when its field's
-	/// edit ends; and the town council page's buttons that start the player's election.
+	/// edit ends, the result window's close button; and the town council page's buttons that start
+	/// the player's election.
 	/// </summary>
 	static void ElectionWindows(MayorElectionUI election)
 	{
@@ -65,6 +81,7 @@ public static partial class GameHost
 		// The thought bubble shows itself when the rival starts to think.
 		election.thoughtBubble.gameObject.SetActive(false);
 		election.resultWindow.voterPrefab = Prefab("Host/Voter", typeof(VotersItem));
+		Listen(Create<StyledButton>("CloseButton", election.resultWindow.transform), election.resultWindow, "CloseWindow");
 	}
 
 	/// <summary>

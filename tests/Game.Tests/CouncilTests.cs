@@ -152,14 +152,14 @@ public class CouncilTests : OwnDocuments
 			{
 				// The point the cost needs is clicked: the points up to it are placed.
 				used = game.gameData.influenceCosts[seat].neededPoints;
-				game.SelectPortrait(seat);
+				GameHost.ClickInCouncil(game.allChairs[seat]);
 				GameHost.Click(voting.diplomacyPointsParent.GetChild(used - 1).GetComponent<StyledButton>());
 				voting.ConfirmWindow();
 				Assert.True(player.influences[seat].lockedDiplomacy);
 			}
 			else if (k == 1)
 			{
-				game.SelectPortrait(seat);
+				GameHost.ClickInCouncil(game.allChairs[seat]);
 				GameHost.Click(voting.allSmallPortraits[0].styledButton);
 				bride = voting.allSmallPortraits[0].individual;
 				groom = luebeck.Council.GetCouncilMember(seat);
@@ -178,7 +178,7 @@ public class CouncilTests : OwnDocuments
 		Assert.Equal(5000 - bribes, voting.TotalMoney);
 
 		// The bell ends the round; the rival answers and the council votes on the world map.
-		game.EndPlayerRound();
+		GameHost.ClickInCouncil(game.bellTooltipTrigger);
 		Assert.True(GameHost.RunUntil(() => Game.ui.electionUI.resultWindow.IsOpen, 3000));
 		GameHost.Frame();
 
@@ -199,11 +199,11 @@ public class CouncilTests : OwnDocuments
 	static float Bribe(MayorElectionGame game, int seat, float amount)
 	{
 		MayorElectionVotingWindow voting = Game.ui.electionUI.votingWindow;
-		game.SelectPortrait(seat);
+		GameHost.ClickInCouncil(game.allChairs[seat]);
 		Type(voting.briberyInputField, (amount - 1).ToString());
 		voting.ConfirmWindow();
 		Assert.Equal(0, Get<CandidateElectionData>(game, "ced1").influences[seat].bribery);
-		game.SelectPortrait(seat);
+		GameHost.ClickInCouncil(game.allChairs[seat]);
 		Type(voting.briberyInputField, amount.ToString());
 		voting.ConfirmWindow();
 		Assert.True(Get<CandidateElectionData>(game, "ced1").influences[seat].lockedBribe);

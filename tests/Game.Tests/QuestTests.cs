@@ -248,12 +248,12 @@ public class QuestTests : OwnDocuments
 		Assert.True(GameHost.RunUntil(() => Object.FindObjectOfType<MayorElectionGame>() != null && Get<bool>(Object.FindObjectOfType<MayorElectionGame>(), "playerTurn"), 3000));
 		MayorElectionGame election = Object.FindObjectOfType<MayorElectionGame>();
 		// The player, for the candidate Bodo, looks at a councilman who does not vote for the Hanse; the bell then ends the round.
-		election.SelectPortrait(Enumerable.Range(2, 5).First(seat => election.gameData.votingLoyalities[seat] != factions.hanse));
-		election.EndPlayerRound();
+		GameHost.ClickInCouncil(election.allChairs[Enumerable.Range(2, 5).First(seat => election.gameData.votingLoyalities[seat] != factions.hanse)]);
+		GameHost.ClickInCouncil(election.bellTooltipTrigger);
 		Assert.True(GameHost.RunUntil(() => Game.ui.electionUI.resultWindow.IsOpen, 3000));
 		GameHost.Frame();
 		int ships = convoy.shipList.Count;
-		Game.ui.electionUI.resultWindow.CloseWindow();
+		GameHost.Click(GameHost.Button(Game.ui.electionUI.resultWindow, "CloseButton"));
 		Assert.Equal(ships + 1, convoy.shipList.Count);
 
 		// The cog and the carrack it was given leave Nowgorod, and the staged pirates attack.
