@@ -8,7 +8,8 @@ public static partial class GameHost
 	/// <summary>
 	/// The family windows as the UI scene holds them: the individual view's buttons wired to its
 	/// handlers, the marriage and job lists inside their scroll views with their row prefabs (whose
-	/// button reaches the row), and the status bar's family tree button.
+	/// button reaches the row) and the marriage list's close button, and the status bar's family
+	/// tree button.
 	/// </summary>
 	static void BuildFamilyWindows(UiMain ui)
 	{
@@ -35,9 +36,21 @@ public static partial class GameHost
 		view.marriageScreen.content = ScrollContent(view.marriageScreen.transform);
 		view.marriageScreen.itemPrefab = Prefab("Host/MarriageListItem", typeof(MarriageListItem), typeof(StyledButton));
 		Listen(view.marriageScreen.itemPrefab.GetComponent<StyledButton>(), view.marriageScreen.itemPrefab.GetComponent<MarriageListItem>(), "Select");
+		Listen(Create<StyledButton>("CloseButton", view.marriageScreen.transform), view.marriageScreen, "Close");
 		view.jobScreen.listParent = ScrollContent(view.jobScreen.transform);
 		view.jobScreen.listItemPrefab = Prefab("Host/JobListItem", typeof(JobListItem), typeof(StyledButton));
 		Listen(view.jobScreen.listItemPrefab.GetComponent<StyledButton>(), view.jobScreen.listItemPrefab.GetComponent<JobListItem>(), "OnClick");
+	}
+
+	/// <summary>Opens a family member's view as the player does: the family members list from the status bar, then the member's row.</summary>
+	public static void OpenFamilyMember(Individual member)
+	{
+		UiMain ui = GameController.instance.ui;
+		if (ui.dropDownList.dropDownMode != DropDownListMode.FamilyMembers)
+		{
+			Click(ui.statusBar.showFamilyMemberButton);
+		}
+		Click(ui.dropDownList.allItems.Find(row => Get<Individual>(row, "individual") == member).GetComponent<StyledButton>());
 	}
 
 	static RectTransform ScrollContent(Transform window)

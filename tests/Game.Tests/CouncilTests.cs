@@ -124,7 +124,7 @@ public class CouncilTests : OwnDocuments
 	{
 		NewGame();
 		// The founder's grown son and daughter can be promised to council members.
-		Game.ui.individualView.Init(Game.playerFamily.paterfamilias);
+		GameHost.OpenFamilyMember(Game.playerFamily.paterfamilias);
 		DeveloperUI.instance.MarryRandom();
 		Individual wife = Game.playerFamily.paterfamilias.spouse;
 		Individual[] children = { wife.HaveAChildNonRandom(true), wife.HaveAChildNonRandom(false) };

@@ -187,7 +187,8 @@ public class FamilyTests : OwnDocuments
 			.Select(item => SceneWiring.Get<Individual>(item, "individual")).ToList();
 		Assert.Equal(daughters.Where(d => d != daughters[1] && d != daughters[2] && d != daughters[3] && d != other.defaultHeir).OrderBy(d => d.name), offered.OrderBy(d => d.name));
 
-		View.marriageScreen.CloseWindow();
+		GameHost.Click(GameHost.Button(View.marriageScreen, "CloseButton"));
+		Assert.False(View.marriageScreen.IsOpen);
 		Individual wife = MarryRandom(Family.paterfamilias);
 		Individual baby = wife.HaveAChild();
 		View.Init(baby);

@@ -171,7 +171,7 @@ public class QuestTests : OwnDocuments
 		GameHost.Click(missionButton);
 		GameHost.Click(missionButton);
 		Town luebeck = Town("id_name_luebeck");
-		Game.ui.individualView.Init(Game.playerFamily.paterfamilias);
+		GameHost.OpenFamilyMember(Game.playerFamily.paterfamilias);
 		GameHost.Click(Game.ui.individualView.setAsAgent);
 		GameHost.Frame();
 		GameHost.Click(Game.ui.individualView.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single(row => row.GetTownName() == luebeck.name).GetComponent<StyledButton>());
@@ -214,7 +214,7 @@ public class QuestTests : OwnDocuments
 		Assert.IsType<TutorialStepShipInfo>(CurrentStep);
 
 		// The founder, recalled from his office, takes command of the cog from his job list.
-		Game.ui.individualView.Init(Game.playerFamily.paterfamilias);
+		GameHost.OpenFamilyMember(Game.playerFamily.paterfamilias);
 		GameHost.Click(Game.ui.individualView.recallFromJob);
 		GameHost.Click(Game.ui.individualView.setAsCaptian);
 		GameHost.Frame();
@@ -302,7 +302,7 @@ public class QuestTests : OwnDocuments
 
 		// The other families now have grown sons and daughters: the founder searches a spouse and marries.
 		Individual founder = Game.playerFamily.paterfamilias;
-		Game.ui.individualView.Init(founder);
+		GameHost.OpenFamilyMember(founder);
 		GameHost.Click(Game.ui.individualView.searchForSpouse);
 		GameHost.Click(Game.ui.individualView.marriageScreen.content.GetComponentsInChildren<MarriageListItem>()[0].GetComponent<StyledButton>());
 		GameHost.Click(Game.ui.individualView.decideForSpouse.GetComponent<StyledButton>());
