@@ -214,7 +214,7 @@ public static partial class GameHost
 	{
 		ClickWorld(town);
 		ShipyardMenuPage page = GameController.instance.ui.townMenuController.shipyardMenu;
-		page.ShowPage();
+		ClickTab(page);
 		return page;
 	}
 
