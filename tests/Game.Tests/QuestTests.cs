@@ -37,7 +37,7 @@ public class QuestTests : OwnDocuments
 	static void CompleteTaskInTown(Town town, Quest quest)
 	{
 		Game.ui.townMenuController.SetTown(town);
-		Game.ui.townMenuController.questMenu.ShowPage();
+		GameHost.ClickTab(Game.ui.townMenuController.questMenu);
 		// The rows of an earlier refresh are destroyed at the end of the frame.
 		GameHost.Frame();
 		TownQuestItem item = Game.ui.townMenuController.questMenu.GetComponentsInChildren<TownQuestItem>(true).Single(row => Get<Quest>(row, "quest") == quest);
@@ -171,7 +171,7 @@ public class QuestTests : OwnDocuments
 		GameHost.Click(missionButton);
 		GameHost.Click(missionButton);
 		Town luebeck = Town("id_name_luebeck");
-		Game.ui.individualView.Init(Game.playerFamily.paterfamilias);
+		GameHost.OpenFamilyMember(Game.playerFamily.paterfamilias);
 		GameHost.Click(Game.ui.individualView.setAsAgent);
 		GameHost.Frame();
 		GameHost.Click(Game.ui.individualView.jobScreen.listParent.GetComponentsInChildren<JobListItem>().Single(row => row.GetTownName() == luebeck.name).GetComponent<StyledButton>());
@@ -214,7 +214,7 @@ public class QuestTests : OwnDocuments
 		Assert.IsType<TutorialStepShipInfo>(CurrentStep);
 
 		// The founder, recalled from his office, takes command of the cog from his job list.
-		Game.ui.individualView.Init(Game.playerFamily.paterfamilias);
+		GameHost.OpenFamilyMember(Game.playerFamily.paterfamilias);
 		GameHost.Click(Game.ui.individualView.recallFromJob);
 		GameHost.Click(Game.ui.individualView.setAsCaptian);
 		GameHost.Frame();
@@ -224,7 +224,7 @@ public class QuestTests : OwnDocuments
 
 		// Salt bought from Luebeck's market onto the cog: the market tab shows the docked ship beside the market.
 		goodId salt = Game.mBaseGoods.Values.Where(g => g.mGoodNameID == "salt").Select(g => (goodId)g.mID).Single();
-		market.ShowPage();
+		GameHost.ClickTab(market);
 		Assert.Equal(MarketItemView.StorageLocation.Ship, market.RightMarketView.CurrentLocation);
 		GameHost.ClickRow(GameHost.MarketRow(MarketItemView.StorageLocation.Market, salt));
 		Assert.True(convoy.shipList[0].storage.storageRoom[salt].count >= 50);
@@ -240,20 +240,20 @@ public class QuestTests : OwnDocuments
 		Assert.IsType<TutorialStepExploreNowgorod>(CurrentStep);
 
 		// In Nowgorod the player looks at its production, its people and its council, then starts the staged election.
-		Get<ProductionMenuPage>(Game.ui.townMenuController, "productionMenu").ShowPage();
-		Get<PopulationMenuPage>(Game.ui.townMenuController, "populationMenu").ShowPage();
+		GameHost.ClickTab(Get<ProductionMenuPage>(Game.ui.townMenuController, "productionMenu"));
+		GameHost.ClickTab(Get<PopulationMenuPage>(Game.ui.townMenuController, "populationMenu"));
 		CouncilMenuPage council = Get<CouncilMenuPage>(Game.ui.townMenuController, "councilMenu");
-		council.ShowPage();
+		GameHost.ClickTab(council);
 		GameHost.Click(Get<GameObject>(council, "startManualElection").GetComponent<StyledButton>());
 		Assert.True(GameHost.RunUntil(() => Object.FindObjectOfType<MayorElectionGame>() != null && Get<bool>(Object.FindObjectOfType<MayorElectionGame>(), "playerTurn"), 3000));
 		MayorElectionGame election = Object.FindObjectOfType<MayorElectionGame>();
 		// The player, for the candidate Bodo, looks at a councilman who does not vote for the Hanse; the bell then ends the round.
-		election.SelectPortrait(Enumerable.Range(2, 5).First(seat => election.gameData.votingLoyalities[seat] != factions.hanse));
-		election.EndPlayerRound();
+		GameHost.ClickInCouncil(election.allChairs[Enumerable.Range(2, 5).First(seat => election.gameData.votingLoyalities[seat] != factions.hanse)]);
+		GameHost.ClickInCouncil(election.bellTooltipTrigger);
 		Assert.True(GameHost.RunUntil(() => Game.ui.electionUI.resultWindow.IsOpen, 3000));
 		GameHost.Frame();
 		int ships = convoy.shipList.Count;
-		Game.ui.electionUI.resultWindow.CloseWindow();
+		GameHost.Click(GameHost.Button(Game.ui.electionUI.resultWindow, "CloseButton"));
 		Assert.Equal(ships + 1, convoy.shipList.Count);
 
 		// The cog and the carrack it was given leave Nowgorod, and the staged pirates attack.
@@ -302,7 +302,7 @@ public class QuestTests : OwnDocuments
 
 		// The other families now have grown sons and daughters: the founder searches a spouse and marries.
 		Individual founder = Game.playerFamily.paterfamilias;
-		Game.ui.individualView.Init(founder);
+		GameHost.OpenFamilyMember(founder);
 		GameHost.Click(Game.ui.individualView.searchForSpouse);
 		GameHost.Click(Game.ui.individualView.marriageScreen.content.GetComponentsInChildren<MarriageListItem>()[0].GetComponent<StyledButton>());
 		GameHost.Click(Game.ui.individualView.decideForSpouse.GetComponent<StyledButton>());
