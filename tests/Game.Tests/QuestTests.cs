@@ -86,13 +86,17 @@ public class QuestTests : OwnDocuments
 		goodId quinine = Game.mBaseGoods.Values.Where(g => g.mGoodNameID == "quinine").Select(g => (goodId)g.mID).Single();
 		Assert.False(Game.IsKnownInEurope(quinine));
 
-		for (int i = 0; i < Game.maxQuestsToUnlockGood && !Game.IsKnownInEurope(quinine); i++)
+		for (int i = 0; i < 30 && !Game.IsKnownInEurope(quinine); i++)
 		{
 			Game.TriggerQuestForAmericanGood(quinine);
-			Town town = TownManager.instance.townIDs.Values.First(t => t.allQuests.Any(q => q.requestedGoods == quinine));
-			Quest quest = town.allQuests.Last(q => q.requestedGoods == quinine);
-			StoreInOffice(town, quinine, quest.count);
-			CompleteTaskInTown(town, quest);
+			// The office's goods count for a task only where the Hanse holds the mayor's seat.
+			Town town = TownManager.instance.townIDs.Values.FirstOrDefault(t => t.mayor.faction == factions.hanse && t.allQuests.Any(q => q.requestedGoods == quinine));
+			if (town != null)
+			{
+				Quest quest = town.allQuests.Last(q => q.requestedGoods == quinine);
+				StoreInOffice(town, quinine, quest.count);
+				CompleteTaskInTown(town, quest);
+			}
 		}
 
 		Assert.InRange(Game.numQuestsFinishedToUnlockGood[(uint)quinine], Game.minQuestsToUnlockGood, Game.maxQuestsToUnlockGood);
