@@ -44,8 +44,9 @@ public class MenuTests : OwnDocuments
 		Assert.True(SceneWiring.Get<OptionsMenuController>(Persistent(), "optionsMenuController").IsOpen);
 		Type(KeyCode.Escape);
 		Assert.False(SceneWiring.Get<OptionsMenuController>(Persistent(), "optionsMenuController").IsOpen);
-		// Escape answers the question No.
+		// Escape answers the question No; Quit doesn't ask about the main menu.
 		GameHost.Click(GameHost.Button(menu, "QuitButton"));
+		Assert.DoesNotMatch("(?i)men[uü]", SceneWiring.Get<UnityEngine.UI.Text>(SceneWiring.Get<PopupController>(Persistent(), "popupController"), "popupText").text);
 		Type(KeyCode.Escape);
 		Assert.False(Persistent().IsPopupOpen());
 		Assert.False(EngineHost.QuitRequested);

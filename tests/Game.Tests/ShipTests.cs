@@ -332,6 +332,7 @@ public class ShipTests : OwnDocuments
 		Assert.Same(anna, convoy.FlagShip.Captain);
 		Assert.Equal(anna.name, menu.commanderName.text);
 		Assert.True(menu.additionalDays.enabled);
+		Assert.Contains("+ " + (convoy.NumDaysSupplySufficient - convoy.NumDaysSupplySufficientWithoutCaptainBuff), menu.additionalDays.text);
 		// Closed, the captain's view opens again from his portrait in the convoy window.
 		view.CloseWindow();
 		GameHost.Click(menu.commanderImage.GetComponent<StyledButton>());
