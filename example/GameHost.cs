@@ -370,6 +370,8 @@ public static partial class GameHost
 		Scenario scenario = go.GetComponent<Scenario>();
 		scenario.scenarioStepSequence = Array.ConvertAll(steps, step => (ScenarioStep)go.GetComponent(step));
 		Set(scenario, "_permanentBackgroundStep", go.GetComponent<PermanentScenarioStep>());
+		// The title the mission window shows above the scenario's missions.
+		scenario.titleID.value = "id_scenario_" + name.ToLowerInvariant();
 		return scenario;
 	}
 

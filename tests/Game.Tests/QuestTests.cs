@@ -113,6 +113,7 @@ public class QuestTests : OwnDocuments
 		int ships = Game.playerFleet.Count;
 
 		Assert.True(Game.ui.MissionWindow.activeSelf);
+		Assert.Contains("Hanse", Get<UnityEngine.UI.Text>(Game.ui.MissionWindow.GetComponent<MissionWindow>(), "missionOrScenario").text);
 		Game.ControlledPlayer.Money += 1000;
 
 		Assert.True(mission.accomplished);
