@@ -168,6 +168,9 @@ public class AITests : OwnDocuments
 
 		Assert.Equal(factions.pirates, pirate.owner.Data.Faction);
 		Assert.True(pirate.shipList.Count > 0 && pirate.Aggressive);
+		// An undocked convoy within their aggro range as they spawn is chased at once; once it docks or is fought,
+		// they sail on to an ambush point.
+		Assert.True(GameHost.RunUntil(() => pirate.BattleTarget == null, 700), "still chasing");
 		Assert.Contains(pirates.ambushpointsEuropa, a => UnityEngine.Vector3.Distance(a.position, pirate.Destination) <= 20.01f);
 		// After the raid they sail home and are gone.
 		Assert.True(GameHost.RunUntil(() => GameController.instance.pirateConvoys.Count == 0, 4 * 700), "not home");
