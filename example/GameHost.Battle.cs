@@ -35,9 +35,7 @@ public static partial class GameHost
 		controller.cogPrefab = controller.carrackPrefab = controller.flutePrefab = ship;
 		controller.frigatePrefab = controller.galleonPrefab = controller.linerPrefab = ship;
 		controller.cannonPrefab = Prefab("Host/Cannon", typeof(Cannon), typeof(UnityEngine.EventSystems.EventTrigger), typeof(TooltipTrigger), typeof(AudioSource));
-		EventTrigger.Entry cannonClick = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
-		EngineHost.AddPersistentListener(cannonClick.callback, controller.cannonPrefab.GetComponent<Cannon>(), "OnCannonClick");
-		controller.cannonPrefab.GetComponent<EventTrigger>().triggers.Add(cannonClick);
+		ListenClick(controller.cannonPrefab.GetComponent<EventTrigger>(), controller.cannonPrefab.GetComponent<Cannon>(), "OnCannonClick");
 		controller.shieldPrefab = Prefab("Host/Shield", typeof(Shield), typeof(UnityEngine.EventSystems.EventTrigger), typeof(TooltipTrigger), typeof(AudioSource));
 		controller.cannonBallPrefab = Prefab("Host/CannonBall", typeof(Ammo));
 		controller.chainsPrefab = Prefab("Host/Chains", typeof(Ammo));

@@ -22,9 +22,7 @@ public static partial class GameHost
 		for (int i = 0; i < game.allChairs.Length; i++)
 		{
 			game.allChairs[i] = Build("Chair" + i, game.transform, typeof(MayorElectionChair), typeof(BoxCollider), typeof(EventTrigger)).GetComponent<MayorElectionChair>();
-			EventTrigger.Entry click = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
-			EngineHost.AddPersistentListener(click.callback, game, "SelectPortrait", i);
-			game.allChairs[i].GetComponent<EventTrigger>().triggers.Add(click);
+			ListenClick(game.allChairs[i].GetComponent<EventTrigger>(), game, "SelectPortrait", i);
 		}
 		game.ownTrigger = new TooltipTrigger[3];
 		game.enemyTrigger = new TooltipTrigger[3];
@@ -45,9 +43,7 @@ public static partial class GameHost
 		}).GetComponent<RiverArrow>();
 		Wire(game);
 		// The bell, under its tooltip, ends the player's round.
-		EventTrigger.Entry ring = new EventTrigger.Entry { eventID = EventTriggerType.PointerClick };
-		EngineHost.AddPersistentListener(ring.callback, game, "EndPlayerRound");
-		game.bellTooltipTrigger.gameObject.AddComponent<EventTrigger>().triggers.Add(ring);
+		ListenClick(game.bellTooltipTrigger.gameObject.AddComponent<EventTrigger>(), game, "EndPlayerRound");
 	}
 
 	/// <summary>A click on a chair or the bell of the council scene, as the engine's event trigger on it delivers it.</summary>

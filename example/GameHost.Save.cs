@@ -123,6 +123,21 @@ public static partial class GameHost
 		EngineHost.AddPersistentListener(button.leftClick, target, method);
 	}
 
+	/// <summary>A click on an object of the world, which its event trigger hands to the method (with the file's constant argument, if given).</summary>
+	static void ListenClick(UnityEngine.EventSystems.EventTrigger trigger, Component target, string method, int? argument = null)
+	{
+		var click = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = UnityEngine.EventSystems.EventTriggerType.PointerClick };
+		if (argument.HasValue)
+		{
+			EngineHost.AddPersistentListener(click.callback, target, method, argument.Value);
+		}
+		else
+		{
+			EngineHost.AddPersistentListener(click.callback, target, method);
+		}
+		trigger.triggers.Add(click);
+	}
+
 	public static UIPersistentSceneController PersistentUI => Controller<UIPersistentSceneController>(Scenes.UIPersistent);
 
 	/// <summary>The Escape key, which toggles the escape menu in the game.</summary>
@@ -135,7 +150,7 @@ public static partial class GameHost
 	/// <summary>A button the host gives a window (or a window's field), by its object's name.</summary>
 	public static StyledButton Button(Component window, string name)
 	{
-		return System.Array.Find(window.GetComponentsInChildren<StyledButton>(true), button => button.name == name);
+		return System.Linq.Enumerable.First(window.GetComponentsInChildren<StyledButton>(true), button => button.name == name);
 	}
 
 	/// <summary>The rows of the save or load window's list, in their order.</summary>

@@ -71,6 +71,25 @@ public static partial class GameHost
 		}
 	}
 
+	/// <summary>The mouse dragged with a button held (0 left, 1 right), moved this much each frame for these frames, then released.</summary>
+	public static void DragMouse(int button, Vector3 perFrame, int frames)
+	{
+		EngineHost.HoldMouseButton(button, true);
+		for (int i = 0; i < frames; i++)
+		{
+			Input.mousePosition += perFrame;
+			Frame();
+		}
+		EngineHost.HoldMouseButton(button, false);
+	}
+
+	/// <summary>Text typed into a field as the engine delivers it: the text, then the end of the edit.</summary>
+	public static void TypeText(InputField field, string text)
+	{
+		field.text = text;
+		field.onEndEdit.Invoke(field.text);
+	}
+
 	/// <summary>
 	/// New Game in the main menu, then the character creation with this name, the first pair of
 	/// traits and the other choices as the window offers them (or as choices sets them), then normal speed.
@@ -83,10 +102,7 @@ public static partial class GameHost
 			return false;
 		}
 		CharacterCreationMenu creation = GameController.instance.ui.characterCreationMenu;
-		// Typed as the engine delivers it: the text, then the end of the edit.
-		InputField field = Get<InputField>(creation, "firstName");
-		field.text = firstName;
-		field.onEndEdit.Invoke(field.text);
+		TypeText(Get<InputField>(creation, "firstName"), firstName);
 		creation.SelectTrait(Trait.Inventive);
 		creation.SelectTrait(Trait.Sluggish);
 		choices?.Invoke(creation);

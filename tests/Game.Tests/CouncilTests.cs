@@ -200,21 +200,14 @@ public class CouncilTests : OwnDocuments
 	{
 		MayorElectionVotingWindow voting = Game.ui.electionUI.votingWindow;
 		GameHost.ClickInCouncil(game.allChairs[seat]);
-		Type(voting.briberyInputField, (amount - 1).ToString());
+		GameHost.TypeText(voting.briberyInputField, (amount - 1).ToString());
 		voting.ConfirmWindow();
 		Assert.Equal(0, Get<CandidateElectionData>(game, "ced1").influences[seat].bribery);
 		GameHost.ClickInCouncil(game.allChairs[seat]);
-		Type(voting.briberyInputField, amount.ToString());
+		GameHost.TypeText(voting.briberyInputField, amount.ToString());
 		voting.ConfirmWindow();
 		Assert.True(Get<CandidateElectionData>(game, "ced1").influences[seat].lockedBribe);
 		return amount;
-	}
-
-	/// <summary>Text typed into a field as the engine delivers it: the text, then the end of the edit.</summary>
-	static void Type(UnityEngine.UI.InputField field, string text)
-	{
-		field.text = text;
-		field.onEndEdit.Invoke(field.text);
 	}
 
 	[Fact]

@@ -258,13 +258,7 @@ public class MenuTests : OwnDocuments
 
 		// The tree follows the mouse: the camera moves the other way.
 		start = camera.localPosition;
-		EngineHost.HoldMouseButton(1, true);
-		for (int i = 0; i < 10; i++)
-		{
-			Input.mousePosition += new Vector3(10, 0, 0);
-			GameHost.Frame();
-		}
-		EngineHost.HoldMouseButton(1, false);
+		GameHost.DragMouse(1, new Vector3(10, 0, 0), 10);
 		GameHost.RunUntil(() => false, 10);
 		Assert.True(camera.localPosition.x < start.x - 0.1f);
 		Assert.Equal(start.y, camera.localPosition.y, 3);

@@ -151,13 +151,7 @@ public class QuestTests : OwnDocuments
 			EngineHost.PressKey(key);
 			GameHost.Frame();
 		}
-		EngineHost.HoldMouseButton(1, true);
-		for (int i = 0; i < 10; i++)
-		{
-			Input.mousePosition += new Vector3(10, 0, 0);
-			GameHost.Frame();
-		}
-		EngineHost.HoldMouseButton(1, false);
+		GameHost.DragMouse(1, new Vector3(10, 0, 0), 10);
 		Assert.IsType<TutorialStepShowParents>(CurrentStep);
 		Object.FindObjectOfType<ClickOnParents>().ShowFather();
 		Assert.IsType<TutoralStepFindLetter>(CurrentStep);

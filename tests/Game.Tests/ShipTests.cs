@@ -124,8 +124,7 @@ public class ShipTests : OwnDocuments
 		Convoy convoy = NewGame();
 		ConvoyMenu menu = GameController.instance.ui.convoyMenu;
 		GameHost.ClickWorld(convoy);
-		menu.inputField.text = "Hansa";
-		menu.inputField.onEndEdit.Invoke(menu.inputField.text);
+		GameHost.TypeText(menu.inputField, "Hansa");
 		Assert.Equal("Hansa", convoy.name);
 		GameHost.Click(menu.collapseDownButton.GetComponent<StyledButton>());
 		Assert.True(menu.collapseUpButton.activeSelf);
@@ -173,17 +172,15 @@ public class ShipTests : OwnDocuments
 	{
 		TradingRoutesController editor = GameController.instance.ui.tradingRoutesController;
 		GameHost.Click(StatusBar.instance.editTradeRoutesButton);
-		GameHost.Click(Named(SceneWiring.Get<TradingRouteList>(editor, "tradingRouteList"), "AddButton"));
+		GameHost.Click(GameHost.Button(SceneWiring.Get<TradingRouteList>(editor, "tradingRouteList"), "AddButton"));
 		TradeWaypointList stops = SceneWiring.Get<TradeWaypointList>(editor, "tradeWaypointList");
 		foreach (Town town in towns)
 		{
-			GameHost.Click(Named(stops, "AddButton"));
+			GameHost.Click(GameHost.Button(stops, "AddButton"));
 			GameHost.Click(stops.GetComponentsInChildren<TownDropDownItem>(true).Single(item => item.Town == town).GetComponent<StyledButton>());
 		}
 		return editor.SelectedRoute;
 	}
-
-	static StyledButton Named(Component parent, string name) => parent.GetComponentsInChildren<StyledButton>(true).First(button => button.name == name);
 
 	[Fact]
 	public void AConvoyFollowsItsTradeRouteBuyingAndSellingUntilPaused()
@@ -198,7 +195,7 @@ public class ShipTests : OwnDocuments
 		foreach (TradeWaypoint stop in NewRoute(luebeck, hamburg).Waypoints)
 		{
 			AddActionItem add = stop.UIItem.GetComponentsInChildren<AddActionItem>(true).Single();
-			GameHost.Click(Named(add, stop.Destination == luebeck ? "BuyButton" : "SellButton"));
+			GameHost.Click(GameHost.Button(add, stop.Destination == luebeck ? "BuyButton" : "SellButton"));
 			GoodSelectionItem row = window.GetComponentsInChildren<GoodSelectionItem>(true)
 				.OrderByDescending(item => luebeck.market.stocklist[item.GetGoodId()].count).First();
 			good = row.GetGoodId();
@@ -215,11 +212,9 @@ public class ShipTests : OwnDocuments
 			}
 			else
 			{
-				UnityEngine.UI.InputField price = SceneWiring.Get<UnityEngine.UI.InputField>(window, "priceInput");
-				price.text = "1";
-				price.onEndEdit.Invoke(price.text);
+				GameHost.TypeText(SceneWiring.Get<UnityEngine.UI.InputField>(window, "priceInput"), "1");
 			}
-			GameHost.Click(Named(window, "OkButton"));
+			GameHost.Click(GameHost.Button(window, "OkButton"));
 		}
 		Assert.True(editor.SelectedRoute.Waypoints[0].TradeActions.Single().maxPrice > luebeck.GetBuyPriceFor(convoy.owner, good).finalPrice);
 		Assert.Equal(1, editor.SelectedRoute.Waypoints[1].TradeActions.Single().maxPrice);
@@ -269,7 +264,7 @@ public class ShipTests : OwnDocuments
 		GameHost.Click(SceneWiring.Get<StyledButton>(editor, "addConvoyButton"));
 		GameHost.Click(convoys.GetComponentsInChildren<ConvoyDropDownItem>(true).Single().GetComponent<StyledButton>());
 		Assert.Equal(new[] { convoy }, route.Convoys);
-		GameHost.Click(Named(convoys, "DeleteButton"));
+		GameHost.Click(GameHost.Button(convoys, "DeleteButton"));
 		Assert.Empty(route.Convoys);
 
 		// Each rule's toggle turned over.
@@ -283,11 +278,9 @@ public class ShipTests : OwnDocuments
 		Assert.Equal(before.Select(rule => !rule), Rules());
 
 		// The route's row: a new name typed in, then its delete button and the popup's OK.
-		UnityEngine.UI.InputField name = SceneWiring.Get<UnityEngine.UI.InputField>(route.UIItem, "routeNameText");
-		name.text = "Salt";
-		name.onEndEdit.Invoke(name.text);
+		GameHost.TypeText(SceneWiring.Get<UnityEngine.UI.InputField>(route.UIItem, "routeNameText"), "Salt");
 		Assert.Equal("Salt", route.RouteName);
-		GameHost.Click(Named(route.UIItem, "DeleteButton"));
+		GameHost.Click(GameHost.Button(route.UIItem, "DeleteButton"));
 		GameHost.ConfirmPopup();
 		Assert.Empty(convoy.owner.TradingRoutes);
 		Assert.Null(editor.SelectedRoute);

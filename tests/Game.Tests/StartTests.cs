@@ -45,9 +45,7 @@ public class StartTests : OwnDocuments
 		// A typed first name stays when the sex changes; a random one would be replaced.
 		Assert.True(GameHost.StartNewGame("Anna", creation =>
 		{
-			InputField last = SceneWiring.Get<InputField>(creation, "lastName");
-			last.text = "Hansen";
-			last.onEndEdit.Invoke(last.text);
+			GameHost.TypeText(SceneWiring.Get<InputField>(creation, "lastName"), "Hansen");
 			creation.maleToggle.isOn = false;
 			complete = SceneWiring.Get<Text>(creation, "completeName");
 		}));

@@ -50,12 +50,6 @@ public class TradeTests : OwnDocuments
 		return diplomacy.GetStanding(factions.hanse) * 100 + diplomacy.GetSubStanding(factions.hanse);
 	}
 
-	/// <summary>The button of this name within the page.</summary>
-	static StyledButton Button(Component page, string name)
-	{
-		return page.GetComponentsInChildren<StyledButton>(true).First(button => button.name == name);
-	}
-
 	[Fact]
 	public void TheMarketsSortButtonOrdersTheRowsByCountUpThenDown()
 	{
@@ -100,14 +94,14 @@ public class TradeTests : OwnDocuments
 
 		// The arrows step through the docked ships.
 		Ship first = page.CurrentShip;
-		GameHost.Click(Button(page, "nextShipButton"));
+		GameHost.Click(GameHost.Button(page, "nextShipButton"));
 		Assert.NotSame(first, page.CurrentShip);
-		GameHost.Click(Button(page, "previousShipButton"));
+		GameHost.Click(GameHost.Button(page, "previousShipButton"));
 		Assert.Same(first, page.CurrentShip);
 
 		// A kontor for 2500 from the kontor panel's buy button (which the page never shows), then the kontor shown in the right panel; the market row buys into it.
 		GameHost.Click(SceneWiring.Get<StyledButton>(page, "buyKontorButtonRight"));
-		GameHost.Click(Button(page, "SwitchRightViewButton"));
+		GameHost.Click(GameHost.Button(page, "SwitchRightViewButton"));
 		Assert.Equal(Place.Kontor, page.RightMarketView.CurrentLocation);
 		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Wood));
 		Assert.Contains(luebeck, GameController.instance.playerFamily.townsWithKontor);
