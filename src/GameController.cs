@@ -1777,7 +1777,7 @@ public class GameController : SerializableMonoBehaviour
                 // After the broke prompt, the check pauses for 12 months before asking again.
                 numRoundsUntilNextGameOverQuestion = 12;
                 ((UIPersistentSceneController)ApplicationManager.instance.GetSceneInfo(Scenes.UIPersistent).controller).
-                    ShowPopup(LocalizationManager.instance.GetLocalizedValue("id_message_broke_game_over"), GameOverMoney);
+                    ShowPopup(LocalizationManager.instance.GetLocalizedValue("id_message_broke_game_over"), null, GameOverMoney);
             }
         }
     }

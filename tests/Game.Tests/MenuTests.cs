@@ -74,7 +74,7 @@ public class MenuTests : OwnDocuments
 	}
 
 	[Fact]
-	public void APlayerWithoutShipsOrMoneyIsAskedToEndTheGame()
+	public void APlayerWithoutShipsOrMoneyIsAskedWhetherToPlayOnAndCancelEndsTheGame()
 	{
 		GameHost.Boot();
 		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
@@ -89,7 +89,7 @@ public class MenuTests : OwnDocuments
 		GameHost.RunUntil(() => GameController.instance.gameMonths >= nextMonth, 700);
 		PopupController popup = SceneWiring.Get<PopupController>(Persistent(), "popupController");
 		Assert.True(popup.IsOpen);
-		popup.OnConfirmClick();
+		GameHost.Click(GameHost.Button(popup, "CancelButton"));
 
 		Assert.True(GameController.instance.ui.gameOverScreen.IsOpen);
 		Assert.Contains(GameController.instance.playerFamily.familyName, GameController.instance.ui.gameOverScreen.gameOverText.text);
@@ -331,7 +331,7 @@ public class MenuTests : OwnDocuments
 	}
 
 	[Fact]
-	public void ALoadThatFailsTellsWhyAndItsOKLeadsBackToTheMainMenu()
+	public void ALoadThatFailsTellsWhyAndItsOKLeadsBackToTheMainMenuWhereANewGameStarts()
 	{
 		GameHost.Boot();
 		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
@@ -339,10 +339,14 @@ public class MenuTests : OwnDocuments
 		InfoController info = SceneWiring.Get<InfoController>(Persistent(), "infoController");
 		Assert.True(GameHost.RunUntil(() => info.IsOpen, 3000));
 		Assert.Contains("File not found", SceneWiring.Get<UnityEngine.UI.Text>(info, "popupText").text);
+		// Read while the world's loading screen goes.
+		Assert.True(GameHost.RunUntil(() => !ApplicationManager.instance.IsSceneLoaded(Scenes.LoadingScreen), 600));
 
 		GameHost.Click(info.GetComponentsInChildren<StyledButton>().Single());
 
 		Assert.True(GameHost.RunUntil(() => GameHost.MainMenuShown && !ApplicationManager.instance.IsSceneLoaded(Scenes.WorldmapLoader), 1200));
+		Assert.False(info.IsOpen);
+		Assert.True(GameHost.StartNewGame("Anna"));
 		Assert.False(info.IsOpen);
 	}
 
