@@ -804,6 +804,7 @@ public class IOManager : MonoBehaviour
         }
         catch (Exception e)
         {
+            loadingFromMainMenu = isLoadingGame = false;
             LocalizationDictionaryHelper helper = new LocalizationDictionaryHelper();
             helper.AddKeyForString(e.Message, 0);
             (ApplicationManager.instance.GetSceneInfo(Scenes.UIPersistent).controller as UIPersistentSceneController).ShowInfoWindow(helper.Replace("id_ui_error_load"), OnLoadFailed);
