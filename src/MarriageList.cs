@@ -24,12 +24,12 @@ public class MarriageList : WindowController
 	{
 		List<Individual> list = new List<Individual>();
 		list.Add(individual);
-		// Standing changes for the marrying family before the marriage itself. Both branches
-		// marry into the man's family (autoMarryToMaleFamily is true by default).
+		// Standing changes for the marrying family before the marriage itself. Only a woman
+		// leading her family marries with protection; all others pass noProtection.
 		individual.family.council.CouncilFactionData.familyDiplomacy.ChangeStanding(individual.family, CouncilManager.instance.councilConfig.marryPersonTradeFaction, list);
 		if (!individual.male && individual.family.paterfamilias == individual)
 		{
-			individual.Marry(chosenSpouse);
+			individual.Marry(chosenSpouse, autoMarryToMaleFamily: false);
 		}
 		else
 		{

@@ -172,6 +172,27 @@ public class FamilyTests : OwnDocuments
 	}
 
 	[Fact]
+	public void AWomanLeadingTheFamilyKeepsItWhenSheMarriesAndHerHusbandJoinsIt()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		Assert.True(GameHost.StartNewGame("Anna", creation => creation.maleToggle.isOn = false));
+		Individual anna = Family.paterfamilias;
+		View.Init(anna);
+
+		GameHost.Click(View.searchForSpouse);
+		Click(View.marriageScreen.content.GetComponentsInChildren<MarriageListItem>()[0]);
+		Individual groom = Ui.currentSelectedIndividual;
+		GameHost.Click(View.decideForSpouse.GetComponent<StyledButton>());
+
+		Assert.Same(groom, anna.spouse);
+		Assert.Same(Family, anna.family);
+		Assert.Same(Family, groom.family);
+		Assert.Same(anna, Family.paterfamilias);
+		Assert.Contains(groom, Family.FamilyMembers);
+	}
+
+	[Fact]
 	public void TheMarriageListOffersFreeAdultsOfOtherFamiliesAndAMinorIsRefused()
 	{
 		NewGame();
