@@ -484,6 +484,7 @@ public class Town : SerializableMonoBehaviourWithLocation {
         result.custom = council.GetGoodCustomBuy(id, trader);
         result.basicPrice = market.stocklist[id].localBuyPrice;
         result.finalPrice = (float)Math.Round(result.basicPrice * (1 + result.custom), 2);
+        result.councilCosts = result.finalPrice - result.basicPrice;
         result.banned = council.IsGoodBannedToBuy(id, trader);
 
         return result;
@@ -496,6 +497,7 @@ public class Town : SerializableMonoBehaviourWithLocation {
         result.custom = council.GetGoodCustomSell(id, trader);
         result.basicPrice = market.stocklist[id].localSellPrice;
         result.finalPrice = (float)Math.Round(result.basicPrice * (1 - result.custom), 2);
+        result.councilCosts = result.finalPrice - result.basicPrice;
         result.banned = council.IsGoodBannedToSell(id, trader);
 
         return result;

@@ -162,7 +162,7 @@ public class TradeTests : OwnDocuments
 	}
 
 	[Fact]
-	public void ACouncilsCustomsAddTheirCostAndItsBanRefusesTheTrade()
+	public void ACouncilsCustomsAddTheirCostGoToItsTreasuryAndItsBanRefusesTheTrade()
 	{
 		StartInLuebeck();
 		Town kopenhagen = GameHost.FindTown("id_name_kopenhagen");
@@ -174,10 +174,18 @@ public class TradeTests : OwnDocuments
 		PriceInfoBuy customs = kopenhagen.GetBuyPriceFor(Player, good);
 		Assert.Equal((float)Math.Round(customs.basicPrice * 1.15f, 2), customs.finalPrice);
 		float townMoney = kopenhagen.Trader.Money;
+		float treasury = danes.CouncilFactionData.Money;
 		TradeInformation bought = kopenhagen.BuyGood(Player, good, 10, captain);
 		Assert.Equal(10, bought.count);
 		Assert.Equal(5000 - 10 * customs.finalPrice, Player.Money, 0.05f);
 		Assert.Equal(townMoney + 10 * customs.basicPrice, kopenhagen.Trader.Money, 0.05f);
+		Assert.Equal(treasury + 10 * (customs.finalPrice - customs.basicPrice), danes.CouncilFactionData.Money, 0.05f);
+		// Customs on a sale are kept back from the seller and go to the council as well.
+		danes.AddCouncilAction(new CustomSell(good, factions.hanse, factions.danmark, 0.15f));
+		PriceInfoSell sale = kopenhagen.GetSellPriceFor(Player, good);
+		treasury = danes.CouncilFactionData.Money;
+		kopenhagen.SellGood(Player, good, 10, captain, customs.finalPrice);
+		Assert.Equal(treasury + 10 * (sale.basicPrice - sale.finalPrice), danes.CouncilFactionData.Money, 0.05f);
 
 		danes.AddCouncilAction(new TradeBanBuy(good, factions.hanse, factions.danmark));
 		int stock = kopenhagen.market.stocklist[good].count;
