@@ -375,7 +375,23 @@ public class BoardController : MonoBehaviour {
 
 		foreach (var fleeAction in fleeActions) {
 			var curCubePos = shipModels[fleeAction.ship].transform.position;
-			Transform fleePosition = GetFlightPosition(fleeAction);
+			// Preview clamps an out-of-range flight slot to 0, so a bad index still draws an arrow
+			// instead of throwing.
+			var boardPosition = stateMachine.BoardToLocalPosition(fleeAction.ship.pos, fleeAction.owner) - 5; //5 ships (1 line) placed before, so offset is 5 (board positions from 5 to 9)
+			Transform fleePosition = null;
+			if (fleeAction.owner == 0) {
+				//fleeing player ship
+				if(boardPosition < 0 || boardPosition >= flightPositionsPlayer.Length) {
+					boardPosition = 0;
+				}
+				fleePosition = flightPositionsPlayer[boardPosition].transform;
+			} else {
+				//fleeing opponent ship
+				if (boardPosition < 0 || boardPosition >= flightPositionsAI.Length) {
+					boardPosition = 0;
+				}
+				fleePosition = flightPositionsAI[boardPosition].transform;
+			}
 
 			RiverArrow arrow = GetMoveArrow();
 			ConnectCubeAndPositionWithArrow(arrow, GetCube(fleeAction.ship), fleePosition.position);
@@ -411,22 +427,6 @@ public class BoardController : MonoBehaviour {
 	/// animating, so the caller must keep calling until it gets true. Order is flee queue, then
 	/// move queue, then attack sequences.
 	/// </summary>
-	/// <summary>
-	/// The flight slot a ship leaves the board to, on its owner's side. The local board position
-	/// minus 5 indexes the flight arrays: for example, local position 7 gives slot 2. A position
-	/// outside the slots, such as a ship leaving from the front row, takes slot 0, so a bad index
-	/// neither throws in the preview nor stops the battle.
-	/// </summary>
-	private Transform GetFlightPosition(FleeAction fleeAction) {
-		var boardPosition = stateMachine.BoardToLocalPosition(fleeAction.ship.pos, fleeAction.owner) - 5; //5 ships (1 line) placed before, so offset is 5 (board positions from 5 to 9)
-		//fleeing player ship or fleeing opponent ship
-		Transform[] flightPositions = fleeAction.owner == 0 ? flightPositionsPlayer : flightPositionsAI;
-		if (boardPosition < 0 || boardPosition >= flightPositions.Length) {
-			boardPosition = 0;
-		}
-		return flightPositions[boardPosition];
-	}
-
 	public bool ApplyActions() {
 		// Attack sequences are built once, on the first call of a playback run, from the attack,
 		// immovable, surrender, enter and destroy queues. Those queues are emptied right after, so
@@ -446,7 +446,18 @@ public class BoardController : MonoBehaviour {
 
 				var curShip = currentFleeAction.ship;
 				curShip.IsFled = true;
-				Vector3 fleePosition = GetFlightPosition(currentFleeAction).position;
+				Vector3 fleePosition;
+				// The local board position minus 5 indexes the flight arrays. For example, local
+				// position 7 gives flight slot 2.
+				var boardPosition = stateMachine.BoardToLocalPosition(curShip.pos, currentFleeAction.owner) - 5; //5 ships (1 line) placed before, so offset is 5 (board positions from 5 to 9)
+
+				if (currentFleeAction.owner == 0) {
+					//fleeing player ship
+					fleePosition = flightPositionsPlayer[boardPosition < 0 || boardPosition >= flightPositionsPlayer.Length ? 0 : boardPosition].position;
+				} else {
+					//fleeing opponent ship
+					fleePosition = flightPositionsAI[boardPosition < 0 || boardPosition >= flightPositionsAI.Length ? 0 : boardPosition].position;
+				}
 
 				if (!shipModels.ContainsKey(curShip)) {
 					// A fled ship with no model yet is spawned directly at its flight position, so
@@ -1118,12 +1129,12 @@ public class BoardController : MonoBehaviour {
 	private GameObject SpawnShipModel(BattleShip ship, Vector3 position) {
 		//they are not in list, we must spawn new model to move it to there
 		GameObject shipModel = null;
-		// A ship type with no case leaves shipModel null and throws on the next line.
 		switch (ship.RealShip.shipData.type) {
 			case ShipType.carrack:
 				shipModel = Instantiate(carrackPrefab, shipContainer.transform);
 				break;
 			case ShipType.cog:
+			case ShipType.transporter:
 				shipModel = Instantiate(cogPrefab, shipContainer.transform);
 				break;
 			case ShipType.flute:

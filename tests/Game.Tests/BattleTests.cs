@@ -394,6 +394,17 @@ public class BattleTests : OwnDocuments
 		Assert.All(ships.Take(3), ship => Assert.False(ship.IsFled));
 	}
 
+	/// <summary>A transporter, which towns sell and the tutorial asks for, takes its place on the board like the other ships.</summary>
+	[Fact]
+	public void ATransporterTakesItsPlaceOnTheBoard()
+	{
+		AttackPirates();
+		Ship transporter = player.CreateShip(ShipType.transporter);
+		BoardController board = ManualBattle();
+		Assert.True(board.shipModels.ContainsKey(transporter.battleShip));
+		Assert.Equal(player.shipList.Count + pirate.shipList.Count, board.shipModels.Count);
+	}
+
 	/// <summary>
 	/// On the board, a ship too slow to fall back a row leaves from the front row in the last round of its
 	/// side's flight, to the first flight slot, and the battle ends.
