@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// Runs the ship battles. A battle of the player is offered as a decision message: fought on the
 /// battle board (ManualBattle) or resolved by the state machine (SkipBattle). Only one player
 /// battle is offered or fought at a time, later ones wait in a queue. Battles between two AI sides
-/// are resolved at once, a step per frame.
+/// are resolved at once, a step per frame. A convoy in a battle is not put into a second one.
 /// </summary>
 public class BattleManager : MonoBehaviour
 {
@@ -52,6 +52,16 @@ public class BattleManager : MonoBehaviour
     /// </summary>
     public void InitBattle(Convoy attacker, Convoy defender)
     {
+        // The attacker clears its own battle state when this returns; a free defender goes on.
+        if (IsInBattle(attacker) || IsInBattle(defender))
+        {
+            if (!IsInBattle(defender))
+            {
+                ReleaseConvoy(defender);
+            }
+            return;
+        }
+
         BattleInfo info = new BattleInfo(attacker, defender);
 
         attacker.arriveHandlerBackup = attacker.arriveHandler;
@@ -249,6 +259,28 @@ public class BattleManager : MonoBehaviour
             convoy.arriveHandler = convoy.arriveHandlerBackup;
             convoy.arriveHandlerBackup = null;
         }
+    }
+
+    /// <summary>
+    /// Whether the convoy is in a battle that has not ended: offered, waiting, on the board or
+    /// being resolved.
+    /// </summary>
+    private bool IsInBattle(Convoy convoy)
+    {
+        List<BattleInfo> battles = new List<BattleInfo>(serializationHelper.pendingBattles);
+        battles.Add(serializationHelper.pendingPlayerBattle);
+        if (serializationHelper.manualBattle != null)
+        {
+            battles.Add(serializationHelper.manualBattle.battleInfo);
+        }
+        foreach (BattleStateMachine battle in serializationHelper.skippedBattles)
+        {
+            if (!serializationHelper.finishedBattles.Contains(battle))
+            {
+                battles.Add(battle.battleInfo);
+            }
+        }
+        return battles.Exists(info => info != null && (info.attacker == convoy || info.defender == convoy));
     }
 
     private bool HasShips(Convoy convoy)

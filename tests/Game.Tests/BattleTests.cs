@@ -307,6 +307,26 @@ public class BattleTests : OwnDocuments
 		Assert.StartsWith(dane.Data.ID, MessageSystem.instance.detailBox.currentData.locationName);
 	}
 
+	/// <summary>Pirates that fight a family's convoy are not drawn into the player's attack until that battle is over.</summary>
+	[Fact]
+	public void AConvoyInABattleIsNotPutIntoASecondOne()
+	{
+		GameHost.Boot();
+		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
+		Assert.True(GameHost.StartNewGame("Anna"));
+		GameHost.Frame();
+		player = GameHost.PlayerConvoy();
+		Convoy prey = GameHost.ConvoyOf(CouncilManager.instance.CouncilFamilies.First().playerTrader, player.transform.position + new Vector3(4, 0, 0), ShipType.galleon, ShipType.galleon);
+		pirate = GameHost.PirateRaidAt(prey.transform.position + new Vector3(1, 0, 0));
+		pirate.BattleTarget = prey;
+		Assert.True(GameHost.RunUntil(() => prey.inBattle, 60));
+
+		player.BattleTarget = pirate;
+		Assert.True(GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData is DecisionMessageData || !prey.inBattle || prey.shipList.Count == 0, 3000));
+		Assert.False(MessageSystem.instance.detailBox.currentData is DecisionMessageData);
+		Assert.False(player.inBattle);
+	}
+
 	/// <summary>The pirates' convoy: one galleon, its crew's morale broken so it cannot fire.</summary>
 	static void HarmlessPirates()
 	{
