@@ -30,6 +30,9 @@ public class SaveTests : OwnDocuments
 			+ " families: " + families + " councils: " + councils + " kontors: " + kontors + " pirates: " + game.pirateController.owner?.Data.Faction;
 	}
 
+	/// <summary>The status bar's speed button: 0 pauses, so that a save holds the world as World() read it.</summary>
+	static void Speed(int button) => GameHost.Click(Get<StyledButtonGroup>(GameController.instance.ui.statusBar, "speedGroup").buttons[button]);
+
 	static EscapeMenuController Escape => Get<EscapeMenuController>(GameHost.PersistentUI, "escapeMenuController");
 
 	/// <summary>Escape, the menu's save button, the new slot, the name, then save.</summary>
@@ -52,14 +55,17 @@ public class SaveTests : OwnDocuments
 	public void TheSaveWindowWritesASaveThatTheLoadWindowSortsDeletesAndBringsBack()
 	{
 		NewGame();
+		Speed(0);
 		string saved = World();
 		Save("before the month");
+		Speed(1);
 		int month = GameController.instance.gameMonths;
 		GameHost.RunUntil(() => GameController.instance.gameMonths > month, 700);
 		Assert.NotEqual(saved, World());
 		Save("later");
 		Assert.Equal(2, Directory.GetFiles(SaveFolder, "Hanse_*.sav").Length);
 
+		Speed(0);
 		GameHost.EscapeMenu();
 		GameHost.Click(GameHost.Button(Escape, "LoadButton"));
 		LoadController loadWindow = Get<LoadController>(GameHost.PersistentUI, "loadWindowController");
@@ -96,6 +102,7 @@ public class SaveTests : OwnDocuments
 	public void QuicksaveComesBackByContinueInTheMainMenuAndByQuickload()
 	{
 		NewGame();
+		Speed(0);
 		string saved = World();
 		EngineHost.PressKey(KeyCode.F5);
 		GameHost.RunUntil(() => false, 5);
@@ -127,7 +134,7 @@ public class SaveTests : OwnDocuments
 		Assert.Equal(saved, World());
 
 		int month = GameController.instance.gameMonths;
-		GameHost.Click(Get<StyledButtonGroup>(GameController.instance.ui.statusBar, "speedGroup").buttons[1]);
+		Speed(1);
 		GameHost.RunUntil(() => GameController.instance.gameMonths > month, 700);
 		EngineHost.PressKey(KeyCode.F9);
 		GameHost.Frame();
