@@ -55,7 +55,7 @@ public static partial class GameHost
 		BuildAmbient(content);
 	}
 
-	/// <summary>The world's ambient life: a whale swimming between its waypoints at sea and a flock of gulls that cry now and then.</summary>
+	/// <summary>The world's ambient life: a whale swimming between its waypoints at sea, a flock of gulls that cry now and then and a few cows grazing by Luebeck.</summary>
 	static void BuildAmbient(Transform content)
 	{
 		WhaleController whale = Build("Whale", content, typeof(NavMeshAgent), typeof(WhaleController)).GetComponent<WhaleController>();
@@ -67,6 +67,14 @@ public static partial class GameHost
 		BirdFlockAmbient gulls = Build("Gulls", birds.transform, typeof(AudioSource), typeof(BirdFlockAmbient)).GetComponent<BirdFlockAmbient>();
 		Set(gulls, "soundKey", "ambient_seagull");
 		Get<System.Collections.Generic.List<BirdFlockAmbient>>(birds, "birdSounds").Add(gulls);
+		// Three cows in the fields north of Luebeck, each wandering around where it stands.
+		GameObject cow = Prefab("Host/Cow", typeof(Animation), typeof(SkinnedMeshRenderer));
+		for (int i = 0; i < 3; i++)
+		{
+			Animal animal = Build("Animal" + i, content, typeof(NavMeshAgent), typeof(Animal)).GetComponent<Animal>();
+			animal.transform.position = new Vector3(296 + 4 * i, 0, 312);
+			animal.animalPrefab = cow;
+		}
 		// A road between two towns that horse carts drive along.
 		HorseCartSpawner road = Build("HorseCartRoad", content, typeof(BezierCurve), typeof(HorseCartSpawner)).GetComponent<HorseCartSpawner>();
 		road.GetComponent<BezierCurve>().startPoint = new Vector3(100, 0, 100);

@@ -159,7 +159,8 @@ public static partial class GameHost
 		Create<ApplicationManager>("ApplicationManager");
 		Create<SoundManager>("SoundManager");
 		Create<IOManager>("IOManager");
-		Create<CameraManager>("CameraManager");
+		// Its main camera is the world's, which the world scene sets.
+		Create<CameraManager>("CameraManager", null, false);
 		// Each location's music in two layers that play in sync, the second for the tense moments.
 		BackgroundMusic backgroundMusic = Create<BackgroundMusic>("BackgroundMusic");
 		foreach (AudioSource source in backgroundMusic.sources)
@@ -335,8 +336,8 @@ public static partial class GameHost
 		game.pirateController = pirates;
 		BuildTutorialScenarioAndHints(scenarios.container, pirates);
 		game.convoyPrefab = (GameObject)Resources.Load("Loadable/ConvoyPrefab");
-		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator)) };
-		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator)) };
+		game.maleTownspeoplePrefabs = new[] { Prefab("Host/Townsman", typeof(Animator), typeof(SkinnedMeshRenderer)) };
+		game.femaleTownspeoplePrefabs = new[] { Prefab("Host/Townswoman", typeof(Animator), typeof(SkinnedMeshRenderer)) };
 		BuildShipsWorld(content);
 		Wire(game);
 		Wire(towns);

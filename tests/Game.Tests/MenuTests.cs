@@ -429,4 +429,32 @@ public class MenuTests : OwnDocuments
 		Assert.InRange(driving.transform.position.x, from + driven - 0.1f, from + driven + 0.05f);
 		Assert.Equal(100, driving.transform.position.z, 0.001f);
 	}
+
+	[Fact]
+	public void TownspeopleAndCowsWalkWhileTheWorldCameraLooksAtThemAndStopWhileItLooksAway()
+	{
+		UiMain ui = NewGame();
+		Transform[] people = TownManager.instance.townIDs["id_name_luebeck"].GetComponent<TownspeopleController>().allTownspeople.Select(p => p.transform).ToArray();
+		Transform[] cows = Object.FindObjectsOfType<Animal>().Select(a => a.transform).ToArray();
+		System.Collections.Generic.Dictionary<Transform, Vector3> from = null;
+		void Mark() => from = people.Concat(cows).ToDictionary(t => t, t => t.position);
+		bool Walked(Transform[] group) => group.Any(t => t.position != from[t]);
+		void ZoomTo(string town)
+		{
+			GameHost.Click(ui.statusBar.showHanseTownsButton);
+			GameHost.Click(ui.dropDownList.allItems.First(row => SceneWiring.Get<Town>(row, "town")?.name == town).zoomButton);
+		}
+
+		// A new game's camera looks down on Luebeck, the player's home town.
+		Mark();
+		Assert.True(GameHost.RunUntil(() => Walked(people) && Walked(cows), 1200));
+		// While it looks at Nowgorod they end the walk they are on and start no other.
+		ZoomTo("id_name_nowgorod");
+		GameHost.RunUntil(() => false, 600);
+		Mark();
+		GameHost.RunUntil(() => false, 1200);
+		Assert.False(Walked(people) || Walked(cows));
+		ZoomTo("id_name_luebeck");
+		Assert.True(GameHost.RunUntil(() => Walked(people) && Walked(cows), 1200));
+	}
 }

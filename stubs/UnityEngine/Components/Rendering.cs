@@ -50,8 +50,15 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
 
-        /// <summary>Nothing is drawn, so no camera ever sees a renderer.</summary>
-        public bool isVisible => false;
+        [NonSerialized] readonly int madeInFrame = Time.frameCount;
+
+        /// <summary>As the engine's culling answers (nothing is drawn): enabled on an active object whose position lies in front of
+        /// an enabled camera and inside its screen; a renderer made in this frame has not been through a frame's culling yet.</summary>
+        public bool isVisible => Time.frameCount > madeInFrame && enabled && gameObject.activeInHierarchy && Array.Exists(Camera.allCameras, c =>
+        {
+            Vector3 p = c.WorldToScreenPoint(transform.position);
+            return p.z > c.nearClipPlane && p.x >= 0 && p.x <= c.pixelWidth && p.y >= 0 && p.y <= c.pixelHeight;
+        });
 
         // As in the engine, reading material(s) gives this renderer its own copies ("... (Instance)") on first use.
         // The array is replaced, never written into, so a clone that still shares it is not affected.
