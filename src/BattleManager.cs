@@ -53,9 +53,10 @@ public class BattleManager : MonoBehaviour
     public void InitBattle(Convoy attacker, Convoy defender)
     {
         // The attacker clears its own battle state when this returns; a free defender goes on.
-        if (IsInBattle(attacker) || IsInBattle(defender))
+        bool defenderInBattle = IsInBattle(defender);
+        if (defenderInBattle || IsInBattle(attacker))
         {
-            if (!IsInBattle(defender))
+            if (!defenderInBattle)
             {
                 ReleaseConvoy(defender);
             }
