@@ -8,13 +8,19 @@ public class BattleTests : OwnDocuments
 {
 	static Convoy player, pirate;
 
-	/// <summary>A new game; pirates appear beside the player's convoy, which is ordered to attack them.</summary>
-	static void AttackPirates()
+	/// <summary>A new game from the host, with the player's convoy.</summary>
+	static void NewGame()
 	{
 		GameHost.Boot();
 		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
 		Assert.True(GameHost.StartNewGame("Anna"));
 		player = GameHost.PlayerConvoy();
+	}
+
+	/// <summary>A new game; pirates appear beside the player's convoy, which is ordered to attack them.</summary>
+	static void AttackPirates()
+	{
+		NewGame();
 		pirate = GameHost.PirateRaidAt(player.transform.position + new Vector3(3, 0, 0));
 		player.BattleTarget = pirate;
 	}
@@ -263,13 +269,10 @@ public class BattleTests : OwnDocuments
 	[Fact]
 	public void AnAttackOnAnotherFactionsConvoyCountsTowardWarAtItsCouncilsGathering()
 	{
-		GameHost.Boot();
-		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
-		Assert.True(GameHost.StartNewGame("Anna"));
+		NewGame();
 		// The councils start on the next frame.
 		GameHost.Frame();
 		GameController game = GameController.instance;
-		player = GameHost.PlayerConvoy();
 		FactionCouncil denmark = (FactionCouncil)CouncilManager.instance.GetCouncil(factions.danmark);
 		PlayerTrader dane = CouncilManager.instance.CouncilFamilies.First(f => f.council == denmark).playerTrader;
 		Convoy danish = GameHost.ConvoyOf(dane, player.transform.position + new Vector3(3, 0, 0), ShipType.galleon);
@@ -311,11 +314,8 @@ public class BattleTests : OwnDocuments
 	[Fact]
 	public void AConvoyInABattleIsNotPutIntoASecondOne()
 	{
-		GameHost.Boot();
-		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
-		Assert.True(GameHost.StartNewGame("Anna"));
+		NewGame();
 		GameHost.Frame();
-		player = GameHost.PlayerConvoy();
 		Convoy prey = GameHost.ConvoyOf(CouncilManager.instance.CouncilFamilies.First().playerTrader, player.transform.position + new Vector3(4, 0, 0), ShipType.galleon, ShipType.galleon);
 		pirate = GameHost.PirateRaidAt(prey.transform.position + new Vector3(1, 0, 0));
 		pirate.BattleTarget = prey;

@@ -46,6 +46,19 @@ public class FamilyTests : OwnDocuments
 		return person.spouse;
 	}
 
+	/// <summary>The person's search for a spouse, the first row offered and the decision, as the player clicks them; returns the chosen spouse.</summary>
+	static Individual MarryFirstOffered(Individual person)
+	{
+		View.Init(person);
+		GameHost.Click(View.searchForSpouse);
+		MarriageListItem[] offers = View.marriageScreen.content.GetComponentsInChildren<MarriageListItem>();
+		Assert.NotEmpty(offers);
+		GameHost.Click(offers[0].GetComponent<StyledButton>());
+		Individual chosen = Ui.currentSelectedIndividual;
+		GameHost.Click(View.decideForSpouse.GetComponent<StyledButton>());
+		return chosen;
+	}
+
 	static void Click(Component row)
 	{
 		GameHost.Click(row.GetComponent<StyledButton>());
@@ -149,14 +162,7 @@ public class FamilyTests : OwnDocuments
 		Family bridesFamily = LoneAIFamilies()[0];
 		GiveDaughters(bridesFamily);
 		Individual anna = Family.paterfamilias;
-		View.Init(anna);
-
-		GameHost.Click(View.searchForSpouse);
-		MarriageListItem[] offers = View.marriageScreen.content.GetComponentsInChildren<MarriageListItem>();
-		Assert.NotEmpty(offers);
-		GameHost.Click(offers[0].GetComponent<StyledButton>());
-		Individual bride = Ui.currentSelectedIndividual;
-		GameHost.Click(View.decideForSpouse.GetComponent<StyledButton>());
+		Individual bride = MarryFirstOffered(anna);
 
 		Assert.Same(bride, anna.spouse);
 		Assert.Same(anna, bride.spouse);
@@ -178,12 +184,7 @@ public class FamilyTests : OwnDocuments
 		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
 		Assert.True(GameHost.StartNewGame("Anna", creation => creation.maleToggle.isOn = false));
 		Individual anna = Family.paterfamilias;
-		View.Init(anna);
-
-		GameHost.Click(View.searchForSpouse);
-		Click(View.marriageScreen.content.GetComponentsInChildren<MarriageListItem>()[0]);
-		Individual groom = Ui.currentSelectedIndividual;
-		GameHost.Click(View.decideForSpouse.GetComponent<StyledButton>());
+		Individual groom = MarryFirstOffered(anna);
 
 		Assert.Same(groom, anna.spouse);
 		Assert.Same(Family, anna.family);
