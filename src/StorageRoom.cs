@@ -333,6 +333,7 @@ public abstract class StorageRoom : SerializableNoMonoBehaviour {
     public void MarkAllGoodsAsGratis() {
         foreach (TradeGood good in storageRoom.Values) {
             good.AveragePrice = 0;
+            good.tradeInformations.ForEach(info => info.price = 0);
         }
     }
 

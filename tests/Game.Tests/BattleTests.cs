@@ -211,7 +211,11 @@ public class BattleTests : OwnDocuments
 
 		ConfirmResult(board.ui);
 
-		// The cogs sail with the player now, their goods free; the pirates' captain died; the first won battle is an achievement.
+		// The cogs sail with the player now, their goods free, a day later too; the pirates' captain died; the first won battle is an achievement.
+		System.DateTime day = GameController.instance.currentDate;
+		Assert.True(GameHost.RunUntil(() => GameController.instance.currentDate > day, 600));
+		Assert.NotEmpty(cogs[0].storage.storageRoom.Values);
+		Assert.All(cogs[0].storage.storageRoom.Values, good => Assert.Equal(0, good.AveragePrice));
 		Assert.Equal(playerShips + 2, player.shipList.Count);
 		Assert.Contains(cogs[1], player.shipList);
 		Assert.Empty(pirate.shipList);
