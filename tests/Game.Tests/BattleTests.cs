@@ -276,6 +276,9 @@ public class BattleTests : OwnDocuments
 		NewGame();
 		// The councils start on the next frame.
 		GameHost.Frame();
+		// Out at sea beyond Nowgorod, off every lane: the Danes at war attack the last Hanse convoy within their reach,
+		// and a family's convoy passing by Luebeck drew them away from the player's now and then.
+		player.navAgent.Warp(new Vector3(1000, 0, 800));
 		GameController game = GameController.instance;
 		FactionCouncil denmark = (FactionCouncil)CouncilManager.instance.GetCouncil(factions.danmark);
 		PlayerTrader dane = CouncilManager.instance.CouncilFamilies.First(f => f.council == denmark).playerTrader;
