@@ -11,11 +11,11 @@ public class FamilyTests : OwnDocuments
 	static IndividualDetailView View => GameController.instance.ui.individualView;
 	static FamilyConfig Config => GameController.instance.familyConfig;
 
-	static void NewGame()
+	static void NewGame(System.Action<CharacterCreationMenu> choices = null)
 	{
 		GameHost.Boot();
 		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
-		Assert.True(GameHost.StartNewGame("Anna"));
+		Assert.True(GameHost.StartNewGame("Anna", choices));
 	}
 
 	static void RunMonth()
@@ -180,9 +180,7 @@ public class FamilyTests : OwnDocuments
 	[Fact]
 	public void AWomanLeadingTheFamilyKeepsItWhenSheMarriesAndHerHusbandJoinsIt()
 	{
-		GameHost.Boot();
-		GameHost.RunUntil(() => GameHost.MainMenuShown, 600);
-		Assert.True(GameHost.StartNewGame("Anna", creation => creation.maleToggle.isOn = false));
+		NewGame(creation => creation.maleToggle.isOn = false);
 		Individual anna = Family.paterfamilias;
 		Individual groom = MarryFirstOffered(anna);
 
