@@ -693,6 +693,7 @@ public class BoardController : MonoBehaviour {
 				//replace cannon in lists
 				placedCannons.Remove(cannonForEnemyShipSelectionMode);
 				playerCannons.Add(cannonForEnemyShipSelectionMode);
+				cannonForEnemyShipSelectionMode.data.battleAttacker = null;
 				cannonForEnemyShipSelectionMode = null;
 				stateMachine.OnCannonsChanged();
 				HighlightShipsThatCanBeAttackedWithCannon(false);
@@ -820,13 +821,17 @@ public class BoardController : MonoBehaviour {
 		if (shipOnCube != null) {
 			var placementResult = CheckCannonPlacementOnShip(cannon, shipOnCube.associatedBattleShip);
 			if (placementResult == CaptainPointsPlacementResult.CanNotPlace) {
-				placedCannons.Remove(cannon);
-				playerCannons.Add(cannon);
+				if (placedCannons.Remove(cannon)) {
+					playerCannons.Add(cannon);
+					cannon.data.battleAttacker = null;
+				}
 				cannon.SnapTo(cannon.originPosition);
 				return;
 			}
 			cannon.SnapTo(shipOnCube.cannonPosition.position);
-			placedCannons.Add(cannon);
+			if (!placedCannons.Contains(cannon)) {
+				placedCannons.Add(cannon);
+			}
 			playerCannons.Remove(cannon);
 			cannon.data.battleAttacker = shipOnCube.associatedBattleShip;
 			isInEnemyShipSelectionMode = true;
@@ -895,7 +900,9 @@ public class BoardController : MonoBehaviour {
 			var placementResult = CheckShieldPlacementOnShip(shield, shipOnCube.associatedBattleShip);
 			if (placementResult == CaptainPointsPlacementResult.AlreadyPlaced || placementResult == CaptainPointsPlacementResult.CanPlace) {
 				shield.SnapTo(shipOnCube.shieldPosition.position);
-				placedShields.Add(shield);
+				if (!placedShields.Contains(shield)) {
+					placedShields.Add(shield);
+				}
 				playerShields.Remove(shield);
 				shield.protectedShip = shipOnCube.associatedBattleShip;
 				placed = true;
@@ -1254,7 +1261,7 @@ public class BoardController : MonoBehaviour {
 					// iteration order of the dictionary decides on duplicates.
 					if (shipModel.associatedBattleShip.pos == closestShipPositionCube.BoardPosition) {
 						shipOnCube = shipModel;
-						return;
+						break;
 					}
 				}
 			}     
