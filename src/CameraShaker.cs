@@ -12,6 +12,7 @@ public class CameraShaker : MonoBehaviour {
 
     bool isShaking;
     private Quaternion initialRotation;
+    private Coroutine shakeRoutine;
 
     public bool IsShaking
     {
@@ -32,13 +33,17 @@ public class CameraShaker : MonoBehaviour {
         initialShakeStrength += shakeStrength;
 
         if (!isShaking)
-            StartCoroutine(Shake());
+            shakeRoutine = StartCoroutine(Shake());
     }
 
     public void StopShaking()
     {
-        // The loop ends on its next frame, which then restores the starting rotation and clears
-        // the totals.
+        // The loop ends at once, and the starting rotation is restored and the totals cleared.
+        if (isShaking)
+        {
+            StopCoroutine(shakeRoutine);
+            ResetValues();
+        }
         isShaking = false;
     }
 
