@@ -377,6 +377,8 @@ public class CharacterCreationMenu : WindowController
     {
         positiveTrait = Trait.None;
         negativeTrait = Trait.None;
+        positiveTraitSet = false;
+        negativeTraitSet = false;
 
         GameController.instance.preventEvents = true;
         StatusBar.instance.familyTreeWorldMapParent.SetActive(false);
