@@ -547,7 +547,7 @@ public class Convoy : SerializableMonoBehaviourWithLocation
             suppliesTotal = 0;
             foreach (Ship ship in shipList2)
             {
-                AddShip(ship);
+                AddShip(ship, ship == previousFlagShip);
             }
 
             // Reset after the rebuild. Init therefore runs again later and registers the convoy.
@@ -980,6 +980,8 @@ public class Convoy : SerializableMonoBehaviourWithLocation
         {
             owner.RemoveAllTasks(this);
         }
+
+        _followTradingRoute = false;
 
         if (docked)
         {
@@ -1917,8 +1919,9 @@ public class Convoy : SerializableMonoBehaviourWithLocation
                             ship.storage.Store(ti);
                             Debug.Log("Convoy " + name + " fetches " + ti.count + " from kontor in " + town.name);
                         }
-                        tookAction = true;
-                        amount2 = tmp;
+                        tookAction |= tmp < destAmount;
+                        amount2 -= destAmount - tmp;
+                        action.amount -= destAmount - tmp;
                     }
                 }
             }
