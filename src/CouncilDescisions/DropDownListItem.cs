@@ -63,7 +63,7 @@ using UnityEngine.EventSystems;
 
                 // Saves one flag, clears the convoy menu's flag for the duration of the simulated
                 // click, then writes the saved value back into the convoy menu.
-                bool temp = GameController.instance.ui.individualView.closeDropDown;
+                bool temp = GameController.instance.ui.convoyMenu.closeDropDown;
                 GameController.instance.ui.convoyMenu.closeDropDown = false;
                 // Replays a left click on the convoy's ZoomSelectable so selecting through the
                 // list behaves like clicking the convoy in the world.
@@ -476,11 +476,11 @@ using UnityEngine.EventSystems;
         }
 
         /// <summary>
-        /// Only convoy rows subscribed to an event, so only they need to unsubscribe.
+        /// A row that was ever set up for a convoy stays subscribed to it, so it unsubscribes here.
         /// </summary>
         private void OnDestroy()
         {
-            if (mode == DropDownListMode.Convoys)
+            if (convoy != null)
             {
                 convoy.updatedStartTarget -= Refresh;
             }
