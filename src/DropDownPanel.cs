@@ -75,8 +75,9 @@ public class DropDownPanel : MonoBehaviour
 
     public void ClosePanelImmediately()
     {
-        if (isOpen)
+        if (isOpen || isLerping)
         {
+            isLerping = false;
             currentSize.y = 0;
             rectTransform.sizeDelta = currentSize;
             isOpen = false;
