@@ -539,8 +539,7 @@ public class FactionCouncil : BaseCouncil {
 
 	/// <summary>
 	/// The customs pick works like the ban pick, but ranks by high plus low customs volume. The
-	/// tie-break on line 466 still compares the ban-tier totals, so the branch taken there can
-	/// differ from what this ranking suggests.
+	/// choice between buy and sell customs also compares the high plus low customs totals.
 	/// </summary>
 	private factions CalculateCustomsForFaction(HashSet<factions> factionsToIgnore, List< FactionConsumption > consumption){
 		//sort -> consumerism is the most important thing here:
@@ -561,7 +560,7 @@ public class FactionCouncil : BaseCouncil {
 		if(factionsToIgnore.Contains(productionFactionConsumption.faction)){
 			buyCustoms = true;
 		}else
-		if(consumeristicFactionConsumption.numTotalGoodsBoughtFromTownsRelevantForBan > productionFactionConsumption.numTotalGoodsSoldToTownsRelevantForBan){
+		if(consumeristicFactionConsumption.numTotalGoodsBoughtFromTownsRelevantForHighCustom + consumeristicFactionConsumption.numTotalGoodsBoughtFromTownsRelevantForLowCustom > productionFactionConsumption.numTotalGoodsSoldToTownsRelevantForHighCustom + productionFactionConsumption.numTotalGoodsSoldToTownsRelevantForLowCustom){
 			buyCustoms = true;
 		}else{
 			sellCustoms = true;
@@ -745,13 +744,13 @@ public class FactionCouncil : BaseCouncil {
 					}
 					else if (action is CustomBuy) {
 						CustomBuy customBuy = (action as CustomBuy);
-						if(customBuy.CustomValue >= GameController.instance.generalConfig.minCustomValueConsideredBad){
+						if(actionType == ActionTypeToCheckFor.Customs && customBuy.CustomValue >= GameController.instance.generalConfig.minCustomValueConsideredBad){
 							actionAgainstUs = true;
 						}
 					}
 					else if (action is CustomSell) {
 						CustomSell customSell = (action as CustomSell);
-						if(customSell.CustomValue >= GameController.instance.generalConfig.minCustomValueConsideredBad){
+						if(actionType == ActionTypeToCheckFor.Customs && customSell.CustomValue >= GameController.instance.generalConfig.minCustomValueConsideredBad){
 							actionAgainstUs = true;
 						}
 					}
