@@ -1378,7 +1378,7 @@ public class GameController : SerializableMonoBehaviour
             }
         }
 
-        if (Input.GetKeyDown(KeyCode.P))
+        if (ui.KeyInputAllowed && ui.devMenuButton.activeSelf && Input.GetKeyDown(KeyCode.P))
         {
             var towns = TownManager.instance.townIDs.Values.ToList();
             Town town = towns[UnityEngine.Random.Range(0,towns.Count)];

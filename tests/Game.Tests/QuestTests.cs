@@ -377,6 +377,15 @@ public class QuestTests : OwnDocuments
 	}
 
 	[Fact]
+	public void ThePKeyStartsNoPlagueWithoutTheDeveloperMenu()
+	{
+		NewGame();
+		EngineHost.PressKey(KeyCode.P);
+		GameHost.RunUntil(() => false, 5);
+		Assert.False(EventController.instance.IsEventRunning(EventController.EventType.ET_PLAGUE));
+	}
+
+	[Fact]
 	public void AmericaIsDiscoveredInTheMonthOf1492ByTheScenariosBackgroundStep()
 	{
 		NewGame();
