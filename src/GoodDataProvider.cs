@@ -102,10 +102,15 @@ public class GoodDataProvider
 			if (nextId == 0)
 				nextId = 1;
 
+			// Without a stored counter, new ids go on after the highest id in use.
+			if (oldNextId == 0)
+				foreach (Good good in goodsList.items)
+					nextId = Math.Max(nextId, good.mID + 1);
+
 			for (int i = 0; i < goodsList.items.Length; i++)
 			{
 				// more robust old <-> new detection
-				if (goodsList.items[i].mID == 0 || (goodsList.items[i].mID >= oldNextId && i >= oldNextId))
+				if (goodsList.items[i].mID == 0 || (oldNextId != 0 && goodsList.items[i].mID >= oldNextId && i >= oldNextId))
 				{
 					goodsList.items[i].mID = nextId;
 					nextId++;
@@ -139,8 +144,7 @@ public class GoodDataProvider
 				try
 				{
 					gl = JsonConvert.DeserializeObject<Goodlist>(goodListString);
-					// Needs the static instance to be set, because AssignIds writes and reads
-					// through it.
+					// AssignIds writes and reads the file again through this provider.
 					AssignIds(filePath_, gl);
 				}
 				catch (FormatException e)
@@ -181,8 +185,8 @@ public class GoodDataProvider
 		}
 		//Write and read again: litle issue with VS Debugger.
 		goodsList_.items = gl.ToArray();
-		instance.WriteGoodsToFile(filePath_, goodsList_);
-		instance.ReadGoodsFromFile(filePath_, out goodsList_);
+		WriteGoodsToFile(filePath_, goodsList_);
+		ReadGoodsFromFile(filePath_, out goodsList);
 	}
 
 	private void FillGoodsMaps()
