@@ -16,8 +16,8 @@ public class GoodStatistics
         this.monthlyStatistics = new List<GoodStatisticData>();
     }
     /// <summary>
-    /// A newly created entry is appended without setting its month, so a later lookup for the same
-    /// cycle finds it only if month matches by default.
+    /// A newly created entry is appended with its month set to the cycle, so a later lookup for the same
+    /// cycle finds it.
     /// </summary>
     public GoodStatisticData GetOrCreateDataForCycle(int cycle_)
     {
@@ -29,6 +29,7 @@ public class GoodStatistics
         else
         {
             GoodStatisticData tempData = new GoodStatisticData();
+            tempData.month = cycle_;
             monthlyStatistics.Add(tempData);
             return tempData;
         }
