@@ -276,7 +276,7 @@ public class Individual : SerializableNoMonoBehaviour
         // faction take her in.
         if (autoMarryToMaleFamily && !male)
         {
-            _spouse.Marry(this);
+            _spouse.Marry(this, true, calledInSimulate);
             return;
         }
 
@@ -342,7 +342,7 @@ public class Individual : SerializableNoMonoBehaviour
     {
         //var spouse to prevent assigning father as spouse to existing daughters
         if (male && spouse != null && !spouse.dead)
-            return spouse.HaveAChild(calledInSimulate);
+            return spouse.HaveAChildNonRandom(_male, calledInSimulate);
 
         // The spouse is passed as the father, so a child born to a widow or unmarried woman has a
         // null father. The faction comes from the mother.
