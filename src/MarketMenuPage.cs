@@ -192,10 +192,13 @@ public class MarketMenuPage : TabPageController
                 // captains of docked ships, not by the current ship's captain.
                 if (targetItemView.CurrentLocation == MarketItemView.StorageLocation.Kontor)
                 {
+                    int realCount = townMenuController.CurrentTown.kontorStorages[playerFamily].CheckStorageSpace((goodId) item.currentGood.mGoodID,
+                        marketFilters.Amount);
+
                     var information = townMenuController.CurrentTown.BuyGood(
                         GameController.instance.ControlledPlayer,
                         (goodId) item.currentGood.mGoodID,
-                        marketFilters.Amount,
+                        realCount,
                         this.GetTradeAgentOrAllCaptainsForDockedShips());
                     townMenuController.CurrentTown.kontorStorages[playerFamily].Store(information);
                     RefreshKontorItems(false);

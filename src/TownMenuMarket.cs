@@ -489,9 +489,10 @@ public class TownMenuMarket : MonoBehaviour
         {
             if (viewToChangeStorage == ScrollView.office)
             {
-                // Buying into the office has no space check and passes no captain, unlike the ship
-                // purchase.
-                TradeInformation info = townMenu.currentTown.BuyGood(GameController.instance.ControlledPlayer, (goodId)item.currentGood.mGoodID, tradeAmount, (List<Individual>)null);
+                // Buying into the office is capped by the office's space and passes no captain, unlike
+                // the ship purchase.
+                int storableAmount = townMenu.currentTown.kontorStorages[(Family)playerFamily].CheckStorageSpace((goodId)item.currentGood.mGoodID, tradeAmount);
+                TradeInformation info = townMenu.currentTown.BuyGood(GameController.instance.ControlledPlayer, (goodId)item.currentGood.mGoodID, storableAmount, (List<Individual>)null);
                 townMenu.currentTown.kontorStorages[(Family)playerFamily].Store(info);
                 MissionManager.instance.OnMissionEvent(new MissionEventTownStorageChanged(townMenu.currentTown, info));
                 RefreshKontorStockItems();
