@@ -60,9 +60,9 @@ public class MayorElectionResultWindow : WindowController
 
         string add = LocalizationManager.instance.GetLocalizedValue("id_ui_mayorgame_resultscreen");
         Name1.text = candidate1.candidate.CompleteName;
-        aiReceivedVotes.text = " " + add;
+        aiReceivedVotes.text = result.votes0.Count + " " + add;
         Name2.text = candidate2.candidate.CompleteName;
-        playerReceivedVotes.text = " " + add;
+        playerReceivedVotes.text = result.votes1.Count + " " + add;
 
         aiImage.texture = GameController.GetPortraitForIndividual(candidate1.candidate);
         playerImage.texture = GameController.GetPortraitForIndividual(candidate2.candidate);
