@@ -569,7 +569,7 @@ public class MayorElectionVotingWindow : WindowController
 			ced1.influences[currentSelectedID].diplomacyPoints = 0;
 			// Clicking the first point again when points are already assigned clears the selection
 			// to zero.
-			if (id == 1)
+			if (id == 1 && !portraitIsBeingOpened)
 			{
 				SetDiplomacyPoints(0);
 				return;
@@ -612,6 +612,7 @@ public class MayorElectionVotingWindow : WindowController
 		// Adding the count before the modulo keeps the index non-negative when stepping left from
 		// 0.
 		arrowId = (arrowId + toMarry.Count) % toMarry.Count;
+		marriagePortraitId = -1;
 
 		for (int i = 0; i < 3; i++)
 		{
@@ -625,6 +626,7 @@ public class MayorElectionVotingWindow : WindowController
 			// preselect if selected
 			if (toMarry[index] == ced1.influences[currentSelectedID].possibleSpouse)
 			{
+				marriagePortraitId = i;
 				allSmallPortraits[i].SetSelectionState(true);
 			}
 		}
@@ -700,8 +702,8 @@ public class MayorElectionVotingWindow : WindowController
 		}
 
 		float amount;
-		// Unparseable input counts as zero.
-		if (!float.TryParse(briberyInputField.text, out amount))
+		// Unparseable or negative input counts as zero.
+		if (!float.TryParse(briberyInputField.text, out amount) || amount < 0)
 		{
 			amount = 0;
 		}
