@@ -202,7 +202,7 @@ public class MessageSystem : MonoBehaviour
             // it held.
             if (!activeMessageBoxes[data.messageType].Decision)
             {
-                activeMessageBoxes[data.messageType].SetData(data.messageType, activeMessageBoxes.Count, this, isDecisionMessage);
+                activeMessageBoxes[data.messageType].SetData(data.messageType, boxesToMove.IndexOf(activeMessageBoxes[data.messageType]), this, isDecisionMessage);
             }
             activeMessageBoxes[data.messageType].AddData(data);
         }
