@@ -40,8 +40,8 @@ public class MissionGetReputationInTown : Mission {
 		if(missionEvent.type == MissionEvent.EventType.GetReputation){
 			MissionEventGetReputationInTown _missionEvent = missionEvent as MissionEventGetReputationInTown;
 			// The standing comes from the town council toward the Hanse, not from the event; the
-			// mission completes when that standing is at most _amount.
-			if(this._town == _missionEvent._town && _amount >= _town.Council.CouncilTownData.CouncilDiplomacy.GetStanding(factions.hanse) ){
+			// mission completes when that standing is at least _amount.
+			if(this._town == _missionEvent._town && _amount <= _town.Council.CouncilTownData.CouncilDiplomacy.GetStanding(factions.hanse) ){
 				accomplished = true;
 			}
 		}
