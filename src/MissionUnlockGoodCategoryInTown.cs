@@ -47,7 +47,7 @@ public class MissionUnlockGoodCategoryInTown : Mission {
 		LocalizationDictionaryHelper helper = new LocalizationDictionaryHelper();
 		// The town name is added before the category key.
 		helper.AddKeyForString(LocalizationManager.instance.GetLocalizedValue(_town.market.mNameID));
-		helper.AddKeyForString(_newlocId, 1);
+		helper.AddKeyForString(_newlocId.Length > 0 ? LocalizationManager.instance.GetLocalizedValue(_newlocId) : _newlocId, 1);
 		return helper.Replace(_description);
 	}
 	
