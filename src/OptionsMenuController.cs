@@ -345,12 +345,12 @@ public class OptionsMenuController : WindowController {
 			resolutions.Add(res);
 		}
 		// The list is sorted descending by width, then height, then refresh rate, so the largest
-		// mode comes first. The comparer never returns 0, even for two identical entries.
+		// mode comes first. The comparer returns 0 only for two identical entries.
 		resolutions.Sort((Resolution r1, Resolution r2) => {
 			if(r1.width == r2.width) {
 				if(r1.height == r2.height) {
 					// same resolution, different refresh rate
-					return r1.refreshRate > r2.refreshRate ? -1 : 1;
+					return r2.refreshRate.CompareTo(r1.refreshRate);
 				}
 				// different screen height for same width
 				return r1.height > r2.height ? -1 : 1;
