@@ -250,9 +250,9 @@ public class PlayerFamily : Family
 
     public override void DeadMessage(Individual _person, Individual _battleOpponent)
     {
-		// With no members or no heir the dynasty ends: a decision message offers game over instead
+		// With no members, or the head dying with no heir, the dynasty ends: a decision message offers game over instead
 		// of passing on succession.
-		if (FamilyMembers.Count == 0 || GetCurrentHeir() == null)
+		if (FamilyMembers.Count == 0 || (_person == paterfamilias && GetCurrentHeir() == null))
 	{
 	    DecisionMessageData md = new DecisionMessageData();
 	    md.titleKey = "id_message_death_title";

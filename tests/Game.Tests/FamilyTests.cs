@@ -156,6 +156,21 @@ public class FamilyTests : OwnDocuments
 	}
 
 	[Fact]
+	public void ARelativesDeathLeavingNoHeirIsANoticeAndNotTheEndOfTheGame()
+	{
+		NewGame();
+		Individual wife = MarryRandom(Family.paterfamilias);
+		Assert.Same(wife, Family.GetCurrentHeir());
+		View.Init(wife);
+
+		DeveloperUI.instance.Die();
+
+		Assert.False(Family.paterfamilias.dead);
+		Assert.IsNotType<MessageCallbackGameOver>(MessageSystem.instance.detailBox.currentData?.option3);
+		Assert.Contains(MessageSystem.instance.activeMessageBoxes[MessageDataType.playerFamily].currentData, m => m.descriptionKey == "id_message_death_other_description");
+	}
+
+	[Fact]
 	public void TheHeadSearchesASpouseMarriesHerAndSetsAnHeir()
 	{
 		NewGame();
