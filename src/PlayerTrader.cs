@@ -151,17 +151,14 @@ public class PlayerTrader : SerializableMonoBehaviour
     }
 
     /// <summary>
-    /// Tries to start every queued task of every convoy, not only the first; StartTask skips ones
-    /// already processing.
+    /// Tries to start the first queued task of every convoy; StartTask skips one already
+    /// processing.
     /// </summary>
     public void OnNextCycle()
     {
         foreach (KeyValuePair<Convoy, List<AITask>> taskKV in tasks)
         {
-            foreach (AITask task in taskKV.Value)
-            {
-                StartTask(taskKV.Key, task);
-            }
+            StartNextTask(taskKV.Key);
         }
     }
 
