@@ -203,26 +203,26 @@ public class PopulationMenuPage : TabPageController {
                     float minHeight = minHeightCategory.rect.height;
                     // Rows with four goods or fewer use the smaller minimum height matching their
                     // smaller icon cells.
-                    if (goodsByTypeAndCategory[i, j].Count <= 4)
+                    if (goodsByTypeAndCategory[i, j] == null || goodsByTypeAndCategory[i, j].Count <= 4)
                     {
                         minHeight = minHeightCategorySmall.rect.height;
                     }
                     if(contentHeights[j] < minHeight)
                     {
                         // Steals the missing height one pixel at a time from other rows still
-                        // above the minimum, cycling through them in order. The loop only ends
-                        // once enough donors exist; if no other row can give height it never
-                        // terminates.
+                        // above the minimum, cycling through them in order. The loop stops
+                        // early when a full pass finds no other row that can give height.
                         int heightMissing = Mathf.CeilToInt(minHeight - contentHeights[j]);
                         int l = 0;
-                        while(heightMissing > 0)
+                        int stepsWithoutDonor = 0;
+                        while(heightMissing > 0 && stepsWithoutDonor < contentHeights.Length)
                         {
                             if(l != j)
                             {
                                 float minHeight2 = minHeightCategory.rect.height;
                                 // The minimum is chosen from the receiving row's good count, not
                                 // the donor's.
-                                if (goodsByTypeAndCategory[i, j].Count <= 4)
+                                if (goodsByTypeAndCategory[i, j] == null || goodsByTypeAndCategory[i, j].Count <= 4)
                                 {
                                     minHeight2 = minHeightCategorySmall.rect.height;
                                 }
@@ -231,8 +231,10 @@ public class PopulationMenuPage : TabPageController {
                                     contentHeights[l]--;
                                     contentHeights[j]++;
                                     heightMissing--;
+                                    stepsWithoutDonor = -1;
                                 }
                             }
+                            stepsWithoutDonor++;
                             l++;
                             l %= contentHeights.Length;
                         }
