@@ -21,6 +21,7 @@ public class ProductionBuildingWindowController : WindowController
     private ProductionBuilding currentBuilding;
     private Town currentTown;
     private List<TownProductionItem> itemList = new List<TownProductionItem>();
+    private bool choicePending;
 
     public void ShowForBuilding(ProductionBuilding building, Town town)
     {
@@ -37,12 +38,17 @@ public class ProductionBuildingWindowController : WindowController
     protected override void OnWindowOpened()
     {   
         UpdateProductionChains();
+        choicePending = false;
         applyButton.SetActive(false);
     }
 
     protected override void OnUpdate()
     {   
+        // Keeps the player's unapplied choice while the family still holds the office.
+        if (choicePending && currentTown.mayor.family == GameController.instance.playerFamily)
+            return;
         UpdateProductionChains();
+        choicePending = false;
     }
 
     protected override void OnWindowClosed()
@@ -126,6 +132,7 @@ public class ProductionBuildingWindowController : WindowController
     /// </summary>
     private void ToggleValueChanged(Toggle change)
     {
+        choicePending = true;
         applyButton.SetActive(true);
     }
 
@@ -135,6 +142,7 @@ public class ProductionBuildingWindowController : WindowController
     /// </summary>
     private void ApplyChanges()
     {
+        choicePending = false;
         applyButton.SetActive(false);
 
         foreach (TownProductionItem item in itemList)

@@ -355,8 +355,10 @@ public class TradeTests : OwnDocuments
 		Assert.True(window.IsOpen);
 		ProductionBuilding forced = SceneWiring.Get<ProductionBuilding>(window, "currentBuilding");
 
-		// The chain's toggle, then apply and the confirmation popup's OK.
+		// The chain's toggle, kept through the window's monthly refresh, then apply and the confirmation popup's OK.
 		SceneWiring.Get<List<TownProductionItem>>(window, "itemList").Find(i => i.currentChainData == chain).activeToggle.isOn = true;
+		window.UpdateWindow();
+		GameHost.Frame();
 		GameHost.Click(window.applyButton);
 		GameHost.ConfirmPopup();
 		Assert.Equal(ProductionBuilding.ProductionSelection.ForcePending, forced.forcedProduction);
