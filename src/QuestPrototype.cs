@@ -307,8 +307,8 @@ public class QuestManager
 
     private Quest CreateQuestFromPrototype(QuestPrototype prototype, Town town)
     {
-        // The requested good comes from GetRequestedGoodFor, which can return -1 for the fertility
-        // location.
+        // The requested good comes from GetRequestedGoodFor; for the fertility location it is a good
+        // the town has buildings for.
         return CreateQuestFromPrototypeWithGood(prototype, town, GetRequestedGoodFor(prototype.possibleGoods, town));
     }
 
@@ -507,11 +507,24 @@ public class QuestManager
                     selectedPossibleGoods = posGoods;
                 }
             }
-            else if (posGoods.location == PossibleGoods.Location.EuropeWithFertilityToPrecessOrCreate)
+            else if (posGoods.location == PossibleGoods.Location.EuropeWithFertilityToPrecessOrCreate &&
+                town.market.aerea != economicAera.oversea)
             {
-                // Returns immediately when this location is reached, even if an earlier group was
-                // selected.
-                return (goodId)(-1);
+                // Returns immediately when the town has buildings for a good of this group, even if
+                // an earlier group was selected.
+                List<goodId> buildingGoods = new List<goodId>();
+                foreach (goodId gId in posGoods.possibleGoods)
+                {
+                    if (town.HasBuildingsToProcessOrCreateGood(gId, true))
+                    {
+                        buildingGoods.Add(gId);
+                    }
+                }
+
+                if (buildingGoods.Count > 0)
+                {
+                    return buildingGoods[UnityEngine.Random.Range(0, buildingGoods.Count)];
+                }
             }
         }
 
