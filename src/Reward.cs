@@ -175,9 +175,8 @@ public class RewardCaptainPoints : Reward
     {       
         if (convoy != null)
         {
-            // Points are capped at 6; a negative value cast to byte wraps to a large number, which
-            // the cap then reduces to 6.
-            convoy.FlagShip.Captain.captainsPoints += (byte)additionalCaptainPoints;
+            // Points are kept between 0 and 6.
+            convoy.FlagShip.Captain.captainsPoints = (byte)Mathf.Clamp(convoy.FlagShip.Captain.captainsPoints + additionalCaptainPoints, 0, 6);
             if (convoy.FlagShip.Captain.captainsPoints > 6)
             {
                 convoy.FlagShip.Captain.captainsPoints = 6;
@@ -210,7 +209,7 @@ public class RewardDiplomaticPoints : Reward
     {
         if (convoy != null)
         {
-            convoy.FlagShip.Captain.diplomaticPoints += (byte)additionalDiplomaticPoints;
+            convoy.FlagShip.Captain.diplomaticPoints = (byte)Mathf.Clamp(convoy.FlagShip.Captain.diplomaticPoints + additionalDiplomaticPoints, 0, 6);
             if (convoy.FlagShip.Captain.diplomaticPoints > 6)
             {
                 convoy.FlagShip.Captain.diplomaticPoints = 6;
