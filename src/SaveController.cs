@@ -98,8 +98,12 @@ public class SaveController : WindowController
 		{
 			currentSortCategory = SortCategory.Date;
 		}
+		string keepName = saveGameNameInput.text;
+		Texture keepTexture = saveGameImage.texture;
 		SortSaveGames();
 		RefreshSaveGameList();
+		saveGameNameInput.text = keepName;
+		saveGameImage.texture = keepTexture;
 	}
 
 	public void OnSortNameClick()
@@ -112,8 +116,12 @@ public class SaveController : WindowController
 		{
 			currentOrderName = currentOrderName == SortOrder.Asc ? SortOrder.Desc : SortOrder.Asc;
 		}
+		string keepName = saveGameNameInput.text;
+		Texture keepTexture = saveGameImage.texture;
 		SortSaveGames();
 		RefreshSaveGameList();
+		saveGameNameInput.text = keepName;
+		saveGameImage.texture = keepTexture;
 	}
 
 	public void OnSaveClick()

@@ -212,8 +212,12 @@ public class SaveLoadWindow : MonoBehaviour, ConfirmationDelegate
             currentOrderName = SortOrder.Asc;
         }
 
+        string keepName = inputField.text;
+        Texture keepTexture = saveGameImage.texture;
         SortSaveGames();
         RefreshSaveGameList();
+        inputField.text = keepName;
+        saveGameImage.texture = keepTexture;
     }
 
     public void OnSortButtonDateClicked()
@@ -231,8 +235,12 @@ public class SaveLoadWindow : MonoBehaviour, ConfirmationDelegate
             currentOrderDate = SortOrder.Asc;
         }
 
+        string keepName = inputField.text;
+        Texture keepTexture = saveGameImage.texture;
         SortSaveGames();
         RefreshSaveGameList();
+        inputField.text = keepName;
+        saveGameImage.texture = keepTexture;
     }
 
     #endregion

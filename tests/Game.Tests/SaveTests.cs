@@ -99,6 +99,23 @@ public class SaveTests : OwnDocuments
 	}
 
 	[Fact]
+	public void SortingTheSaveWindowKeepsTheNameThePlayerTyped()
+	{
+		NewGame();
+		GameHost.EscapeMenu();
+		GameHost.Click(Get<StyledButton>(Escape, "saveButton"));
+		GameHost.Frame();
+		SaveController saveWindow = Get<SaveController>(GameHost.PersistentUI, "saveWindowController");
+		GameHost.Click(GameHost.SaveSlots(saveWindow)[0].GetComponent<StyledButton>());
+		Get<UnityEngine.UI.InputField>(saveWindow, "saveGameNameInput").text = "typed";
+		GameHost.Click(GameHost.Button(saveWindow, "SortNameButton"));
+		GameHost.Click(Get<StyledButton>(saveWindow, "saveButton"));
+		GameHost.EscapeMenu();
+		GameHost.RunUntil(() => false, 5);
+		Assert.Equal("typed", IOManager.instance.GetAllSaveGames().Single().header.name);
+	}
+
+	[Fact]
 	public void QuicksaveComesBackByContinueInTheMainMenuAndByQuickload()
 	{
 		NewGame();
