@@ -114,6 +114,10 @@ public class SaveLoadWindow : MonoBehaviour, ConfirmationDelegate
             // yet.
             buttonOK.SetActive(false);
         }
+        else
+        {
+            buttonOK.SetActive(true);
+        }
 
         buttonDelete.SetActive(false);
         // Setup and the default selection wait one frame, so the newly instantiated slots are set
