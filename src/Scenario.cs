@@ -279,7 +279,7 @@ public class Scenario : SerializableMonoBehaviour {
             scenarioStepSequence[i].InitAfterLoad();
             scenarioStepSequence[i].FinishAfterLoad();
         }
-        if (_currentIndex >= 0) {
+        if (_currentIndex >= 0 && _currentIndex < scenarioStepSequence.Length) {
             scenarioStepSequence[_currentIndex].InitAfterLoad();
         }
     }
