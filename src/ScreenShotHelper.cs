@@ -114,7 +114,9 @@ public class ScreenShotHelper : MonoBehaviour
 			// variable.
 			string tempPath = System.Environment.GetEnvironmentVariable("TEMP") + "/screenshotBuffer" + tempFileCount + ".png";
 			tempFileCount++;
-			ScreenCapture.CaptureScreenshot(tempPath);
+			Texture2D captured = ScreenCapture.CaptureScreenshotAsTexture();
+			File.WriteAllBytes(tempPath, captured.EncodeToPNG());
+			Destroy(captured);
 			WWW www = new WWW("file://" + tempPath.Replace(System.IO.Path.DirectorySeparatorChar.ToString(), @"/"));
 			Texture2D texture = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
 			// Busy-waits on the main thread until the load finishes.

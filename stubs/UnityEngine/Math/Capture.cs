@@ -12,6 +12,11 @@ namespace UnityEngine
             var texture = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
             File.WriteAllBytes(filename, texture.EncodeToPNG());
         }
+
+        public static Texture2D CaptureScreenshotAsTexture()
+        {
+            return new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
+        }
     }
 
     // Reads the file at a file:// URL (or a plain path) at once; other URLs give no data.
