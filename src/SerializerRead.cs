@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using UnityEngine;
@@ -8,7 +9,38 @@ public class SerializerRead : Serializer
 {
     StreamReader reader;
     BinaryReader binaryReader;
-    BinaryFormatter formatter = new BinaryFormatter();
+    BinaryFormatter formatter = new BinaryFormatter { Binder = new SaveDataBinder() };
+
+    private sealed class SaveDataBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (type == null || !IsAllowed(type))
+                throw new SerializationException("Type not allowed in save data: " + typeName);
+            return type;
+        }
+
+        private static bool IsAllowed(Type type)
+        {
+            if (type.IsArray)
+                return IsAllowed(type.GetElementType());
+            if (type.IsGenericType)
+            {
+                Type def = type.GetGenericTypeDefinition();
+                // Collections inside serializable game classes bring their pairs and comparers.
+                if (def.Namespace != "System.Collections.Generic" && def.Assembly != typeof(SerializerRead).Assembly)
+                    return false;
+                foreach (Type arg in type.GetGenericArguments())
+                    if (!IsAllowed(arg))
+                        return false;
+                return true;
+            }
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime)
+                || type.FullName == "System.UnitySerializationHolder" || type.Namespace == "System.Collections.Generic"
+                || type.Assembly == typeof(SerializerRead).Assembly || type.Assembly == typeof(Vector3).Assembly;
+        }
+    }
 
     Dictionary<int, GameObject> serializedReferences = new Dictionary<int, GameObject>();
     Dictionary<int, SerializableNoMonoBehaviour> serializedNonMonoReferences = new Dictionary<int, SerializableNoMonoBehaviour>();
@@ -157,6 +189,8 @@ public class SerializerRead : Serializer
             Type type = typeof(object);
             Serialize<Type>(ref type);
 
+            if (type == null || !typeof(SerializableNoMonoBehaviour).IsAssignableFrom(type))
+                throw new SerializationException("Type not allowed in save data.");
             o = (SerializableNoMonoBehaviour)Activator.CreateInstance(type);
 
             serializedNonMonoReferences[id] = o;
@@ -206,6 +240,8 @@ public class SerializerRead : Serializer
             Type type = typeof(Component);
             Serialize<Type>(ref type);
 
+            if (type == null || !typeof(Component).IsAssignableFrom(type))
+                throw new SerializationException("Type not allowed in save data.");
             Component component = newObject.GetComponent(type);
             if (component == null)
             {
