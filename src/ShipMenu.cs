@@ -322,14 +322,14 @@ public class ShipMenu : WindowController {
             float buffValue = 0.0f;
             if (attackMultiplier < 1.0f)
             {
-                buffValue = attackMultiplier;
+                buffValue = (float)Math.Round((1.0f - attackMultiplier) * 100.0f, 1);
                 attackStringBuff = "-" + buffValue + "%";
                 attackTextColor = UIStyleConfig.instance.negativeAlertColor;
                 attackValueColor = attackTextColor;
             }
             else
             {
-                buffValue = attackMultiplier;
+                buffValue = (float)Math.Round((attackMultiplier - 1.0f) * 100.0f, 1);
                 attackStringBuff = "+" + buffValue + "%";
                 attackTextColor = UIStyleConfig.instance.positiveAlertColor;
                 attackValueColor = attackTextColor;
@@ -347,14 +347,14 @@ public class ShipMenu : WindowController {
             float buffValue = 0.0f;
             if (speedMultiplier < 1.0f)
             {
-                buffValue = speedMultiplier;
+                buffValue = (float)Math.Round((1.0f - speedMultiplier) * 100.0f, 1);
                 speedStringBuff = "-" + buffValue + "%";
                 speedTextColor = UIStyleConfig.instance.negativeAlertColor;
                 speedValueColor = speedTextColor;
             }
             else
             {
-                buffValue = speedMultiplier;
+                buffValue = (float)Math.Round((speedMultiplier - 1.0f) * 100.0f, 1);
                 speedStringBuff = "+" + buffValue + "%";
                 speedTextColor = UIStyleConfig.instance.positiveAlertColor;
                 speedValueColor = speedTextColor;
