@@ -288,9 +288,16 @@ public class ShipyardMenuPage : TabPageController
     /// <param name="index">Index.</param>
     public void AddConvoyIndex(int index)
     {
-        // The arrows are updated from the index before it is clamped, so an index past the end of
-        // the list can leave them stale until the next call.
+        // The index is clamped to the list before the arrows are updated from it.
         currentConvoyIndex += index;
+        if (currentConvoyIndex >= currentPlayerConvoylist.Count)
+        {
+            currentConvoyIndex = currentPlayerConvoylist.Count - 1;
+        }
+        if (currentConvoyIndex < 0)
+        {
+            currentConvoyIndex = 0;
+        }
         rightConvoyButton.SetActive(currentConvoyIndex < currentPlayerConvoylist.Count - 1);
         leftConvoyButton.SetActive(currentConvoyIndex > 0);
 
