@@ -75,6 +75,7 @@ public class SingleSplashScreenVideo : SingleSplashScreenBase
 	private void Finish()
 	{
 		videoImage.gameObject.SetActive(false);
+		base.gameObject.SetActive(false);
 		if (finish != null)
 		{
 			finish();
