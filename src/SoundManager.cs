@@ -51,7 +51,7 @@ public class SoundManager : MonoBehaviour
     private SoundSettings currentSettings;
 
     /// <summary>
-    /// A second instance destroys its game object but still runs the rest of Awake.
+    /// A second instance destroys its game object and skips the rest of Awake.
     /// </summary>
     private void Awake()
     {
@@ -62,6 +62,7 @@ public class SoundManager : MonoBehaviour
         else if (instance != this)
         {
             Destroy(gameObject);
+            return;
         }
 
         // Dictionary.Add throws on a duplicate key, so the same source must not appear twice among
@@ -166,9 +167,9 @@ public class SoundManager : MonoBehaviour
     /// </summary>
     public void UnmuteAllButMusic()
     {
-        // Restores the stored volumes even when that channel is set to muted.
-        float ambientVol = currentSettings.ambientVolume;
-        float UIVol = currentSettings.UIVolume;
+        // Restores the stored volumes, keeping channels that are set to muted silent.
+        float ambientVol = (currentSettings.ambientMute) ? -80f : currentSettings.ambientVolume;
+        float UIVol = (currentSettings.UIMute) ? -80f : currentSettings.UIVolume;
 
         audioMixer.SetFloat("AmbientVolume", ambientVol);
         audioMixer.SetFloat("UIVolume", UIVol);
@@ -212,8 +213,8 @@ public class SoundManager : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Finished sources are gathered here but never taken out of currentlyPlaying, so their
-        // callback runs again every frame.
+        // Finished sources are gathered here and taken out of currentlyPlaying, so their
+        // callback runs once.
         List<AudioSource> remove = new List<AudioSource>();
 
         foreach (AudioSource src in currentlyPlaying)
@@ -227,6 +228,11 @@ public class SoundManager : MonoBehaviour
                     audioSources[src]();
                 }
             }
+        }
+
+        foreach (AudioSource src in remove)
+        {
+            currentlyPlaying.Remove(src);
         }
     }
 
