@@ -156,7 +156,7 @@ public class SpriteManager : MonoBehaviour
                 return new Vector2(0.46f, -0.8f);
 
             case 16:
-                return new Vector2(0.46f, -0.2f);
+                return new Vector2(0.46f, 0f);
 
             case 17:
                 return new Vector2(0f, 0f);
