@@ -143,8 +143,8 @@ public class StrategyFlee : Strategy {
         List<int> emptyColsBack = battleField.GetAllFreeCols(player, BattleField.RowType.BackRow);
         emptyColsBack.Sort();
         // Fallback ships take the last free back columns in ascending order. With 4 free columns
-        // and 2 ships the offset is 2, so indices 2 and 3 are used. The indexing assumes there are
-        // at least as many free columns as ships.
+        // and 2 ships the offset is 2, so indices 2 and 3 are used. Taken columns are removed from
+        // the list, and a ship stays in place when no free column is left.
         int ecOffset = emptyColsBack.Count - frontShipsUnableToFlee.Count;
         for (int i = 0; i < frontShipsUnableToFlee.Count; i++) {
             int front, back, row, col;
@@ -153,8 +153,12 @@ public class StrategyFlee : Strategy {
             BattleShip sh = battleField.GetShipBehind(frontShipsUnableToFlee[i]);
             // If the slot directly behind is taken, a free back column is used instead.
             if (sh != null) {
-                back = emptyColsBack[i + ecOffset];
+                if (emptyColsBack.Count == 0) {
+                    continue;
+                }
+                back = emptyColsBack[Mathf.Clamp(i + ecOffset, 0, emptyColsBack.Count - 1)];
             }
+            emptyColsBack.Remove(back);
             frontShipsUnableToFlee[i].futurePos = battleField.BoardPosToShipPos(front, back);
             battleField.MoveBattleShip(frontShipsUnableToFlee[i], front, back);
             MoveAction ma = new MoveAction(frontShipsUnableToFlee[i], frontShipsUnableToFlee[i].futurePos);
