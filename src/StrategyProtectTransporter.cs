@@ -149,6 +149,9 @@ public class StrategyProtectTransporter : Strategy {
                         continue;
                     }
                 }
+                else {
+                    continue;
+                }
                 if (ship.Type == BattleShipType.protector) {
                     protectors.Add(ship);
                 }

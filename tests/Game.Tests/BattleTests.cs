@@ -432,6 +432,24 @@ public class BattleTests : OwnDocuments
 		Assert.Equal(player.shipList.Count + pirate.shipList.Count, board.shipModels.Count);
 	}
 
+	/// <summary>With Protection, a ship in the back row has no field behind it to shelter a transporter, which stays where it is.</summary>
+	[Fact]
+	public void AShipInTheBackRowDoesNotShelterATransporter()
+	{
+		AttackPirates();
+		BattleShip transporter = player.CreateShip(ShipType.transporter).battleShip;
+		BoardController board = ManualBattle();
+		// The other ships fall back from the front row (board 5-9) to the back row (0-4).
+		foreach (BattleShip ship in board.StateMachine.CurrentCombatant.battleShips.Where(ship => ship != transporter))
+			ship.pos -= 5;
+		int before = transporter.pos;
+		ClickStrategy(board, BattleStrategy.Protection);
+		GameHost.Frame();
+		ConfirmWithKnife(board);
+		Assert.True(GameHost.RunUntil(() => !board.StateMachine.CurrentCombatant.IsPlayer, 3000), board.StateMachine.CurrentState.ToString());
+		Assert.Equal(before, transporter.pos);
+	}
+
 	/// <summary>
 	/// On the board, a ship too slow to fall back a row leaves from the front row in the last round of its
 	/// side's flight, to the first flight slot, and the battle ends.
