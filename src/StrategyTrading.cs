@@ -57,6 +57,7 @@ public class StrategyTrading : SerializableMonoBehaviour
 	private void EvaluateCurrentSituation()
 	{
 		needsInfo = new List<TownNeedsInfo>();
+		goodsData = new List<FavouriteGoodsData>();
 		List<Town> validTowns = GetValidTowns();
 		foreach (Town town in validTowns)
 		{
@@ -124,7 +125,7 @@ public class StrategyTrading : SerializableMonoBehaviour
 		}
 		else
 		{
-			for (int index = count - 1; index >= 0; --index)
+			for (int index = list_.Count - 1; index >= list_.Count - count; --index)
 			{
 				returnList.Add(list_[index]);
 			}
