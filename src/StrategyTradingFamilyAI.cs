@@ -734,8 +734,11 @@ public class StrategyTradingFamilyAI : SerializableMonoBehaviour
             // ensure, that the convoy can always be full by just one buy (all goods have always less volume than 4 big volume goods) and that the buying and selling happen in different towns
             task = new AITaskTrading();
             // here the minimum amount is taken into account
-            goodData = FavouriteSellingGoods[random.Next(FavouriteSellingGoods.Count > MAX_NUM_FAVOURITE_SELLING_GOODS ? MAX_NUM_FAVOURITE_SELLING_GOODS : FavouriteSellingGoods.Count)];
+            // The sell task gets its own goods data, so a buy task holding the same good keeps isBuying set.
+            FavouriteGoodsData sellPick = FavouriteSellingGoods[random.Next(FavouriteSellingGoods.Count > MAX_NUM_FAVOURITE_SELLING_GOODS ? MAX_NUM_FAVOURITE_SELLING_GOODS : FavouriteSellingGoods.Count)];
+            goodData = new FavouriteGoodsData();
             goodData.isBuying = false;
+            goodData.GoodId = sellPick.GoodId;
             Town townSell = null;
             List<TownGoodPricingData> bestSellingTowns;
             if (BestSellingTowns.Count > 0 && BestSellingTowns.TryGetValue(goodData.GoodId, out bestSellingTowns) && bestSellingTowns.Count > 0)
@@ -794,8 +797,8 @@ public class StrategyTradingFamilyAI : SerializableMonoBehaviour
                 }
 
                 AITaskTrading task = new AITaskTrading();
-                // item is the same list element for both tasks. Setting isBuying back to false
-                // before the sell task flips the stored object if FavouriteGoodsData is a class.
+                // item is used for the buy task only; the sell task gets its own goods data so the
+                // buy task keeps isBuying set.
                 item.isBuying = true;
                 task.AddGoodAndTown(item, town_);
                 Owner.playerTrader.AddTask(task, convoy);
@@ -804,7 +807,9 @@ public class StrategyTradingFamilyAI : SerializableMonoBehaviour
 
                 // ensure, that the convoy can always be full by just one buy (all goods have always less volume than 4 big volume goods) and that the buying and selling happen in different towns
                 task = new AITaskTrading();
-                item.isBuying = false;
+                FavouriteGoodsData sellData = new FavouriteGoodsData();
+                sellData.isBuying = false;
+                sellData.GoodId = item.GoodId;
                 Town townSell = null;
                 List<TownGoodPricingData> bestSellingTowns;
                 if (BestSellingTowns.Count > 0 && BestSellingTowns.TryGetValue(item.GoodId, out bestSellingTowns) && bestSellingTowns.Count > 0)
@@ -825,7 +830,7 @@ public class StrategyTradingFamilyAI : SerializableMonoBehaviour
                 {
                     townSell = TownManager.instance.townIDs.ElementAt(UnityEngine.Random.Range(0, TownManager.instance.townIDs.Count)).Value;
                 }
-                task.AddGoodAndTown(item, townSell);
+                task.AddGoodAndTown(sellData, townSell);
                 Owner.playerTrader.AddTask(task, convoy);
 
                 break;
