@@ -356,7 +356,7 @@ public class StyledButton : MonoBehaviour, IPointerClickHandler, IPointerEnterHa
     {
         if (!isLocked && resetStyleWhenDisabled)
         {
-            StateTransition(Style.Normal);
+            StateTransition(inactive ? Style.Inactive : Style.Normal);
         }
     }
 
