@@ -282,11 +282,9 @@ public class Town : SerializableMonoBehaviourWithLocation {
         } else {
             // Is there medicine in the town? Use the supply in the city or in the storage room of the commercial agent.
             if (convoyToDock.HasPlague) {
-                if (market.stocklist.ContainsKey((goodId)GameController.instance.generalConfig.medicineGoodId)) {
-                    if (market.stocklist[(goodId)GameController.instance.generalConfig.medicineGoodId].count > 0) {
+                if (market.stocklist.ContainsKey((goodId)GameController.instance.generalConfig.medicineGoodId) && market.stocklist[(goodId)GameController.instance.generalConfig.medicineGoodId].count > 0) {
                         market.stocklist[(goodId)GameController.instance.generalConfig.medicineGoodId].count--;
                         convoyToDock.HasPlague = false;
-                    }
                 } else {
                     // Only owners of the mayor's faction may draw on their family's storage room.
                     // One unit of medicine cures the whole convoy.
@@ -730,7 +728,7 @@ public class Town : SerializableMonoBehaviourWithLocation {
         } else if (Council.CouncilTownData.CouncilDiplomacy.GetStanding(trader_.Data.Faction) > GameController.instance.generalConfig.highStandingAboveValue) {
             factor *= GameController.instance.generalConfig.standingChangeFactorHighStanding;
         }
-        if (Trader.Data.Faction == mayor.faction) {
+        if (trader_.Data.Faction == mayor.faction) {
             factor *= GameController.instance.generalConfig.ownFactionFactor;
         }
         if (!wasBuying_ && info_.id == townSimulation.mostNeededGood) {
