@@ -172,13 +172,14 @@ public class TownCrestController : MonoBehaviour, IPointerClickHandler
     {
         bool tradeIconHidden = true;
 
-        if (factionCouncil == null)
+        if (town == null)
             return;
 
-        if (factionCouncil.CouncilFactionData.tradeEvents.Count == 0)
+        if (factionCouncil != null && factionCouncil.CouncilFactionData.tradeEvents.Count == 0)
             tradeIconHidden = true;
 
         //Handle trade events
+        if (factionCouncil != null)
         foreach (CCouncilAction CA in factionCouncil.CouncilFactionData.tradeEvents.Values)
         {
             if (CA is TradeBanBuy || CA is TradeBanSell)
