@@ -80,6 +80,7 @@ public class TownHouse : MonoBehaviour
 		}
 		else
 		{
+			plaqueEmitter.SetActive(false);
 			hasPlaque = false;
 		}
 
