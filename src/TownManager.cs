@@ -227,9 +227,10 @@ public class TownManager : MonoBehaviour {
 			// Straight-line distance never exceeds path length, so a town farther in a straight
 			// line than the best path so far cannot win and is skipped.
 			if(Vector3.Distance(agent.transform.position, t.pierPosition) < shortestDis) {
-				agent.CalculatePath(t.pierPosition, path);
+				if(!agent.CalculatePath(t.pierPosition, path) || path.corners.Length == 0)
+					continue;
 				float distDistance = 0;
-				// With zero or one corner, for example when no path was found, the length stays 0
+				// With a single corner the length stays 0
 				// and that town becomes the closest.
 				for(int i = 0; i < (path.corners.Length - 1); i++) {
 					distDistance += Vector3.Distance(path.corners[i], path.corners[i+1]);
