@@ -231,12 +231,13 @@ public class TownMenuShipyard : MonoBehaviour
     }
 
     /// <summary>
-    /// Pass 0 to refresh buttons and selection without moving. The index is not clamped, so a stale
-    /// index after the list shrinks will throw here.
+    /// Pass 0 to refresh buttons and selection without moving. The index is clamped to the list
+    /// bounds, so a stale index after the list shrinks selects the last convoy.
     /// </summary>
     public void AddConvoyIndex(int index)
     {
         currentConvoyIndex += index;
+        currentConvoyIndex = Mathf.Clamp(currentConvoyIndex, 0, Math.Max(0, currentPlayerConvoylist.Count - 1));
         rightConvoyButton.SetActive(currentConvoyIndex < currentPlayerConvoylist.Count - 1);
         leftConvoyButton.SetActive(currentConvoyIndex > 0);
         bool anyConvoy = false;
@@ -258,13 +259,14 @@ public class TownMenuShipyard : MonoBehaviour
     }
 
     /// <summary>
-    /// Pass 0 to re-apply the current index. Unclamped, like the convoy index.
+    /// Pass 0 to re-apply the current index. Clamped to the ship list, like the convoy index.
     /// </summary>
     public void AddShipIndex(int index)
     {
         currentShipIndex += index;
         if (currentConvoy != null)
         {
+            currentShipIndex = Mathf.Clamp(currentShipIndex, 0, Math.Max(0, currentConvoy.shipList.Count - 1));
             rightShipButton.SetActive(currentConvoy.shipList.Count - 1 > currentShipIndex);
             leftShipButton.SetActive( currentShipIndex > 0);
             if (currentConvoy.shipList.Count > 0)
