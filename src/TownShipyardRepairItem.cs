@@ -31,7 +31,7 @@ public class TownShipyardRepairItem : MonoBehaviour
 
     Ship ship;
     /// <summary>
-    /// A null ship only resets the equip fields; the repair and sell widgets keep their old values.
+    /// A null ship resets the equip fields and disables the repair and sell buttons; their other widgets keep their old values.
     /// </summary>
     public void SetData(Ship _ship)
     {
@@ -39,6 +39,9 @@ public class TownShipyardRepairItem : MonoBehaviour
         if (ship == null)
         {
             equipButton.SetActive(false);
+            repairButtonSails.SetActive(false);
+            repairButtonHull.SetActive(false);
+            sellButton.SetActive(false);
             equipStatus.text = "-/-";
             equipPrice.text = "-/-";
         }
