@@ -89,15 +89,20 @@ public class TradeActionWindow : WindowController
 
     public void OnOkayClick()
     {
+        float maxPrice;
+        if (!float.TryParse(priceInput.text, out maxPrice))
+        {
+            return;
+        }
         if (action == null)
         {
             action = new TradeAction();
         }
         action.good = selectedGood;
         action.amount = (int)amountSlider.value;
-        // Convert.ToSingle throws a FormatException if the field holds non-numeric text and reads
-        // it with the current culture, so the decimal separator depends on the system locale.
-        action.maxPrice = Convert.ToSingle(priceInput.text);
+        // The price field is read with the current culture, so the decimal separator depends on
+        // the system locale.
+        action.maxPrice = maxPrice;
         action.actionType = actionType;
         // OnAddAction is called here without a null check, so a listener must be attached before
         // OK can be clicked, unlike OnAddActionButtonClick.
