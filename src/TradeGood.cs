@@ -104,15 +104,16 @@ public class TradeGood : SerializableNoMonoBehaviour
                 continue;
 
             var timeToSpoil = trade.dateBought.AddDays(resistance) - now;
+            var daysLeft = timeToSpoil.Days < 0 ? 0 : timeToSpoil.Days;
             // Batches that spoil on the same day add their counts together, and a sooner day
             // replaces the amount. For example, with resistance 10 and two batches of 5 and 2
             // bought 3 days ago, the result is 7 days and 7 units.
-            if (timeToSpoil.Days <= days)
+            if (daysLeft <= days)
             {
-                if (timeToSpoil.Days < days)
+                if (daysLeft < days)
                 {
                     amount = trade.count;
-                    days = timeToSpoil.Days < 0 ? 0 : timeToSpoil.Days;
+                    days = daysLeft;
                 }
                 else
                 {
