@@ -110,7 +110,7 @@ public class TradeWaypointList : MonoBehaviour
     }
 
     /// <summary>
-    /// pendingItems is not cleared here.
+    /// pendingItems is also cleared here.
     /// </summary>
     public void ClearList()
     {
@@ -121,6 +121,7 @@ public class TradeWaypointList : MonoBehaviour
         }
 
         itemList.Clear();
+        pendingItems.Clear();
     }
 
     private void OnDeleteItem(TradeWaypointItem item)
