@@ -71,6 +71,8 @@ public class TradingRouteListItem : MonoBehaviour {
         else
         {
             warningFrame.SetActive(false);
+            routeNameText.text = routeNameInputField.text;
+            route.RouteName = routeNameInputField.text;
             routeNameInputField.gameObject.SetActive(false);
             routeNameText.gameObject.SetActive(true);
         }
