@@ -46,7 +46,7 @@ public class TraitList : MonoBehaviour
             if (item.GetComponent<StyledButton>().CurrentStyle == StyledButton.Style.Selected)
             {
                 item.button.StateTransition(StyledButton.Style.Normal);
-                _item.button.IsLocked = false;
+                item.button.IsLocked = false;
             }
         }
 
