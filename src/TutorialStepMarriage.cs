@@ -115,8 +115,8 @@ public class TutorialStepMarriage : TutorialStep
         GameController.instance.ui.statusBar.UpdateText();
         StatusBar.instance.editTradeRoutesButton.gameObject.SetActive(true);
 
-        // The message system stays hidden here as well.
-        MessageSystem.instance.gameObject.SetActive(false);
+        // The message system is shown again as well.
+        MessageSystem.instance.gameObject.SetActive(true);
         GameController.instance.preventEvents = false;
         StatusBar.instance.ClearAllPushedSpeedsAndResumeGame();
     }

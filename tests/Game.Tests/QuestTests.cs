@@ -310,6 +310,7 @@ public class QuestTests : OwnDocuments
 		GameHost.Click(missionButton);
 		Assert.IsType<TutorialStepTutorialEnded>(CurrentStep);
 		Assert.False(Game.preventEvents);
+		Assert.True(MessageSystem.instance.gameObject.activeSelf);
 
 		// Closing the tutorial's last mission hands the game over to the carrot scenario.
 		Assert.True(Game.ui.MissionWindow.activeSelf);
