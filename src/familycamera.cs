@@ -148,6 +148,7 @@ public class familycamera : MonoBehaviour
 
     void CheckZoom()
     {
+        zoomFlag = false;
         if (zoomLock.IsLocked())
         {
             return;
