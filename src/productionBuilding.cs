@@ -377,8 +377,9 @@ public class ProductionBuilding : SerializableNoMonoBehaviour
             // change demands it.
             if (!isProduction || pauseMonthsRemaining <= 0 || calculateProduction==true)
             {
-                // Cleared before the loop, so CurrentProductionData reads null inside it and
-                // currentProductionFoundAgain is only set by a null entry.
+                // The previous chain is kept in oldCurrentProductionData before clearing, so it can
+                // be recognised again inside the loop.
+                var oldCurrentProductionData = CurrentProductionData;
                 currentProductionData = null;
                 bool currentProductionFoundAgain = false;
                 for (int j = 0; j < goodsToProduce.Count; j++)
@@ -390,7 +391,7 @@ public class ProductionBuilding : SerializableNoMonoBehaviour
                     if (accaptable== true)
                     {
                         
-                            if (goodsToProduce[j] == CurrentProductionData)
+                            if (goodsToProduce[j] == oldCurrentProductionData)
                             {
                                 currentProductionFoundAgain = true;
 
@@ -402,9 +403,9 @@ public class ProductionBuilding : SerializableNoMonoBehaviour
 
                 // Keeps an unfinished current chain in the candidate list when it no longer passes
                 // the stock check.
-                if (forcedProduction == ProductionSelection.AutomaticallyPending &&  currentProductionOutput < currentProductionAmount && currentProductionFoundAgain==false)
+                if (forcedProduction == ProductionSelection.AutomaticallyPending &&  currentProductionAmount < currentProductionOutput && currentProductionFoundAgain==false && oldCurrentProductionData != null)
                 {
-                    currentBestProductions.Add(CurrentProductionData);
+                    currentBestProductions.Add(oldCurrentProductionData);
                     
                 }
 
@@ -419,7 +420,6 @@ public class ProductionBuilding : SerializableNoMonoBehaviour
                 });
 
                 //Produce which needed in plage
-                var oldCurrentProductionData = CurrentProductionData;
 
                 if (currentBestProductions.Count > 0)
                 {
@@ -521,7 +521,7 @@ public class ProductionBuilding : SerializableNoMonoBehaviour
                     _forcedProduction = ProductionSelection.Automatically;
                     // If automatic mode picked the same unfinished chain again, the run continues
                     // and no inputs are bought again.
-                    if (currentProductionOutput < currentProductionAmount && oldCurrentProductionData == currentProductionData)
+                    if (currentProductionAmount < currentProductionOutput && oldCurrentProductionData == currentProductionData)
                         return;
                 }
 
@@ -561,10 +561,10 @@ public class ProductionBuilding : SerializableNoMonoBehaviour
 
                     currentProductionData.monthsRemaining = currentProductionData.monthsTotal;
 
+                    currentProductionOutput = 0;
                     foreach (productionGoodIO output in currentProductionData.chain.output)
                     {
-                        // Adds to the old target instead of replacing it, so any unfinished amount
-                        // from an earlier run stays in the target.
+                        // The target is replaced by the outputs of the newly selected run.
                         currentProductionOutput += output.count;
                     }
                     // Reset after the target is set, so GetFinishedPercent starts again from 0.
@@ -667,7 +667,7 @@ public class ProductionBuilding : SerializableNoMonoBehaviour
                 int count = input.count / factor;
                  if (partiallyProcessed.ContainsKey(input.id) == false)
                     partiallyProcessed[input.id] = 0;
-                partiallyProcessed[input.id] += (float)input.count / (float)factor;
+                partiallyProcessed[input.id] += (float)(input.count % factor) / (float)factor;
                 int add = Mathf.FloorToInt(partiallyProcessed[input.id]);
                 count += add;
                 partiallyProcessed[input.id] -= (float)add;
@@ -684,7 +684,7 @@ public class ProductionBuilding : SerializableNoMonoBehaviour
                 int count = output.count / factor;
                  if (partiallyProduced.ContainsKey(output.id) == false)
                     partiallyProduced[output.id] = 0;
-                partiallyProduced[output.id] += (float)output.count / (float)factor;
+                partiallyProduced[output.id] += (float)(output.count % factor) / (float)factor;
                 int add = Mathf.FloorToInt(partiallyProduced[output.id]);
                 count += add;
                 partiallyProduced[output.id] -= (float)add;

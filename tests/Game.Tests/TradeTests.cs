@@ -23,7 +23,10 @@ public class TradeTests : OwnDocuments
 		Assert.True(GameHost.StartNewGame("Anna"));
 		// The game's councils start on the engine's next frame.
 		GameHost.Frame();
-		return GameHost.FindTown("id_name_luebeck");
+		Town luebeck = GameHost.FindTown("id_name_luebeck");
+		// The market holds wood for the trades below, whatever the six months before the start made.
+		luebeck.market.stocklist[Wood].count += 10;
+		return luebeck;
 	}
 
 	static int Count(StorageRoom storage, goodId id)
@@ -471,6 +474,34 @@ public class TradeTests : OwnDocuments
 		Assert.InRange(made.produced, 1, linen.chain.output[0].count);
 		Assert.Equal(linenStock + made.produced, luebeck.market.stocklist[linenId].count);
 		Assert.True(luebeck.townSimulation.statistics[Flax].GetDataForCurrentCyle().processed > 0);
+	}
+
+	[Fact]
+	public void AProductionRunSpreadsItsOutputOverSeveralMonthsAndTheNextRunHasTheChainsTarget()
+	{
+		Town luebeck = StartInLuebeck();
+		ProductionBuilding weaving = luebeck.townSimulation.productionBuildings.Find(b => b.type == productionBuilding.weaving);
+		ProductionData linen = weaving.goodsToProduce.Find(d => d.chain.productName == "linen");
+		GoodStatisticData made = luebeck.townSimulation.statistics[(goodId)linen.chain.output[0].id].GetDataForCurrentCyle();
+		int output = linen.chain.output[0].count;
+
+		// Flax for two runs; each month makes a quarter of the run's output at most (the month's factor is 4 to 7).
+		luebeck.SellGood(Player, Flax, 2 * linen.chain.input[0].count, GameController.instance.playerFamily.paterfamilias, 0f);
+		weaving.ForceProduction(linen);
+		int months = 0;
+		do
+		{
+			int before = made.produced;
+			weaving.Produce(luebeck);
+			Assert.InRange(made.produced - before, 1, (output + 3) / 4);
+			months++;
+		} while (weaving.GetFinishedPercent() < 100);
+		Assert.InRange(months, 4, 10);
+
+		// The next month starts a new run whose target is the chain's output alone.
+		weaving.Produce(luebeck);
+		Assert.Same(linen, weaving.CurrentProductionData);
+		Assert.Equal(output, SceneWiring.Get<int>(weaving, "currentProductionOutput"));
 	}
 
 	[Fact]
