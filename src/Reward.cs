@@ -177,10 +177,6 @@ public class RewardCaptainPoints : Reward
         {
             // Points are kept between 0 and 6.
             convoy.FlagShip.Captain.captainsPoints = (byte)Mathf.Clamp(convoy.FlagShip.Captain.captainsPoints + additionalCaptainPoints, 0, 6);
-            if (convoy.FlagShip.Captain.captainsPoints > 6)
-            {
-                convoy.FlagShip.Captain.captainsPoints = 6;
-            }
         }
     }
 
@@ -210,10 +206,6 @@ public class RewardDiplomaticPoints : Reward
         if (convoy != null)
         {
             convoy.FlagShip.Captain.diplomaticPoints = (byte)Mathf.Clamp(convoy.FlagShip.Captain.diplomaticPoints + additionalDiplomaticPoints, 0, 6);
-            if (convoy.FlagShip.Captain.diplomaticPoints > 6)
-            {
-                convoy.FlagShip.Captain.diplomaticPoints = 6;
-            }
         }
     }
 
