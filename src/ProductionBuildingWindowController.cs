@@ -38,7 +38,6 @@ public class ProductionBuildingWindowController : WindowController
     protected override void OnWindowOpened()
     {   
         UpdateProductionChains();
-        choicePending = false;
         applyButton.SetActive(false);
     }
 
@@ -48,7 +47,6 @@ public class ProductionBuildingWindowController : WindowController
         if (choicePending && currentTown.mayor.family == GameController.instance.playerFamily)
             return;
         UpdateProductionChains();
-        choicePending = false;
     }
 
     protected override void OnWindowClosed()
@@ -111,6 +109,8 @@ public class ProductionBuildingWindowController : WindowController
             chainItem.ShowProductionChain(currentBuilding, i, playerOwned);
         }
 
+        // The rebuilt items hold no unapplied choice.
+        choicePending = false;
         // Joining the shared toggle group keeps at most one chain selected at a time.
         foreach(TownProductionItem item in itemList)
         {
