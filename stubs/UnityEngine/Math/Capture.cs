@@ -9,8 +9,7 @@ namespace UnityEngine
         // Nothing is rendered headless, so the captured screen is a blank image of the screen's size.
         public static void CaptureScreenshot(string filename)
         {
-            var texture = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
-            File.WriteAllBytes(filename, texture.EncodeToPNG());
+            File.WriteAllBytes(filename, CaptureScreenshotAsTexture().EncodeToPNG());
         }
 
         public static Texture2D CaptureScreenshotAsTexture()
