@@ -429,12 +429,12 @@ public class BattleUI : MonoBehaviour
 
 				if (stateMachine.winner.fledShips.Count > 0)
 				{
-					MissionManager.instance.OnMissionEvent(new MissionEventEndBattle(true, MissionEventEndBattle.TutorialBattleResult.won));
+					MissionManager.instance.OnMissionEvent(new MissionEventEndBattle(true, MissionEventEndBattle.TutorialBattleResult.flee));
 					battleResultWindow.battleResultText.text = LocalizationManager.instance.GetLocalizedValue("id_battle_result_player_fled");
 				}
 				else
 				{
-					MissionManager.instance.OnMissionEvent(new MissionEventEndBattle(true, MissionEventEndBattle.TutorialBattleResult.flee));
+					MissionManager.instance.OnMissionEvent(new MissionEventEndBattle(true, MissionEventEndBattle.TutorialBattleResult.won));
 					battleResultWindow.battleResultText.text = LocalizationManager.instance.GetLocalizedValue("id_battle_result_win");
 				}
 			}

@@ -76,6 +76,40 @@ public class BattleTests : OwnDocuments
 		Assert.False(player.inBattle || pirate.inBattle);
 	}
 
+	/// <summary>Hears how a battle ended, as the missions (the tutorial's battle step among them) hear it.</summary>
+	class EndBattleHeard : Mission
+	{
+		public MissionEventEndBattle.TutorialBattleResult? result;
+		public override string GetCaption() { return ""; }
+		public override string GetDescription() { return ""; }
+		public override void OnMissionEvent(MissionEvent missionEvent)
+		{
+			if (missionEvent is MissionEventEndBattle)
+				result = ((MissionEventEndBattle)missionEvent).result;
+		}
+	}
+
+	[Fact]
+	public void ASkippedBattleThePlayerWinsWithoutFleeingIsAWinForTheMissions()
+	{
+		AttackPirates();
+		GameHost.RunUntil(() => MessageSystem.instance.detailBox.currentData is DecisionMessageData, 600);
+		// The pirates' galleon can neither shoot nor get away.
+		HarmlessPirates();
+		pirate.shipList[0].shipData.sails = 0;
+		EndBattleHeard heard = new EndBattleHeard();
+		MissionManager.instance.TriggerMission(heard, false);
+
+		Decide(2);
+		BattleUI battleUI = GameController.instance.ui.battleUI;
+		BattleResultWindow window = SceneWiring.Get<BattleResultWindow>(battleUI, "battleResultWindow");
+		Assert.True(GameHost.RunUntil(() => window.gameObject.activeSelf, 600));
+
+		Assert.True(battleUI.stateMachine.winner.IsPlayer);
+		Assert.Equal(LocalizationManager.instance.GetLocalizedValue("id_battle_result_win"), window.battleResultText.text);
+		Assert.Equal(MissionEventEndBattle.TutorialBattleResult.won, heard.result);
+	}
+
 	/// <summary>The manual battle chosen in the decision message, on its board at the player's strategy choice.</summary>
 	internal static BoardController ManualBattle()
 	{
