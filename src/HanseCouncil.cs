@@ -60,6 +60,10 @@ public class CouncilBanAndCustomsWindow : WindowController
 
 		selectedGood = good;
 		banOrCustomsElement.SetActive(true);
+		if (good != (goodId)(-1))
+		{
+			OnSelectItem(good);
+		}
 		customsValue.text = (System.Math.Round(100 * customs, 2)).ToString() + "%";
 		customsSlider.value = 100 * customs;
 		if (isBan)
@@ -139,6 +143,8 @@ public class CouncilBanAndCustomsWindow : WindowController
 	protected override void OnWindowClosed()
 	{
 		banOrCustomsElement.SetActive(false);
+		onCustomsDecided = null;
+		onBanDecided = null;
 	}
 
 	/// <summary>

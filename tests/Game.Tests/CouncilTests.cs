@@ -327,11 +327,16 @@ public class CouncilTests : OwnDocuments
 		choice.buyToggle.isOn = true;
 		Assert.False(choice.sellToggle.isOn);
 		GameHost.Click(choice.buttonOk);
+		// The ban slot's own button shows its good, not the one picked last; cancelled, it takes no later decision.
+		GameHost.Click(window.bans[england].GetComponent<StyledButton>());
+		Assert.Equal(LocalizationManager.instance.GetLocalizedValue("id_goodname_" + Game.mBaseGoods[grain].mGoodNameID), choice.goodName.text);
+		GameHost.Click(choice.buttonCancel);
 		// The customs slot's own button opens the window to edit it; OK keeps the rate.
 		GameHost.Click(window.customs[france].GetComponent<StyledButton>());
 		Assert.True(choice.IsOpen);
 		GameHost.Click(choice.buttonOk);
 		Assert.Equal(0.15f, window.customs[france].customs, 0.001f);
+		Assert.Equal(grain, window.bans[england].good);
 		GameHost.Click(window.relationships[netherland].buttonRight);
 		GameHost.Click(window.buttonApply);
 
