@@ -176,8 +176,8 @@ public abstract class Family : SerializableMonoBehaviour
         //add spouses that have been combined from other families to family, since family cannot be changed inside loop.
         foreach (var person in personsToAdd)
         {
-            // AddFamilyMember recomputes the default heir before adding, so the heir reflects the
-            // family as it was before this person joined.
+            // AddFamilyMember recomputes the default heir after adding, so the heir reflects the
+            // family with this person in it.
             AddFamilyMember(person); 
         }
     }
@@ -586,10 +586,8 @@ public abstract class Family : SerializableMonoBehaviour
     /// <param name="_person"></param>
     public virtual void AddFamilyMember(Individual _person)
     {
-        // The heir is found before the new person is added, so a newborn son is not yet a
-        // candidate until the next addition.
-        defaultHeir = FindDefaultHeir();
         familyMembers.Add(_person);
+        defaultHeir = FindDefaultHeir();
     }
 
     public virtual void RemoveFamilyMember(Individual _person)

@@ -185,17 +185,24 @@ public class FamilyTests : OwnDocuments
 		Assert.Contains(bride, Family.FamilyMembers);
 		Assert.DoesNotContain(bride, bridesFamily.FamilyMembers);
 
+		// A child comes before the wife in the line of heirs; the head names her heir.
 		Individual child = bride.HaveAChild();
-		View.Init(child);
-		GameHost.Click(View.setAsHeir);
-		Assert.Same(child, Family.heir);
 		Assert.Same(child, Family.GetCurrentHeir());
+		View.Init(bride);
+		GameHost.Click(View.setAsHeir);
+		Assert.Same(bride, Family.heir);
+		Assert.Same(bride, Family.GetCurrentHeir());
 	}
 
 	[Fact]
 	public void AWomanLeadingTheFamilyKeepsItWhenSheMarriesAndHerHusbandJoinsIt()
 	{
 		NewGame(creation => creation.maleToggle.isOn = false);
+		// A family's second grown son, who is not its heir, is free to marry.
+		Individual father = LoneAIFamilies().First(f => f.paterfamilias.male).paterfamilias;
+		MarryRandom(father);
+		father.HaveAChildNonRandom(true).age = 300;
+		father.HaveAChildNonRandom(true).age = 290;
 		Individual anna = Family.paterfamilias;
 		Individual groom = MarryFirstOffered(anna);
 
@@ -242,6 +249,8 @@ public class FamilyTests : OwnDocuments
 		Individual wife = MarryRandom(anna);
 		Individual daughter = wife.HaveAChildNonRandom(false);
 		Individual son = wife.HaveAChildNonRandom(true);
+		// The newborn son is the heir at once.
+		Assert.Same(son, Family.GetCurrentHeir());
 		daughter.age = 30;
 		son.age = 10;
 		Assert.Same(son, Family.FindDefaultHeir());
