@@ -150,8 +150,7 @@ public class MarketMenuPage : TabPageController
     }
 
     /// <summary>
-    /// A kontor costs 2500. Only a town missing from townsWithKontor gets a button, because
-    /// RefreshKontorItems hides both buttons and none here turns them on.
+    /// A kontor costs 2500. Only a town missing from townsWithKontor gets a button.
     /// </summary>
     public void OnBuyKontorButtonClick()
     {
@@ -609,6 +608,7 @@ public class MarketMenuPage : TabPageController
             targetMarketView = rightMarketView;
         }
         else return;
+        (baseItemView == leftMarketView ? buyKontorButtonLeft : buyKontorButtonRight).gameObject.SetActive(!playerFamily.townsWithKontor.Contains(townMenuController.CurrentTown));
 
         bool interactable = false;
 

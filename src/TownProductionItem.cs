@@ -452,7 +452,7 @@ public class TownProductionItem : MonoBehaviour
 
         if (knowsStockAndPrice)
         {
-            if (!activeMode)
+            if (!activeMode && profit <= 0)
             {
                 buildingTooltip.tooltipText += "\n" + LocalizationManager.instance.GetLocalizedValue("id_tooltip_production_notprofitable");
             }

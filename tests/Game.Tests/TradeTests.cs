@@ -102,10 +102,13 @@ public class TradeTests : OwnDocuments
 		GameHost.Click(GameHost.Button(page, "previousShipButton"));
 		Assert.Same(first, page.CurrentShip);
 
-		// A kontor for 2500 from the kontor panel's buy button (which the page never shows), then the kontor shown in the right panel; the market row buys into it.
-		GameHost.Click(SceneWiring.Get<StyledButton>(page, "buyKontorButtonRight"));
+		// The kontor shown in the right panel, with its buy button; a kontor for 2500 from it, then the market row buys into it.
 		GameHost.Click(GameHost.Button(page, "SwitchRightViewButton"));
 		Assert.Equal(Place.Kontor, page.RightMarketView.CurrentLocation);
+		StyledButton buyKontor = SceneWiring.Get<StyledButton>(page, "buyKontorButtonRight");
+		Assert.True(buyKontor.gameObject.activeSelf);
+		GameHost.Click(buyKontor);
+		Assert.False(buyKontor.gameObject.activeSelf);
 		GameHost.ClickRow(GameHost.MarketRow(Place.Market, Wood));
 		Assert.Contains(luebeck, GameController.instance.playerFamily.townsWithKontor);
 		Assert.Equal(10, Count(luebeck.kontorStorages[GameController.instance.playerFamily], Wood));
@@ -389,11 +392,23 @@ public class TradeTests : OwnDocuments
 		Assert.NotEmpty(Rows());
 		Assert.All(Rows(), row => Assert.Contains(Building(row), luebeck.townSimulation.fertility1));
 
+		// An alternative chain's tooltip calls it not profitable only when it earns nothing: the first one's output made dear, it earns.
+		UnityEngine.UI.Toggle alternatives = SceneWiring.Get<UnityEngine.UI.Toggle>(page, "alternativeChains");
+		alternatives.isOn = true;
+		TownProductionItem dear = Rows().First(row => row.currentChainData != null);
+		luebeck.market.stocklist[(goodId)dear.currentChainData.chain.output[0].id].localSellPrice = 1000;
+		alternatives.isOn = false;
+		alternatives.isOn = true;
+		Assert.True(dear.currentChainData.totalProfit > 0);
+		string notProfitable = LocalizationManager.instance.GetLocalizedValue("id_tooltip_production_notprofitable");
+		Assert.All(Rows().Where(row => row.currentChainData != null), row => Assert.Equal(row.currentChainData.totalProfit <= 0, row.outputGoodIcon1.GetComponent<TooltipTrigger>().tooltipText.Contains(notProfitable)));
+		alternatives.isOn = false;
+
 		// The second fertility's buildings, then the alternative chains of each.
 		GameHost.Click(SceneWiring.Get<StyledButton>(page, "fertility2Button"));
 		Assert.NotEmpty(Rows());
 		Assert.All(Rows(), row => Assert.Contains(Building(row), luebeck.townSimulation.fertility2));
-		SceneWiring.Get<UnityEngine.UI.Toggle>(page, "alternativeChains").isOn = true;
+		alternatives.isOn = true;
 		Assert.All(Rows(), row => Assert.False(SceneWiring.Get<bool>(row, "activeMode")));
 
 		// Not the mayor's family: a row's view button opens the building's window without the apply button.
