@@ -313,7 +313,7 @@ public class TownMenuMarket : MonoBehaviour
 
         if (notShownView != ScrollView.ship)
         {
-            if (currentPlayerShiplist.Count > 0)
+            if (townMenu.currentTown.mayor.faction == factions.hanse && currentPlayerShiplist.Count > 0)
             {
                 setActive = true;
             }
@@ -536,7 +536,7 @@ public class TownMenuMarket : MonoBehaviour
 
             if (viewToChangeStorage == ScrollView.ship)
             {
-                int sellAmount = tradeAmount;
+                int sellAmount = currentShip.storage.CheckStorageSpace(item.currentGoodId, tradeAmount);
                 if (item.totalCount <= sellAmount)
                 {
                     sellAmount = item.totalCount;
@@ -583,7 +583,7 @@ public class TownMenuMarket : MonoBehaviour
 
             if (viewToChangeStorage == ScrollView.office)
             {
-                int sellAmount = tradeAmount;
+                int sellAmount = townMenu.currentTown.kontorStorages[(Family)playerFamily].CheckStorageSpace(item.currentGoodId, tradeAmount);
                 if (item.totalCount <= sellAmount)
                 {
                     sellAmount = item.totalCount;
