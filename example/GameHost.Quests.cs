@@ -26,7 +26,7 @@ public static partial class GameHost
 		container.tutorialScenario = EngineHost.RegisterPrefab("Loadable/TutorialScenario", () =>
 		{
 			Scenario tutorial = ScenarioObject("TutorialScenario", null,
-				typeof(TutorialStepGoToFamilyGalleryAndShowHint), typeof(TutorialStepShowParents), typeof(TutoralStepFindLetter),
+				typeof(TutorialStepGoToFamilyGalleryAndShowHint), typeof(TutorialStepShowParents), typeof(TutorialStepFindLetter),
 				typeof(TutorialStepMissonButton), typeof(TutorialStepBecomeCommercialAgent), typeof(TutorialStepShowGoodInfo),
 				typeof(TutorialStepPlayerEarnMoney), typeof(TutorialStepByTransporter), typeof(TutorialStepShipMenu),
 				typeof(TutorialStepShipInfo), typeof(TutorialStepLoadShip), typeof(TutorialStepFindNowgorod),

@@ -3,15 +3,6 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Holds the two scenario roots assigned in the Unity inspector.
-/// </summary>
-public class ScenarioContainer : MonoBehaviour
-{
-    public GameObject tutorialScenario;
-    public GameObject carrotScenario;
-}
-
-/// <summary>
 /// Tutorial step that hides the family tree button until a family member becomes commercial agent
 /// in the target town, and ends the step once its mission is accomplished.
 /// </summary>

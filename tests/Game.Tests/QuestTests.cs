@@ -154,7 +154,7 @@ public class QuestTests : OwnDocuments
 		GameHost.DragMouse(1, new Vector3(10, 0, 0), 10);
 		Assert.IsType<TutorialStepShowParents>(CurrentStep);
 		Object.FindObjectOfType<ClickOnParents>().ShowFather();
-		Assert.IsType<TutoralStepFindLetter>(CurrentStep);
+		Assert.IsType<TutorialStepFindLetter>(CurrentStep);
 
 		// The father's letter is opened on the scroll and closed with the letter window's button.
 		Object.FindObjectOfType<TutorialFathersLetter>().Clicked();
