@@ -352,6 +352,8 @@ public class TradeTests : OwnDocuments
 		// The weaving mill's linen chain wants 20 flax, which the player sells to the market first, enough that traders leave some; the mill's row's edit button opens the window.
 		Assert.Equal(0, luebeck.market.stocklist[Flax].count);
 		luebeck.SellGood(Player, Flax, 100, GameController.instance.playerFamily.paterfamilias, 0f);
+		// The families' convoys may buy flax within the month: the market holds more than all their holds take.
+		luebeck.market.stocklist[Flax].count += GameController.instance.nonPirateConvoys.Sum(other => other.shipList.Sum(ship => ship.storage.FreeWeight));
 		TownProductionItem row = SceneWiring.Get<List<TownProductionItem>>(SceneWiring.Get<ProductionMenuPage>(menu, "productionMenu"), "productionItems")
 			.Find(item => SceneWiring.Get<ProductionBuilding>(item, "currentBuilding").type == productionBuilding.weaving);
 		ProductionData chain = SceneWiring.Get<ProductionBuilding>(row, "currentBuilding").goodsToProduce.Find(d => d.chain.productName == "linen");
