@@ -174,6 +174,8 @@ public class TradeTests : OwnDocuments
 		Town kopenhagen = GameHost.FindTown("id_name_kopenhagen");
 		FactionCouncil danes = (FactionCouncil)CouncilManager.instance.GetCouncil(factions.danmark);
 		goodId good = MostStocked(kopenhagen);
+		// The market holds the 10 bought below, whatever the six months before the start made.
+		kopenhagen.market.stocklist[good].count += 10;
 		Individual captain = GameController.instance.playerFamily.paterfamilias;
 
 		danes.AddCouncilAction(new CustomBuy(good, factions.hanse, factions.danmark, 0.15f));
@@ -440,6 +442,8 @@ public class TradeTests : OwnDocuments
 		Assert.Equal(Place.Kontor, page.RightMarketView.CurrentLocation);
 		StorageRoom kontor = hamburg.kontorStorages[family];
 		goodId good = MostStocked(hamburg);
+		// Hamburg's market may hold little: it holds more of the good than the families' convoys take.
+		hamburg.market.stocklist[good].count += GameController.instance.nonPirateConvoys.Sum(other => other.shipList.Sum(ship => ship.storage.FreeWeight));
 
 		// No ship lies in Hamburg and no agent works there: the market's rows refuse the click.
 		float money = Player.Money;
