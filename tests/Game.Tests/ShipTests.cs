@@ -219,7 +219,7 @@ public class ShipTests : OwnDocuments
 		Assert.True(editor.SelectedRoute.Waypoints[0].TradeActions.Single().maxPrice > luebeck.GetBuyPriceFor(convoy.owner, good).finalPrice);
 		Assert.Equal(1, editor.SelectedRoute.Waypoints[1].TradeActions.Single().maxPrice);
 		// The families' convoys in Luebeck may buy the same good on the day this one does: the market holds more than every hold takes.
-		luebeck.market.stocklist[good].count += GameController.instance.nonPirateConvoys.Sum(other => other.shipList.Sum(ship => ship.storage.FreeWeight));
+		luebeck.market.stocklist[good].count += TradeTests.ConvoysFreeHold();
 		TradeConvoyList convoys = SceneWiring.Get<TradeConvoyList>(editor, "tradeConvoyList");
 		GameHost.Click(SceneWiring.Get<StyledButton>(editor, "addConvoyButton"));
 		GameHost.Click(convoys.GetComponentsInChildren<ConvoyDropDownItem>(true).Single().GetComponent<StyledButton>());

@@ -34,6 +34,12 @@ public class TradeTests : OwnDocuments
 		return storage.storageRoom.ContainsKey(id) ? storage.storageRoom[id].count : 0;
 	}
 
+	/// <summary>What the convoys of all families can still load: a market given this much more keeps its stock whatever they buy.</summary>
+	internal static int ConvoysFreeHold()
+	{
+		return GameController.instance.nonPirateConvoys.Sum(other => other.shipList.Sum(ship => ship.storage.FreeWeight));
+	}
+
 	static goodId MostStocked(Town town)
 	{
 		goodId good = goodId.none;
@@ -355,7 +361,7 @@ public class TradeTests : OwnDocuments
 		Assert.Equal(0, luebeck.market.stocklist[Flax].count);
 		luebeck.SellGood(Player, Flax, 100, GameController.instance.playerFamily.paterfamilias, 0f);
 		// The families' convoys may buy flax within the month: the market holds more than all their holds take.
-		luebeck.market.stocklist[Flax].count += GameController.instance.nonPirateConvoys.Sum(other => other.shipList.Sum(ship => ship.storage.FreeWeight));
+		luebeck.market.stocklist[Flax].count += ConvoysFreeHold();
 		TownProductionItem row = SceneWiring.Get<List<TownProductionItem>>(SceneWiring.Get<ProductionMenuPage>(menu, "productionMenu"), "productionItems")
 			.Find(item => SceneWiring.Get<ProductionBuilding>(item, "currentBuilding").type == productionBuilding.weaving);
 		ProductionData chain = SceneWiring.Get<ProductionBuilding>(row, "currentBuilding").goodsToProduce.Find(d => d.chain.productName == "linen");
@@ -443,7 +449,7 @@ public class TradeTests : OwnDocuments
 		StorageRoom kontor = hamburg.kontorStorages[family];
 		goodId good = MostStocked(hamburg);
 		// Hamburg's market may hold little: it holds more of the good than the families' convoys take.
-		hamburg.market.stocklist[good].count += GameController.instance.nonPirateConvoys.Sum(other => other.shipList.Sum(ship => ship.storage.FreeWeight));
+		hamburg.market.stocklist[good].count += ConvoysFreeHold();
 
 		// No ship lies in Hamburg and no agent works there: the market's rows refuse the click.
 		float money = Player.Money;
